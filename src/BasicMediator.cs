@@ -1,0 +1,4 @@
+public abstract class BasicMediator
+{
+    public abstract void Dispose();
+}

@@ -1,0 +1,65 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Colours one Image, Text or RawImage from a palette slot and recolours it on every theme change.
+/// Only the first non-null target in that order is used.
+/// </summary>
+public class ColorMapper : MonoBehaviour
+{
+    public string colorCode = "";
+    public Color targetColor = new Color(1, 0, 0.5f);
+
+    public RawImage targetRawImage;
+    public Image targetImage;
+    public Text targetText;
+    public Button targetButton;
+    public ColorMap.ThemeColor ColotType;
+
+    private bool isInit = false;
+
+    void Start()
+    {
+        ApplyColor();
+        // Subscribes without ever unsubscribing, so a destroyed mapper stays registered on the
+        // static event.
+        Theme.Oninit += ApplyColor;
+    }
+
+    public void ApplyColor()
+    {
+        colorCode = ColorMap.GetColorCode(ColotType);
+
+        // TryParseHtmlString sets targetColor even when parsing fails, so an empty code gives a
+        // cleared colour with alpha then restored from the target.
+        ColorUtility.TryParseHtmlString(colorCode, out targetColor);
+
+        if(targetImage != null)
+        {
+            // Keeps the target's own alpha, so themes change only the hue.
+            targetColor.a = targetImage.color.a;
+            targetImage.color = targetColor;
+        }
+        else if(targetText != null)
+        {
+            targetColor.a = targetText.color.a;
+            targetText.color = targetColor;
+        }
+        else if(targetRawImage != null)
+        {
+            targetColor.a = targetRawImage.color.a;
+            targetRawImage.color = targetColor;
+        }
+        isInit = true;
+    }
+
+    public Color GetDefaultColor()
+    {
+        if (!isInit)
+        {
+            ApplyColor();
+            isInit = true;
+        }
+        return targetColor;
+    }
+}

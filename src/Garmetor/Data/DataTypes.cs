@@ -1,0 +1,62 @@
+namespace Garmetor.Data
+{
+    /// <summary>
+    /// The lowercase names match the type strings used in the project data.
+    /// </summary>
+    public enum MainType
+    {
+        none,
+        all,
+        text,
+        light,
+        image,
+        model,
+        video,
+        audio,
+        spherical_image,
+        spherical_video,
+        target,
+        quiz,
+        information_displayer,
+        iot,
+        bezier,
+        prefab,
+        empty,
+        module,
+        cover,
+        user_cover,
+    }
+
+    public enum ModuleType
+    {
+        none,
+        point_card,
+        scratch_card,
+        coloring_target,
+        quiz,
+        iot,
+        information_displayer,
+        bezier_path,
+    }
+
+    /// <summary>
+    /// Where an asset comes from: built in, uploaded by the user, or online.
+    /// </summary>
+    public enum ResourceType
+    {
+        InBuilt,
+        UserUpload,
+        OnlineResource,
+    }
+
+    public enum UserType
+    {
+        Free,
+        ProA,
+        ProB,
+        ProC,
+        Custom,
+        Guest,
+        License,
+    }
+}

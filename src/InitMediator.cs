@@ -1,0 +1,43 @@
+using DeepLinkDispatcher;
+using Garmetor.Data;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+public class InitMediator : BasicMediator
+{
+    private readonly InitView view;
+    private readonly InitModel model;
+
+    public InitMediator(InitView _view)
+    {
+        view = _view;
+        model = new InitModel();
+
+        model.UpdatePreference();
+
+        InitDeepLink();
+    }
+
+    void InitDeepLink()
+    {
+    }
+
+    /// <summary>
+    /// The recommended version from the first response feeds the what's-new request, so the two
+    /// calls run in sequence.
+    /// </summary>
+    public async void CheckUpdate()
+    {
+        JObject checkJSON = await model.CheckUpdate();
+        JObject whatsNewJSON = await model.CheckWhatsNew(checkJSON["recommend_version"].ToString());
+        view.SwitchLoadingIcon(false);
+
+        // need_update is passed on as a string, not parsed to bool.
+        model.CreateCheckVersionPopup(checkJSON["need_update"].ToString(), whatsNewJSON);
+    }
+
+    public override void Dispose()
+    {
+        model.Dispose();
+    }
+}

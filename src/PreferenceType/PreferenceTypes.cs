@@ -1,0 +1,25 @@
+namespace PreferenceType
+{
+    /// <summary>
+    /// Display aspect ratio choices.
+    /// </summary>
+    public enum AspectRatioType
+    {
+        AspectRatio17,
+        AspectRatio16,
+        AspectRatio15,
+        AspectRatio13,
+    }
+
+    public enum AxisType
+    {
+        Basic,
+        Advence,
+    }
+
+    public enum GeneratePositionType
+    {
+        Free,
+        Center,
+    }
+}

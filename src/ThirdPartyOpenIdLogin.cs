@@ -1,0 +1,124 @@
+using Garmetor.Data;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Text.RegularExpressions;
+
+/// <summary>
+/// OpenID login; its response handling matches the outside-account login and sets the same account
+/// type.
+/// </summary>
+public class ThirdPartyOpenIdLogin : WebRequestBase
+{
+    public const string cmd = "xr_openid";
+
+    private JObject jsonData;
+    public ThirdPartyOpenIdLogin(JObject jsonData)
+    {
+        // Copies the payload through text with line breaks removed.
+        this.jsonData = JObject.Parse(RemoveUnnecessaryChar(jsonData.ToString()));
+    }
+
+    private string RemoveUnnecessaryChar(string inputStr)
+    {
+        inputStr = Regex.Replace(inputStr, @"[\n\r]", "");
+        inputStr = inputStr.Trim();
+        return inputStr;
+    }
+
+    protected override string RequestAPIName()
+    {
+        return cmd;
+    }
+
+    protected override JObject RequestJsonObject()
+    {
+        return jsonData;
+    }
+
+    /// <summary>
+    /// The profile is built before callers are notified, even when an error is passed along.
+    /// </summary>
+    protected override void HandleResponseData(JObject data, int cid, string error)
+    {
+        OnPreCallback(data);
+        CallbackToOther(data, error);
+    }
+
+    private void OnPreCallback(JObject data)
+    {
+        SettingData setting = DataStorage.Instance.SettingData.GetAllData()[0] as SettingData;
+
+        // Every field here must be present in the response, since each is read without a null
+        // check.
+        JObject userData = new JObject
+        {
+            { "user_id", ConvertUnicodeStr(data["user_id"].ToString()) },
+            { "session_key", ConvertUnicodeStr(data["session_key"].ToString()) },
+            { "email", ConvertUnicodeStr(data["email"].ToString()) },
+            { "name", ConvertUnicodeStr(data["name"].ToString()) },
+            { "job", ConvertUnicodeStr(data["job"].ToString()) },
+            { "birth", ConvertUnicodeStr(data["birth"].ToString()) },
+            { "gender", ConvertUnicodeStr(data["gender"].ToString()) },
+            { "cell_phone", ConvertUnicodeStr(data["cell_phone"].ToString()) }
+        };
+        if (data["home_country"] != null && !string.IsNullOrEmpty(data["home_country"].ToString()))
+        {
+            userData["home_country"] = ConvertUnicodeStr(data["home_country"].ToString());
+        }
+        // A missing key gets "TW"; an empty value leaves the key absent.
+        if (data["home_country"] == null)
+        {
+            userData.Add("home_country", "TW");
+        }
+        if (data["shared_id"] != null)
+        {
+            userData["shared_id"] = ConvertUnicodeStr(data["shared_id"].ToString());
+        }
+        if (!string.IsNullOrEmpty(ConvertUnicodeStr(data["head_pic"].ToString())))
+        {
+            userData["head_pic"] = ConvertUnicodeStr(data["head_pic"].ToString());
+        }
+        else
+        {
+            userData["head_pic"] = setting.default_head_pic;
+        }
+        if (data["update_shared_id"] != null)
+        {
+            userData["update_shared_id"] = (bool)data["update_shared_id"];
+        }
+        else
+        {
+            userData["update_shared_id"] = false;
+        }
+
+        // Records the session key for later requests and logout.
+        Session.RecordSession(ConvertUnicodeStr(data["session_key"].ToString()));
+
+        User.Instance.SetUp(Newtonsoft.Json.JsonConvert.DeserializeObject<UserData>(userData.ToString()));
+        // Assigned after SetUp so that deserialization does not overwrite it.
+        User.Instance.userData.account_type = "third_party";
+
+        // Defaults are added only where the server left a key out.
+        if (User.Instance.userData.editor_config["web_domain"] == null)
+        {
+            User.Instance.userData.editor_config.Add("web_domain", new JArray() { "localhost" });
+        }
+
+        if (User.Instance.userData.editor_config["show_tips"] == null)
+        {
+            User.Instance.userData.editor_config.Add("show_tips", false);
+        }
+
+        if (User.Instance.userData.editor_config["show_youtube"] == null)
+        {
+            User.Instance.userData.editor_config.Add("show_youtube", false);
+        }
+    }
+
+
+
+    string ConvertUnicodeStr(string str)
+    {
+        return StringExtension.UnicodeToString(str);
+    }
+}

@@ -1,0 +1,20 @@
+using UBlockly;
+using UBlockly.Codable;
+using Blockly.Java;
+using Garmetor.Engine;
+using Garmetor.Module;
+
+namespace UBlockly.Codable
+{
+    using UnityEngine;
+
+    public interface ICodableTextItem : ICodable
+    {
+        /// <summary>
+        /// Values set here are replaced by the origin values on Reset.
+        /// </summary>
+        void SetText(string content);
+        void SetTextColor(Color color);
+        void SetTextBackgroundColor(Color color);
+    }
+}
