@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Engine;
 using Behaviour;
-using Behaviour.TriggerClick;
+using static Behaviour.TriggerClick;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System;
-using Behaviour.TriggerClick;
+using static Behaviour.TriggerClick;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using Behaviour;
 using Garmetor.Data;
-using Garmetor.Utility;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using StitchyBitmap;
 using UnityEngine;
 
 /// 文件信息头

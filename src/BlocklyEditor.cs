@@ -1,11 +1,11 @@
 using UnityEngine;
+using Garmetor.Data;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System;
 using Engine;
 using static Engine.EngineSelection;
 using static Engine.TransformableObject;
-using DG.Tweening;
 
 
 /// <summary>

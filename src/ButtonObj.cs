@@ -1,6 +1,5 @@
 using Garmetor.Data;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Holds the text component of a button object.

@@ -5,7 +5,6 @@ using Engine;
 using static Engine.EngineSelection;
 using static Engine.TransformableObject;
 using System.Linq;
-using DG.Tweening;
 
 
 /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Engine;
 using static Engine.EngineSelection;
 using static Engine.TransformableObject;
-using DG.Tweening;
 
 
 /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Garmetor.Module;
 using UnityEngine.UI;
 
 public class ColoringTargetEditor : CanFoldEditor

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Garmetor.Data;
 using System.Linq;
 using System;
-using DG.Tweening;
 
 // Implements functionality for bezier curves, including interactive point editing
 // Handles path following, animation playback, and visual representation of curves

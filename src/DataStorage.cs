@@ -1,6 +1,5 @@
 using UnityEngine;
 using Garmetor.Data;
-using Ixberio.DesignPattern;
 
 /// <summary>
 /// Single shared holder of every in-app data collection; each collection is a DataAgent bound to

@@ -1,7 +1,7 @@
 using Behaviour;
-using Behaviour.TriggerClick;
-using Behaviour.TriggerGyro;
-using Behaviour.TriggerTime;
+using static Behaviour.TriggerClick;
+using static Behaviour.TriggerGyro;
+using static Behaviour.TriggerTime;
 using System;
 using System.Collections;
 using System.Collections.Generic;

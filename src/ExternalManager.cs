@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cysharp.Threading.Tasks;
 using Garmetor.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

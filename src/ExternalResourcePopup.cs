@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cysharp.Threading.Tasks;
 using Garmetor.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Garmetor.Data;
-using Encryption;
 using I2.Loc;
 using Newtonsoft.Json.Linq;
 using System.Linq;

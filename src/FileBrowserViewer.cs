@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Garmetor.Data;
-using GarmetorSchema;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,21 +1,12 @@
 using System;
 using UnityEngine;
-using Garmetor.Engine;
-using Garmetor.Status;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Garmetor.Utils;
-using ScriptableObjectArchitecture;
 using Garmetor.Module;
 using Garmetor.Data;
-using Garmetor.I18N;
 using Garmetor.UI;
-using StitchyBitmap;
 using UniRx;
 using UBlockly.Codable;
-using Blockly.Detail;
-using PathCreation;
-using TB;
 
 /// <summary>
 /// Whether an action applies to a chosen target or takes effect directly.

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using RuntimePreview.Scripts;
 using System;
 using System.Collections;
 using System.Collections.Generic;

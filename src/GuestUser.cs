@@ -1,8 +1,6 @@
 using UnityEngine;
 using Garmetor.Data;
 using Newtonsoft.Json;
-using PlatformLogin;
-using Ixberio.Network;
 using Amazon;
 using Amazon.CognitoIdentity;
 using Amazon.S3;

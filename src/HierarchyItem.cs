@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Engine;
 using Newtonsoft.Json.Linq;
 using System;

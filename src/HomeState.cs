@@ -1,4 +1,3 @@
-using Core;
 public class HomeState : StateBase
 {
     HomeView view;

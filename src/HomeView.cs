@@ -1,7 +1,6 @@
 using System.IO;
 using Engine;
 using I2.Loc;
-using KanKikuchi.AudioManager;
 using ValvovexFile;
 using Garmetor.Data;
 using Newtonsoft.Json;

@@ -1,9 +1,7 @@
-using Garmetor.Engine;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using Garmetor.UI;
 using Garmetor.Data;
-using TB;
 
 public interface IShaderProperty
 {

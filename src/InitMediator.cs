@@ -1,4 +1,3 @@
-using DeepLinkDispatcher;
 using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

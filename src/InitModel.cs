@@ -2,7 +2,6 @@ using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using ImaginationOverflow.UniversalDeepLinking;
-using Garmetor.API;
 using I2.Loc;
 using UnityEngine.Networking;
 

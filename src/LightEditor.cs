@@ -1,5 +1,4 @@
 using Engine;
-using Garmetor.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

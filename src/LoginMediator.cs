@@ -1,4 +1,5 @@
 using UnityEngine;
+using Garmetor.Data;
 using I2.Loc;
 
 public class LoginMediator : BasicMediator

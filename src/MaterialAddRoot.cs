@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Garmetor.Behavior;
 using Garmetor.Data;
 
 public class MaterialAddRoot : MonoBehaviour

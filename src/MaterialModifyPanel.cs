@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using Garmetor.Data;
 using UnityEngine;
 using UnityEngine.UI;

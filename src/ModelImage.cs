@@ -1,4 +1,3 @@
-using Garmetor.Loader;
 using System.IO;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -2,8 +2,6 @@ using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using HotKey;
-using Garmetor.Utils;
-using Blockly.Java;
 
 /// <summary>
 /// A module's view lifecycle: set up, create, switch or update, then dispose.

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Threading.Tasks;
 
-public interface IObjAttribute
-{
-    Task ModifyAttr(GameObject obj, Garmetor.Data.ObjectData objData);
-}
-
 /// <summary>
 /// Singleton built lazily on first access; SetUp runs once here, so attribute handlers are
 /// registered exactly once per instance.

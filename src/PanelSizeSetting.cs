@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ProjectData = Garmetor.Data.ProjectData;
-using DG.Tweening;
 using Engine;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Engine;
 using Garmetor.Data;
 using Garmetor.Module;

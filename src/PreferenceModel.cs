@@ -3,7 +3,6 @@ using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
-using FenriRix.Utils;
 using UBlockly;
 using UnityEngine;
 using UnityEngine.UI;

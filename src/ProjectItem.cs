@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Engine;
 using I2.Loc;
-using KanKikuchi.AudioManager;
 using ValvovexFile;
 using Garmetor.Data;
 using UnityEngine;

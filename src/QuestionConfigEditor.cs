@@ -50,11 +50,11 @@ public class QuestionConfigEditor : MonoBehaviour
         randomableToggle.isOn = current.allowRandom;
 
         //问题条件
-        if (current.triggerType == QuestionItem.TriggerType.Target)
+        if (current.triggerType == TriggerType.Target)
         {
             triggerTypeToggle[0].isOn = true;
         }
-        else if (current.triggerType == QuestionItem.TriggerType.Directly)
+        else if (current.triggerType == TriggerType.Directly)
         {
             triggerTypeToggle[1].isOn = true;
         }
@@ -101,7 +101,7 @@ public class QuestionConfigEditor : MonoBehaviour
         // catchTexture field still points at it until the download callback replaces it.
         if (catchTexture != null) GameObject.Destroy(catchTexture);
         // 问题特征;        
-        if (!string.IsNullOrEmpty(current.targetID) && current.triggerType == QuestionItem.TriggerType.Target)
+        if (!string.IsNullOrEmpty(current.targetID) && current.triggerType == TriggerType.Target)
         {
             TargetData data = DataStorage.Instance.TargetData.GetDataById(current.targetID) as TargetData;
             // The download finishes later, so the preview briefly shows the default texture. The
@@ -192,7 +192,7 @@ public class QuestionConfigEditor : MonoBehaviour
     {
         // While the trigger is Directly, the button only switches toggle 0 on.
         // TriggerTypeToggleAction then runs the target flow.
-        if (current.triggerType == QuestionItem.TriggerType.Directly)
+        if (current.triggerType == TriggerType.Directly)
         {
             triggerTypeToggle[0].isOn = true;
         }
@@ -262,11 +262,11 @@ public class QuestionConfigEditor : MonoBehaviour
                 {
                     // The toggle index is cast to TriggerType, so the list order must match the
                     // enum: Target then Directly.
-                    current.triggerType = (QuestionItem.TriggerType)i;
+                    current.triggerType = (TriggerType)i;
                 }
             }
 
-            if (current.triggerType == QuestionItem.TriggerType.Directly)
+            if (current.triggerType == TriggerType.Directly)
             {
                 targetImage.texture = defaultTexture;
                 // Switching to Directly frees the target: it is marked unused and its id is taken
@@ -278,7 +278,7 @@ public class QuestionConfigEditor : MonoBehaviour
                     Engine.EngineStatus.currentSceneData.target_ids.Remove(curData.target_id);
                 }
             }
-            else if (current.triggerType == QuestionItem.TriggerType.Target)
+            else if (current.triggerType == TriggerType.Target)
             {
                 // A cached texture means a target was chosen before. It is reused without opening
                 // the picker. The id is not put back into target_ids here.

@@ -1,16 +1,12 @@
 using System;
 using System.Xml.Serialization;
-using Michsky.UI.ModernUIPack;
 using Garmetor.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Application = UnityEngine.Application;
-using Console = Engine.Console;
 using EngineTag = Engine.EngineTag;
-using SceneDTO = Engine.SceneDTO;
 using Screen = UnityEngine.Screen;
 
 /// <summary>

@@ -1,10 +1,8 @@
 using System;
 using System.IO;
-using Michsky.UI.ModernUIPack;
 using Garmetor.Data;
 using UnityEngine;
 using UnityEngine.UI;
-using Console = Engine.Console;
 
 /// <summary>
 /// Uploads question images to the user's cloud folder and deletes them by URL. Only one upload and

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Engine;
-using DG.Tweening;
 using UnityEngine.Events;
 
 public class QuizEditor : CanFoldEditor

@@ -141,7 +141,7 @@ public class QuizExt
 
 
             //清除target資料
-            if (item.triggerType == QuestionItem.TriggerType.ByTarget && !string.IsNullOrEmpty(item.targetID))
+            if (item.triggerType == TriggerType.Target && !string.IsNullOrEmpty(item.targetID))
             {
                 var targetData = DataStorage.Instance.TargetData.GetDataById(item.targetID) as TargetData;
                 targetData.isUse = false;

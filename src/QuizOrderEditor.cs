@@ -1,18 +1,14 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Main;
 using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using SFB;
 using UnityEngine;
 using UnityEngine.Events;
-using Networking;
 using System;
-using TMPro;
 using UnityEngine.UI;
 using System.Linq;
 using UnityEngine.EventSystems;
-using DeviceCanvasData;
 using Engine;
 
 //遊戲編輯器> 測驗編輯器 操作

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Cysharp.Threading.Tasks;
 using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using System.IO;
@@ -13,8 +12,6 @@ using SFB;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ProgressMeter = Utils.ProgressMeter;
-using Debug = EnhancedDebug.Debug;
 using Object = System.Object;
 
 public class ResourcePopup : BasicUI

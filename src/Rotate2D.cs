@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ValdeNor.AssetBundler;
 using Amazon.S3.Model;
 using UnityEngine.Networking;
-using DG.Tweening;
 using Engine;
 
 /// <summary>

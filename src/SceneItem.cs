@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Garmetor.Data;
 using System.Security.Cryptography;
 using UnityEngine;

@@ -8,7 +8,6 @@ using UnityEngine.Events;
 using Engine;
 using Garmetor.UI;
 using I2.Loc;
-using AppCore;
 using HotKey;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using ColorPicker;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Garmetor.Data;
 using UnityEngine.Networking;
 using Sketchfab;
 using System.Collections.Generic;

@@ -4,10 +4,8 @@ using UnityEngine.UI;
 using Newtonsoft.Json.Linq;
 using I2.Loc;
 using Garmetor.Data;
-using MiniJSON;
 using System;
 using System.IO;
-using SimpleJSON;
 
 /// <summary>
 /// Login screen for the model library. Stores the user's sign-in fields in an encrypted per-user

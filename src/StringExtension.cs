@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// String的擴充方法集合
 /// </summary>
-public class StringExtension
+public static class StringExtension
 {
     #region [Unicode文字解析] 
     /// <summary>
@@ -13,7 +13,7 @@ public class StringExtension
     /// </summary>
     /// <param name="strText"></param>
     /// <returns></returns>
-    public static bool ContainsUnicodeFormat(string strText)
+    public static bool ContainsUnicodeFormat(this string strText)
     {
         // Matches a backslash, then 'u', then four characters that are neither 'u' nor a
         // backslash. Whether those four are hex digits is not checked.
@@ -47,7 +47,7 @@ public class StringExtension
     /// </summary>
     /// <param name="strText"></param>
     /// <returns></returns>
-    public static string StringToUnicode(string strText)
+    public static string StringToUnicode(this string strText)
     {
         try
         {
@@ -75,7 +75,7 @@ public class StringExtension
     /// </summary>
     /// <param name="source"></param>
     /// <returns></returns>
-    public static string UnicodeToString(string source)
+    public static string UnicodeToString(this string source)
     {
         if (string.IsNullOrEmpty(source))
         {
@@ -93,7 +93,7 @@ public class StringExtension
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static Quaternion AsQuat(string value)
+    public static Quaternion AsQuat(this string value)
     {
         float x = 0, y = 0, z = 0, w = 0;
         // Fewer than four comma-separated parts throws an index exception. Extra parts are
@@ -109,7 +109,7 @@ public class StringExtension
     /// <summary>
     /// 四位元資料轉字串
     /// </summary>
-    public static string AsString(Quaternion value)
+    public static string AsString(this Quaternion value)
     {
         // Written in the same x,y,z,w order that AsQuat reads.
         return value.x + "," + value.y + "," + value.z + "," + value.w ;
@@ -122,7 +122,7 @@ public class StringExtension
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static Vector2 AsVec2(string value)
+    public static Vector2 AsVec2(this string value)
     {
         float x = 0, y = 0;
         // Fewer than two parts throws. Parts that fail to parse become 0.
@@ -135,7 +135,7 @@ public class StringExtension
     /// <summary>
     /// 二位元資料轉字串
     /// </summary>
-    public static string AsString(Vector2 value)
+    public static string AsString(this Vector2 value)
     {
         return value.x + "," + value.y;
     }
@@ -147,7 +147,7 @@ public class StringExtension
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static Vector3 AsVec3(string value)
+    public static Vector3 AsVec3(this string value)
     {
         float x = 0, y = 0, z = 0;
         // Fewer than three parts throws. Parts that fail to parse become 0.
@@ -161,7 +161,7 @@ public class StringExtension
     /// <summary>
     /// 三位元資料轉字串
     /// </summary>
-    public static string AsString(Vector3 value)
+    public static string AsString(this Vector3 value)
     {
         return value.x + "," + value.y + "," + value.z;
     }
@@ -173,7 +173,7 @@ public class StringExtension
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static Vector4 AsVec4(string value)
+    public static Vector4 AsVec4(this string value)
     {
         float x = 0, y = 0, z = 0, w = 0;
         // Fewer than four parts throws. Parts that fail to parse become 0.
@@ -188,7 +188,7 @@ public class StringExtension
     /// <summary>
     /// 四位元資料轉字串
     /// </summary>
-    public static string AsString(Vector4 value)
+    public static string AsString(this Vector4 value)
     {
         return value.x + "," + value.y + "," + value.z + "," + value.w;
     }
@@ -200,7 +200,7 @@ public class StringExtension
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static Color AsColor(string value)
+    public static Color AsColor(this string value)
     {
         // Alpha stays 1 when only three parts are given. A fourth part that fails to parse sets
         // alpha to 0.
@@ -218,7 +218,7 @@ public class StringExtension
     /// <summary>
     /// 顏色值資料轉字串(RGB, (無alpha))
     /// </summary>
-    public static string AsStringRGB(Color value)
+    public static string AsStringRGB(this Color value)
     {
         // Alpha is dropped, so AsColor reads this text back with alpha 1.
         return value.r + "," + value.g + "," + value.b ;
@@ -227,7 +227,7 @@ public class StringExtension
     /// <summary>
     /// 顏色值資料轉字串(RGBA)
     /// </summary>
-    public static string AsStringRGBA(Color value)
+    public static string AsStringRGBA(this Color value)
     {
         return value.r + "," + value.g + "," + value.b + "," + value.a;
     }

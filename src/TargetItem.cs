@@ -1,4 +1,3 @@
-using Common;
 using Engine;
 using System.Collections.Generic;
 using Garmetor;

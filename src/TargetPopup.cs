@@ -11,7 +11,6 @@ using UnityEngine.Networking;
 using UnityEngine.EventSystems;
 
 using Garmetor.Data;
-using DataType = HotKey.DataType;
 using System.IO;
 using ImaginationOverflow.UniversalDeepLinking;
 

@@ -1,5 +1,3 @@
-using DG.Tweening;
-using DG.Tweening.Core;
 using Garmetor.Data;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using EngineUndoHelper;
+using static EngineUndoHelper;
 using Engine;
 using UnityEngine;
 using UnityEngine.UI;
@@ -126,7 +126,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
             // The fields are refreshed directly, because no field is focused when a button is
             // clicked.
             SetupInputFieldValue();
@@ -156,7 +156,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
             SetupInputFieldValue();
         });
         adjustButton[2].onClick.AddListener(() =>
@@ -184,7 +184,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
             SetupInputFieldValue();
         });
         adjustButton[3].onClick.AddListener(() =>
@@ -212,7 +212,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
             SetupInputFieldValue();
         });
     }
@@ -500,7 +500,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
 
@@ -573,7 +573,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -629,7 +629,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -760,7 +760,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -832,7 +832,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -963,7 +963,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -1033,7 +1033,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -1141,7 +1141,7 @@ public class TransformEditor2D : CanFoldEditor
                     aftJSON = aftJson
                 });
             }
-            EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+            EngineUndoHelper.RecordModify(modifyCatches);
         }
     }
 
@@ -1210,7 +1210,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1245,7 +1245,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1280,7 +1280,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1315,7 +1315,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1350,7 +1350,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1385,7 +1385,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1420,7 +1420,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1455,7 +1455,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
     /// <summary>
@@ -1490,7 +1490,7 @@ public class TransformEditor2D : CanFoldEditor
                 aftJSON = aftJson
             });
         }
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
         SetupInputFieldValue();
     }
 
@@ -1589,7 +1589,7 @@ public class TransformEditor2D : CanFoldEditor
             }
         }
         // One RecordModify covers the whole drag, so an undo reverts it in one step.
-        EngineUndoHelper.EngineUndoHelper.RecordModify(modifyCatches);
+        EngineUndoHelper.RecordModify(modifyCatches);
     }
 
     /// <summary>

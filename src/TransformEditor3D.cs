@@ -1,8 +1,6 @@
-using DG.Tweening;
 using Engine;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;

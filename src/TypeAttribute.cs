@@ -7,8 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Engine;
 using System.Threading.Tasks;
-using Garmetor.Flow;
-using DG.Tweening;
 
 /// <summary>
 /// Fills a prepared scene object with content chosen by resourceData.main_type, or with a

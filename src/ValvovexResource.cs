@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Networking;
 using UnityEngine;
-using Garmetor.Helper;
 using System.Threading.Tasks;
 
 public class ValvovexResource : ExternalManager

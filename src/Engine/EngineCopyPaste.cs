@@ -1,7 +1,6 @@
-using Behaviour.TriggerClick;
+using static Behaviour.TriggerClick;
 using Garmetor.Data;
 using Garmetor.Module;
-using MiniJSON;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Behaviour.TriggerClick;
+using static Behaviour.TriggerClick;
 using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using System.Linq;

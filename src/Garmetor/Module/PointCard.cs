@@ -1,6 +1,6 @@
 using Engine;
 using Garmetor.Data;
-using Garmetor.Data.ObjectData;
+using static Garmetor.Data.ObjectData;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UBlockly;
 using UBlockly.Codable;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
 using UnityEngine;
 

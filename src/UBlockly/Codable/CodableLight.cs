@@ -1,6 +1,4 @@
 using UBlockly;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
 
 namespace UBlockly.Codable

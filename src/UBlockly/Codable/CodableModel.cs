@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using UBlockly;
 using UBlockly.Codable;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
-using Unity.IO.Compression;
 using UnityEngine;
 using UniRx;
-using Blockly.Mutator;
 
 namespace UBlockly.Codable
 {

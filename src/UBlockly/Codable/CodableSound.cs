@@ -1,7 +1,5 @@
 using System.Collections;
 using UBlockly;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
 
 namespace UBlockly.Codable

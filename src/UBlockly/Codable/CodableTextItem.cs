@@ -1,7 +1,5 @@
 using UBlockly;
 using UBlockly.Codable;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,8 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UBlockly;
 using UBlockly.Codable;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
 
 namespace UBlockly.Codable

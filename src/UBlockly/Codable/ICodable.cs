@@ -1,4 +1,3 @@
-using Garmetor.Engine;
 using UnityEngine;
 
 namespace UBlockly.Codable

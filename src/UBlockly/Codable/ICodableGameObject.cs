@@ -3,9 +3,7 @@ using UBlockly;
 using UnityEngine;
 using UBlockly.Codable;
 using Behaviour;
-using Blockly.Java;
 using Garmetor.Module;
-using Garmetor.Engine;
 using Garmetor.Data;
 
 namespace UBlockly.Codable

@@ -1,8 +1,6 @@
 using UBlockly;
 using UBlockly.Codable;
-using Blockly.Java;
 using Garmetor.Module;
-using Garmetor.Engine;
 
 namespace UBlockly.Codable
 {
@@ -15,6 +13,7 @@ namespace UBlockly.Codable
         /// </summary>
         Color GetColor();
         void SetColor(Color color);
+        float GetIntensity();
         
         void SetIntensity(float intensity);
     }

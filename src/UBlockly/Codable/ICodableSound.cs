@@ -1,8 +1,6 @@
 using System.Collections;
 using UBlockly;
 using UBlockly.Codable;
-using Blockly.Java;
-using Garmetor.Engine;
 using Garmetor.Module;
 
 namespace UBlockly.Codable
