@@ -41,7 +41,7 @@ public class AbstractResItem : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         // The plane projector is hidden before the object is created so it never outlives the
         // drag.
         resourceBox.planProjector.Active(false);
-        if (Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Engine3D && Engine.EngineStatus.CurrentViewMode == Engine.Mode.Mode3D)
+        if (Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Main && Engine.EngineStatus.CurrentViewMode == Engine.Mode.Mode3D)
         {
             resourceBox.CreateAbsObj(abstractResType);
         }
@@ -74,7 +74,7 @@ public class AbstractResItem : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         resourceBox.SetPosToMouse();
         // The projector is assumed created in OnBeginDrag, which runs first for the same drag
         // under the same 3D check.
-        if (HyperComment.Instance.objectProjector && Engine.EngineStatus.CurrentViewMode == Engine.Mode.Mode3D && Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Engine3D)//生成平面範圍
+        if (HyperComment.Instance.objectProjector && Engine.EngineStatus.CurrentViewMode == Engine.Mode.Mode3D && Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Main)//生成平面範圍
         {
             resourceBox.planProjector.Active(true);
         }

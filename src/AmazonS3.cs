@@ -78,7 +78,7 @@ public class AmazonS3 : AsyncTaskManager<AmazonS3Handler>, ICloudService
         handler.SetUploadConfig(
             sId: sid,
             bucketName: bucketName,
-            regionEndpoint: RegionEnumToRegionEndpoint(region),
+            region: RegionEnumToRegionEndpoint(region),
             localFilePath: localFilePath,
             serverFilePath: serverFilePath,
             fileName: fileName,

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System;
 using Engine;
 using static Engine.EngineSelection;
-using static Engine.TransformableObject;
 
 
 /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Engine;
 using static Engine.EngineSelection;
-using static Engine.TransformableObject;
 using System.Linq;
 
 
@@ -72,7 +71,7 @@ public class CameraEditor : CanFoldEditor
     {
         progressSlider.value = 0;
         // Projection is editable for any mode but Image; progress and volume only for Video.
-        projectionMode.interactable = EngineStatus.currentSkyboxMode != SkyboxMode.Image;
+        projectionMode.interactable = EngineStatus.currentSkyboxMode != SkyboxMode.Texture;
         progressSlider.interactable = EngineStatus.currentSkyboxMode == SkyboxMode.Video;
         volumeSlider.interactable = EngineStatus.currentSkyboxMode == SkyboxMode.Video;
         volumeSlider.value = videoSkybox.GetVolume();
@@ -145,7 +144,7 @@ public class CameraEditor : CanFoldEditor
             target.GetComponent<ObjTag>().objectData.typeAttr["fov"] = (value * 80 + 40).ToString();
             // In the All view the main camera follows the scene camera, and the event keeps other
             // listeners in step.
-            if (EngineStatus.currentViewAspect == ViewAspect.All)
+            if (EngineStatus.currentViewAspect == ViewAspect.First)
             {
                 Camera.main.fieldOfView = EngineObject.cameraObj.GetComponent<Camera>().fieldOfView;
                 EngineCamera.Instance.mouseOrbit.OnFovChange.Invoke(Camera.main.fieldOfView);

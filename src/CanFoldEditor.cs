@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Engine;
 using static Engine.EngineSelection;
-using static Engine.TransformableObject;
 
 
 /// <summary>

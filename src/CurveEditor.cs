@@ -366,7 +366,7 @@ public class CurveEditor : CanFoldEditor
         }
         else
         {
-            EngineObject.AddEngineTag(obj, objData);
+            EngineObject.AddEngineTag(obj, objData, ObjectType.Type3D);
         }
 
         editMediator.CombineHierarchyDataWithObject(Mode.Mode3D, objData, obj);

@@ -56,7 +56,7 @@ public class CurveFollowerItem : MonoBehaviour
         // Dropdown index 0 means loop on and index 1 means loop off. For the trigger type, 0 is
         // Scene and 1 is Click; the casts below depend on this order.
         loopTypeDropdown.value = bezierFollower.loop ? 0 : 1;
-        triggerTypeDropdown.value = bezierFollower.triggerType == BezierFollower.TriggerType.Scene ? 0 : 1;
+        triggerTypeDropdown.value = bezierFollower.triggerType == BezierFollower.TriggerType.Direct ? 0 : 1;
         // Loop applies only to Scene triggers, and the resource button applies only to Click
         // triggers.
         loopTypeDropdown.gameObject.SetActive(triggerTypeDropdown.value == 0);
@@ -316,7 +316,7 @@ public class CurveFollowerItem : MonoBehaviour
         }
         else
         {
-            EngineObject.AddEngineTag(obj, objData);
+            EngineObject.AddEngineTag(obj, objData, ObjectType.Type3D);
         }
 
         editMediator.CombineHierarchyDataWithObject(Mode.Mode3D, objData, obj);

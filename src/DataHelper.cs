@@ -311,7 +311,7 @@ public class DataHelper {
 
     public async Task SetupSettingData(string _user_id) {
         try {
-            JObject settingDataJson = await APISender.Instance.GetSettingData(_user_id);
+            JObject settingDataJson = await APISender.Instance.GetSettingData(_user_id, User.Instance.GetLicenseKey());
             // The old setting is cleared only after the request succeeds, so a network error
             // leaves the previous setting in place.
             DataStorage.Instance.SettingData.RenewData();
@@ -435,7 +435,7 @@ public class DataHelper {
         //API get Online Resource
         try {
             DataStorage.Instance.OnlineResource.RenewData();
-            JObject onlineResource = await APISender.Instance.GetOnlineResource();
+            JObject onlineResource = await APISender.Instance.GetOnlineResource("");
             JArray onlineResourceArray = (JArray)onlineResource["data"]["online_res_list"];
             for (int i = 0; i < onlineResourceArray.Count; i++) {
                 DataStorage.Instance.OnlineResource.AddData(onlineResourceArray[i] as JObject);

@@ -296,7 +296,7 @@ public class DisplayObjItem : MonoBehaviour {
             LogFile.Instance.WriteLog("Object Create Failed", true);
         }
         else {
-            EngineObject.AddEngineTag(gameObject, objData, mode == Mode.Mode3D ? ObjectType.object_3d : ObjectType.object_2d);
+            EngineObject.AddEngineTag(gameObject, objData, mode == Mode.Mode3D ? ObjectType.Type3D : ObjectType.Type2D);
         }
 
         mediator.CombineHierarchyDataWithObject(mode, objData, gameObject);

@@ -440,7 +440,7 @@ public class DownloadTemplateResourceData
                     UserReosurce userReosurce = new UserReosurce();
                     switch (userResourceJObject["data"]["resource"]["main_type"].ToString())
                     {
-                        case MainType.image:
+                        case "image":
                             path = Downloader.GetCacheFilesLocation() +
                                    Downloader.UrlToCacheFileName(url);
                             await Downloader.Instance.DownloadFileAsync(url, path,
@@ -453,7 +453,7 @@ public class DownloadTemplateResourceData
                                     AddResourceComplete();
                                 });
                             break;
-                        case MainType.video:
+                        case "video":
                             if (userResourceJObject["data"]["resource"]["sub_type"]
                                 .ToString() == "youtube")
                             {
@@ -483,7 +483,7 @@ public class DownloadTemplateResourceData
 
                             }
                             break;
-                        case MainType.audio:
+                        case "audio":
                             path = Downloader.GetCacheFilesLocation() +
                                    Downloader.UrlToCacheFileName(url);
                             await Downloader.Instance.DownloadFileAsync(url, path,
@@ -496,7 +496,7 @@ public class DownloadTemplateResourceData
                                     AddResourceComplete();
                                 });
                             break;
-                        case MainType.model:
+                        case "model":
                             url = userResourceJObject["data"]["resource"]["res_url"].ToString();
                             path = Downloader.GetCacheFilesLocation() +
                                    Downloader.UrlToCacheFileName(url);

@@ -311,7 +311,7 @@ public class GrepImageColor : MonoBehaviour , IPointerClickHandler {
 
         // The dropper cursor is shown only while the pointer hovers over the viewport or the UI.
         if (allowClickOutside) {
-            if (Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Viewport || Engine.EngineStatus.CurrentHoverWindow == Engine.Window.UGUI) {
+            if (Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Main || Engine.EngineStatus.CurrentHoverWindow == Engine.Window.UGUI) {
                 CursorHelper.SetCursorUI(CursorHelper.CursorType.dropper);
                 return;
             } else {

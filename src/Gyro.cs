@@ -87,7 +87,7 @@ public class Gyro : CanFoldEditor
                 item.transform.localScale = Vector3.one;
                 // The first unused pair is scanned with the start angle outermost. With (0,0) and
                 // (0,1) taken, the result is (0,2).
-                item.SetUp(this, avaliableAngle[0], avaliableAngle[1], startInit: true);
+                item.SetUp(this, avaliableAngle[0], avaliableAngle[1], isNew: true);
                 item.gameObject.SetActive(true);
                 gyroItems.Add(item);
                 List<GameObject> tempList = new List<GameObject>();

@@ -124,7 +124,7 @@ public class HierarchyItem : MonoBehaviour, IPointerClickHandler, IPointerEnterH
 
         // In single mode the object is only added on press. OnPointerUp replaces the selection, so
         // a press that starts a drag keeps the current multi-selection.
-        if (EngineStatus.SelectMode == EngineSelectMode.one)
+        if (EngineStatus.SelectMode == EngineSelectMode.single)
         {
             if (!EngineSelection.Objects.Contains(data.obj))
             {
@@ -228,7 +228,7 @@ public class HierarchyItem : MonoBehaviour, IPointerClickHandler, IPointerEnterH
 
         // Releasing without a drag in single mode makes this object the only selection. Skipping
         // this during a drag keeps a dragged multi-selection whole.
-        if (EngineStatus.SelectMode == EngineSelectMode.one && !hierarchy.isDragingItem)
+        if (EngineStatus.SelectMode == EngineSelectMode.single && !hierarchy.isDragingItem)
         {
             List<GameObject> temp = new List<GameObject>();
             temp.Add(data.obj);

@@ -170,7 +170,7 @@ public class HierarchySceneItem : MonoBehaviour, IPointerEnterHandler, IPointerE
 
         // The scene row selects on press, unlike object rows. It cannot be dragged, so it does not
         // need the press and release split.
-        if (EngineStatus.SelectMode == EngineSelectMode.one)
+        if (EngineStatus.SelectMode == EngineSelectMode.single)
         {
             List<GameObject> temp = new List<GameObject>();
             temp.Add(data.obj);

@@ -451,7 +451,7 @@ public class HomeModel
             JToken projectsArray = (await APISender.Instance.GetTemplateProjects(settingData.template_id))["data"]["projects"];
             foreach (var project in (JArray)projectsArray)
             {
-                ProjectData pData = DownCompat.ProjectJSON((JObject)project);
+                JObject pData = DownCompat.ProjectJSON((JObject)project);
                 DataStorage.Instance.TemplateProjectData.AddData(pData);
             }
         }

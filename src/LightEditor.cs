@@ -89,7 +89,7 @@ public class LightEditor : CanFoldEditor
         // Runs the type handler to set which rows are shown. Its record step is skipped because
         // the dropdown already matches the light's type.
         LightTypeChange((int)(lightObj.lightCom.type));
-        if (EngineStatus.CurrentViewMode == EngineStatus.ViewMode.Mode2D)
+        if (EngineStatus.CurrentViewMode == Mode.Mode2D)
         {
             pickColor.objectTriggerType = GrepImageColor.TriggerType.Type2D;
         }

@@ -593,7 +593,7 @@ public class LoginModel
             // Apple and OpenID logins never set thirdPartyUserInfo, so the null check is needed
             // here; it only matters when a Google or school portal login ran earlier in the same
             // session.
-            if (thirdPartyUserInfo != null && !string.IsNullOrEmpty(thirdPartyUserInfo.userIconUrl) && User.Instance.userData.head_pic == settingData.default_head_pic)
+            if (!string.IsNullOrEmpty(thirdPartyUserInfo.userIconUrl) && User.Instance.userData.head_pic == settingData.default_head_pic)
                 User.Instance.userData.head_pic = thirdPartyUserInfo.userIconUrl;
 
             successCallback();
@@ -631,7 +631,7 @@ public class LoginModel
         {
             var settingData = DataStorage.Instance.SettingData.GetAllData()[0] as Garmetor.Data.SettingData;
 
-            if (thirdPartyUserInfo != null && !string.IsNullOrEmpty(thirdPartyUserInfo.userIconUrl) && User.Instance.userData.head_pic == settingData.default_head_pic)
+            if (!string.IsNullOrEmpty(thirdPartyUserInfo.userIconUrl) && User.Instance.userData.head_pic == settingData.default_head_pic)
                 User.Instance.userData.head_pic = thirdPartyUserInfo.userIconUrl;
 
             successCallback();

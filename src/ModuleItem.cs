@@ -100,7 +100,7 @@ public class ModuleItem : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
             DeletePreviewObj();
             // Dropping anywhere other than the 3D view or UGUI canvas just cancels; TryAddModule
             // is keyed by this GameObject's name.
-            if (Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Engine3D || Engine.EngineStatus.CurrentHoverWindow == Engine.Window.UGUI)
+            if (Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Main || Engine.EngineStatus.CurrentHoverWindow == Engine.Window.UGUI)
                 resourceBox.TryAddModule(name);
         }
     }

@@ -118,12 +118,12 @@ public class PanelSizeSetting : MonoBehaviour
         foreach (var item in EngineStatus.currentProjectData.orientation)
         {
             PanelSizeSettingItem itemView = AddSizeItem(item);
-            if (itemView.orientation.type == (int)ProjectData.Orientation.Type.vr && phoneItem == null)
+            if (itemView.orientation.type == (int)ProjectData.Orientation.Type.Ratio16x9 && phoneItem == null)
             {
                 phoneItem = itemView;
             }
 
-            if (itemView.orientation.type == (int)ProjectData.Orientation.Type.default_size && padItem == null)
+            if (itemView.orientation.type == (int)ProjectData.Orientation.Type.Ratio9x16 && padItem == null)
             {
                 padItem = itemView;
             }

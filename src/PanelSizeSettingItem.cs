@@ -34,7 +34,7 @@ public class PanelSizeSettingItem : MonoBehaviour
         ratioText.text = orientation.title.UnicodeToString();
         // default_size entries cannot be deleted, which keeps a fallback for
         // PanelSizeSetting.GenerateOptions.
-        deleteBtn.interactable = !(orientation.type == (int)ProjectData.Orientation.Type.default_size);
+        deleteBtn.interactable = !(orientation.type == (int)ProjectData.Orientation.Type.Ratio9x16);
         deleteBtn.onClick.AddListener(() =>
        {
            OnDelete(orientation);

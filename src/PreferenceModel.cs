@@ -35,8 +35,8 @@ public class PreferenceModel
                 jObject = new JObject()
                 {
                     {"language_type",(int)GetCurrentLanguage()},
-                    {"theme_type",(int)PreferenceType.ThemeType.Default},
-                    {"generate_position_type",(int)PreferenceType.GeneratePositionType.Reticle },
+                    {"theme_type",(int)PreferenceType.ThemeType.Standard},
+                    {"generate_position_type",(int)PreferenceType.GeneratePositionType.Free },
                     {"axis_type",(int)PreferenceType.AxisType.Basic},
                     {"vr_mode_type",(int)PreferenceType.VrModeType.FPView},
                     {"send_log",(int)PreferenceType.SendLog.Active},
@@ -66,8 +66,8 @@ public class PreferenceModel
             jObject = new JObject()
             {
                 {"language_type",(int)GetCurrentLanguage()},
-                {"theme_type",(int)PreferenceType.ThemeType.Default},
-                {"generate_position_type",(int)PreferenceType.GeneratePositionType.Reticle },
+                {"theme_type",(int)PreferenceType.ThemeType.Standard},
+                {"generate_position_type",(int)PreferenceType.GeneratePositionType.Free },
                 {"axis_type",(int)PreferenceType.AxisType.Basic},
                 {"vr_mode_type",(int)PreferenceType.VrModeType.FPView},
                 {"send_log",(int)PreferenceType.SendLog.Active},
@@ -222,7 +222,7 @@ public class PreferenceModel
         PreferenceType.GeneratePositionType type = (PreferenceType.GeneratePositionType)value;
         switch (type)
         {
-            case PreferenceType.GeneratePositionType.Reticle:
+            case PreferenceType.GeneratePositionType.Free:
 
                 HyperComment.Instance.objectProjector = true;
                 break;

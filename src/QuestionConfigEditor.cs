@@ -63,7 +63,7 @@ public class QuestionConfigEditor : MonoBehaviour
         nextBtnTextRoot.SetActive(false);
         // Answer type order on the toggles is Blank=0, Cloze=1, single choice=2, multiple
         // choice=3. Each choice type then has a dropdown for text (0) or image (1).
-        if (current.optionType == OptionType.Blank)
+        if (current.optionType == OptionType.None)
         {
             answerTypeToggle[0].isOn = true;
         }

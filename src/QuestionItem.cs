@@ -215,7 +215,7 @@ public class QuestionItem
             if (!string.IsNullOrEmpty(coverURL))
             {
                 // A non-empty cover URL starts fetching the snapshot image during parsing.
-                this.GetSnapshotImage(coverURL);
+                QuizExt.GetSnapshotImage(this, coverURL);
             }
         }
 
@@ -286,7 +286,7 @@ public class QuestionItem
         if (!string.IsNullOrEmpty(preCoverURL))
         {
             // UpdateCoverImage runs before cover_url is written below.
-            this.UpdateCoverImage();
+            QuizExt.UpdateCoverImage(this);
         }
 
         //提示

@@ -438,7 +438,7 @@ public class QuestionObjEditor : MonoBehaviour
             }
         }
 
-        EngineObject.AddEngineTag(obj, objectData, EngineStatus.CurrentViewMode == Mode.Mode3D ? ObjectType.Object3D : ObjectType.Object2D);
+        EngineObject.AddEngineTag(obj, objectData, EngineStatus.CurrentViewMode == Mode.Mode3D ? ObjectType.Type3D : ObjectType.Type2D);
 
         // worldPositionStays false keeps the local transform from the object data instead of
         // changing it to keep the world position.

@@ -459,7 +459,7 @@ public class QuestionOptionEditor : MonoBehaviour
         // buttonObj, and the last button created replaces any earlier one.
         if (subType != "button")
         {
-            var alignment = current.optionType == OptionType.MutiOption_Text ? QuizItem.OptionToggleAlignment.MultiOption_Text : QuizItem.OptionToggleAlignment.DefaultOption;
+            var alignment = current.optionType == OptionType.MutiOption_Text ? QuizItem.OptionToggleAlignment.Left : QuizItem.OptionToggleAlignment.Down;
 
             quizItem.GenerateMultiOptionToggle(obj, type, alignment);
         }
@@ -469,7 +469,7 @@ public class QuestionOptionEditor : MonoBehaviour
             quizItem.buttonObj = obj.GetComponentInChildren<ButtonObj>();
         }
 
-        Engine.EngineObject.AddEngineTag(obj, optionData, optionData.generalAttr.obj_type == "3d" ? Engine.ObjectType.Object3D : Engine.ObjectType.Object2D);
+        Engine.EngineObject.AddEngineTag(obj, optionData, optionData.generalAttr.obj_type == "3d" ? Engine.ObjectType.Type3D : Engine.ObjectType.Type2D);
 
         // worldPositionStays is false, so the zero position and unit scale from the data are kept
         // relative to the quiz item.

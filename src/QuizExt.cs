@@ -91,7 +91,7 @@ public class QuizExt
     private void AddEngineTag(ObjectData data, GameObject mobj, Action callback)
     {
         // Any obj_type other than "3d", including null, is tagged as 2D.
-        EngineObject.AddEngineTag(mobj, data, data.generalAttr.obj_type == "3d" ? Engine.ObjectType._3D : Engine.ObjectType._2D);
+        EngineObject.AddEngineTag(mobj, data, data.generalAttr.obj_type == "3d" ? Engine.ObjectType.Type3D : Engine.ObjectType.Type2D);
         // callback runs synchronously here, which QuizItem's completion counting relies on.
         callback();
     }
@@ -105,7 +105,7 @@ public class QuizExt
     {
         SelectPopup selectpopup = UICreator.Instance.CreateView("Popup/SelectPopup") as SelectPopup;
         //2d素材搜尋的圖片類型跟新增->2d素材的圖片類型不同，故特別限縮
-        List<string> fileTypes = Engine.EngineStatus.CurrentViewMode == Engine.EngineStatus.ViewMode._2D
+        List<string> fileTypes = Engine.EngineStatus.CurrentViewMode == Engine.Mode.Mode2D
             ? new List<string> { "png", "jpg", "jpeg", "gif" }
             : new List<string>();
         selectpopup.SetUp(new List<string> { mobj.GetComponent<ObjTag>().mainType }, fileTypes, new List<GameObject> { }, (unitData) =>

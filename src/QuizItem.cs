@@ -277,7 +277,7 @@ public class QuizItem : MonoBehaviour
 
         // ChooseCorrect and Cloze report -1, multi-choice types report the zero-based index, and
         // single-choice types report index + 1, so the first single option is 1.
-        if (currentQuestion.optionType == OptionType.ChooseCorrect)
+        if (currentQuestion.optionType == OptionType.None)
         {
             module.OptionClick(-1);
         }

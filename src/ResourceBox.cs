@@ -795,7 +795,7 @@ public class ResourceBox : MonoBehaviour
         {
             // Items are created one after another, each awaited, so undo entries and selection
             // follow the selection order.
-            if (EngineStatus.CurrentHoverWindow == Window.SceneView && EngineStatus.CurrentViewMode == Mode.Mode3D)
+            if (EngineStatus.CurrentHoverWindow == Window.Main && EngineStatus.CurrentViewMode == Mode.Mode3D)
             {
                 await Create3DObj(item);
             }

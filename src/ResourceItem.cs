@@ -479,7 +479,7 @@ public class ResourceItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         if (!allowUsed) return;
         resourceBox.SetPosToMouse();
         if(HyperComment.Instance.objectProjector && data.sort.isFolder == false && Engine.EngineStatus.CurrentViewMode == Engine.Mode.Mode3D &&
-            Engine.EngineStatus.CurrentHoverWindow == Engine.MouseHoverWindow.Content) {
+            Engine.EngineStatus.CurrentHoverWindow == Engine.Window.Main) {
             resourceBox.planProjector.Active(true);
         }
 

@@ -92,13 +92,13 @@ public class RightPanel : BasicUI
         // consistent with the pair.
         elementToggle.onValueChanged.AddListener((bool isOn) =>
        {
-           EngineStatus.currentEditMode = isOn ? EditMode.ElementMode : EditMode.ConfigMode;
+           EngineStatus.currentEditMode = isOn ? EditMode.Element : EditMode.Behaviour;
            inspectorWindow.RefreshInspector(false);
        });
 
         behaveToggle.onValueChanged.AddListener((bool isOn) =>
        {
-           EngineStatus.currentEditMode = isOn ? EditMode.ConfigMode : EditMode.ElementMode;
+           EngineStatus.currentEditMode = isOn ? EditMode.Behaviour : EditMode.Element;
            inspectorWindow.RefreshInspector(false);
        });
 
@@ -142,7 +142,7 @@ public class RightPanel : BasicUI
         });
         viewAspectBtn.onClick.AddListener(() =>
         {
-            EngineStatus.currentViewAspect = EngineStatus.currentViewAspect == ViewAspect.Third ? ViewAspect.Frist : ViewAspect.Third;
+            EngineStatus.currentViewAspect = EngineStatus.currentViewAspect == ViewAspect.Third ? ViewAspect.First : ViewAspect.Third;
             EngineMain.Instance.ViewAspect();
             viewAspectImg.sprite = EngineStatus.currentViewAspect == ViewAspect.Third ? thirdTex : firstTex;
         });

@@ -309,7 +309,7 @@ public class TTSItem : MonoBehaviour
         }
         else
         {
-            Engine.EngineObject.AddEngineTag(obj, objectData, mode == Engine.Mode.Mode3D ? Engine.ObjectType.Mode3D : Engine.ObjectType.Mode2D);
+            Engine.EngineObject.AddEngineTag(obj, objectData, mode == Engine.Mode.Mode3D ? Engine.ObjectType.Type3D : Engine.ObjectType.Type2D);
         }
         mediator.CombineHierarchyDataWithObject(mode, objectData, obj);
         mediator.AddObjectToProject(objectData);

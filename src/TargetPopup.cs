@@ -343,7 +343,7 @@ public class TargetPopup : BasicUI
                 {
                     int uid = DownloadManagerController.Instance.AddDownLoadItem(DownloadManagerController.Type.Download, item.res.target_name.UnicodeToString(), "target", "jpg");
                     await Downloader.Instance.DownloadFileAsync(item.res.image_url, Path.Combine(paths[0], item.res.target_name.UnicodeToString() + ".jpg"));
-                    DownloadManagerController.Instance.UpdateItemProgress(uid, 1);
+                    DownloadManagerController.Instance.UpdateItemProgress(uid, 1, "down");
                 }
             }
             foreach (var item in targetItemDatas)

@@ -50,7 +50,7 @@ public class TextObjEditor : CanFoldEditor
         content.onValueChanged.AddListener(SetTextContent);
         pickColorButton.onClick.AddListener(SetColorByBotton);
         // Colour picking follows the current 2D or 3D view mode.
-        if (EngineStatus.CurrentViewMode == ViewMode.ViewMode2D)
+        if (EngineStatus.CurrentViewMode == Mode.Mode2D)
         {
             this.pickColor.objectTriggerType = GrepImageColor.TriggerType.Type2D;
             this.backPickColor.objectTriggerType = GrepImageColor.TriggerType.Type2D;

@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using static APISender;
-using static AWSManager;
 using static UserReosurce;
 
 /// <summary>

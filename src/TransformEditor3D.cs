@@ -1507,7 +1507,7 @@ public class TransformEditor3D : CanFoldEditor
         // Only in the landscapcCenter view, and only when the first selected object is a camera,
         // does the main camera copy its rotation. The main camera's parent also copies its world
         // position.
-        if (isCamera && EngineStatus.currentViewAspect == ViewAspect.landscapcCenter)
+        if (isCamera && EngineStatus.currentViewAspect == ViewAspect.First)
         {
             Camera.main.transform.rotation = Engine.EngineSelection.Objects[0].transform.rotation;
             Camera.main.transform.parent.position = Engine.EngineSelection.Objects[0].transform.position;

@@ -68,7 +68,7 @@ public class Transparent : CanFoldEditor
         // UpdateMaterial.
         GetMaterial();
         // In 3D view the picker samples by device tilt, otherwise by dragging over the object.
-        pickColor.objectTriggerType = EngineStatus.CurrentViewMode == Engine.Mode.Mode3D ? GrepImageColor.TriggerType.Gyro : GrepImageColor.TriggerType.Drag;
+        pickColor.objectTriggerType = EngineStatus.CurrentViewMode == Engine.Mode.Mode3D ? GrepImageColor.TriggerType.Type3D : GrepImageColor.TriggerType.Type2D;
         pickColor.allowClickOutside = true;
         pickColor.Setup(Camera.main, EngineSelection.Objects[0]);
         pickColor.SetColor(eventTransparent.color);

@@ -67,7 +67,7 @@ public class UIColorHandler : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             Color tempColor = Color.white;
             // DIRECT_INPUT keeps the color set in the inspector; any other theme value overwrites
             // it, keeping only the inspector alpha.
-            if (item.normalColorType != ThemeColor.DIRECT_INPUT)
+            if (item.normalColorType != ThemeColor.None)
             {
                 // If the code fails to parse, tempColor is left as whatever the parse outputs
                 // rather than the previous color.
@@ -75,19 +75,19 @@ public class UIColorHandler : MonoBehaviour, IPointerEnterHandler, IPointerExitH
                 tempColor.a = item.normalColor.a;
                 item.normalColor = tempColor;
             }
-            if (item.hoverColorType != ThemeColor.DIRECT_INPUT)
+            if (item.hoverColorType != ThemeColor.None)
             {
                 ColorUtility.TryParseHtmlString(ColorMap.GetColorCode(item.hoverColorType), out tempColor);
                 tempColor.a = item.hoverColor.a;
                 item.hoverColor = tempColor;
             }
-            if (item.selectedColorType != ThemeColor.DIRECT_INPUT)
+            if (item.selectedColorType != ThemeColor.None)
             {
                 ColorUtility.TryParseHtmlString(ColorMap.GetColorCode(item.selectedColorType), out tempColor);
                 tempColor.a = item.selectedColor.a;
                 item.selectedColor = tempColor;
             }
-            if (item.disableColorType != ThemeColor.DIRECT_INPUT)
+            if (item.disableColorType != ThemeColor.None)
             {
                 ColorUtility.TryParseHtmlString(ColorMap.GetColorCode(item.disableColorType), out tempColor);
                 tempColor.a = item.disableColor.a;

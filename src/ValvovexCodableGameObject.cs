@@ -123,7 +123,7 @@ public class ValvovexCodableGameObject : CodableGameObject
     public override System.Collections.IEnumerator DoRotateInSecond(ClockDirection dir, float degree, float seconds)
     {
         // CW uses the positive angle around local Y, and CCW the negative one.
-        float d = dir == ClockDirection.CW ? degree : -1 * degree;
+        float d = dir == ClockDirection.Clockwise ? degree : -1 * degree;
         var currentRot = GetRotation(Space.Self);
         Vector3 targetRot = currentRot + new Vector3(0, d, 0);
 
@@ -162,7 +162,7 @@ public class ValvovexCodableGameObject : CodableGameObject
         // this needs a parent transform.
         var localCenter = GetPosition(Space.Self) +
            GameObject.transform.parent.InverseTransformDirection(GameObject.transform.forward * radius);
-        var axis = dir == ClockDirection.CW ? GameObject.transform.up : GameObject.transform.up * -1;
+        var axis = dir == ClockDirection.Clockwise ? GameObject.transform.up : GameObject.transform.up * -1;
         float t = 0f;
         float lastAngle = 0f;
         while (t < 1)
@@ -185,7 +185,7 @@ public class ValvovexCodableGameObject : CodableGameObject
     {
         var localCenter = GetPosition(Space.Self) +
            GameObject.transform.parent.InverseTransformDirection(GameObject.transform.forward * radius);
-        var axis = dir == ClockDirection.CW ? GameObject.transform.up : GameObject.transform.up * -1;
+        var axis = dir == ClockDirection.Clockwise ? GameObject.transform.up : GameObject.transform.up * -1;
         float t = 0f;
         float lastAngle = 0f;
         float degree = 360;
@@ -213,7 +213,7 @@ public class ValvovexCodableGameObject : CodableGameObject
     public override System.Collections.IEnumerator DoRotateWithAxisInSecond(ClockDirection dir, float degree, Vector3 axis,
         float seconds)
     {
-        degree = dir == ClockDirection.CW ? degree * 1 : degree * -1;
+        degree = dir == ClockDirection.Clockwise ? degree * 1 : degree * -1;
         float t = 0f;
         float lastAngle = 0f;
         while (t < 1)
@@ -244,7 +244,7 @@ public class ValvovexCodableGameObject : CodableGameObject
         axis = axisSpace == Space.World ?
             BlocklyUtil.GetRootScene().rotation * axis :
             GameObject.transform.parent.TransformDirection(GameObject.transform.localRotation * axis);
-        axis = dir == ClockDirection.CW ? axis : axis * -1;
+        axis = dir == ClockDirection.Clockwise ? axis : axis * -1;
 
         float t = 0f;
         float lastAngle = 0f;

@@ -113,7 +113,7 @@ public class ValvovexCodableModel : CodableModel
     {
         foreach(var modelMaterialCookie in modelMaterialCookies)
         {
-            if(modelMaterialCookie.Key.uid == uid)
+            if(modelMaterialCookie.Key.ID == uid)
             {
                 if (modelMaterialCookie.Value.renderer.materials.Count() <= modelMaterialCookie.Value.primitiveIndex)
                 {
@@ -137,7 +137,7 @@ public class ValvovexCodableModel : CodableModel
     {
         foreach (var modelMaterialCookie in modelMaterialCookies)
         {
-            if (modelMaterialCookie.Key.uid == uid)
+            if (modelMaterialCookie.Key.ID == uid)
             {
                 // Out-of-range index is ignored silently; materials without _Color are also left
                 // unchanged.
@@ -161,7 +161,7 @@ public class ValvovexCodableModel : CodableModel
     {
         foreach (var modelMaterialCookie in modelMaterialCookies)
         {
-            if (modelMaterialCookie.Key.uid == uid)
+            if (modelMaterialCookie.Key.ID == uid)
             {
                 var a = percent / 100f;
                 var color = Color.white;
@@ -279,8 +279,8 @@ public class ValvovexCodableModel : CodableModel
     {
         foreach(var modelMaterialCookie in modelMaterialCookies)
         {
-            SetColor(modelMaterialCookie.Key.uid, modelMaterialCookie.Key.originColor);
-            SetOpacity(modelMaterialCookie.Key.uid, modelMaterialCookie.Key.originColor.a * 100);
+            SetColor(modelMaterialCookie.Key.ID, modelMaterialCookie.Key.originColor);
+            SetOpacity(modelMaterialCookie.Key.ID, modelMaterialCookie.Key.originColor.a * 100);
         }
     }
 

@@ -154,7 +154,7 @@ public class VideoDownloader
             };
             // This default only survives if videoQuality holds a value outside the named cases,
             // since every case below overrides it.
-            VideoQuallity level = is360 ? VideoQuallity.UHD1080 : VideoQuallity.MID360;
+            VideoQuallity level = is360 ? VideoQuallity.FULLHD : VideoQuallity.LOW;
             switch (videoQuality)
             {
                 case UrlVideoQuality.LOW:

@@ -207,7 +207,7 @@ namespace Engine
                 hierarchy.AddObjectToHierarchy(copyMode, objectData, null);
                 GameObject tempObject = new GameObject();
                 await ObjFactory.Instance.Create(objectData, tempObject);
-                EngineObject.AddEngineTag(tempObject, objectData, copyMode == Mode.Mode3D ? ObjectType.Model3d : ObjectType.Model2d);
+                EngineObject.AddEngineTag(tempObject, objectData, copyMode == Mode.Mode3D ? ObjectType.Type3D : ObjectType.Type2D);
                 hierarchy.leftPanel.AddObjectToProject(objectData);
                 creatObjDic.Add(objectData, tempObject);
 

@@ -194,7 +194,7 @@ namespace Engine
             Vector3 _target = new Vector3(0, 0, 0);
             // Center pivot uses the mean of all child collider bounds centres. Otherwise the
             // transform position is used.
-            if (EngineTools.PivotMode == PivotMode.Center)
+            if (EngineTools.PivotMode == EnginePivotMode.center)
             {
                 foreach (var _box in targetObject.GetComponentsInChildren<Collider>())
                 {

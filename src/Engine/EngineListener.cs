@@ -175,22 +175,22 @@ namespace Engine
 			table.SetAction("MutipleSelect", delegate
 			{
 				engineObjController.MultipleSelectModePressed();
-				ClickSelect.SetMutiSelect(aBool: true);
+				ClickSelect.SetMutiSelect(true);
 			}, delegate
 			{
 			}, delegate
 			{
 				engineObjController.MultipleSelectModeReleased();
-				ClickSelect.SetMutiSelect(aBool: false);
+				ClickSelect.SetMutiSelect(false);
 			});
 			table.SetAction("MutipleDeSelect", delegate
 			{
-				ClickSelect.SetMutiDeSelect(aBool: true);
+				ClickSelect.SetMutiDeSelect(true);
 			}, delegate
 			{
 			}, delegate
 			{
-				ClickSelect.SetMutiDeSelect(aBool: false);
+				ClickSelect.SetMutiDeSelect(false);
 			});
 			table.SetAction("RangeSelect", delegate
 			{

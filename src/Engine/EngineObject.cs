@@ -43,7 +43,7 @@ namespace Engine
 			// neither tagged nor registered.
 			if (root3D == null || root2D == null)
 			{
-				LogFile.Instance.WriteLog("ROOT NOT FOUND", saveInFile: true);
+				LogFile.Instance.WriteLog("ROOT NOT FOUND");
 				return;
 			}
 			EngineTag tag = obj.AddComponent<EngineTag>();
@@ -101,7 +101,7 @@ namespace Engine
 			}
 			catch
 			{
-				LogFile.Instance.WriteLog("刪除物件失敗 " + tag.gameObject.name, saveInFile: true);
+				LogFile.Instance.WriteLog("刪除物件失敗 " + tag.gameObject.name);
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace Engine
 			}
 			else
 			{
-				LogFile.Instance.WriteLog("NO pair EngineTag Found in EngineObject", saveInFile: true);
+				LogFile.Instance.WriteLog("NO pair EngineTag Found in EngineObject");
 			}
 		}
 

@@ -20,19 +20,19 @@ namespace Engine
             if (EngineStatus.CurrentViewMode == Mode.Mode3D)
             {
                 objectData = DataHelper.Instance.GetEmptyObjectData3D(newRes,
-                    center: Vector3.zero,
+                    position: Vector3.zero,
                     rotation: Quaternion.Euler(Vector3.zero),
                     scale: Vector3.one,
-                    pivot: Vector3.zero);
+                    simulatedRotation: Vector3.zero);
             }
             else
             {
                 objectData = DataHelper.Instance.GetEmptyObjectData2D(newRes,
-                    center: Vector2.zero,
+                    position: Vector2.zero,
                     rotation: Quaternion.Euler(Vector3.zero),
                     scale: Vector3.one,
-                    size: Vector3.one * (-1),
-                    pivot: Vector3.zero);
+                    sizeDelta: Vector3.one * (-1),
+                    simulatedRotation: Vector3.zero);
             }
 
             // These override the default transform and empty parent set above.
@@ -73,7 +73,7 @@ namespace Engine
             hierarchy.AddObjectToHierarchy(EngineStatus.CurrentViewMode, objectData, null);
             GameObject tempObject = new GameObject();
             await ObjFactory.Instance.Create(objectData, tempObject);
-            EngineObject.AddEngineTag(tempObject, objectData, EngineStatus.CurrentViewMode == Mode.Mode3D ? ObjectType.Model3d : ObjectType.Model2d);
+            EngineObject.AddEngineTag(tempObject, objectData, EngineStatus.CurrentViewMode == Mode.Mode3D ? ObjectType.Type3D : ObjectType.Type2D);
             hierarchy.leftPanel.AddObjectToProject(objectData);
 
             //set parent

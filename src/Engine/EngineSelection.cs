@@ -44,7 +44,7 @@ namespace Engine
                 {
                     // A camera object (res_id "camera") gets no outline while the Main view is
                     // active. Every entry needs an EngineTag.
-                    if (g.GetComponent<EngineTag>().ObjectData.res_id != "camera" || EngineStatus.currentViewAspect != ViewType.Main)
+                    if (g.GetComponent<EngineTag>().ObjectData.res_id != "camera" || EngineStatus.currentViewAspect != ViewAspect.First)
                     {
                         OutlineMaterial[] outlines = g.GetComponentsInChildren<OutlineMaterial>();
                         foreach (OutlineMaterial outline in outlines)

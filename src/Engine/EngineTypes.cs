@@ -163,5 +163,6 @@ namespace Engine
         UGUI,
         Popup,
         Blockly,
+        None,
     }
 }

@@ -22,4 +22,9 @@ namespace PreferenceType
         Free,
         Center,
     }
+
+    public enum ResolutionType
+    {
+        Free,
+    }
 }

@@ -22,7 +22,7 @@ namespace UBlockly
 
             // Only the exact text "CLOCKWISE" selects clockwise. Any other or missing value falls
             // back to anticlockwise.
-            ClockDirection dir = block.GetFieldValue("DIRECTION") == "CLOCKWISE" ? ClockDirection.CLOCKWISE : ClockDirection.ANTICLOCKWISE;
+            ClockDirection dir = block.GetFieldValue("DIRECTION") == "CLOCKWISE" ? ClockDirection.Clockwise : ClockDirection.Counterclockwise;
             
             cmd = CSharp.Interpreter.ValueReturn(block, "DEGREE", new DataStruct(0));
             if (cmd == null) yield break;
@@ -127,7 +127,7 @@ namespace UBlockly
             DataStruct uuidData = cmd.Data;
             if (uuidData.Type != Define.EDataType.String) yield break;
 
-            ClockDirection dir = block.GetFieldValue("DIRECTION") == "CLOCKWISE" ? ClockDirection.CLOCKWISE : ClockDirection.ANTICLOCKWISE;
+            ClockDirection dir = block.GetFieldValue("DIRECTION") == "CLOCKWISE" ? ClockDirection.Clockwise : ClockDirection.Counterclockwise;
             
             cmd = CSharp.Interpreter.ValueReturn(block, "ORIGIN", new DataStruct(new ArrayList{0, 0, 0}));
             if (cmd == null) yield break;

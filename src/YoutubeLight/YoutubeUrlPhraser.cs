@@ -55,8 +55,8 @@ namespace YoutubeLight
                         switch (videoFormat)
                         {
                             case VideoType.Mp4:
-                            case VideoType.Webm:
-                            case VideoType._3gp:
+                            case VideoType.WebM:
+                            case VideoType.Mobile:
                             default:
                                 return 18;
                         }
@@ -102,8 +102,8 @@ namespace YoutubeLight
                         switch (videoFormat)
                         {
                             case VideoType.Mp4:
-                            case VideoType.Webm:
-                            case VideoType._3gp:
+                            case VideoType.WebM:
+                            case VideoType.Mobile:
                             default:
                                 return 18;
                         }

@@ -25,6 +25,7 @@ namespace Garmetor.Data
         module,
         cover,
         user_cover,
+        material,
     }
 
     public enum ModuleType

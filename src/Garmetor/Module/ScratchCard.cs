@@ -29,7 +29,7 @@ namespace Garmetor.Module
             ext.GetRecordData(moduleID, rewardPassword, allowRetry);
             if (!string.IsNullOrEmpty(backgroundID))
             {
-                ext.CreateBgObj(gameObject, backgroundID, bRectTransform, OnComplete: (GameObject obj) =>
+                ext.CreateBgObj(gameObject, backgroundID, bRectTransform, OnCompleted: (GameObject obj) =>
                 {
                     cardObj = obj;
                     // No null check is done here, unlike PointCard, so this relies on CreateBgObj
@@ -42,7 +42,7 @@ namespace Garmetor.Module
                 // The prize index is drawn once per card, before its object exists, and the lambda
                 // captures it for later use.
                 int rewardID = ext.GetRewardID(card.awards);
-                ext.CreateScratcherObj(gameObject, card.scratchID, card.sRectTransform, OnComplete: (GameObject obj) =>
+                ext.CreateScratcherObj(gameObject, card.scratchID, card.sRectTransform, OnCompleted: (GameObject obj) =>
                 {
                     if (obj != null)
                     {

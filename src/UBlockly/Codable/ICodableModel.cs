@@ -30,5 +30,14 @@ namespace UBlockly.Codable
     {
         public string ID;
         public string Name;
+        public bool isStandardOpaque;
+        public Color originColor;
+
+        public MaterialUnit(string id, string name, bool isStandardOpaque)
+        {
+            ID = id;
+            Name = name;
+            this.isStandardOpaque = isStandardOpaque;
+        }
     }
 }
