@@ -160,7 +160,8 @@ public class AmazonS3 : AsyncTaskManager<AmazonS3Handler>, ICloudService
         {
             if (_client == null)
             {
-                _client = new AmazonS3Client(accessKeyID, secretAccessKey, RegionEnumToRegionEndpoint(region));
+                _client = ValvovexServer.Url == null ? new AmazonS3Client(accessKeyID, secretAccessKey, RegionEnumToRegionEndpoint(region))
+                    : new AmazonS3Client(accessKeyID, secretAccessKey, new AmazonS3Config { ServiceURL = ValvovexServer.Url, ForcePathStyle = true });
             }
             return _client;
         }

@@ -147,7 +147,7 @@ public class AmazonS3Handler : AsyncTaskHandler
 
         if (response.HttpStatusCode == System.Net.HttpStatusCode.OK)
         {
-            return await Task.FromResult(string.Format("https://s3-{0}.amazonaws.com/{1}/{2}", region.SystemName, bucketName, serverFilePath + fileName));
+            return await Task.FromResult(string.Format(ValvovexServer.Or("https://s3-{0}.amazonaws.com") + "/{1}/{2}", region.SystemName, bucketName, serverFilePath + fileName));
         }
         else
         {
@@ -177,7 +177,7 @@ public class AmazonS3Handler : AsyncTaskHandler
         {
             if (responseObj.HttpStatusCode == System.Net.HttpStatusCode.OK)
             {
-                string res = string.Format("https://s3-{0}.amazonaws.com/{1}/{2}", region.SystemName, bucketName, serverFilePath + fileName);
+                string res = string.Format(ValvovexServer.Or("https://s3-{0}.amazonaws.com") + "/{1}/{2}", region.SystemName, bucketName, serverFilePath + fileName);
                 NoticeOnMainThread(res);
             }
             else

@@ -137,7 +137,7 @@ public class NetworkAgentJson : MonoBehaviour
         }
         // Every new instance starts on the release server; AssignServerSite must be called
         // afterwards to use another site.
-        ServerSite = RELEASE_SERVER_SITE;
+        ServerSite = ValvovexServer.Or(RELEASE_SERVER_SITE, "/Valvovex");
         Instance = this;
     }
     private void OnDestroy()

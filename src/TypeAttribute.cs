@@ -1,7 +1,7 @@
 using Garmetor.Data;
 using Garmetor.Module;
 using Newtonsoft.Json.Linq;
-using ProGifPlayerComponent;
+using static ProGifPlayerComponent;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -26,7 +26,7 @@ public class WebService : MonoBehaviour,IWebService
 
     public void SetUp()
     {
-        baseURL = RELEASE_SERVER_SITE;
+        baseURL = ValvovexServer.Or(RELEASE_SERVER_SITE, "/Valvovex");
     }
 
     /// <summary>

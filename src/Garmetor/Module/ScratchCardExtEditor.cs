@@ -88,7 +88,7 @@ namespace Garmetor.Module{
             // Tagging and parenting happen only after the factory has finished, and the caller
             // always receives the object through OnCompleted.
             if (imageObj != null) {
-                imageObj.AddEngineTag(imageData, ObjectType.Type2D);
+                EngineObject.AddEngineTag(imageObj, imageData, ObjectType.Type2D);
                 imageObj.transform.SetParent(root.transform, false);
                 imageObj.AddComponent<ModuleObjTag>();
             }
@@ -122,7 +122,7 @@ namespace Garmetor.Module{
             await ObjFactory.Instance.Create(imageData, imageObj);
 
             if (imageObj != null) {
-                imageObj.AddEngineTag(imageData, ObjectType.Type2D);
+                EngineObject.AddEngineTag(imageObj, imageData, ObjectType.Type2D);
                 imageObj.transform.SetParent(root.transform, false);
                 imageObj.AddComponent<ModuleObjTag>();
             }
