@@ -15,7 +15,7 @@ using System.Text;
 public class IOT : ModuleBase
 {
     public string subjectName = "IOT";
-    public string domain = "https://iot-api.example/Prod";
+    public string domain = ValvovexServer.Or("https://iot-api.example") + "/Prod";
     public string setupJson;
     public int brandType;
     public int sensorType;

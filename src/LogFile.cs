@@ -110,9 +110,10 @@ public class LogFile
         };
         mail.To.Add("bugtracker@example.com");
         //設定SMTP的主機位置及Port
-        SmtpClient client = new SmtpClient("smtp.gmail.com")
+        // Under the one setting, the stand-in server's SMTP receiver: its host, the next port.
+        SmtpClient client = new SmtpClient(ValvovexServer.Url == null ? "smtp.gmail.com" : new Uri(ValvovexServer.Url).Host)
         {
-            Port = 587
+            Port = ValvovexServer.Url == null ? 587 : new Uri(ValvovexServer.Url).Port + 1
         };
 
         //設定標題與內文
@@ -125,7 +126,7 @@ public class LogFile
 
         // for gmail only
         client.Credentials = new NetworkCredential("bugtracker@example.com", "YOUR_SMTP_APP_PASSWORD");
-        client.EnableSsl = true;
+        client.EnableSsl = ValvovexServer.Url == null;
         // onFinish is tied to the client's completion event, so callers such as the loading
         // overlay wait for that event.
         client.SendCompleted += (sender, arg) =>

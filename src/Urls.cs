@@ -6,8 +6,8 @@ public class Urls
     /// <summary>
     /// baseApi serves the v3 JSON endpoints, and server serves OAuth and the model pages.
     /// </summary>
-    public static string baseApi = "https://api.sketchfab.com";
-    public static string server = "https://sketchfab.com";
+    public static string baseApi = ValvovexServer.Or("https://api.sketchfab.com");
+    public static string server = ValvovexServer.Or("https://sketchfab.com");
 
     private static string dummyClientId = "YOUR_SKETCHFAB_CLIENT_ID";
     public static string oauth = server + "/oauth2/token/?grant_type=password&client_id=" + dummyClientId;

@@ -295,6 +295,10 @@ public class VideoDownloader
             extension = ".webp";
             basename = "vi_webp";
         }
+        if (ValvovexServer.Url != null)
+        {
+            return string.Format("{0}/{3}/{1}/{2}{4}", ValvovexServer.Url, videoId, type, basename, extension);
+        }
 
         if (type == "mqdefault")
         {

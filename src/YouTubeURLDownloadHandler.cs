@@ -14,7 +14,7 @@ public class YoutubeURLDownloadHandler
         TestRequest 
     }
 
-    private const string YoutubePlayerUrl = "https://www.youtube.com/youtubei/v1/player?key=";
+    private static string YoutubePlayerUrl => ValvovexServer.Or("https://www.youtube.com") + "/youtubei/v1/player?key=";
 
     //網址
     private string url;
@@ -44,7 +44,7 @@ public class YoutubeURLDownloadHandler
         taskStart();
         YoutubeWebService service = new YoutubeWebService();
 
-        var r = service.Get(url, new JObject());
+        var r = service.Get(ValvovexServer.Or(url, new Uri(url).PathAndQuery), new JObject());
         // The direct GET gets 200 ms. If it is slower or the result is not playable, the player
         // API posts are used instead, and a late GET result is ignored.
         var start  = await Task.WhenAny(r, Task.Delay(TimeSpan.FromMilliseconds(200)));

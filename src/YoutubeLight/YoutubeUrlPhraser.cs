@@ -336,7 +336,7 @@ namespace YoutubeLight
             Match playerSource;
             if ((playerSource = Regex.Match(js, pattern)).Success)
             {
-                return "https://youtube.com" + playerSource.Groups[0].Value.Replace("src=\"", "");
+                return ValvovexServer.Or("https://youtube.com") + playerSource.Groups[0].Value.Replace("src=\"", "");
             }
 
             return null;

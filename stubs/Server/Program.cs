@@ -1,5 +1,6 @@
 // Stand-in for the Valvovex backend and storage, run as its own process:
-//   dotnet run --project stubs/Server -- [--port 8081] [--data <dir>] [--smtp-port 2525]
+//   dotnet run --project stubs/Server -- [--port 8081] [--data <dir>]
+// (the SMTP receiver takes the next port, 8082 by default).
 // It runs until killed, or until its standard input closes (when that is not /dev/null), so a
 // start script can stop it by closing the pipe.
 using System;
@@ -13,7 +14,6 @@ namespace Valvovex.Server
         public static void Main(string[] args)
         {
             int port = 8081;
-            int smtpPort = 2525;
             string data = Path.Combine(Path.GetTempPath(), "valvovex-server");
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
@@ -21,12 +21,10 @@ namespace Valvovex.Server
                 {
                     case "--port": port = int.Parse(args[i + 1]); break;
                     case "--data": data = args[i + 1]; break;
-                    case "--smtp-port": smtpPort = int.Parse(args[i + 1]); break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
             BackendServer server = BackendServer.Start(port, data);
-            server.StartSmtp(smtpPort);
             Console.WriteLine("Valvovex stand-in server on " + server.BaseUrl + " (SMTP on port " + server.SmtpPort + "), data in " + server.DataDir);
             if (!Console.IsInputRedirected || IsDevNull())
             {
