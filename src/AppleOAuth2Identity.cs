@@ -85,18 +85,13 @@ public class AppleOAuth2Identity : MonoBehaviour
     }
 
     /// <summary>
-    /// Signs in with tokens kept from an earlier sign-in: the access token if it is still good,
-    /// else the refresh token.
+    /// Signs in with tokens kept from an earlier sign-in: fresh tokens (and id token) are asked for
+    /// with the refresh token.
     /// </summary>
     public void LoginWithTokens(Action onSuccess, Action onFailure, string accessToken, string refreshToken)
     {
         StopHttpListener();
-        SignInTokens tokens = SignInService.Refresh(SignInService.Apple, clientId, refreshToken);
-        if (tokens != null && SignInService.GetUser(SignInService.Apple, accessToken) == null)
-        {
-            tokens.AccessToken = null;
-        }
-        Finish(tokens, null, onSuccess, onFailure);
+        Finish(SignInService.Refresh(SignInService.Apple, clientId, refreshToken), null, onSuccess, onFailure);
     }
 
     private void Finish(SignInTokens tokens, string code, Action onSuccess, Action onFailure)

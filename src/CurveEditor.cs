@@ -315,7 +315,7 @@ public class CurveEditor : CanFoldEditor
         item.ObjectData.resourceData.main_type != "scene"
         ).Select(item => item.gameObject).ToList();
 
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.ForegroundMask) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer) as SelectPopup;
         List<string> m = new List<string>();
         m.Add ("video");
         m.Add ("image");

@@ -192,7 +192,7 @@ public class HeadPanel : BasicUI
         catch (SettingDataException e)
         {
             Loading.Instance.Remove();
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -209,7 +209,7 @@ public class HeadPanel : BasicUI
         catch (PaymentDataException e)
         {
             Loading.Instance.Remove();
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -226,7 +226,7 @@ public class HeadPanel : BasicUI
         catch (UserResourceException e)
         {
             Loading.Instance.Remove();
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -244,7 +244,7 @@ public class HeadPanel : BasicUI
         {
             Loading.Instance.Remove();
             LogFile.Instance.WriteLog(e.Message, true);
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -320,7 +320,7 @@ public class HeadPanel : BasicUI
                 }, (string errorMsg) =>
                 {
                     Loading.Instance.Remove();
-                    AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+                    AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                     JObject param = new JObject();
                     param.Add("title", "Generic/TitleError");
                     param.Add("content", errorMsg);
@@ -337,7 +337,7 @@ public class HeadPanel : BasicUI
             catch (ValvovexFileException e)
             {
                 Loading.Instance.Remove();
-                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 JObject param = new JObject();
                 param.Add("title", "Generic/TitleError");
                 param.Add("content", e.Message);
@@ -353,7 +353,7 @@ public class HeadPanel : BasicUI
             catch (SettingDataException e)
             {
                 Loading.Instance.Remove();
-                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 JObject param = new JObject();
                 param.Add("title", "Generic/TitleError");
                 param.Add("content", e.Message);
@@ -369,7 +369,7 @@ public class HeadPanel : BasicUI
             catch (PaymentDataException e)
             {
                 Loading.Instance.Remove();
-                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 JObject param = new JObject();
                 param.Add("title", "Generic/TitleError");
                 param.Add("content", e.Message);
@@ -385,7 +385,7 @@ public class HeadPanel : BasicUI
             catch (UserResourceException e)
             {
                 Loading.Instance.Remove();
-                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 JObject param = new JObject();
                 param.Add("title", "Generic/TitleError");
                 param.Add("content", e.Message);
@@ -402,7 +402,7 @@ public class HeadPanel : BasicUI
             {
                 Loading.Instance.Remove();
                 LogFile.Instance.WriteLog(e.Message, true);
-                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+                AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 JObject param = new JObject();
                 param.Add("title", "Generic/TitleError");
                 param.Add("content", e.Message);
@@ -418,7 +418,7 @@ public class HeadPanel : BasicUI
         }, (string error) =>
         {
             Loading.Instance.Remove();
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", error);
@@ -461,7 +461,7 @@ public class HeadPanel : BasicUI
         }
         catch (SettingDataException e)
         {
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -477,7 +477,7 @@ public class HeadPanel : BasicUI
         }
         catch (PaymentDataException e)
         {
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -493,7 +493,7 @@ public class HeadPanel : BasicUI
         }
         catch (UserResourceException e)
         {
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);
@@ -510,7 +510,7 @@ public class HeadPanel : BasicUI
         catch (Exception e)
         {
             LogFile.Instance.WriteLog(e.Message, true);
-            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", Layer.Popup, true) as AlarmPopup;
+            AlarmPopup alarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
             JObject param = new JObject();
             param.Add("title", "Generic/TitleError");
             param.Add("content", e.Message);

@@ -88,7 +88,7 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
         // maths.
         hierarchyItemHeight = hierarchySceneItem.GetComponent<RectTransform>().rect.height;
         memoryBtn.onClick.AddListener(() =>{
-            var popup = UICreator.Instance.CreateView("Popup/ProjectInfoPopup",UICreator.ViewMode.MenuPopup,true) as ProjectInfoPopup;
+            var popup = UICreator.Instance.CreateView("Popup/ProjectInfoPopup",ViewLayer.PopupLayer,true) as ProjectInfoPopup;
             popup.Setup(true);
         });
     }

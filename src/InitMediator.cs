@@ -19,6 +19,7 @@ public class InitMediator : BasicMediator
 
     void InitDeepLink()
     {
+        ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.LinkActivated += model.ReceiveDeepLinkParam;
     }
 
     /// <summary>

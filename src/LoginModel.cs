@@ -463,7 +463,7 @@ public class LoginModel
     {
         // The new popup is kept in a local variable before RemovePopup runs, so clearing the popup
         // stack does not lose the reference used for Setup.
-        var unbindPopup = (UICreator.Instance.CreateView<PopupView>("Popup/UnbinedPopup", Constant.CanvasStack.Front, true) as UnbinedPopup);
+        var unbindPopup = (UICreator.Instance.CreateView<PopupView>("Popup/UnbinedPopup", ViewLayer.PopupLayer, true) as UnbinedPopup);
         PopupView.RemovePopup();
 
         unbindPopup.Setup((key) =>

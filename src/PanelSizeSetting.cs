@@ -90,7 +90,7 @@ public class PanelSizeSetting : MonoBehaviour
         addPanelBtn.onClick.AddListener(() =>
         {
 
-            PanelSizeSettingPopup popup = (UICreator.Instance.CreateView("Popup/PanelSizeSettingPopup", Layer.popupLayer, true) as PanelSizeSettingPopup);
+            PanelSizeSettingPopup popup = (UICreator.Instance.CreateView("Popup/PanelSizeSettingPopup", ViewLayer.PopupLayer, true) as PanelSizeSettingPopup);
             popup.Setup(this);
             // ClosePanel toggles visibility, so this relies on the dropdown being open when the
             // add button is clicked.

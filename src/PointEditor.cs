@@ -199,7 +199,7 @@ public class PointEditor : CanFoldEditor
     /// </summary>
     private void ChangeTarget()
     {
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.Root.type, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> nameList = new List<string>();
         nameList.Add("target");
         popup.SetUp(nameList, new List<string>(), new List<GameObject>(), async (UnitData data) =>
@@ -271,7 +271,7 @@ public class PointEditor : CanFoldEditor
     /// </summary>
     private void ChangeUncollectIcon()
     {
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.Root.type, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> nameList = new List<string>();
         nameList.Add("image");
         List<string> strList = new List<string>();
@@ -313,7 +313,7 @@ public class PointEditor : CanFoldEditor
 
     private void ChangeCollectIcon()
     {
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.Root.type, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> nameList = new List<string>();
         nameList.Add("image");
         List<string> strList = new List<string>();

@@ -186,7 +186,7 @@ public class PointItem : MonoBehaviour
     /// </summary>
     private void ChangeTarget()
     {
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.Root.type, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> nameList = new List<string>();
         nameList.Add("target");
         popup.SetUp(nameList, new List<string>(), new List<GameObject>(), async (UnitData data) =>
@@ -264,7 +264,7 @@ public class PointItem : MonoBehaviour
     /// </summary>
     private void ChangeUncollectIcon()
     {
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.Root.type, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> nameList = new List<string>();
         nameList.Add("image");
         List<string> strList = new List<string>();
@@ -309,7 +309,7 @@ public class PointItem : MonoBehaviour
 
     private void ChangeCollectIcon()
     {
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.Root.type, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> nameList = new List<string>();
         nameList.Add("image");
         List<string> strList = new List<string>();

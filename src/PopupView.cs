@@ -150,7 +150,7 @@ public class PopupView
     /// </summary>
     private BasicUI CreateAlarm(string msg, string title, Action okCallback = null, string btnOkLabel = null, Action cancelCallback = null, string btnCancelLabel = null, bool showCheckBox = false)
     {
-        AlarmPopup popup = UICreator.Instance.CreateView("Popup/AlarmPopup", UICreator.CreateType.Popup, true) as AlarmPopup;
+        AlarmPopup popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
         popup.Setup(new JObject()
         {
             {"title", title },

@@ -121,7 +121,7 @@ public class PrizeEditor : MonoBehaviour
 
     void ChangeTarget()
     {
-        (UICreator.Instance.CreateView("Popup/SelectPopup", UnitType.Resource3D, true) as SelectPopup).SetUp(
+        (UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup).SetUp(
             new List<string> { "image" }, 
             new List<string>{"png", "jpg", "bmp", "jiff"}, 
             new List<GameObject>(),

@@ -174,7 +174,7 @@ public class ScratchCardEditor : CanFoldEditor
 
     void AddBackground()
     {
-        (UICreator.Instance.CreateView("Popup/SelectPopup", UnitType.Resource3D, true) as SelectPopup).SetUp(
+        (UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup).SetUp(
             new List<string> { "image" }, 
             null, 
             new List<GameObject>(), 
@@ -260,7 +260,7 @@ public class ScratchCardEditor : CanFoldEditor
 
     void ChangeBackground()
     {
-        (UICreator.Instance.CreateView("Popup/SelectPopup", UnitType.Resource3D, true) as SelectPopup).SetUp(
+        (UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup).SetUp(
             new List<string> { "image" }, 
             null, 
             new List<GameObject>(), 
@@ -309,7 +309,7 @@ public class ScratchCardEditor : CanFoldEditor
 
     void ChangeScratcher()
     {
-        (UICreator.Instance.CreateView("Popup/SelectPopup", UnitType.Resource3D, true) as SelectPopup).SetUp(
+        (UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup).SetUp(
             new List<string> { "image" }, 
             null, 
             new List<GameObject>(), 
@@ -377,7 +377,7 @@ public class ScratchCardEditor : CanFoldEditor
 
     void AddPrize()
     {
-        (UICreator.Instance.CreateView("Popup/SelectPopup", UnitType.Resource3D, true) as SelectPopup).SetUp(
+        (UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup).SetUp(
             new List<string> { "image" }, 
             new List<string>{"png", "jpg", "bmp", "jiff"}, 
             new List<GameObject>(),

@@ -190,7 +190,7 @@ public class SwitchSkybox : CanFoldEditor
 
     void SelectResBtnClick()
     {
-        var selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", UICreator.RootType.Normal, true) as SelectPopup;
+        var selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         // Only spherical images and videos can be a skybox.
         var filterList = new List<string> { "spherical_image", "spherical_video" };
         selectPopup.SetUp(filterList, null, new List<GameObject>(), (unitData) =>

@@ -44,7 +44,7 @@ public class YoutubeURLDownloadHandler
         taskStart();
         YoutubeWebService service = new YoutubeWebService();
 
-        var r = service.Get(ValvovexServer.Or(url, new Uri(url).PathAndQuery), new JObject());
+        var r = service.Get(ValvovexServer.Url == null ? url : ValvovexServer.Url + new Uri(url).PathAndQuery, new JObject());
         // The direct GET gets 200 ms. If it is slower or the result is not playable, the player
         // API posts are used instead, and a late GET result is ignored.
         var start  = await Task.WhenAny(r, Task.Delay(TimeSpan.FromMilliseconds(200)));

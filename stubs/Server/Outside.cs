@@ -358,13 +358,14 @@ namespace Valvovex.Server
             MemoryStream zip = new MemoryStream();
             using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             {
-                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("scene.gltf").Open()))
+                foreach (KeyValuePair<string, byte[]> file in new Dictionary<string, byte[]> { { "scene.gltf", Encoding.UTF8.GetBytes(gltf.ToString()) }, { "scene.bin", bin } })
                 {
-                    writer.Write(gltf.ToString());
-                }
-                using (Stream writer = archive.CreateEntry("scene.bin").Open())
-                {
-                    writer.Write(bin, 0, bin.Length);
+                    ZipArchiveEntry entry = archive.CreateEntry(file.Key, CompressionLevel.NoCompression);
+                    entry.LastWriteTime = new DateTimeOffset(2024, 1, 1, 0, 0, 0, TimeSpan.Zero);
+                    using (Stream writer = entry.Open())
+                    {
+                        writer.Write(file.Value, 0, file.Value.Length);
+                    }
                 }
             }
             return zip.ToArray();

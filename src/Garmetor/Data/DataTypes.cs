@@ -28,6 +28,18 @@ namespace Garmetor.Data
         material,
     }
 
+    /// <summary>
+    /// Resource sub types that need their own handling; the lowercase names match the sub_type
+    /// strings of ResourceData.
+    /// </summary>
+    public enum SubType
+    {
+        target,
+        youtube,
+        gltf_sketchfab,
+        gcss,
+    }
+
     public enum ModuleType
     {
         none,
