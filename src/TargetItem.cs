@@ -194,7 +194,7 @@ public class TargetItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
         // Release ends the preview in every case; a target is only created when the pointer is
         // over no hover window.
         resourceBox.DeletePreviewObj(data);
-        if (EngineStatus.CurrentHoverWindow == ProjectData.HoverWindow.None &&
+        if (EngineStatus.CurrentHoverWindow == Window.None &&
             EngineStatus.CurrentViewMode == Mode.Mode3D)
         {
             // Count > max - 1 blocks adding when the scene already holds the maximum, e.g. with

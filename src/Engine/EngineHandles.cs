@@ -18,11 +18,13 @@ namespace Engine
         private static Material lineMaterial;
 
         /// <summary>
-        /// Far enough to see the grid's outer lines from any height the editor camera reaches.
+        /// The far plane the view camera keeps while the grid is drawn: the same reach the
+        /// rendering camera is built with, so the grid's far lines and the 10000-wide shadow plane
+        /// both stay in view.
         /// </summary>
         public static float GetGridFarPlane()
         {
-            return CellSize * HalfLineCount * 2f * 10f;
+            return 100000f;
         }
 
         /// <summary>
@@ -45,7 +47,7 @@ namespace Engine
 
             lineMaterial.SetPass(0);
             GL.PushMatrix();
-            GL.MultMatrix(Matrix4x4.TRS(new Vector3(offset.x, offset.y, offset.z), Quaternion.identity, Vector3.one));
+            GL.MultMatrix(Matrix4x4.TRS(offset, Quaternion.identity, Vector3.one));
             GL.Begin(GL.LINES);
             for (int i = -HalfLineCount; i <= HalfLineCount; i++)
             {

@@ -313,7 +313,12 @@ namespace Valvovex.Server
         private void SketchfabDownload(HttpListenerRequest request, HttpListenerResponse response, string uid)
         {
             string auth = request.Headers["Authorization"] ?? "";
-            if (!auth.StartsWith("Bearer ") || Store.ThirdPartyTokens["sketchfab:" + auth.Substring(7)] == null)
+            bool known;
+            lock (gate)
+            {
+                known = auth.StartsWith("Bearer ") && Store.ThirdPartyTokens["sketchfab:" + auth.Substring(7)] != null;
+            }
+            if (!known)
             {
                 WriteJson(response, 401, new JObject { { "detail", "Invalid token." } });
                 return;

@@ -21,6 +21,7 @@ namespace UnityEngine
         private Color[] m_Colors = new Color[0];
         private Vector2[][] m_UVs = new Vector2[8][];
         private Matrix4x4[] m_Bindposes = new Matrix4x4[0];
+        private BoneWeight[] m_BoneWeights = new BoneWeight[0];
         private List<SubMesh> m_SubMeshes = new List<SubMesh> { new SubMesh() };
         private Bounds m_Bounds;
 
@@ -105,6 +106,12 @@ namespace UnityEngine
         public Vector2[] uv6 { get { return GetUV(5); } set { SetUV(5, value); } }
         public Vector2[] uv7 { get { return GetUV(6); } set { SetUV(6, value); } }
         public Vector2[] uv8 { get { return GetUV(7); } set { SetUV(7, value); } }
+
+        public BoneWeight[] boneWeights
+        {
+            get { return (BoneWeight[])m_BoneWeights.Clone(); }
+            set { m_BoneWeights = value == null ? new BoneWeight[0] : (BoneWeight[])value.Clone(); }
+        }
 
         public Matrix4x4[] bindposes
         {
@@ -260,5 +267,17 @@ namespace UnityEngine
             }
             m_Normals = result;
         }
+    }
+
+    public struct BoneWeight
+    {
+        public int boneIndex0;
+        public int boneIndex1;
+        public int boneIndex2;
+        public int boneIndex3;
+        public float weight0;
+        public float weight1;
+        public float weight2;
+        public float weight3;
     }
 }

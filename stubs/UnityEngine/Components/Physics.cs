@@ -79,6 +79,9 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        public bool isKinematic;
+
+        public bool useGravity = true;
     }
 
     public struct RaycastHit
