@@ -137,7 +137,7 @@ public class EditMediator : BasicMediator
     {
         try
         {
-            await OpenProject(EngineStatus.currentProjectData);
+            await LoadProject(EngineStatus.currentProjectData);
         }
         catch (Exception e)
         {
@@ -150,11 +150,22 @@ public class EditMediator : BasicMediator
     #region Project
 
     /// <summary>
-    /// Makes the project current with its first scene, lists its scenes and builds the first one.
-    /// The targets the project uses are marked as in use, since the home page clears the marks
-    /// before opening.
+    /// Opens another project in the page (after RemoveProject); the panels are then told that the
+    /// scene type may have changed.
     /// </summary>
     public async Task OpenProject(ProjectData projectData)
+    {
+        await LoadProject(projectData);
+        EngineStatus.OnSceneTypeChange?.Invoke();
+    }
+
+    /// <summary>
+    /// Makes the project current with its first scene, lists its scenes and builds the first one.
+    /// The targets the project uses are marked as in use, since the home page clears the marks
+    /// before opening. The first open raises no scene-type event: the panels have just been set up
+    /// from this scene, and the hierarchy's scene row may still be in the making.
+    /// </summary>
+    async Task LoadProject(ProjectData projectData)
     {
         EngineStatus.currentProjectData = projectData;
         EngineStatus.currentSceneData = projectData.scenes[0];
@@ -377,6 +388,7 @@ public class EditMediator : BasicMediator
         ClearScene();
         EngineStatus.currentSceneData = data;
         await GenerateScene();
+        EngineStatus.OnSceneTypeChange?.Invoke();
     }
 
     /// <summary>
@@ -478,7 +490,6 @@ public class EditMediator : BasicMediator
         blocklyXml.OnNext(EngineStatus.currentSceneData.blocklyXML);
         isBlocklyEditorShow.OnNext(false);
         headPanel.IsBlocklyEnabled.OnNext(EngineStatus.CurrentViewMode == Mode.Mode3D);
-        EngineStatus.OnSceneTypeChange?.Invoke();
     }
 
     /// <summary>

@@ -44,14 +44,14 @@ public class UICreator : MonoBehaviour
     /// Loads the view prefab at the Resources path, makes it on the layer and gives back its view.
     /// With overrideSorting the view's canvas is drawn by its layer wherever it sits in the
     /// hierarchy; without, it is drawn in hierarchy order, which also follows the layers. With no
-    /// prefab at the path it logs an error and gives null.
+    /// prefab at the path it logs a warning and gives null.
     /// </summary>
     public BasicUI CreateView(string path, int layer = ViewLayer.PageLayer, bool overrideSorting = false)
     {
         GameObject prefab = Resources.Load<GameObject>(path);
         if (prefab == null)
         {
-            Debug.LogError("UICreator: no view prefab at Resources/" + path);
+            Debug.LogWarning("UICreator: no view prefab at Resources/" + path);
             return null;
         }
 

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using Valvovex.Server;
+using Xunit;
+
+// The program's singletons and the frame pump are process-wide, as in Unity: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs the program for the tests: the stand-in server on a free port with VALVOVEX_SERVER pointing
+/// at it, the main scene loaded by the host's own MainScene, and frames pumped while a job runs.
+/// </summary>
+public static class TestHost
+{
+    public static readonly BackendServer Server;
+
+    static TestHost()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "valvovex-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("VALVOVEX_DATA", Path.Combine(root, "app"));
+        Server = BackendServer.Start(0, Path.Combine(root, "server"));
+        Server.AiStepSeconds = 0;
+        Environment.SetEnvironmentVariable("VALVOVEX_SERVER", Server.BaseUrl);
+        MainScene.Load();
+        FramePump.RunFrame();
+    }
+
+    /// <summary>
+    /// Runs frames (about one a millisecond) until done() holds; fails the test after the timeout.
+    /// </summary>
+    public static void RunUntil(Func<bool> done, double timeoutSeconds = 30)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < end, "the job did not finish in " + timeoutSeconds + " s");
+            FramePump.RunFrame();
+            Thread.Sleep(1);
+        }
+    }
+
+    /// <summary>
+    /// Runs frames until the task ends and gives its result, as the program's awaits see it.
+    /// </summary>
+    public static T Await<T>(Task<T> task)
+    {
+        RunUntil(() => task.IsCompleted);
+        return task.GetAwaiter().GetResult();
+    }
+
+    public static void Await(Task task)
+    {
+        RunUntil(() => task.IsCompleted);
+        task.GetAwaiter().GetResult();
+    }
+
+    /// <summary>
+    /// A new account name, so each test has its own user on the server.
+    /// </summary>
+    public static string NewAccount(string prefix)
+    {
+        return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+    }
+}
