@@ -23,6 +23,7 @@ public static class FileTools
     {
         try
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, data);
             return true;
         }

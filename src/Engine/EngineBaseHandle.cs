@@ -203,9 +203,38 @@ namespace Engine
         }
 
         /// <summary>
-        /// The part of the handle under the mouse, or none.
+        /// The part of the handle under the mouse, or none: the centre (free) or the nearest axis
+        /// that is not locked.
         /// </summary>
-        protected abstract EngineHandleAxis HitTest(Vector3 mousePosition);
+        protected virtual EngineHandleAxis HitTest(Vector3 mousePosition)
+        {
+            if (ScreenDistanceToPivot(mousePosition) < selectionMargin)
+            {
+                return IsLocked(0) && IsLocked(1) && IsLocked(2) ? EngineHandleAxis.none : EngineHandleAxis.free;
+            }
+            float size = HandleSize();
+            EngineHandleAxis nearest = EngineHandleAxis.none;
+            float nearestDistance = selectionMargin;
+            for (int i = 0; i < 3; i++)
+            {
+                if (IsLocked(i))
+                {
+                    continue;
+                }
+                float distance = ScreenDistanceToSegment(mousePosition, Pivot, Pivot + Axis(i) * size);
+                if (distance < nearestDistance)
+                {
+                    nearestDistance = distance;
+                    nearest = AxisFlag(i);
+                }
+            }
+            return nearest;
+        }
+
+        /// <summary>
+        /// Whether the lock axes hold the handle's axis of this index still.
+        /// </summary>
+        protected abstract bool IsLocked(int index);
 
         protected abstract void OnBeginDrag();
 

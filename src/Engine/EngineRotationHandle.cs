@@ -82,7 +82,7 @@ namespace Engine
             return nearest;
         }
 
-        private bool IsLocked(int index)
+        protected override bool IsLocked(int index)
         {
             EngineLockObject locks = EngineTools.LockAxes;
             if (locks == null)

@@ -31,32 +31,7 @@ namespace Engine
             get { return targets.Length > 0 ? targets[0].rotation : Quaternion.identity; }
         }
 
-        protected override EngineHandleAxis HitTest(Vector3 mousePosition)
-        {
-            if (ScreenDistanceToPivot(mousePosition) < selectionMargin)
-            {
-                return IsLocked(0) && IsLocked(1) && IsLocked(2) ? EngineHandleAxis.none : EngineHandleAxis.free;
-            }
-            float size = HandleSize();
-            EngineHandleAxis nearest = EngineHandleAxis.none;
-            float nearestDistance = selectionMargin;
-            for (int i = 0; i < 3; i++)
-            {
-                if (IsLocked(i))
-                {
-                    continue;
-                }
-                float distance = ScreenDistanceToSegment(mousePosition, Pivot, Pivot + Axis(i) * size);
-                if (distance < nearestDistance)
-                {
-                    nearestDistance = distance;
-                    nearest = AxisFlag(i);
-                }
-            }
-            return nearest;
-        }
-
-        private bool IsLocked(int index)
+        protected override bool IsLocked(int index)
         {
             EngineLockObject locks = EngineTools.LockAxes;
             if (locks == null)

@@ -58,6 +58,23 @@ public static class TestHost
     }
 
     /// <summary>
+    /// Hands in, for a Resources path, the object its prefab would give: the view component with its
+    /// widget fields filled; CreateView then makes copies of it as Unity does with a prefab.
+    /// </summary>
+    public static T Prefab<T>(string path) where T : Component
+    {
+        // Under an inactive holder the template itself never wakes, as a prefab asset does not.
+        GameObject holder = new GameObject("prefab " + path);
+        holder.SetActive(false);
+        GameObject go = new GameObject(path.Substring(path.LastIndexOf('/') + 1), typeof(RectTransform));
+        go.transform.SetParent(holder.transform);
+        T view = go.AddComponent<T>();
+        MainScene.FillWidgets(view);
+        Resources.SetPrefab(path, go);
+        return view;
+    }
+
+    /// <summary>
     /// A new account name, so each test has its own user on the server.
     /// </summary>
     public static string NewAccount(string prefix)

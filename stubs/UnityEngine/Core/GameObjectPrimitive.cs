@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): GameObject.CreatePrimitive, an object with a MeshFilter
-// (simple box or flat geometry of the primitive's size), a MeshRenderer and a collider.
+// (simple box or flat geometry of the primitive's size), a MeshRenderer with the default material and a collider.
 using System;
 
 namespace UnityEngine
@@ -28,7 +28,7 @@ namespace UnityEngine
                     break;
             }
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
-            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             if (type == PrimitiveType.Plane || type == PrimitiveType.Quad)
             {
                 go.AddComponent<MeshCollider>();

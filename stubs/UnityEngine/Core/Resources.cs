@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Resources, reading <app folder>/Resources/<path>.* (where
 // src/Resources is copied): text files as TextAsset, images as Texture2D or Sprite, fonts as Font.
-// There are no prefabs or materials: asking for those gives null, as Unity does for a missing asset.
+// There are no prefabs or materials: asking for those gives null, as Unity does for a missing asset,
+// unless a driver has handed one in with SetPrefab.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,21 @@ namespace UnityEngine
         private static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
         private static readonly string[] fontExtensions = { ".ttf", ".otf" };
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        private static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        // Not a Unity API: a driver or test hands in the object a prefab at this path would give
+        // (null takes it back); Load then gives it as Unity gives a prefab.
+        public static void SetPrefab(string path, GameObject prefab)
+        {
+            if (prefab == null)
+            {
+                prefabs.Remove(path);
+            }
+            else
+            {
+                prefabs[path] = prefab;
+            }
+        }
 
         private static string Root
         {
@@ -31,6 +47,11 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            GameObject prefab;
+            if (prefabs.TryGetValue(path, out prefab) && systemTypeInstance.IsInstanceOfType(prefab))
+            {
+                return prefab;
+            }
             string full = Path.Combine(Root, path.Replace('\\', '/'));
             string dir = Path.GetDirectoryName(full);
             string file = Path.GetFileName(full);
