@@ -233,7 +233,7 @@ public class BehaviourFactory
         {
             foreach (ObjectCatch objectCatch in objectCatchs)
             {
-                if (objectCatch.objectData.generalAttr.obj_id == (eventBase as EventDisplay).objID)
+                if (objectCatch.objectData.generalAttr.obj_id == (eventBase as EventMedia).objID)
                 {
                     eventBase.LinkTarget(new List<GameObject>() { objectCatch.gameObject });
                 }

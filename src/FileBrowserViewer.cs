@@ -127,7 +127,7 @@ public class FileBrowserViewer : MonoBehaviour, IHomeSubView
         foreach (var j in i.scenes)
         {
           if (j.material_ids.Count > 0)
-            material_ids.Concat(j.material_ids).ToList();
+            material_ids.AddRange(j.material_ids);
         }
       }
       if (material_ids.Count > 0)

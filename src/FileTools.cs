@@ -144,9 +144,12 @@ public static class FileTools
         return GetWorkingDirectory("Cache");
     }
 
+    /// <summary>
+    /// Ends with the separator, as the uploads join it to the file name (localFilePath + fileName).
+    /// </summary>
     private static string GetWorkingDirectory(string name)
     {
-        string path = Path.Combine(Application.temporaryCachePath, name);
+        string path = Path.Combine(Application.temporaryCachePath, name) + Path.DirectorySeparatorChar;
         Directory.CreateDirectory(path);
         return path;
     }

@@ -87,8 +87,7 @@ public class GifManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes clips under "startTime"/"endTime", while Review reads "start_shift"/"end_shift". Keep
-    /// both key sets in mind when changing either side.
+    /// Writes clips under the keys Review reads.
     /// </summary>
     public JArray Bake()
     {
@@ -102,8 +101,8 @@ public class GifManager : MonoBehaviour
                 { "name", i.clipName },
                 { "is_active", i.isActive },
                 { "is_playing", i.isPlaying },
-                { "startTime", i.startTime },
-                { "endTime", i.endTime }
+                { "start_shift", i.startTime },
+                { "end_shift", i.endTime }
             };
 
             gifList.Add(mdata);

@@ -647,6 +647,15 @@ public class ProjectFactoryHelper
                     }
                 }
 
+                if (objectTag.ObjectData.resourceData.main_type == "image" && objectTag.ObjectData.resourceData.sub_type == "gif")
+                {
+                    GifManager gif = objectTag.GetComponentInChildren<GifManager>();
+                    if (gif != null)
+                    {
+                        objectTag.ObjectData.typeAttr["clips"] = gif.Bake();
+                    }
+                }
+
                 if (objectTag.GetComponent<EngineTag>().ObjectData.resourceData.main_type=="image" && objectTag.GetComponent<EngineTag>().ObjectData.resourceData.sub_type!="gif")
                 {
                     if (objectTag.ObjectData.generalAttr.obj_type == "3d")

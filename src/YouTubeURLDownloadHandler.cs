@@ -44,6 +44,21 @@ public class YoutubeURLDownloadHandler
         taskStart();
         YoutubeWebService service = new YoutubeWebService();
 
+        // A test request only asks whether the stream answers (a refused stream gives 403).
+        if (method == Method.TestRequest)
+        {
+            try
+            {
+                OnDown?.Invoke(await service.Get(ValvovexServer.Url == null ? url : ValvovexServer.Url + new Uri(url).PathAndQuery, new JObject()));
+            }
+            catch (Exception ex)
+            {
+                OnError?.Invoke(ex.Message);
+            }
+            taskEnd();
+            return;
+        }
+
         var r = service.Get(ValvovexServer.Url == null ? url : ValvovexServer.Url + new Uri(url).PathAndQuery, new JObject());
         // The direct GET gets 200 ms. If it is slower or the result is not playable, the player
         // API posts are used instead, and a late GET result is ignored.

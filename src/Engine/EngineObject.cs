@@ -94,6 +94,7 @@ namespace Engine
 				{
 					tag.Dispose();
 					EngineSelection.RemoveObj(tag.gameObject);
+					MaterialManager.Instance.RemoveModel(tag.GetComponent<ObjTag>());
 					objects.Remove(tag);
 					OnRemoveItem?.Invoke(tag, record);
 					UnityEngine.Object.Destroy(tag.gameObject);

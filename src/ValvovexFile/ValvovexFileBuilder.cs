@@ -825,16 +825,15 @@ namespace ValvovexFile
             {
                 if(resData.f_file != null)
                 {
-                    // Adds only the padding counts, not the file lengths, so this value is the
-                    // total padding of all bodies.
-                    resFileLength += resData.f_offset;
+                    // Each body with its padding, so this value is the size of all bodies.
+                    resFileLength += resData.f_file.Length + resData.f_offset;
                 }
                 if(resData.p_file != null)
                 {
-                    resFileLength += resData.p_offset;
+                    resFileLength += resData.p_file.Length + resData.p_offset;
                 }
             }             
-            int totalLength = 24 + aligned_length + resFileLength; //计算大小
+            int totalLength = 24 + byteData.Length + aligned_length + 8 + resFileLength; //计算大小
 
             FileStream fs;
             if (FileTools.IsFileExist(filePath))

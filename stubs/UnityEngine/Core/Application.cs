@@ -159,25 +159,41 @@ namespace UnityEngine
             Quit(0);
         }
 
+        // True while the wantsToQuit handlers are asked: a Quit called from one of them joins the quit
+        // being asked about, as in Unity, where a quit request is only taken up once.
+        private static bool askingToQuit;
+
         public static void Quit(int exitCode)
         {
+            if (askingToQuit)
+            {
+                return;
+            }
             if (wantsToQuit != null)
             {
-                foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
+                askingToQuit = true;
+                try
                 {
-                    bool allowed = true;
-                    try
+                    foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
                     {
-                        allowed = handler();
+                        bool allowed = true;
+                        try
+                        {
+                            allowed = handler();
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogException(e);
+                        }
+                        if (!allowed)
+                        {
+                            return;
+                        }
                     }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
-                    if (!allowed)
-                    {
-                        return;
-                    }
+                }
+                finally
+                {
+                    askingToQuit = false;
                 }
             }
             if (PlayerLoop.QuitRequested)

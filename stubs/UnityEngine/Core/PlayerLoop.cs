@@ -278,6 +278,10 @@ namespace UnityEngine
         internal static void RunFrame()
         {
             PumpThreadId = Environment.CurrentManagedThreadId;
+            if (!(SynchronizationContext.Current is PumpSynchronizationContext))
+            {
+                SynchronizationContext.SetSynchronizationContext(new PumpSynchronizationContext());
+            }
             Time.BeginFrame();
 
             // Only the work queued before this frame: work posted by work runs next frame.

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Resources, reading <app folder>/Resources/<path>.* (where
-// src/Resources is copied): text files as TextAsset, images as Texture2D or Sprite, fonts as Font.
-// There are no prefabs or materials: asking for those gives null, as Unity does for a missing asset,
-// unless a driver has handed one in with SetPrefab.
+// src/Resources is copied): text files as TextAsset, images as Texture2D or Sprite, fonts as Font,
+// .mat placeholders (their shader's name) as Material. There are no prefabs: asking for one gives
+// null, as Unity does for a missing asset, unless a driver has handed one in with SetPrefab.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -186,6 +186,12 @@ namespace UnityEngine
             else if (Array.IndexOf(fontExtensions, ext) >= 0)
             {
                 asset = new Font(name);
+            }
+            else if (ext == ".mat")
+            {
+                // A material placeholder holds the name of its shader.
+                asset = new Material(Shader.Find(File.ReadAllText(file).Trim()));
+                asset.name = name;
             }
             if (asset == null || !type.IsInstanceOfType(asset))
             {
