@@ -27,6 +27,7 @@ public static class MainScene
         Add<MemoryRecorder>(scripts);
         Add<RaycastHelper>(scripts);
         Add<TextToModel>(scripts);
+        Add<HotKey.HotKeyReader>(scripts);
         AddTransferList(scripts);
         Add<MainMono>(scripts);
         return scripts;
@@ -50,9 +51,18 @@ public static class MainScene
         controller.root.SetActive(false);
 
         GameObject template = new GameObject("DownloadItem");
-        template.transform.SetParent(controller.transform);
-        FillWidgets(template.AddComponent<DownloadItem>());
         template.SetActive(false);
+        template.transform.SetParent(controller.transform);
+        DownloadItem item = template.AddComponent<DownloadItem>();
+        FillWidgets(item);
+        // Blank placeholders for the row's nine type icons.
+        item.iconSprites = new Sprite[9];
+        for (int i = 0; i < item.iconSprites.Length; i++)
+        {
+            item.iconSprites[i] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+        }
+        item.localizeDynamicToolTip = template.AddComponent<LocalizeDynamicToolTip>();
+        item.localizeDynamicToolTip.tooltipChild = template.AddComponent<Garmetor.UI.TooltipChild>();
         controller.downloadItem = template;
     }
 

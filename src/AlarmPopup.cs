@@ -54,7 +54,7 @@ public class AlarmPopup : BasicUI
             Destroy(this.gameObject.transform.parent.gameObject);
         });
 
-        checkBoxRoot.gameObject.SetActive((bool)content["showCheckBox"]);
+        checkBoxRoot.gameObject.SetActive((bool?)content["showCheckBox"] == true);
         checkToggle.onValueChanged.AddListener((isOn) =>
         {
             isCheck = isOn;

@@ -40,6 +40,9 @@ public class LoginMediator : BasicMediator
                         isBind = result;
                         view.SwtichLicenseMode(result, key);
                         model.SetThirdPartyLogin(view, googleLogin, appleLogin, ischoolLogin);
+                        // A deep-link login is started only once the providers' callbacks are
+                        // wired, or its user would arrive with no one listening.
+                        CheckDeepLinkLogin();
                         view.HideLoadingPopup();
                         view.SwitchUserInputs(true);
                     });

@@ -78,7 +78,6 @@ public class LoginView : BasicUI
         InitUI();
         InitListener();
         mediator.RemoveExistExternalPopup();
-        mediator.CheckDeepLinkLogin();
 
         educationLoginManager.SetUp();
 

@@ -22,13 +22,13 @@ public class Music : MonoBehaviour
         //mp3需要使用nLayer處理
         if (audioType == AudioType.MPEG)
         {
-            // Decodes the whole file at once; the sample count is mp3.Length, so memory grows with
-            // the length of the track.
+            // Decodes the whole file at once; mp3.Length counts bytes of float samples, so memory
+            // grows with the length of the track.
             MpegFile mp3 = new MpegFile(path);
-            float[] samples = new float[mp3.Length];
+            float[] samples = new float[mp3.Length / sizeof(float)];
             mp3.ReadSamples(samples, 0, samples.Length);
-            // The clip length is given as samples.Length, the decoder's total count.
-            AudioClip clip = AudioClip.Create("MPEG", samples.Length, mp3.Channels, mp3.SampleRate, false);
+            // The clip length is given per channel, as AudioClip.Create takes it.
+            AudioClip clip = AudioClip.Create("MPEG", samples.Length / mp3.Channels, mp3.Channels, mp3.SampleRate, false);
             clip.SetData(samples, 0);
             return clip;
         }
@@ -71,13 +71,13 @@ public class Music : MonoBehaviour
         if (audioType == AudioType.MPEG)
         {
             MpegFile mp3 = new MpegFile(path);
-            float[] samples = new float[mp3.Length];
+            float[] samples = new float[mp3.Length / sizeof(float)];
             mp3.ReadSamples(samples, 0, samples.Length);
             // AudioClip.Create and SetData are Unity API calls, so they run from the main-thread
             // queue.
             UnityMainThreadDispatcher.Instance().Enqueue(() =>
             {
-                AudioClip clip = AudioClip.Create("MPEG", samples.Length, mp3.Channels, mp3.SampleRate, false);
+                AudioClip clip = AudioClip.Create("MPEG", samples.Length / mp3.Channels, mp3.Channels, mp3.SampleRate, false);
                 clip.SetData(samples, 0);
                 callback?.Invoke(clip, mp3);
             });

@@ -44,13 +44,17 @@ public class ResourceSortManager
     {
         FileBrowser.CorrectEvent correctEvent = new FileBrowser.CorrectEvent((paths) =>
         {
-            StringBuilder json = new StringBuilder();
+            StringBuilder json = new StringBuilder("[");
             foreach (UnitData item in DataStorage.Instance.SortData.GetAllData())
             {
-                // Each item's string form is appended back to back, with nothing added between
-                // items.
+                // The items are written as one JSON array, the form ReplaceSortTable reads back.
+                if (json.Length > 1)
+                {
+                    json.Append(",");
+                }
                 json.Append(item.ToString());
             }
+            json.Append("]");
 
             byte[] data = System.Text.Encoding.UTF8.GetBytes(json.ToString());
             string imgPath = paths[0] + System.IO.Path.DirectorySeparatorChar + Guid.NewGuid();

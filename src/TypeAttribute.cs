@@ -97,6 +97,12 @@ public class TypeAttribute : IObjAttribute
                         Pharse_Scene(gameObject, objectData);
                         break;
                     }
+                case "prefab":
+                    {
+                        // res_url is the prefab's Resources path (DataHelper.GetPrefabObjectData3D).
+                        GameObject.Instantiate(Resources.Load<GameObject>(objectData.resourceData.res_url)).transform.SetParent(gameObject.transform, false);
+                        break;
+                    }
                 default:
                     {
                         // An unknown kind stops the build of this object instead of leaving it

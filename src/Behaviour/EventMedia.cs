@@ -38,7 +38,7 @@ namespace Behaviour
         }
 
         public SwitchType switchType;
-        public string _group;
+        public string _group = "";
         public string triggerID = "";
         public string objID = "";
         public IMedia iMedia;

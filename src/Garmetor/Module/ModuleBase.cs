@@ -16,7 +16,7 @@ namespace Garmetor.Module
         public static ModuleBase Review(GameObject obj, JObject moduleJson)
         {
             string moduleName = moduleJson["name"].ToString();
-            if(moduleName == "ColoringTarget") {
+            if(moduleName == "coloring_target") {
                 ColoringTarget c = obj.AddComponent<ColoringTarget>();
                 c.Setup(moduleJson);
                 return c;
@@ -26,7 +26,7 @@ namespace Garmetor.Module
                 component.Setup(moduleJson);
                 return component;
             }
-            else if (moduleName == "IOT") {
+            else if (moduleName == "iot") {
                 IOT iot = obj.AddComponent<IOT>();
                 iot.Setup(moduleJson);
                 return iot;

@@ -51,9 +51,10 @@ namespace UnityEngine
             return (objectName ?? "") + " (" + GetType().FullName + ")";
         }
 
+        // A component made with new (not added to a GameObject) has no engine side: it equals null.
         private static bool IsAlive(Object o)
         {
-            return !ReferenceEquals(o, null) && !o.isDestroyed;
+            return !ReferenceEquals(o, null) && !o.isDestroyed && !(o is Component c && ReferenceEquals(c.gameObject, null));
         }
 
         private static bool CompareObjects(Object a, Object b)
