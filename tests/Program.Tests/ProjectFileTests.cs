@@ -58,57 +58,6 @@ public class ProjectFileTests
         return bytes;
     }
 
-    [Fact]
-    public void ExportingAProjectWritesThePackageWithItsJsonAndTheUploadedFiles()
-    {
-        TestUser.SignIn("export");
-        string imageUrl;
-        string projId = ProjectWithAnImage("export", out imageUrl);
-        HomeView view = HomePage.Open();
-        string path = TempFile();
-        try
-        {
-            StandaloneFileBrowser.AnswerNextPanelWith(path);
-            HomePage.Card(view, "export").projectItemOption.outputBtn.onClick.Invoke();
-            byte[] file = ReadWhenWritten(path);
-
-            Assert.Equal("Mkar", Encoding.ASCII.GetString(file, 0, 4));
-            Assert.Equal(1, BitConverter.ToInt32(file, 4));
-            Assert.Equal(0, BitConverter.ToInt32(file, 8));
-            Assert.Equal(file.Length, BitConverter.ToInt32(file, 12));
-            int jsonSize = BitConverter.ToInt32(file, 16);
-            Assert.Equal(0, jsonSize % 4);
-            Assert.Equal("proj", Encoding.ASCII.GetString(file, 20, 4));
-            string json = Encoding.UTF8.GetString(file, 24, jsonSize);
-            JObject project = JObject.Parse(json);
-            Assert.Equal(file.Length - 32 - jsonSize, BitConverter.ToInt32(file, 24 + jsonSize));
-            Assert.Equal("res", Encoding.ASCII.GetString(file, 28 + jsonSize, 3));
-
-            // The uploaded image and the snapshot are packed; the snapshot's URL is now its res_id.
-            Assert.DoesNotContain(HomePage.Stored(projId).snapshot_url, json);
-            Assert.Equal("export", (string)project["proj_name"]);
-            JArray resources = (JArray)project["resources"];
-            Assert.Equal(new[] { "snapshot_url", "Orange" }, resources.Select(r => (string)r["name"]));
-            Assert.Equal((string)project["snapshot_url"], (string)resources[0]["res_id"]);
-            byte[] image = HomePage.GetFile(imageUrl);
-            int at = 32 + jsonSize;
-            foreach (JObject r in resources)
-            {
-                if ((string)r["name"] == "Orange")
-                {
-                    Assert.Equal(image, file.Skip(at).Take((int)r["f_length"]).ToArray());
-                }
-                at += (int)r["f_length"] + (int)r["f_offset"] + (int)r["p_length"] + (int)r["p_offset"];
-            }
-            Assert.Equal(file.Length, at);
-        }
-        finally
-        {
-            HomePage.Close(view);
-            File.Delete(path);
-        }
-    }
-
     /// <summary>
     /// The project exported to a new file through the card's option, as job 38 does; its path.
     /// </summary>

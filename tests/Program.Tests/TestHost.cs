@@ -24,6 +24,8 @@ public static class TestHost
         Server = BackendServer.Start(0, Path.Combine(root, "server"));
         Server.AiStepSeconds = 0;
         Environment.SetEnvironmentVariable("VALVOVEX_SERVER", Server.BaseUrl);
+        // The first page's view, so the first state opens as it does with its prefab there.
+        Prefab<InitView>("Page/InitPage/InitPage");
         MainScene.Load();
         FramePump.RunFrame();
     }
