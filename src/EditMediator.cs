@@ -221,6 +221,18 @@ public class EditMediator : BasicMediator
     /// </summary>
     public async Task UploadProject()
     {
+        if (await SaveProjectWithLoading())
+        {
+            SuccessSavePopup successSavePopup = UICreator.Instance.CreateView("Popup/SuccessSavePopup", ViewLayer.PopupLayer, true) as SuccessSavePopup;
+            successSavePopup.Setup();
+        }
+    }
+
+    /// <summary>
+    /// Saves under the loading popup; a failure is logged and shown, and gives false.
+    /// </summary>
+    private async Task<bool> SaveProjectWithLoading()
+    {
         Loading.Instance.ShowSimple();
         bool saved = false;
         try
@@ -233,12 +245,7 @@ public class EditMediator : BasicMediator
             PopupView.ShowSimpleAlarmPopup("Msg/Networking/ErrorUploadResource");
         }
         Loading.Instance.Remove();
-
-        if (saved)
-        {
-            SuccessSavePopup successSavePopup = UICreator.Instance.CreateView("Popup/SuccessSavePopup", ViewLayer.PopupLayer, true) as SuccessSavePopup;
-            successSavePopup.Setup();
-        }
+        return saved;
     }
 
     /// <summary>
@@ -262,21 +269,8 @@ public class EditMediator : BasicMediator
                 return;
             }
 
-            Loading.Instance.ShowSimple();
             projectData.isPublish = true;
-            bool saved = false;
-            try
-            {
-                saved = await SaveProject();
-            }
-            catch (Exception e)
-            {
-                LogFile.Instance.WriteLog(e.Message, true);
-                PopupView.ShowSimpleAlarmPopup("Msg/Networking/ErrorUploadResource");
-            }
-            Loading.Instance.Remove();
-
-            if (saved)
+            if (await SaveProjectWithLoading())
             {
                 SuccessUploadPopup successUploadPopup = UICreator.Instance.CreateView("Popup/SuccessUploadPopup", ViewLayer.PopupLayer, true) as SuccessUploadPopup;
                 successUploadPopup.Setup();
