@@ -83,16 +83,7 @@ public static class LoginPage
     {
         InitPage.Started();
         HyperComment.Instance.offlineMode = false;
-        try
-        {
-            MainMono.Instance.ChangeToLoginPage();
-        }
-        catch (System.NullReferenceException)
-        {
-            // A page an earlier test left half closed cannot be disposed: go on with a new machine.
-            typeof(MainMono).GetField("stateMachine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(MainMono.Instance, new StateMachine());
-            MainMono.Instance.ChangeToLoginPage();
-        }
+        MainMono.Instance.ChangeToLoginPage();
         TestHost.RunUntil(() => MainMono.Instance.currentState.basicMediator != null);
         var view = Object.FindObjectOfType<LoginView>();
         Assert.NotNull(view);
@@ -101,7 +92,7 @@ public static class LoginPage
     }
 }
 
-public class AccountTests
+public class AccountTests : ProgramTest
 {
     [Fact]
     public void LoggingInOnTheLoginPageSetsUpUserPlanAndConfigAndOpensTheHomePage()
@@ -123,6 +114,33 @@ public class AccountTests
         var record = Newtonsoft.Json.Linq.JObject.Parse(ValvovexEncryption.DecrypContentFromFile(SettingData.LOGIN_DATA_PATH));
         Assert.Equal(user.Account, (string)record["account"]);
         Assert.Equal(user.Password, (string)record["password"]);
+    }
+
+    [Fact]
+    public void LoginRefusesEmptyFieldsAndWrongPasswordsAndOffersAForcedLoginOverAnotherSession()
+    {
+        var user = TestUser.Register("twice");
+        var view = LoginPage.Open();
+        LoginPage.SetHomePrefab();
+
+        // An empty password sends nothing.
+        LoginPage.LogIn(view, user.Account, "");
+        Assert.True(view.loginBtn.interactable);
+
+        LoginPage.LogIn(view, user.Account, "wrong");
+        TestHost.RunUntil(() => view.userErrorText.GetComponent<Localize>().Term == "Msg/AccountMatchError");
+        Assert.True(view.loginBtn.interactable);
+        Assert.NotEqual(user.Account, User.Instance.ID);
+
+        // The account is in use elsewhere: the page offers to log in anyway.
+        var other = new Newtonsoft.Json.Linq.JObject { { "user_id", user.Account }, { "password", user.Password }, { "session_key", "" } };
+        Assert.Equal("", (string)TestUser.Post("login", other)["error"]);
+        LoginPage.LogIn(view, user.Account, user.Password);
+        var alarm = TestUser.WaitForAlarm("Msg/AccountRequrstForceLogin");
+        Assert.Equal("Msg/AccountSessionInvalid", view.userErrorText.GetComponent<Localize>().Term);
+        alarm.firstBtn.onClick.Invoke();
+        LoginPage.WaitForHome();
+        Assert.Equal(user.Account, User.Instance.ID);
     }
 
     private static void WriteRecord(string text)
@@ -156,6 +174,19 @@ public class AccountTests
         Assert.Equal("", User.Instance.GetLicenseKey());
         Assert.True(view.licenseInputField.interactable);
         Assert.Equal("LoginPage/LicenseBind", view.licenseButtonText.GetComponent<Localize>().Term);
+    }
+
+    [Fact]
+    public void ADamagedLoginRecordIsReplacedByAnEmptyOne()
+    {
+        InitPage.Started();
+        Directory.CreateDirectory(Path.GetDirectoryName(SettingData.LOGIN_DATA_PATH));
+        File.WriteAllText(SettingData.LOGIN_DATA_PATH, "not a record");
+        var view = LoginPage.Open();
+        Assert.Equal("", (DataStorage.Instance.LoginData.GetAllData()[0] as LoginData).account);
+        Assert.True(view.rememberPassword.isOn);
+        var record = Newtonsoft.Json.Linq.JObject.Parse(ValvovexEncryption.DecrypContentFromFile(SettingData.LOGIN_DATA_PATH));
+        Assert.Equal("", (string)record["account"]);
     }
 
     private static UserInfoRoot NewUserInfoRoot()
@@ -369,6 +400,43 @@ public class AccountTests
         finally
         {
             SignIn.SignInService.SetSignedInUser(SignIn.SignInService.Google, null);
+        }
+    }
+
+    [Fact]
+    public void AppleSignInIsRefusedOffWindowsAndMacAndItsLoginRequestLogsInTheIdTokensAccount()
+    {
+        var view = LoginPage.Open();
+        string id = TestHost.NewAccount("a");
+        var person = new SignIn.SignInUser { Id = id, Name = "Abe Lin", FirstName = "Abe", LastName = "Lin", Email = id + "@icloud.example" };
+        SignIn.SignInService.SetSignedInUser(SignIn.SignInService.Apple, person);
+        try
+        {
+            // The authenticator supports Windows and macOS players and editors only.
+            Assert.Equal(RuntimePlatform.LinuxPlayer, Application.platform);
+            view.appleLogin.btnLogin.onClick.Invoke();
+            TestUser.WaitForAlarm("Msg/AccountThirdPartyError").firstBtn.onClick.Invoke();
+
+            // What follows Apple's answer: its code and id token go to login_thirdparty.
+            string code = SignIn.SignInService.Authorize(SignIn.SignInService.Apple, "client");
+            var tokens = SignIn.SignInService.RedeemCode(SignIn.SignInService.Apple, code);
+            string error = null;
+            bool done = false;
+            new ThirdPartyLoginRequest("apple", code, tokens.IdToken, "Abe", "Lin", true, () => done = true, (type, e) => { error = e; done = true; });
+            TestHost.RunUntil(() => done);
+            Assert.Null(error);
+            Assert.StartsWith("apple_", User.Instance.ID);
+            Assert.Equal(person.Email, User.Instance.userData.email);
+            Assert.Equal("Abe Lin", User.Instance.NAME);
+
+            done = false;
+            new ThirdPartyLoginRequest("apple", code, "not.a-token", "Abe", "Lin", true, () => done = true, (type, e) => { error = e; done = true; });
+            TestHost.RunUntil(() => done);
+            Assert.Equal("invalid_token", error);
+        }
+        finally
+        {
+            SignIn.SignInService.SetSignedInUser(SignIn.SignInService.Apple, null);
         }
     }
 

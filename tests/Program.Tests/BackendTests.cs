@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Xunit;
 
-public class BackendTests
+public class BackendTests : ProgramTest
 {
     [Fact]
     public async Task RetryGivesTheAnswerOfALaterAttemptAndRethrowsTheLastFailure()

@@ -166,7 +166,7 @@ public sealed class Stage : IDisposable
     }
 }
 
-public class BehaviourTests
+public class BehaviourTests : ProgramTest
 {
     [Fact]
     public void AClickBehaviourAddedOnThePanelOpensItsPageWhenTheObjectIsTapped()

@@ -10,7 +10,7 @@ using Xunit;
 /// Section 12 of the jobs: visual coding in the editor (the head panel's block editor, play and
 /// stop buttons, an object's logic switch) and the scene's logic XML saved to storage and loaded back.
 /// </summary>
-public class BlocklyTests
+public class BlocklyTests : ProgramTest
 {
     /// <summary>
     /// Signs a user in with one model in the library, loaded as the home page does.

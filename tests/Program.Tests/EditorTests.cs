@@ -9,7 +9,7 @@ using Xunit;
 /// <summary>
 /// Section 6 of the jobs: the edit page (EditState → EditView → EditMediator) and what is done in it.
 /// </summary>
-public class EditorTests
+public class EditorTests : ProgramTest
 {
     /// <summary>
     /// Signs a user in and loads the user's resources as the home page does before the editor.

@@ -80,12 +80,6 @@ public static class HomePage
         }
         DeleteAccountPopup delete = TestHost.Prefab<DeleteAccountPopup>("Popup/DeleteAccountPopup");
         delete.passwordInputField = Field(delete.transform);
-
-        string tables = System.IO.Path.Combine(Application.streamingAssetsPath, "SettingData");
-        System.IO.Directory.CreateDirectory(tables);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(tables, "JobTable.json"), "{\"Data\": [\"Teacher\", \"Student\", \"Engineer\"]}");
-        System.IO.File.WriteAllText(System.IO.Path.Combine(tables, "CountryTable.json"),
-            "{\"data\": [{\"iso\": \"TW\", \"printable_name\": \"Taiwan\"}, {\"iso\": \"JP\", \"printable_name\": \"Japan\"}, {\"iso\": \"FR\", \"printable_name\": \"France\"}]}");
     }
 
     /// <summary>
@@ -367,8 +361,107 @@ public static class HomePage
     }
 }
 
-public class HomeTests
+public class HomeTests : ProgramTest
 {
+    [Fact]
+    public void OpeningTheHomePageLoadsAdsTutorialsResourcesAndProjectsAndMarksProjectsOverTheQuotaExpired()
+    {
+        TestUser.SignIn("home");
+        // The free plan saves 3 projects: of 4, the oldest is over the quota.
+        foreach (string name in new[] { "p1", "p2", "p3", "p4" })
+        {
+            HomePage.AddProject(name);
+        }
+        HomeView view = HomePage.Open();
+        try
+        {
+            FileBrowserViewer browser = view.fileBrowserViewer;
+            Assert.Equal(4, browser.unpublishItems.Count);
+            Assert.Equal("4", browser.totleProjs.text);
+            Assert.Equal("0/1", view.uploadVolum.text);
+            Assert.True(HomePage.Card(view, "p1").projectData.isExpired);
+            Assert.False(HomePage.Card(view, "p1").editBtn.interactable);
+            Assert.All(new[] { "p2", "p3", "p4" }, n => Assert.False(HomePage.Card(view, n).projectData.isExpired));
+            Assert.Equal(4, view.recentProjectRoot.Cast<Transform>().Count());
+
+            Assert.True(view.advertismentViewer.toggleRoot.childCount > 1);
+            TestHost.RunUntil(() => view.tutorialViewer.tutorialRoot.childCount > 1);
+            Assert.Contains(DataStorage.Instance.UserResourceData.GetAllData(), r => ((ResourceData)r).resource_type == "InBuilt");
+            Assert.NotEmpty(DataStorage.Instance.SortData.GetAllData());
+            Assert.NotEmpty(DataStorage.Instance.TemplateProjectData.GetAllData());
+            Assert.True(MaterialManager.Instance.isInit);
+        }
+        finally
+        {
+            HomePage.Close(view);
+        }
+    }
+
+    [Fact]
+    public void AdsTutorialsAndCommunityLinksOpenTheirPagesAndReloadInANewLanguage()
+    {
+        TestUser.SignIn("browse");
+        HomeView view = HomePage.Open();
+        string language = LocalizationManager.CurrentLanguage;
+        try
+        {
+            string server = TestHost.Server.BaseUrl;
+            AdvertismentViewer ads = view.advertismentViewer;
+            ads.currentBtn.onClick.Invoke();
+            Assert.Equal(server + "/news/text-to-model", Application.LastOpenedUrl);
+            ads.NextPage();
+            ads.currentBtn.onClick.Invoke();
+            Assert.Equal(server + "/news/materials", Application.LastOpenedUrl);
+
+            TestHost.RunUntil(() => view.tutorialViewer.tutorialRoot.GetComponentsInChildren<TutorialCatagoryItem>().Length == 2);
+            TutorialCatagoryItem category = view.tutorialViewer.tutorialRoot.GetComponentsInChildren<TutorialCatagoryItem>()[0];
+            category.moreBtn.onClick.Invoke();
+            Assert.Equal(server + "/learn/getting-started", Application.LastOpenedUrl);
+            TutorialLessonItem[] lessons = category.lessonRoot.GetComponentsInChildren<TutorialLessonItem>();
+            Assert.Equal(2, lessons.Length);
+            lessons[1].link.onClick.Invoke();
+            Assert.Equal(server + "/learn/image-targets", Application.LastOpenedUrl);
+            view.youtubeBtn.onClick.Invoke();
+            Assert.Equal("https://www.youtube.com/@examplechannel", Application.LastOpenedUrl);
+
+            // A new language reloads both lists in place of the old ones.
+            Toggle[] oldToggles = ads.toggleRoot.GetComponentsInChildren<Toggle>();
+            LocalizationManager.CurrentLanguage = language == "English" ? "Chinese (Traditional)" : "English";
+            TestHost.RunUntil(() => oldToggles.All(t => t == null) && ads.toggleRoot.GetComponentsInChildren<Toggle>().Length == 2);
+            TestHost.RunUntil(() => view.tutorialViewer.tutorialRoot.GetComponentsInChildren<TutorialCatagoryItem>().Length == 2 && category == null);
+        }
+        finally
+        {
+            LocalizationManager.CurrentLanguage = language;
+            HomePage.Close(view);
+        }
+    }
+
+    [Fact]
+    public void SwitchingTabsChecksTheSessionAndShowsThePageItRemembers()
+    {
+        TestUser user = TestUser.SignIn("tabs");
+        HomeView view = HomePage.Open();
+        try
+        {
+            view.tutorialToggle.isOn = true;
+            TestHost.RunUntil(() => view.tutorialRoot.activeSelf);
+            Assert.False(view.recentRoot.activeSelf);
+            Assert.Equal(1, SettingData.mainpageTab);
+
+            // A session ended elsewhere stops the switch and asks to retry.
+            LoginAnswer(user);
+            view.filebrowserToggle.isOn = true;
+            HomePage.AssertAlarm("Msg/SessionFaild");
+            Assert.False(view.filebrowserRoot.activeSelf);
+            Assert.Equal(1, SettingData.mainpageTab);
+        }
+        finally
+        {
+            HomePage.Close(view);
+        }
+    }
+
     private static UserInfoPopup OpenUserInfo(HomeView view)
     {
         HomePage.SetUserInfoPrefabs();
@@ -382,4 +475,91 @@ public class HomeTests
         return TestUser.Post("login", new JObject { { "client", "editor" }, { "user_id", user.Account }, { "password", user.Password }, { "forced_login", true } })["data"] as JObject;
     }
 
+    [Fact]
+    public void SavingTheUserInfoPopupUpdatesTheProfileAndRefusesABadDomain()
+    {
+        TestUser user = TestUser.SignIn("info");
+        HomeView view = HomePage.Open();
+        try
+        {
+            UserInfoPopup popup = OpenUserInfo(view);
+            Assert.Equal(user.Account, popup.accountInputField.text);
+            popup.nameInputField.text = "Ada";
+            popup.accountInputField.text = user.Account + "-ada";
+            popup.locationDropDown.value = popup.countryData.FindIndex(c => c.id == "JP");
+            popup.domainInputField.text = "bad domain!";
+            popup.okBtn.onClick.Invoke();
+            HomePage.AssertAlarm("Msg/Networking/ErrorRequestResultFalse");
+
+            popup.domainInputField.text = "example.com";
+            popup.okBtn.onClick.Invoke();
+            TestHost.RunUntil(() => view.userInfoRoot.userName.text == "Ada");
+            Assert.Equal(user.Account + "-ada", view.userInfoRoot.userID.text);
+            JObject saved = LoginAnswer(user);
+            Assert.Equal("Ada", (string)saved["name"]);
+            Assert.Equal(user.Account + "-ada", (string)saved["shared_id"]);
+            Assert.Equal("JP", (string)saved["home_country"]);
+            Assert.Equal("example.com", (string)saved["editor_config"]["web_domain"][0]);
+            Assert.False((bool)saved["update_shared_id"]);
+        }
+        finally
+        {
+            HomePage.Close(view);
+        }
+    }
+
+    [Fact]
+    public void UploadingAHeadPictureStoresItAndShowsItOnTheHomePage()
+    {
+        TestUser user = TestUser.SignIn("head");
+        HomeView view = HomePage.Open();
+        string picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vv-head-" + Guid.NewGuid().ToString("N") + ".png");
+        System.IO.File.WriteAllBytes(picture, HomePage.GetFile(TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/head.png"));
+        try
+        {
+            UserInfoPopup popup = OpenUserInfo(view);
+            Texture before = view.coverRawImage.texture;
+            SFB.StandaloneFileBrowser.AnswerNextPanelWith(picture);
+            popup.uploadHeadPicBtn.onClick.Invoke();
+            TestHost.RunUntil(() => view.coverRawImage.texture != before);
+            Assert.Same(view.coverRawImage.texture, popup.coverRawImage.texture);
+            string headPic = (string)LoginAnswer(user)["head_pic"];
+            Assert.Contains("/Users/" + user.Account + "/HeadPic/", headPic);
+            Assert.Equal(User.Instance.userData.head_pic, headPic);
+            Assert.True(new Texture2D(2, 2).LoadImage(HomePage.GetFile(headPic)));
+        }
+        finally
+        {
+            HomePage.Close(view);
+            System.IO.File.Delete(picture);
+        }
+    }
+
+    [Fact]
+    public void DeletingTheAccountNeedsItsPassword()
+    {
+        TestUser user = TestUser.SignIn("gone");
+        HomeView view = HomePage.Open();
+        try
+        {
+            UserInfoPopup popup = OpenUserInfo(view);
+            popup.deleteAccountBtn.onClick.Invoke();
+            HomePage.Alarm().firstBtn.onClick.Invoke();
+            DeleteAccountPopup delete = UnityEngine.Object.FindObjectsOfType<DeleteAccountPopup>().Single();
+            delete.passwordInputField.text = "wrong";
+            delete.confirmBtn.onClick.Invoke();
+            Assert.True(delete.errorMsg.activeSelf);
+            Assert.True((bool)TestUser.Post("is_user_id_regied", new JObject { { "user_id", user.Account } })["data"]["result"]);
+
+            delete.passwordInputField.text = user.Password;
+            Assert.False(delete.errorMsg.activeSelf);
+            delete.confirmBtn.onClick.Invoke();
+            TestHost.RunUntil(() => delete == null);
+            Assert.False((bool)TestUser.Post("is_user_id_regied", new JObject { { "user_id", user.Account } })["data"]["result"]);
+        }
+        finally
+        {
+            HomePage.Close(view);
+        }
+    }
 }

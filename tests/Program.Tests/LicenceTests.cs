@@ -43,11 +43,6 @@ public static class PlanPopups
             bar.gameObject.AddComponent<Image>();
             bar.sizeDelta = new Vector2(100, 10);
         }
-        // The tables the app ships in StreamingAssets/SettingData.
-        string tables = Path.Combine(Application.streamingAssetsPath, "SettingData");
-        Directory.CreateDirectory(tables);
-        File.WriteAllText(Path.Combine(tables, "JobTable.json"), "{ \"Data\": [ \"Student\", \"Teacher\" ] }");
-        File.WriteAllText(Path.Combine(tables, "CountryTable.json"), "{ \"data\": [ { \"iso\": \"TW\", \"printable_name\": \"Taiwan\" }, { \"iso\": \"JP\", \"printable_name\": \"Japan\" } ] }");
 
         var redeem = TestHost.Prefab<RedeemCode>("Popup/RedeemCode");
         redeem.frame = redeem.gameObject.AddComponent<Image>();
@@ -72,7 +67,7 @@ public static class PlanPopups
     }
 }
 
-public class LicenceTests
+public class LicenceTests : ProgramTest
 {
     [Fact]
     public void ReadingTheDeviceLicenceFindsNoneBoundAndRemovesAStaleLicenceFile()
@@ -89,6 +84,20 @@ public class LicenceTests
         Assert.False(File.Exists(SettingData.LICENSE_FILE_PATH));
         Assert.Equal("", User.Instance.GetLicenseKey());
         Assert.False(User.Instance.GetLicenseAvailable());
+    }
+
+    [Fact]
+    public void BindingAKeyTheServerDoesNotKnowShowsWhyAndLeavesTheKeyEditable()
+    {
+        var view = LoginPage.Open();
+        view.licenseInputField.text = "ABCD-EFGH-IJKL-MNOP";
+        view.bindLicenseBtn.onClick.Invoke();
+        Assert.False(view.loginBtn.interactable);
+        TestHost.RunUntil(() => view.licenseErrorText.GetComponent<Localize>().Term == "Msg/LicenseKeyNotExist");
+        Assert.True(view.licenseInputField.interactable);
+        Assert.True(view.loginBtn.interactable);
+        Assert.Equal("LoginPage/LicenseBind", view.licenseButtonText.GetComponent<Localize>().Term);
+        Assert.Equal("", User.Instance.GetLicenseKey());
     }
 
     [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 /// <summary>
 /// Section 8 of the jobs: the material library and applying materials.
 /// </summary>
-public class MaterialTests
+public class MaterialTests : ProgramTest
 {
     private static readonly HttpClient http = new HttpClient();
 

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
 
-public class MediaTests
+public class MediaTests : ProgramTest
 {
     /// <summary>
     /// A curve as the resource box adds one: nodes of pre, pos, next handle, up point and rotation.

@@ -10,7 +10,7 @@ using Xunit;
 /// Section 11 of the jobs: the modules (quiz, scratch card, point card) dragged from the resource
 /// box into the scene, edited and saved with the project.
 /// </summary>
-public class ModuleTests
+public class ModuleTests : ProgramTest
 {
     static bool prefabSet;
 
@@ -467,4 +467,54 @@ public class ModuleTests
         return data;
     }
 
+    [Fact]
+    public void AColoringTargetAndAnIotSensorOfASavedProjectLoadAndTheSensorShowsTheServicesReadings()
+    {
+        SignIn("iot");
+        SetSensorPanelPrefab();
+        ProjectData project = DataHelper.Instance.GetNewProjectData("ar_slam");
+        project.proj_name = "Sensors";
+        project.user_id = User.Instance.ID;
+        project.scenes[0].objs.Add(SavedModuleObject("iot", new JObject
+        {
+            { "name", "iot" }, { "subject_name", "Greenhouse" }, { "brand_type", 0 }, { "sensor_type", 1 },
+            { "domain", TestHost.Server.BaseUrl + "/Prod" }, { "input_url_para_list", new JArray("farm", "sensor-7") },
+            { "input_header_list", new JArray("grower") }, { "update_rate", 0.2 }
+        }));
+        project.scenes[0].objs.Add(SavedModuleObject("coloring_target", new JObject
+        {
+            { "name", "coloring_target" }, { "obj_id", "page" }, { "mesh_name", "Page" }, { "material_name", "Paper" }
+        }));
+        string projId = (string)TestUser.Post("Editor/CreateProject", project.ToJson())["data"]["proj_id"];
+        DataStorage.Instance.ProjectData.AddData(project);
+        project.proj_id = projId;
+        TestHost.Await(DataHelper.Instance.GetProjectScene(User.Instance.ID, projId));
+
+        EditorScene.Open(project);
+        try
+        {
+            IOT iot = EngineObject.objects.Select(t => t.GetComponent<IOT>()).Single(m => m != null);
+            ColoringTarget coloring = EngineObject.objects.Select(t => t.GetComponent<ColoringTarget>()).Single(m => m != null);
+            Assert.Equal(new[] { "Page", "Paper (Instance)" }, new[] { coloring.meshName, coloring.materialName });
+            Assert.Equal("coloring_target", (string)coloring.Bake()["name"]);
+            Assert.Equal(2, ModuleRegister.Instance.GetModuleBaseCount());
+
+            // Run, the sensor polls the IoT service and its panel shows the device's readings.
+            iot.Init();
+            iot.Go();
+            PriroNiaPanel panel = null;
+            TestHost.RunUntil(() => (panel = iot.GetComponentInChildren<PriroNiaPanel>()) != null && panel.dataBlocks[panel.GetIdx("CO2")].valueText.text.EndsWith(" ppm"), 10);
+            Assert.EndsWith("℃", panel.dataBlocks[panel.GetIdx("Temperature")].valueText.text);
+            Assert.False(panel.loadingImg.activeSelf);
+
+            // A device the service refuses (no user header) shows the panel offline.
+            iot.inputHeaderList[0] = "";
+            TestHost.RunUntil(() => panel.loadingImg.activeSelf, 10);
+            iot.Dispose();
+        }
+        finally
+        {
+            Close();
+        }
+    }
 }

@@ -12,7 +12,7 @@ using Xunit;
 /// Section 13 of the jobs: the preferences popup (PreferencePopup → PreferenceMediator →
 /// PreferenceModel), the tips hint and the About and forum links.
 /// </summary>
-public class PreferenceTests
+public class PreferenceTests : ProgramTest
 {
     static bool prefabsSet;
 

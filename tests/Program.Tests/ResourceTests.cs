@@ -12,7 +12,7 @@ using Xunit;
 /// <summary>
 /// Section 7 of the jobs: uploading resources and targets, the library and its tools.
 /// </summary>
-public class ResourceTests
+public class ResourceTests : ProgramTest
 {
     private static readonly HttpClient http = new HttpClient();
 
@@ -455,6 +455,81 @@ public class ResourceTests
         return (JArray)TestHost.Server.Store.Sorts[User.Instance.ID];
     }
 
+    [Fact]
+    public void TheResourceWindowKeepsFoldersSearchesDownloadsAndDeletes()
+    {
+        SignIn();
+        SetAlarmPrefab();
+        string dir = NewFolder();
+        Assert.Equal(new[] { "", "" }, Upload(MainType.image, 2, WritePng(dir, "sky.png", 8, 8), WritePng(dir, "sea.png", 8, 8)).ToArray());
+        // What the home page loads after signing in.
+        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
+        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
+
+        ResourcePopup prefab = TestHost.Prefab<ResourcePopup>("Popup/ResourcePopup");
+        FillViews(prefab);
+        // The path bar's crumbs: icon, arrow and label.
+        foreach (Button crumb in new[] { prefab.pathItemManager.patchRoot, prefab.pathItemManager.patchItem })
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                new GameObject("part" + i, typeof(RectTransform), i < 2 ? typeof(Image) : crumb == prefab.pathItemManager.patchRoot ? typeof(Text) : typeof(TextPlus)).transform.SetParent(crumb.transform);
+            }
+        }
+        prefab.pathItemManager.scrollViewPatch.content = prefab.pathItemManager.scrollViewPatch.GetComponent<RectTransform>();
+        prefab.simpleGlfDisplayer.gameObject.AddComponent<RawImage>();
+        GiveScrollContent(prefab.infinityScrollResource);
+        prefab.loadings = new Texture[] { new Texture2D(1, 1) };
+        new MenuBarFunction(new GameObject("MenuBar").AddComponent<MenuBar>()).OnWindowMyResourceBtn();
+        ResourcePopup popup = null;
+        TestHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectsOfType<ResourcePopup>().LastOrDefault()) != null && popup.infinityScrollResource.IsInit());
+
+        // A folder, then an image uploaded into it.
+        popup.addResource.addFolderBtn.onClick.Invoke();
+        TestHost.RunUntil(() => ServerSort().Any(e => (string)e["name"] == "Resource/NewFolder"));
+        JToken folder = ServerSort().First(e => (string)e["name"] == "Resource/NewFolder");
+        popup.EnterFolder(DataStorage.Instance.SortData.GetDataById((string)folder["id"]) as SortData);
+        SFB.StandaloneFileBrowser.AnswerNextPanelWith(WritePng(dir, "sand.png", 8, 8));
+        popup.addResource.addImageBtn.onClick.Invoke();
+        TestHost.RunUntil(() => ServerSort().Any(e => (string)e["name"] == "sand"));
+        JToken sand = ServerSort().First(e => (string)e["name"] == "sand");
+        Assert.Equal(new object[] { (string)folder["id"], 1 }, new object[] { (string)sand["parent"], (int)sand["layer"] });
+
+        // Search from the root: by name, then by a type none of them is.
+        popup.pathItemManager.scrollViewPatch.content.GetChild(0).GetComponent<Button>().onClick.Invoke();
+        popup.Search(MainType.image, new[] { "png" }, "s");
+        Assert.Equal(new[] { "sand", "sea", "sky" }, popup.infinityScrollResource.GetIdList().Select(popup.GetResourceItemData).Where(d => d.res?.resource_type == "UserUpload").Select(d => d.sort.name).OrderBy(n => n).ToArray());
+        popup.Search(MainType.audio, null, "sky");
+        Assert.Empty(popup.infinityScrollResource.GetIdList());
+        Assert.True(popup.searchNoResource.activeSelf);
+
+        // Download the selected one into a folder picked in the panel.
+        popup.Search(MainType.all, null, "sky");
+        popup.SelectItem(popup.GetResourceItemData(popup.infinityScrollResource.GetIdList()[0]));
+        string saveTo = NewFolder();
+        SFB.StandaloneFileBrowser.AnswerNextPanelWith(saveTo);
+        popup.resDownloadBtn.onClick.Invoke();
+        TestHost.RunUntil(() => File.Exists(Path.Combine(saveTo, "sky.png")) && !popup.resDownloadBtn.interactable);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "sky.png")), File.ReadAllBytes(Path.Combine(saveTo, "sky.png")));
+
+        // Delete the folder (with what it holds) after confirming.
+        ResourceData sandRes = Library().First(r => r.res_name == "sand");
+        popup.Search(MainType.all, null, "");
+        popup.SelectItem(popup.infinityScrollResource.GetIdList().Select(popup.GetResourceItemData).First(d => d.sort.id == (string)folder["id"]));
+        popup.resDelBtn.onClick.Invoke();
+        ShownAlarm("Msg/DelectWarning").firstBtn.onClick.Invoke();
+        TestHost.RunUntil(() => !TestHost.Server.Store.Resources.ContainsKey(sandRes.res_id) && !ServerSort().Any(e => (string)e["id"] == (string)folder["id"] || (string)e["id"] == sandRes.res_id)
+            && Gone(sandRes.res_url) && Gone(sandRes.snapshot_url));
+        Assert.DoesNotContain(DataStorage.Instance.SortData.GetAllData().Cast<SortData>(), e => e.id == (string)folder["id"]);
+
+        // Reload: the library read again from the server.
+        popup.resReloadBtn.onClick.Invoke();
+        Assert.True(DataHelper.Instance.isIniting);
+        // (The sort table's uploads are not awaited: which one the server keeps is up to the order they land in.)
+        TestHost.RunUntil(() => !DataHelper.Instance.isIniting);
+        Assert.Equal(new[] { "sea", "sky" }, Library().Where(r => r.resource_type == "UserUpload").Select(r => r.res_name).OrderBy(n => n).ToArray());
+    }
+
     /// <summary>
     /// A list window's prefab (resource or target window): its scroll list with content.
     /// </summary>
@@ -463,6 +538,70 @@ public class ResourceTests
         GameObject content = new GameObject("Content", typeof(RectTransform));
         content.transform.SetParent(list.transform);
         list.GetComponent<ScrollRect>().content = content.GetComponent<RectTransform>();
+    }
+
+    [Fact]
+    public void TheTargetWindowAddsDownloadsAndDeletesTargetsNotInUse()
+    {
+        SignIn();
+        SetAlarmPrefab();
+        DataStorage.Instance.TargetData.RemoveDatas(DataStorage.Instance.TargetData.GetAllData().ToList());
+        DataStorage.Instance.ProjectData.RemoveDatas(DataStorage.Instance.ProjectData.GetAllData().ToList());
+        TargetPopup prefab = TestHost.Prefab<TargetPopup>("Popup/TargetPopup");
+        FillViews(prefab);
+        GiveScrollContent(prefab.infinityScrollTarget);
+        MenuBarFunction menu = new MenuBarFunction(new GameObject("MenuBar").AddComponent<MenuBar>());
+        menu.OnWindowTargetBtn();
+        TargetPopup popup = null;
+        TestHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectsOfType<TargetPopup>().LastOrDefault()) != null && popup.infinityScrollTarget.IsInit());
+
+        string dir = NewFolder();
+        string door = Path.Combine(dir, "door.jpg");
+        File.WriteAllBytes(door, new Texture2D(300, 200).EncodeToJPG());
+        string wall = Path.Combine(dir, "wall.jpg");
+        File.WriteAllBytes(wall, new Texture2D(200, 300).EncodeToJPG());
+        WriteTargetTools();
+        try
+        {
+            SFB.StandaloneFileBrowser.AnswerNextPanelWith(door, wall);
+            popup.addTargetBtn.onClick.Invoke();
+            TestHost.RunUntil(() => popup.infinityScrollTarget.GetIdList().Count == 2);
+        }
+        finally
+        {
+            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "FFMPEG-Mac"), true);
+            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
+        }
+
+        // A project uses the wall, then the window is opened again: the wall can't be deleted.
+        string wallId = DataStorage.Instance.TargetData.GetAllData().Cast<TargetData>().First(t => t.target_name == "wall").target_id;
+        DataStorage.Instance.ProjectData.AddData(new ProjectData { proj_id = "p1", target_ids = new List<string> { wallId } });
+        popup.closeBtn.onClick.Invoke();
+        TestHost.RunUntil(() => popup == null);
+        menu.OnWindowTargetBtn();
+        TestHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectsOfType<TargetPopup>().LastOrDefault()) != null && popup.infinityScrollTarget.IsInit());
+        TargetPopup.TargetItemData doorItem = popup.GetTargetItemData(popup.infinityScrollTarget.GetIdList().First(id => popup.GetTargetItemData(id).res.target_name == "door"));
+        TargetPopup.TargetItemData wallItem = popup.GetTargetItemData(popup.infinityScrollTarget.GetIdList().First(id => popup.GetTargetItemData(id).res.target_name == "wall"));
+        popup.SelectItem(wallItem);
+        Assert.False(popup.tarDelBtn.interactable);
+        popup.SelectItem(doorItem);
+        popup.mutiSelect = true;
+        popup.SelectItem(wallItem);
+        popup.mutiSelect = false;
+        popup.tarDelBtn.onClick.Invoke();
+        Assert.Equal(2, TestHost.Server.Store.Targets.Properties().Count(t => (string)t.Value["user_id"] == User.Instance.ID));
+
+        // Download both, then delete the door alone.
+        string saveTo = NewFolder();
+        SFB.StandaloneFileBrowser.AnswerNextPanelWith(saveTo);
+        popup.tarDownloadBtn.onClick.Invoke();
+        TestHost.RunUntil(() => !popup.tarDownloadBtn.interactable);
+        Assert.Equal(new[] { "door.jpg", "wall.jpg" }, Directory.GetFiles(saveTo).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+        popup.SelectItem(doorItem);
+        popup.tarDelBtn.onClick.Invoke();
+        TestHost.RunUntil(() => !TestHost.Server.Store.Targets.ContainsKey(doorItem.res.target_id) && Gone(doorItem.res.gcss_url) && Gone(doorItem.res.image_url));
+        Assert.Equal(new[] { "wall" }, popup.infinityScrollTarget.GetIdList().Select(id => popup.GetTargetItemData(id).res.target_name).ToArray());
+        DataStorage.Instance.ProjectData.RemoveDatas(DataStorage.Instance.ProjectData.GetAllData().ToList());
     }
 
     /// <summary>

@@ -41,20 +41,10 @@ public static class InitPage
     /// </summary>
     public static void Started()
     {
-        TestHost.RunUntil(() => MainMono.Instance != null && MainMono.Instance.currentState != null);
         SetPrefabs();
-        var state = MainMono.Instance.currentState;
-        if (!(state is InitState) && state.basicMediator == null)
+        if (MainMono.Instance.currentState == null)
         {
-            // A page an earlier test left half set up cannot be closed: start on a new machine.
-            var machine = new StateMachine();
-            machine.SetState(new InitState(machine), StateMachine.State.InitState);
-            typeof(MainMono).GetField("stateMachine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(MainMono.Instance, machine);
-            TestHost.RunUntil(() => MainMono.Instance.currentState.basicMediator != null);
-        }
-        if (MainMono.Instance.currentState is InitState && MainMono.Instance.currentState.basicMediator == null)
-        {
-            MainMono.Instance.currentState.StateInit();
+            MainMono.Instance.ChangeToInitPage();
             WaitForPopup();
         }
         ClosePopups();
@@ -81,7 +71,7 @@ public static class InitPage
     }
 }
 
-public class StartupTests
+public class StartupTests : ProgramTest
 {
     [Fact]
     public void TheMainSceneStartsTheStateMachineInTheInitState()
@@ -91,6 +81,53 @@ public class StartupTests
         // The first state the machine loaded (later tests move it on).
         string log = LogFile.Instance.ReadLogFile();
         Assert.StartsWith("載入場景: InitState", log.Substring(log.IndexOf("載入場景: ")));
+    }
+
+    [Fact]
+    public void TheInitPageAppliesTheSavedPreferencesAndOffersContinueWhenNoUpdateIsNeeded()
+    {
+        InitPage.Started();
+        var saved = new JObject
+        {
+            { "language_type", (int)PreferenceType.LanguageType.Chinese_TW },
+            { "theme_type", 0 },
+            { "generate_position_type", (int)PreferenceType.GeneratePositionType.Center },
+            { "axis_type", (int)PreferenceType.AxisType.Advence },
+            { "vr_mode_type", (int)PreferenceType.VrModeType.TPView },
+            { "send_log", (int)PreferenceType.SendLog.Disable },
+            { "quallity_type", (int)PreferenceType.QuallityType.Fast },
+            { "aspect_ratio_type", 0 },
+            { "resolution_type", 0 },
+            { "screen_mode_type", 1 }
+        };
+        Directory.CreateDirectory(Path.GetDirectoryName(SettingData.PREFERENCE_DATA_PATH));
+        File.WriteAllText(SettingData.PREFERENCE_DATA_PATH, saved.ToString());
+        try
+        {
+            InitPage.ClosePopups();
+            MainMono.Instance.ChangeToInitPage();
+            var popup = InitPage.WaitForPopup();
+
+            Assert.Equal("Chinese (Traditional)", LocalizationManager.CurrentLanguage);
+            Assert.False(HyperComment.Instance.objectProjector);
+            Assert.True(HyperComment.Instance.activePlainPositionHandle);
+            Assert.True(HyperComment.Instance.simulateCamera);
+            Assert.False(LogFile.Instance.autoSendLog);
+            Assert.Equal(1, QualitySettings.GetQualityLevel());
+
+            // The client is 3.5.4.0, the newest release: no update, the notes of that release.
+            Assert.Contains("使用者材質", popup.contentText.text);
+            Assert.False(popup.okBtn.gameObject.activeSelf);
+            popup.cancelBtn.onClick.Invoke();
+            TestHost.RunUntil(() => MainMono.Instance.currentState is LoginState);
+        }
+        finally
+        {
+            File.Delete(SettingData.PREFERENCE_DATA_PATH);
+            LocalizationManager.CurrentLanguage = "English";
+            new InitModel().UpdatePreference();
+            File.Delete(SettingData.PREFERENCE_DATA_PATH);
+        }
     }
 
     private static UpdateVersionPopup NewPopup(JObject release, string needUpdate)
@@ -241,4 +278,38 @@ public class StartupTests
         Assert.Null(record["session_key"]);
     }
 
+    [Fact]
+    public void ClosingTheEditorAsksFirstAndReportsTheSavedProjectsUse()
+    {
+        var user = TestUser.SignIn("quitedit");
+        TestHost.Await(MaterialManager.Instance.SetUp());
+        string key = Session.GetSessionKey();
+        var project = DataHelper.Instance.GetNewProjectData("ar_slam");
+        project.proj_id = "quit-" + user.Account;
+        var editor = EditorScene.Open(project);
+        try
+        {
+            FramePump.Run(0);
+            editor.hasSaved = true;
+            editor.lastSaveTimer = 42.7f;
+            Engine.EngineStatus.currentProjectData.scenes[0].objs.Add(new ObjectData { res_id = "WebView", typeAttr = new JObject { { "url", "https://example.com/page" } } });
+            Application.Quit();
+            Assert.False(FramePump.QuitRequested);
+            JObject Log(string kind) => (TestHost.Server.Store.Logs[kind] as JArray)?.Cast<JObject>().LastOrDefault(l => (string)l["proj_id"] == project.proj_id);
+            TestHost.RunUntil(() => Log("project_log") != null && Log("analytics") != null);
+            Assert.Equal(42, (int)Log("project_log")["duration_time"]);
+            Assert.Equal("https://example.com/page", (string)Log("analytics")["proj_data"]["scenes"][0]["objs"][0]["url"]);
+            Assert.True(SessionValid(user, key));
+
+            TestUser.WaitForAlarm(LocalizeTableEditor.QuitConfirm).firstBtn.onClick.Invoke();
+            Assert.True(FramePump.QuitRequested);
+            TestHost.RunUntil(() => !SessionValid(user, key));
+        }
+        finally
+        {
+            ConfirmQuit.SetValue(MainMono.Instance, false);
+            FramePump.Run(0);
+            EditorScene.Close();
+        }
+    }
 }

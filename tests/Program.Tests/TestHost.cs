@@ -76,11 +76,48 @@ public static class TestHost
         return view;
     }
 
+    private static readonly System.Reflection.FieldInfo Machine = typeof(MainMono).GetField("stateMachine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+    /// <summary>
+    /// Before each test: the state an earlier test left is disposed as a page change does, every
+    /// view and popup closed, and MainMono given a new machine in the first state, as at the start.
+    /// </summary>
+    public static void Reset()
+    {
+        RunUntil(() => MainMono.Instance != null);
+        try
+        {
+            (Machine.GetValue(MainMono.Instance) as StateMachine).nowState?.StateDispose();
+        }
+        catch (Exception)
+        {
+            // A page a test built only in part; its canvas is closed below.
+        }
+        Machine.SetValue(MainMono.Instance, new StateMachine());
+        if (MaterialPopup.popup != null)
+        {
+            MaterialPopup.popup.OnClose();
+        }
+        HomePage.ClosePopups();
+        InitPage.Started();
+    }
+
     /// <summary>
     /// A new account name, so each test has its own user on the server.
     /// </summary>
     public static string NewAccount(string prefix)
     {
         return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+    }
+}
+
+/// <summary>
+/// Each test starts where TestHost.Reset leaves the program.
+/// </summary>
+public abstract class ProgramTest
+{
+    protected ProgramTest()
+    {
+        TestHost.Reset();
     }
 }

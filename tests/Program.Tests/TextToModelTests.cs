@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class TextToModelTests
+public class TextToModelTests : ProgramTest
 {
     // The text-to-model popup as its prefab gives it: the widgets its fields name and six style
     // toggles in ArtStyle order.

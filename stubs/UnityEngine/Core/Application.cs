@@ -76,9 +76,15 @@ namespace UnityEngine
             get { return Folder("cache"); }
         }
 
+        // The StreamingAssets folder the build ships beside the program (src/StreamingAssets).
         public static string streamingAssetsPath
         {
-            get { return Folder("StreamingAssets"); }
+            get
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+                Directory.CreateDirectory(path);
+                return path;
+            }
         }
 
         public static string dataPath
