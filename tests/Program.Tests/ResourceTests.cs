@@ -518,14 +518,15 @@ public class ResourceTests : ProgramTest
         popup.SelectItem(popup.infinityScrollResource.GetIdList().Select(popup.GetResourceItemData).First(d => d.sort.id == (string)folder["id"]));
         popup.resDelBtn.onClick.Invoke();
         ShownAlarm("Msg/DelectWarning").firstBtn.onClick.Invoke();
-        TestHost.RunUntil(() => !TestHost.Server.Store.Resources.ContainsKey(sandRes.res_id) && !ServerSort().Any(e => (string)e["id"] == (string)folder["id"] || (string)e["id"] == sandRes.res_id)
+        // The table is sent once without the image, then once without the folder too; neither is
+        // awaited, so which of the two the server keeps last is up to the order they land in.
+        TestHost.RunUntil(() => !TestHost.Server.Store.Resources.ContainsKey(sandRes.res_id) && !ServerSort().Any(e => (string)e["id"] == sandRes.res_id)
             && Gone(sandRes.res_url) && Gone(sandRes.snapshot_url));
         Assert.DoesNotContain(DataStorage.Instance.SortData.GetAllData().Cast<SortData>(), e => e.id == (string)folder["id"]);
 
         // Reload: the library read again from the server.
         popup.resReloadBtn.onClick.Invoke();
         Assert.True(DataHelper.Instance.isIniting);
-        // (The sort table's uploads are not awaited: which one the server keeps is up to the order they land in.)
         TestHost.RunUntil(() => !DataHelper.Instance.isIniting);
         Assert.Equal(new[] { "sea", "sky" }, Library().Where(r => r.resource_type == "UserUpload").Select(r => r.res_name).OrderBy(n => n).ToArray());
     }
