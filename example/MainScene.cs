@@ -79,7 +79,8 @@ public static class MainScene
             }
             if (field.FieldType == typeof(GameObject))
             {
-                GameObject child = new GameObject(field.Name);
+                // A view's parts are UI objects, each with its RectTransform.
+                GameObject child = new GameObject(field.Name, typeof(RectTransform));
                 child.transform.SetParent(view.transform);
                 field.SetValue(view, child);
             }

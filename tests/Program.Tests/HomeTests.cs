@@ -72,7 +72,7 @@ public static class HomePage
         info.jobDropDown.gameObject.AddComponent<LocalizeDropdown>();
         info.locationDropDown = Child<DropDownExtension>(info.transform);
         info.qRCodeGenerator = QRCode(info.transform);
-        info.saveQRCodeBtn = Child<SaveQRCodeBtn>(info.transform);
+        info.saveQRCodeBtn = SaveQRCodeButton(info.transform);
         foreach (Text text in new[] { info.expireDateText, info.proj_publish, info.targetNum, info.MPointNum })
         {
             text.gameObject.AddComponent<Localize>();
@@ -104,6 +104,16 @@ public static class HomePage
         }
         qr.sourceIcon = new Texture2D(64, 64);
         return qr;
+    }
+
+    /// <summary>
+    /// The QR code's save button, a Button as its prefab gives it.
+    /// </summary>
+    public static SaveQRCodeBtn SaveQRCodeButton(Transform parent)
+    {
+        SaveQRCodeBtn save = Child<Button>(parent).gameObject.AddComponent<SaveQRCodeBtn>();
+        MainScene.FillWidgets(save);
+        return save;
     }
 
     /// <summary>

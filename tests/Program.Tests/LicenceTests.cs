@@ -31,7 +31,7 @@ public static class PlanPopups
         popup.qRCodeGenerator.sourceIcon = new Texture2D(64, 64);
         if (popup.qRCodeGenerator.GetComponent<RawImage>() == null)
             popup.qRCodeGenerator.gameObject.AddComponent<RawImage>();
-        popup.saveQRCodeBtn = HomePage.Child<SaveQRCodeBtn>(popup.transform);
+        popup.saveQRCodeBtn = HomePage.SaveQRCodeButton(popup.transform);
         popup.saveQRCodeBtn.gameObject.AddComponent<Button>();
         foreach (var text in new[] { popup.expireDateText, popup.proj_publish, popup.targetNum, popup.MPointNum })
         {

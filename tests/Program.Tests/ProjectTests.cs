@@ -196,7 +196,7 @@ public class ProjectTests : ProgramTest
         HomeView view = HomePage.Open();
         ProjectSharePopup share = TestHost.Prefab<ProjectSharePopup>("Popup/ProjectSharePopup");
         share.qRCodeGenerator = HomePage.QRCode(share.transform);
-        share.saveQRCodeBtn = HomePage.Child<SaveQRCodeBtn>(share.transform);
+        share.saveQRCodeBtn = HomePage.SaveQRCodeButton(share.transform);
         WebXRPopup embed = TestHost.Prefab<WebXRPopup>("Popup/WebXRPopup");
         embed.autoPlayToggle = HomePage.Child<TogglePlus>(embed.transform);
         try
@@ -242,7 +242,7 @@ public class ProjectTests : ProgramTest
         HomePage.FillSettings(settings.transform, out settings.profileSetting, out settings.categorySetting, out settings.gpsSetting,
             out settings.privacySetting, out settings.tagSetting, out settings.targetSetting);
         settings.qRCodeGenerator = HomePage.QRCode(settings.transform);
-        settings.saveQRCodeBtn = HomePage.Child<SaveQRCodeBtn>(settings.transform);
+        settings.saveQRCodeBtn = HomePage.SaveQRCodeButton(settings.transform);
     }
 
     private static ProjectSettingView OpenSettings(HomeView view, string name)

@@ -85,6 +85,9 @@ public static class TestHost
     public static void Reset()
     {
         RunUntil(() => MainMono.Instance != null);
+        // Answers to requests the last test left in flight land first, on the pages it left open.
+        DateTime settled = DateTime.UtcNow.AddSeconds(0.2);
+        RunUntil(() => DateTime.UtcNow > settled);
         try
         {
             (Machine.GetValue(MainMono.Instance) as StateMachine).nowState?.StateDispose();

@@ -582,9 +582,13 @@ namespace UnityEngine
                     c.OnDeactivated();
                 }
             }
+            // Every OnDestroy runs while the object's other components are still there, as in Unity.
             foreach (Component c in ComponentList.ToArray())
             {
                 c.OnDestroyed();
+            }
+            foreach (Component c in ComponentList.ToArray())
+            {
                 c.isDestroyed = true;
             }
             transformComponent.DetachFromParent();
