@@ -51,7 +51,10 @@ public class Downloader  {
                     break;
 
                 WebClient client = new WebClient();
-                Task task = client.DownloadFileTaskAsync(url, savePath);
+                // A relative url names a file shipped in StreamingAssets (the built-in resources),
+                // as DownloadHandler reads it.
+                string address = url.StartsWith("http://") || url.StartsWith("https://") || url.StartsWith("file://") ? url : Path.Combine(Application.streamingAssetsPath, url);
+                Task task = client.DownloadFileTaskAsync(address, savePath);
                 // Registered after the task starts so CancelDownload can reach the client while it
                 // runs.
                 downloadTasks.Add(url, client);

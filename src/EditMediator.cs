@@ -169,7 +169,11 @@ public class EditMediator : BasicMediator
     {
         EngineStatus.currentProjectData = projectData;
         EngineStatus.currentSceneData = projectData.scenes[0];
-        EngineStatus.CurrentOrientation = projectData.orientation[0];
+        // On the first open the size list has already chosen the project's default size.
+        if (!projectData.orientation.Contains(EngineStatus.CurrentOrientation))
+        {
+            EngineStatus.CurrentOrientation = projectData.orientation[0];
+        }
 
         List<string> targetIds = projectData.target_ids.Concat(projectData.scenes.SelectMany(scene => scene.target_ids)).ToList();
         foreach (string targetId in targetIds)

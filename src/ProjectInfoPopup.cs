@@ -383,12 +383,10 @@ public class ProjectInfoPopup : BasicUI
                                   sr.sprite = sprite;
                               });
 
-                    // Stars are only ever switched on, never off, so picking a lower-scored target
-                    // after a higher one leaves the extra stars lit. reco_score must not be more
-                    // than targetStars.Count.
-                    for (int i = 0; i < targetData.reco_score; i++)
+                    // One star lit per point of the target's score, the others off.
+                    for (int i = 0; i < targetStars.Count; i++)
                     {
-                        targetStars[i].SetActive(true);
+                        targetStars[i].SetActive(i < targetData.reco_score);
                     }
                 }
             }

@@ -138,7 +138,8 @@ namespace Engine
 
         public static void Dispose()
         {
-            objects = new List<GameObject>();
+            // Left empty as at the start, so the next first access subscribes Undo again.
+            objects = null;
             EngineUndoHelper.OnUpdate -= Undo;
             OnSelectChange = null;
         }

@@ -530,7 +530,10 @@ namespace Valvovex.Server
                 string folder = Path.Combine(DataDir, "mail");
                 Directory.CreateDirectory(folder);
                 int n = Directory.GetFiles(folder, "*.eml").Length + 1;
-                File.WriteAllText(Path.Combine(folder, n.ToString("D5") + ".eml"), text);
+                // Written whole, then named, so a reader never finds it half written.
+                string file = Path.Combine(folder, n.ToString("D5") + ".eml");
+                File.WriteAllText(file + ".part", text);
+                File.Move(file + ".part", file);
             }
         }
 

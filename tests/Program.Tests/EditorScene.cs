@@ -212,6 +212,10 @@ public static class EditorScene
         left.resourceBox.infinityScrollTarget.itemTemplate = Template<TargetItem>(left.resourceBox.transform);
 
         RightPanel right = Panel<RightPanel>("RightPanel");
+        // The size list's chosen and default rows are the list's own choice: the prefab has none.
+        UnityEngine.Object.DestroyImmediate(right.panelSizeSetting.currentItem.gameObject);
+        UnityEngine.Object.DestroyImmediate(right.panelSizeSetting.defaulItem.gameObject);
+        right.panelSizeSetting.currentItem = right.panelSizeSetting.defaulItem = null;
         // The inspector's editor prefabs, in the order of its EditorTypes.
         Type[] editors =
         {

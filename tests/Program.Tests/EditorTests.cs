@@ -321,6 +321,7 @@ public class EditorTests : ProgramTest
     public void LeavingForTheHomePageAsksFirstThenLogsTheSavedProjectAndClosesIt()
     {
         SignIn("home");
+        LoginPage.SetHomePrefab();
         ProjectData project = DataHelper.Instance.GetNewProjectData("ar_slam");
         EditMediator editor = EditorScene.Open(project);
         try
@@ -338,7 +339,7 @@ public class EditorTests : ProgramTest
 
             head.homeButton.onClick.Invoke();
             Object.FindObjectOfType<AlarmPopup>().firstBtn.onClick.Invoke();
-            TestHost.RunUntil(() => MainMono.Instance.currentState is HomeState);
+            LoginPage.WaitForHome();
             Assert.Null(EngineStatus.currentProjectData);
             Assert.Empty(ObjectNames());
             JArray logs = (JArray)TestHost.Server.Store.Logs["project_log"];
