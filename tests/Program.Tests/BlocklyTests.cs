@@ -18,12 +18,7 @@ public class BlocklyTests : ProgramTest
     static ResourceData SignIn(string prefix)
     {
         TestUser.SignIn(prefix);
-        TestUser.Post("add_res", new JObject
-        {
-            { "user_id", User.Instance.ID }, { "res_name", "Box" }, { "main_type", "model" }, { "sub_type", "glb" },
-            { "res_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/model.glb" },
-            { "snapshot_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/preview.png" }, { "size", "1KB" }
-        });
+        TestUser.AddResource("Box", "model", "glb", "model.glb");
         // The home page's list holds this user's projects (none yet).
         DataStorage.Instance.ProjectData.RenewData(true);
         TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));

@@ -20,12 +20,7 @@ public class EditorTests : ProgramTest
         foreach (string name in new[] { "Box", "Crate" })
         {
             // Models of the user's library, their file in the stand-in storage.
-            TestUser.Post("add_res", new JObject
-            {
-                { "user_id", User.Instance.ID }, { "res_name", name }, { "main_type", "model" }, { "sub_type", "glb" },
-                { "res_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/model.glb" },
-                { "snapshot_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/preview.png" }, { "size", "1KB" }
-            });
+            TestUser.AddResource(name, "model", "glb", "model.glb");
         }
         TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
         TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
@@ -488,12 +483,7 @@ public class EditorTests : ProgramTest
     public void DroppingASphericalImageMakesItTheScenesSkyboxInsteadOfAnObject()
     {
         SignIn("skybox");
-        TestUser.Post("add_res", new JObject
-        {
-            { "user_id", User.Instance.ID }, { "res_name", "Sky" }, { "main_type", "spherical_image" }, { "sub_type", "png" },
-            { "res_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/image.png" },
-            { "snapshot_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/preview.png" }, { "size", "1KB" }
-        });
+        TestUser.AddResource("Sky", "spherical_image", "png", "image.png");
         TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
         ProjectData project = DataHelper.Instance.GetNewProjectData("ar_slam");
         EditMediator editor = EditorScene.Open(project);

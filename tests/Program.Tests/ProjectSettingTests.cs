@@ -70,12 +70,7 @@ public class ProjectSettingTests : ProgramTest
         TestUser.SignIn(prefix);
         foreach (string name in new[] { "Box", "Crate" })
         {
-            TestUser.Post("add_res", new JObject
-            {
-                { "user_id", User.Instance.ID }, { "res_name", name }, { "main_type", "model" }, { "sub_type", "glb" },
-                { "res_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/model.glb" },
-                { "snapshot_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/preview.png" }, { "size", "1KB" }
-            });
+            TestUser.AddResource(name, "model", "glb", "model.glb");
         }
         foreach (var (name, score) in new[] { ("Poster", 2), ("Card", 3) })
         {
@@ -298,12 +293,7 @@ public class ProjectSettingTests : ProgramTest
     public void APresetAndACustomSizeAreAddedAndTheChosenSizeBecomesTheProjectsAndLaysOutThe2DView()
     {
         SignIn("sizes");
-        TestUser.Post("add_res", new JObject
-        {
-            { "user_id", User.Instance.ID }, { "res_name", "Picture" }, { "main_type", "image" }, { "sub_type", "png" },
-            { "res_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/image.png" },
-            { "snapshot_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/preview.png" }, { "size", "1KB" }
-        });
+        TestUser.AddResource("Picture", "image", "png", "image.png");
         TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
         ProjectData project = DataHelper.Instance.GetNewProjectData("ar_slam");
         EditMediator editor = EditorScene.Open(project);

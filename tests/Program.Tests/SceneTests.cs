@@ -23,11 +23,7 @@ public class SceneTests : ProgramTest
         string files = TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/";
         foreach (string[] res in new[] { new[] { "Box", "model", "glb", "model.glb" }, new[] { "Photo", "image", "png", "image.png" }, new[] { "Sky", "spherical_image", "png", "image.png" } })
         {
-            TestUser.Post("add_res", new JObject
-            {
-                { "user_id", User.Instance.ID }, { "res_name", res[0] }, { "main_type", res[1] }, { "sub_type", res[2] },
-                { "res_url", files + res[3] }, { "snapshot_url", files + "preview.png" }, { "size", "1KB" }
-            });
+            TestUser.AddResource(res[0], res[1], res[2], res[3]);
         }
         for (int i = 0; i < targets; i++)
         {

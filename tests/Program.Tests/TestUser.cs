@@ -101,6 +101,20 @@ public class TestUser
     }
 
     /// <summary>
+    /// A resource in the signed-in user's library on the server, as an earlier upload leaves it:
+    /// its file one of the server's samples (stubs/Server/Data/files), with the sample preview.
+    /// </summary>
+    public static void AddResource(string name, string mainType, string subType, string sample)
+    {
+        string files = TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/";
+        Post("add_res", new JObject
+        {
+            { "user_id", User.Instance.ID }, { "res_name", name }, { "main_type", mainType }, { "sub_type", subType },
+            { "res_url", files + sample }, { "snapshot_url", files + "preview.png" }, { "size", "1KB" }
+        });
+    }
+
+    /// <summary>
     /// A backend command posted straight to the stand-in server (for setting up, not the program).
     /// </summary>
     public static JObject Post(string cmd, JObject data)
