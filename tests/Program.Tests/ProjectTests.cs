@@ -411,7 +411,6 @@ public class ProjectTests : ProgramTest
         }
         finally
         {
-            System.IO.Directory.Delete(System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, "FFMPEG-Mac"), true);
             System.IO.Directory.Delete(System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
             HomePage.Leave(before);
         }

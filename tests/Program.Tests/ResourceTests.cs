@@ -165,7 +165,7 @@ public class ResourceTests : ProgramTest
     }
 
     [Fact]
-    public void UploadingAVideoEndsInAnErrorWithoutConverterAndDecoder()
+    public void UploadingAVideoEndsInAnErrorWithoutAVideoDecoder()
     {
         SignIn();
         string dir = NewFolder();
@@ -178,14 +178,14 @@ public class ResourceTests : ProgramTest
         List<string> answers = Upload(MainType.video, 2, video, png);
 
         Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/FileFormatNotCorrect"), answers);
-        // No ffmpeg here: the encoder reports its error, then the snapshot (no video decoder in
+        // Not a real video: the encoder reports its error, then the snapshot (no video decoder in
         // the stand-in) replaces it with its own.
         Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/UnsupportFileFormate"), answers);
         Assert.Empty(Library());
     }
 
     [Fact]
-    public void UploadingAudioStoresWavAndOggAndReportsTheMissingMp3Converter()
+    public void UploadingAudioStoresWavAndOggConvertsMp3AndReportsAnUnreadableOne()
     {
         SignIn();
         string dir = NewFolder();
@@ -197,21 +197,28 @@ public class ResourceTests : ProgramTest
         System.Text.Encoding.ASCII.GetBytes("OggS").CopyTo(ogg, 0);
         string oggPath = Path.Combine(dir, "hum.ogg");
         File.WriteAllBytes(oggPath, ogg);
-        byte[] mp3 = new byte[32];
-        System.Text.Encoding.ASCII.GetBytes("ID3").CopyTo(mp3, 0);
+        // A short recording, and a file that only starts as an MP3 does.
         string mp3Path = Path.Combine(dir, "song.mp3");
-        File.WriteAllBytes(mp3Path, mp3);
+        System.Diagnostics.Process.Start("ffmpeg", "-nostdin -loglevel error -f lavfi -i sine=duration=0.3 \"" + mp3Path + "\"").WaitForExit();
+        byte[] broken = new byte[32];
+        System.Text.Encoding.ASCII.GetBytes("ID3").CopyTo(broken, 0);
+        string brokenPath = Path.Combine(dir, "noise.mp3");
+        File.WriteAllBytes(brokenPath, broken);
 
-        List<string> answers = Upload(MainType.audio, 3, wavPath, oggPath, mp3Path);
+        List<string> answers = Upload(MainType.audio, 4, wavPath, oggPath, mp3Path, brokenPath);
 
-        Assert.Equal(2, answers.Count(e => e == ""));
-        Assert.Contains("Convertor can't not find file or directory", answers);
+        Assert.Equal(3, answers.Count(e => e == ""));
+        Assert.Contains(answers, e => e.Contains("Invalid data found when processing input"));
         List<ResourceData> library = Library();
-        Assert.Equal(new[] { "beep", "hum" }, library.Select(r => r.res_name).OrderBy(n => n).ToArray());
+        Assert.Equal(new[] { "beep", "hum", "song" }, library.Select(r => r.res_name).OrderBy(n => n).ToArray());
         ResourceData beep = library.First(r => r.res_name == "beep");
         Assert.Equal(new[] { "audio", "wav" }, new[] { beep.main_type, beep.sub_type });
         Assert.Equal(wav, Fetch(beep.res_url));
         Assert.EndsWith("Audio_icon.png", beep.snapshot_url);
+        // The MP3 is stored as the converter wrote it.
+        ResourceData song = library.First(r => r.res_name == "song");
+        Assert.Equal("mp3", song.sub_type);
+        Assert.Equal("ID3", System.Text.Encoding.ASCII.GetString(Fetch(song.res_url), 0, 3));
     }
 
     [Fact]
@@ -270,14 +277,12 @@ public class ResourceTests : ProgramTest
     }
 
     /// <summary>
-    /// Stand-ins for the external tools the target job runs (not on this machine): ffmpeg's JPG
-    /// resizer copies its input, the trainer writes the .gcss beside the image and answers success.
+    /// A stand-in for the target trainer the job runs (the maker's own tool, not here): it writes
+    /// the .gcss beside the image and answers success.
     /// </summary>
     private static void WriteTargetTools()
     {
         string tools = Application.streamingAssetsPath;
-        Directory.CreateDirectory(Path.Combine(tools, "FFMPEG-Mac"));
-        File.WriteAllText(Path.Combine(tools, "FFMPEG-Mac", "FFMPEG-MacJPGResizer.sh"), "cp \"$2\" \"$7\"\n");
         Directory.CreateDirectory(Path.Combine(tools, "TargetTrainer-Mac"));
         string trainer = Path.Combine(tools, "TargetTrainer-Mac", "TargetTrainer-Mac.sh");
         File.WriteAllText(trainer, "#!/bin/bash\nprintf gcss > \"${1%.jpg}.gcss\"\necho '{\"result\":\"success\",\"reco_score\":3}'\n");
@@ -330,7 +335,6 @@ public class ResourceTests : ProgramTest
         }
         finally
         {
-            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "FFMPEG-Mac"), true);
             Directory.Delete(Path.Combine(Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
         }
     }
@@ -570,7 +574,6 @@ public class ResourceTests : ProgramTest
         }
         finally
         {
-            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "FFMPEG-Mac"), true);
             Directory.Delete(Path.Combine(Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
         }
 
