@@ -298,8 +298,8 @@ public static class EditorScene
         EngineStatus.currentProjectData = project;
         EngineStatus.currentSceneData = project.scenes[0];
         saved = Machine.GetValue(MainMono.Instance);
-        // The program's first state has no page under the stand-in, so it cannot be left: the
-        // editor is entered on a new state machine.
+        // The editor is entered on a state machine of its own; Close puts back the one the test
+        // found, with its state as it was.
         Machine.SetValue(MainMono.Instance, new StateMachine());
         // Popups left by earlier jobs are closed, as a page change leaves none.
         Loading.Instance.Remove();
