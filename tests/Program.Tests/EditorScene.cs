@@ -220,7 +220,7 @@ public static class EditorScene
         Type[] editors =
         {
             typeof(TransformEditor3D), typeof(TransformEditor2D), typeof(MaterialEditor), typeof(MaterialEditor2D), typeof(GifEditor),
-            typeof(TextObjEditor), typeof(AnimationEditor), typeof(LightEditor), typeof(AudioEditor), typeof(VRCamEditor),
+            typeof(TextObjEditor), typeof(AnimationEditor), typeof(LightEditor), typeof(AudioEditor), typeof(CameraEditor),
             typeof(CurveEditor), typeof(CurveCellEditor), typeof(QuizEditor), typeof(QuizOrderSettingEditor), typeof(PointCardEditor),
             typeof(PointEditor), typeof(ScratchCardEditor), typeof(SwitchScene), typeof(SwitchSkybox), typeof(PhoneCall),
             typeof(SendEmail), typeof(OpenWeb), typeof(AnimationSwitch), typeof(Transparent), null,
@@ -243,6 +243,10 @@ public static class EditorScene
             }
             right.inspectorWindow.prefabEditor.Add(go);
         }
+        // The camera's panel (VRCam) is the CameraEditor: VRCamEditor, with the same widgets, has
+        // only empty methods. Its play button shows an image.
+        CameraEditor cameraPanel = right.inspectorWindow.prefabEditor[9].GetComponent<CameraEditor>();
+        cameraPanel.playBtn.targetGraphic = cameraPanel.playBtn.gameObject.AddComponent<UnityEngine.UI.Image>();
         // The transform editor's six fine-adjust buttons.
         TransformEditor3D transform3D = right.inspectorWindow.prefabEditor[0].GetComponent<TransformEditor3D>();
         transform3D.adjustButton = Buttons(transform3D.transform, 6);

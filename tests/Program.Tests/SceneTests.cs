@@ -227,7 +227,6 @@ public class SceneTests : ProgramTest
         SignIn("camera");
         ProjectData project = DataHelper.Instance.GetNewProjectData("vr");
         EditMediator editor = EditorScene.Open(project);
-        CameraEditor panel = null;
         try
         {
             Inspector();
@@ -242,13 +241,9 @@ public class SceneTests : ProgramTest
             Assert.Equal(60f, camera.GetComponent<Camera>().fieldOfView);
             Assert.Equal(new Vector3(0, 1.7f, 0), camera.transform.localPosition);
 
+            // Selecting the camera shows its panel in the inspector.
             EngineSelection.Objects = new List<GameObject> { camera };
-            panel = new GameObject("CameraEditor", typeof(RectTransform)).AddComponent<CameraEditor>();
-            EditorScene.Fill(panel);
-            // As its prefab: the play button's image; the background's player is looked up.
-            panel.playBtn.targetGraphic = panel.playBtn.gameObject.AddComponent<UnityEngine.UI.Image>();
-            Object.DestroyImmediate(panel.videoSkybox.gameObject);
-            panel.videoSkybox = null;
+            CameraEditor panel = Shown<CameraEditor>();
             TestHost.RunUntil(() => panel.target == camera);
             Assert.Equal(0.25f, panel.fovSlider.value);
             // With no video background the playback controls are off.
@@ -262,10 +257,6 @@ public class SceneTests : ProgramTest
         }
         finally
         {
-            if (panel != null)
-            {
-                Object.DestroyImmediate(panel.gameObject);
-            }
             EditorScene.Close();
         }
     }
