@@ -39,17 +39,6 @@ public static class HomePage
             new GameObject("HotKeyReader").AddComponent<HotKey.HotKeyReader>();
         }
         CloudService.Instance.SetUp();
-        // The transfer list's row, as its prefab holds it: the nine type icons and the tooltip of
-        // its state.
-        DownloadItem row = DownloadManagerController.Instance.downloadItem.GetComponent<DownloadItem>();
-        if (row.iconSprites == null)
-        {
-            row.iconSprites = Enumerable.Range(0, 9).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-            GameObject tip = new GameObject("tooltip");
-            tip.transform.SetParent(row.transform);
-            row.localizeDynamicToolTip = tip.AddComponent<LocalizeDynamicToolTip>();
-            row.localizeDynamicToolTip.tooltipChild = tip.AddComponent<Garmetor.UI.TooltipChild>();
-        }
         LoadingPopup loading = TestHost.Prefab<LoadingPopup>("Popup/LoadingPopup");
         loading.tweenMoveTos = new TweenRectTransformMoveTo[0];
         AlarmPopup alarm = TestHost.Prefab<AlarmPopup>("Popup/AlarmPopup");

@@ -43,17 +43,6 @@ public class ResourceTests : ProgramTest
         {
             new GameObject("HotKeyReader").AddComponent<HotKey.HotKeyReader>();
         }
-        // The transfer list's row, as its prefab holds it: the nine type icons and the tooltip of
-        // its state.
-        DownloadItem row = DownloadManagerController.Instance.downloadItem.GetComponent<DownloadItem>();
-        if (row.iconSprites == null)
-        {
-            row.iconSprites = Enumerable.Range(0, 9).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-            GameObject tip = new GameObject("tooltip");
-            tip.transform.SetParent(row.transform);
-            row.localizeDynamicToolTip = tip.AddComponent<LocalizeDynamicToolTip>();
-            row.localizeDynamicToolTip.tooltipChild = tip.AddComponent<Garmetor.UI.TooltipChild>();
-        }
         // Views of earlier tests' pages no longer listen to the library (the sort manager joins
         // again when the sort table is loaded).
         DataStorage.Instance.UserResourceData.OnUpdate = null;

@@ -34,19 +34,6 @@ public class TextToModelTests : ProgramTest
         return field;
     }
 
-    // The transfer list's row as the scene gives it: one type icon per kind of resource and the
-    // estimated-time tooltip.
-    private static void GiveTransferRowParts()
-    {
-        var item = DownloadManagerController.Instance.downloadItem.GetComponent<DownloadItem>();
-        if (item.iconSprites == null)
-        {
-            item.iconSprites = Enumerable.Range(0, 9).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray();
-            item.localizeDynamicToolTip = Widget<LocalizeDynamicToolTip>(item, "EstimatedTime");
-            item.localizeDynamicToolTip.tooltipChild = item.localizeDynamicToolTip.gameObject.AddComponent<Garmetor.UI.TooltipChild>();
-        }
-    }
-
     private static T Widget<T>(Component parent, string name) where T : Component
     {
         var child = new GameObject(name, typeof(RectTransform));
@@ -75,7 +62,6 @@ public class TextToModelTests : ProgramTest
         HomePage.SetPopupPrefabs();
         TestUser.SignIn("ttm");
         TextToModel.Instance.Dispose();
-        GiveTransferRowParts();
         int points = User.Instance.GetPlanPointRemaining() + User.Instance.GetUserPointRemaining();
         var popup = OpenPopup();
         Assert.Equal(points.ToString(), Shown(popup));
@@ -135,7 +121,6 @@ public class TextToModelTests : ProgramTest
         HomePage.SetPopupPrefabs();
         TestUser.SignIn("ttmguard");
         TextToModel.Instance.Dispose();
-        GiveTransferRowParts();
         var popup = OpenPopup();
         try
         {
