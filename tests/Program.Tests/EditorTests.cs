@@ -22,14 +22,8 @@ public class EditorTests : ProgramTest
             // Models of the user's library, their file in the stand-in storage.
             TestUser.AddResource(name, "model", "glb", "model.glb");
         }
-        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
-        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
-        DataStorage.Instance.ProjectData.RenewData(true);
+        TestUser.LoadLibrary();
         TestHost.Await(new HomeModel().GetProjects());
-        if (!MaterialManager.Instance.isInit)
-        {
-            TestHost.Await(MaterialManager.Instance.SetUp());
-        }
     }
 
     static ResourceData Resource(string name)

@@ -32,14 +32,7 @@ public class ModuleTests : ProgramTest
     {
         TestUser.SignIn(prefix);
         TestUser.AddResource("Box", "model", "glb", "model.glb");
-        // The home page's list holds this user's projects (none yet).
-        DataStorage.Instance.ProjectData.RenewData(true);
-        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
-        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
-        if (!MaterialManager.Instance.isInit)
-        {
-            TestHost.Await(MaterialManager.Instance.SetUp());
-        }
+        TestUser.LoadLibrary();
         GiveArt();
         return DataStorage.Instance.UserResourceData.GetAllData().Cast<ResourceData>().First(r => r.res_name == "Box");
     }

@@ -230,13 +230,7 @@ public class PreferenceTests : ProgramTest
     public void TheVrModeCannotBeChangedWhileAProjectIsEdited()
     {
         TestUser.SignIn("prefvr");
-        DataStorage.Instance.ProjectData.RenewData(true);
-        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
-        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
-        if (!MaterialManager.Instance.isInit)
-        {
-            TestHost.Await(MaterialManager.Instance.SetUp());
-        }
+        TestUser.LoadLibrary();
         SetPrefabs();
         bool simulate = HyperComment.Instance.simulateCamera;
         EditorScene.Open(DataHelper.Instance.GetNewProjectData("ar_slam"));

@@ -80,14 +80,7 @@ public class ProjectSettingTests : ProgramTest
                 { "image_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/target.png" }
             });
         }
-        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
-        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
-        // The home page's list holds this user's projects (none yet).
-        DataStorage.Instance.ProjectData.RenewData(true);
-        if (!MaterialManager.Instance.isInit)
-        {
-            TestHost.Await(MaterialManager.Instance.SetUp());
-        }
+        TestUser.LoadLibrary();
         SetPrefabs();
     }
 

@@ -32,13 +32,7 @@ public class SceneTests : ProgramTest
                 { "user_id", User.Instance.ID }, { "target_name", "Poster" + i }, { "image_url", files + "target.png" }
             });
         }
-        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
-        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
-        DataStorage.Instance.ProjectData.RenewData(true);
-        if (!MaterialManager.Instance.isInit)
-        {
-            TestHost.Await(MaterialManager.Instance.SetUp());
-        }
+        TestUser.LoadLibrary();
     }
 
     /// <summary>

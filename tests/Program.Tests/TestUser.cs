@@ -115,6 +115,21 @@ public class TestUser
     }
 
     /// <summary>
+    /// Loads the signed-in user's library, sort table and materials as the home page does before
+    /// the editor opens; the project list starts empty, as a new user's is.
+    /// </summary>
+    public static void LoadLibrary()
+    {
+        DataStorage.Instance.ProjectData.RenewData(true);
+        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
+        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
+        if (!MaterialManager.Instance.isInit)
+        {
+            TestHost.Await(MaterialManager.Instance.SetUp());
+        }
+    }
+
+    /// <summary>
     /// A backend command posted straight to the stand-in server (for setting up, not the program).
     /// </summary>
     public static JObject Post(string cmd, JObject data)
