@@ -128,8 +128,9 @@ public class MediaTests : ProgramTest
         TestUser.SignIn("video");
         MainCamera();
         using var stage = new Stage("vr");
-        // A video object of a file: the panel's player plays its URL; the stand-in decodes nothing,
-        // so the player reports the error and the panel waits in Prepare.
+        // A video object of a file: the panel's player plays its URL; the stand-in decodes only
+        // local files, so for this served one the player reports the error and the panel waits in
+        // Prepare.
         MoviePlayerItem panel = TestHost.Prefab<MoviePlayerItem>("Prefabs/Utility/VideoPanel");
         EditorScene.Fill(panel);
         panel.ProgressSlider.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();

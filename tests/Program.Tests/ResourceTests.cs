@@ -153,24 +153,59 @@ public class ResourceTests : ProgramTest
         Assert.NotEmpty(Fetch(first.snapshot_url));
     }
 
+    /// <summary>
+    /// An MP4 (MPEG-4 part 2, not yet the converter's H.264) of 30 frames at 10 a second: red, then
+    /// the middle two frames in the given colour, then green.
+    /// </summary>
+    private static string WriteMp4(string dir, string name, string size, string middle)
+    {
+        string path = Path.Combine(dir, name);
+        string colour = "color=s=" + size + ":r=10:c=";
+        System.Diagnostics.Process.Start("ffmpeg", "-nostdin -loglevel error -filter_complex \"" + colour + "red:d=1.4[a];"
+            + colour + middle + ":d=0.2[b];" + colour + "lime:d=1.4[c];[a][b][c]concat=n=3\" -c:v mpeg4 \"" + path + "\"").WaitForExit();
+        return path;
+    }
+
+    /// <summary>
+    /// Checks the stored video is the converter's H.264 and the snapshot's middle is the colour.
+    /// </summary>
+    private static void AssertStored(ResourceData video, Color colour)
+    {
+        Assert.Equal("mp4", video.sub_type);
+        Assert.Contains("x264", System.Text.Encoding.ASCII.GetString(Fetch(video.res_url)));
+        Texture2D snapshot = new Texture2D(1, 1);
+        Assert.True(snapshot.LoadImage(Fetch(video.snapshot_url)));
+        Color middle = snapshot.GetPixel(snapshot.width / 2, snapshot.height / 2);
+        Assert.True(Math.Abs(middle.r - colour.r) + Math.Abs(middle.g - colour.g) + Math.Abs(middle.b - colour.b) < 0.2f, middle.ToString());
+    }
+
     [Fact]
-    public void UploadingAVideoEndsInAnErrorWithoutAVideoDecoder()
+    public void UploadingVideosStoresTheConvertedFileAndTheMiddleFrameAsSnapshot()
     {
         SignIn();
         string dir = NewFolder();
-        byte[] mp4 = new byte[64];
-        System.Text.Encoding.ASCII.GetBytes("ftypisom").CopyTo(mp4, 4);
-        string video = Path.Combine(dir, "clip.mp4");
-        File.WriteAllBytes(video, mp4);
+        string clip = WriteMp4(dir, "clip.mp4", "64x48", "blue");
         string png = WritePng(dir, "still.mp4", 4, 4);
 
-        List<string> answers = Upload(MainType.video, 2, video, png);
+        List<string> answers = Upload(MainType.video, 2, clip, png);
 
+        Assert.Contains("", answers);
         Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/FileFormatNotCorrect"), answers);
-        // Not a real video: the encoder reports its error, then the snapshot (no video decoder in
-        // the stand-in) replaces it with its own.
-        Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/UnsupportFileFormate"), answers);
-        Assert.Empty(Library());
+        ResourceData video = Library().Single();
+        Assert.Equal(new[] { "video", "clip" }, new[] { video.main_type, video.res_name });
+        AssertStored(video, Color.blue);
+
+        // A 360 video: the spherical upload, 2:1.
+        Assert.Equal(new[] { "" }, Upload(MainType.spherical_video, 1, WriteMp4(dir, "room.mp4", "128x64", "yellow")));
+        AssertStored(Library().Single(r => r.main_type == "spherical_video"), Color.yellow);
+
+        // Not a video: the encoder reports its error, then the snapshot replaces it with its own.
+        byte[] mp4 = new byte[64];
+        System.Text.Encoding.ASCII.GetBytes("ftypisom").CopyTo(mp4, 4);
+        string fake = Path.Combine(dir, "fake.mp4");
+        File.WriteAllBytes(fake, mp4);
+        Assert.Equal(new[] { I2.Loc.LocalizationManager.GetTranslation("Resource/UnsupportFileFormate") }, Upload(MainType.video, 1, fake));
+        Assert.Equal(2, Library().Count);
     }
 
     [Fact]
