@@ -89,11 +89,11 @@ public class EditorTests : ProgramTest
     }
 
     /// <summary>
-    /// Whether an alarm popup shows the message.
+    /// Whether an alarm popup shows the message (a term, shown translated).
     /// </summary>
     static bool Shown(string message)
     {
-        return Object.FindObjectsOfType<AlarmPopup>().Any(popup => popup.contentText.text == message);
+        return Object.FindObjectsOfType<AlarmPopup>().Any(popup => popup.contentText.text == I2.Loc.LocalizationManager.GetTranslation(message, false));
     }
 
     static string[] ObjectNames()

@@ -130,7 +130,7 @@ public class ModuleTests : ProgramTest
 
             // Another card is refused while one is in the scene.
             Assert.Null(Drop(point));
-            Assert.Contains("Msg/Module/AnotherModuleContent", Alarms());
+            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Msg/Module/AnotherModuleContent", false), Alarms());
             PopupView.RemovePopup();
 
             // A quiz (in the 3D view) asks for its trigger first: a placed object starts it.
@@ -336,7 +336,7 @@ public class ModuleTests : ProgramTest
 
             // The last prize stays.
             prize.deleteBtn.onClick.Invoke();
-            Assert.Contains("EditPage/Module/ReachPointCardLimit", Alarms());
+            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("EditPage/Module/ReachPointCardLimit", false), Alarms());
             PopupView.RemovePopup();
             Assert.Single(card.cards[0].awards);
 

@@ -479,8 +479,8 @@ public class ResourceTests : ProgramTest
 
         // A folder, then an image uploaded into it.
         popup.addResource.addFolderBtn.onClick.Invoke();
-        TestHost.RunUntil(() => ServerSort().Any(e => (string)e["name"] == "Resource/NewFolder"));
-        JToken folder = ServerSort().First(e => (string)e["name"] == "Resource/NewFolder");
+        TestHost.RunUntil(() => ServerSort().Any(e => (string)e["name"] == "New Folder"));
+        JToken folder = ServerSort().First(e => (string)e["name"] == "New Folder");
         popup.EnterFolder(DataStorage.Instance.SortData.GetDataById((string)folder["id"]) as SortData);
         SFB.StandaloneFileBrowser.AnswerNextPanelWith(WritePng(dir, "sand.png", 8, 8));
         popup.addResource.addImageBtn.onClick.Invoke();

@@ -186,7 +186,7 @@ public class SceneTests : ProgramTest
             // The free plan's five targets are used by the project's other scenes.
             project.target_ids.AddRange(new[] { "t1", "t2", "t3", "t4", "t5" });
             settings.projtypeDropdown.value = 0;
-            Assert.Contains("Msg/OverMaxTargetScene", Alarms());
+            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Msg/OverMaxTargetScene", false), Alarms());
             Assert.Null(Object.FindObjectOfType<SelectPopup>());
             Assert.Equal(2, settings.projtypeDropdown.value);
             Assert.Equal("ar_slam", scene.info.type);
@@ -361,7 +361,7 @@ public class SceneTests : ProgramTest
             // The free plan's five targets are used by the project's other scenes.
             project.target_ids.AddRange(new[] { "t1", "t2", "t3", "t4", "t5" });
             Drop(targets[0], Window.None);
-            Assert.Contains("Msg/OverMaxTargetScene", Alarms());
+            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Msg/OverMaxTargetScene", false), Alarms());
             Assert.Empty(project.scenes[0].target_ids);
             PopupView.RemovePopup();
             project.target_ids.Clear();

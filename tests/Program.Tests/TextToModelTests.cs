@@ -115,6 +115,8 @@ public class TextToModelTests : ProgramTest
         return alarm.contentText.text;
     }
 
+    private static string Text(string term) => I2.Loc.LocalizationManager.GetTranslation(term, false);
+
     [Fact]
     public void GenerateRefusesAnEmptyNameALongPromptAFullQueueAndTooFewPoints()
     {
@@ -124,23 +126,23 @@ public class TextToModelTests : ProgramTest
         var popup = OpenPopup();
         try
         {
-            Assert.Equal("TTM/PleaseEnterModelName", Generate(popup, "", "a vase"));
-            Assert.Equal("TTM/PromptLengthTooLong", Generate(popup, "Vase", new string('a', 501)));
+            Assert.Equal(Text("TTM/PleaseEnterModelName"), Generate(popup, "", "a vase"));
+            Assert.Equal(Text("TTM/PromptLengthTooLong"), Generate(popup, "Vase", new string('a', 501)));
             Assert.Empty(Jobs());
 
             // The free plan's 30 points pay for two jobs, and two is the most the queue holds.
-            Assert.Equal("TTM/GeneratingPleaseWait", Generate(popup, "Vase", new string('a', 500)));
-            Assert.Equal("TTM/GeneratingPleaseWait", Generate(popup, "Cup", "a cup"));
+            Assert.Equal(Text("TTM/GeneratingPleaseWait"), Generate(popup, "Vase", new string('a', 500)));
+            Assert.Equal(Text("TTM/GeneratingPleaseWait"), Generate(popup, "Cup", "a cup"));
             Assert.Equal(2, TextToModel.Instance.GetCurrentQueueCount());
-            Assert.Equal("TTM/OverMaxQueue", Generate(popup, "Bowl", "a bowl"));
+            Assert.Equal(Text("TTM/OverMaxQueue").Replace("{value}", "2"), Generate(popup, "Bowl", "a bowl"));
             TextToModel.Instance.Dispose();
-            Assert.Equal("TTM/InsufficientPoint", Generate(popup, "Bowl", "a bowl"));
+            Assert.Equal(Text("TTM/InsufficientPoint"), Generate(popup, "Bowl", "a bowl"));
             Assert.Equal(2, Jobs().Count);
             Assert.Equal(0, User.Instance.GetPlanPointRemaining() + User.Instance.GetUserPointRemaining());
 
             // Points the program still counts but the server has spent: the server refuses.
             User.Instance.GetPaymentData().plan_point_remaining = 15;
-            Assert.Equal("TTM/InsufficientPoint", Generate(popup, "Bowl", "a bowl"));
+            Assert.Equal(Text("TTM/InsufficientPoint"), Generate(popup, "Bowl", "a bowl"));
             Assert.Equal(0, TextToModel.Instance.GetCurrentQueueCount());
             Assert.Equal(15, User.Instance.GetPlanPointRemaining());
             Assert.Equal(2, Jobs().Count);
