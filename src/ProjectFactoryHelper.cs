@@ -445,6 +445,9 @@ public class ProjectFactoryHelper
             UnityEngine.Object.Destroy(EngineObject.objects[i].gameObject);
             EngineObject.objects.Remove(EngineObject.objects[i]);
         }
+        // The objects' codables leave the block lists with them, so a scene built again registers
+        // each object once.
+        BlocklyAgent.Instance.Dispose();
 
         EngineObject.Reset();
     }

@@ -141,6 +141,7 @@ public class BlocklyTests : ProgramTest
         try
         {
             uuid = Place(editor, box).GetComponent<EngineTag>().ObjectData.generalAttr.obj_id;
+            LogicSwitch().blocklyToggle.isOn = true;
             BlocklyUI.LoadLogic(UBlockly.Xml.TextToDom(TurnLogic(uuid)));
             TestHost.Await(editor.UploadProject());
             url = project.scenes[0].xml_url;
@@ -172,6 +173,14 @@ public class BlocklyTests : ProgramTest
         {
             Assert.Contains(uuid, UBlockly.Xml.DomToText(BlocklyUI.GetLogic()));
             Assert.Equal("transform_rotate_with_axis_in_second", BlocklyUI.Workspace.TopBlocks.Single().Type);
+
+            // Play turns the reopened object: the first open's codables went with its scene.
+            GameObject obj = EngineObject.objects.Single(tag => tag.ObjectData.generalAttr.obj_id == uuid).gameObject;
+            float start = obj.transform.localEulerAngles.y;
+            Object.FindObjectOfType<HeadPanel>().btnPlayBlockly.onClick.Invoke();
+            TestHost.RunUntil(() => BlocklyUI.runnerState.Value == BlocklyRunnerState.Stop, 5);
+            Assert.Equal(90f, Turned(start, obj), 1);
+            Object.FindObjectOfType<HeadPanel>().btnStopBlockly.onClick.Invoke();
         }
         finally
         {
