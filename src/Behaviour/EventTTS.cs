@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -29,9 +33,8 @@ namespace Behaviour
             objID = jObject["obj_id"].ToString();
             // Language is an index into languages; GetLaugnage maps out-of-range values to en-US.
             language = (int)jObject["language"];
-            // Pitch and speed are read as integers, so fractional values like 1.5 become 1.
-            pitch = (int)jObject["pitch"];
-            speed = (int)jObject["speed"];
+            pitch = (float)jObject["pitch"];
+            speed = (float)jObject["speed"];
         }
 
         public JObject Deserialized(JObject jObject)
@@ -67,8 +70,24 @@ namespace Behaviour
             }
         }
 
+        /// <summary>
+        /// The bundled script speaks the text in the behaviour's language at its pitch and speed
+        /// (1 is the voice's own), keeping the speech as a WAV file in the cache. The program does
+        /// not wait for it.
+        /// </summary>
         void ReadText(string content)
         {
+            Process p = new Process();
+            p.StartInfo.FileName = "/bin/bash";
+            p.StartInfo.ArgumentList.Add(Path.Combine(Application.streamingAssetsPath, "TTS-Mac", "TTS-Mac.sh"));
+            p.StartInfo.ArgumentList.Add(GetLaugnage());
+            p.StartInfo.ArgumentList.Add(pitch.ToString(CultureInfo.InvariantCulture));
+            p.StartInfo.ArgumentList.Add(speed.ToString(CultureInfo.InvariantCulture));
+            p.StartInfo.ArgumentList.Add(Path.Combine(Application.temporaryCachePath, Guid.NewGuid().ToString("N") + ".wav"));
+            p.StartInfo.ArgumentList.Add(content);
+            p.StartInfo.UseShellExecute = false;
+            p.StartInfo.CreateNoWindow = true;
+            p.Start();
         }
 
         string GetLaugnage()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Behaviour;
 using Engine;
 using Garmetor.Data;
@@ -368,6 +369,7 @@ public class BehaviourTests : ProgramTest
         GameObject picture = stage.Add("image", "png", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/image.png", "Picture");
         GameObject music = stage.Add("audio", "wav", Stage.Serve("beep.wav", Pcm()), "Beep");
         music.transform.position = new Vector3(3, 0, 0);
+        GameObject label = stage.Add("text", "", "DefaultResource/Text.glb", "Label", new JObject { { "content", "Good morning" } });
 
         var clicks = TriggerBroker.Instance.clickTrigger;
         clicks.AddEvent(Stage.Id(picture), false, new EventDisplay(Stage.Id(picture)) { objID = Stage.Id(picture), switchType = EventDisplay.SwitchType.Hide, group = "" });
@@ -375,22 +377,34 @@ public class BehaviourTests : ProgramTest
         // A skybox switch is kept only in a VR scene: this one leaves it out.
         clicks.AddEvent(Stage.Id(picture), false, new EventSkybox { skyboxID = "sky" });
         clicks.AddEvent(Stage.Id(music), false, new EventEmail { mailTo = "shop@example.com", subject = "Hi there", body = "A & B" });
+        clicks.AddEvent(Stage.Id(label), false, new EventTTS { objID = Stage.Id(label), language = 3, pitch = 1.5f, speed = 0.5f });
         TriggerBroker.Instance.gyroTrigger.AddEvent(new Vector3(0, -30, 0), new Vector3(0, 30, 0), new EventDial { phoneNumber = "+15550100" });
         TriggerBroker.Instance.timeTrigger.AddEvent(10, 20, new EventURL { url = "https://example.com/a" });
         TriggerBroker.Instance.timeTrigger.AddEvent(10, 20, new EventFacing { sourceID = Stage.Id(picture), towardID = Stage.Id(music) });
 
         BehaviourFactory.Save(EngineStatus.currentSceneData);
         SceneData reloaded = EngineStatus.currentSceneData.ToJson().ToObject<SceneData>();
-        Assert.Equal(6, reloaded.behav.Count);
+        Assert.Equal(7, reloaded.behav.Count);
         BehaviourFactory.Reset();
         BehaviourFactory.Create(reloaded.behav, stage.Objects);
 
-        Assert.Equal(3, TriggerBroker.Instance.clickTrigger.clickEvents.Count);
+        Assert.Equal(4, TriggerBroker.Instance.clickTrigger.clickEvents.Count);
         TriggerBroker.Instance.InvokeClick(Stage.Id(picture));
         Assert.False(picture.activeSelf);
         Assert.Equal(IMedia.Status.Play, music.GetComponent<MusicPlayer>().status);
         TriggerBroker.Instance.InvokeClick(Stage.Id(music));
         Assert.Equal("mailto:shop@example.com?subject=Hi%20there&body=A%20%26%20B", Application.LastOpenedUrl);
+
+        // Text-to-speech keeps its pitch and speed, and a tap says the text into a whole WAV file.
+        var tts = (EventTTS)TriggerBroker.Instance.clickTrigger.clickEvents.Single(e => e.ev is EventTTS).ev;
+        Assert.Equal((3, 1.5f, 0.5f), (tts.language, tts.pitch, tts.speed));
+        string[] before = Directory.GetFiles(Application.temporaryCachePath, "*.wav");
+        TriggerBroker.Instance.InvokeClick(Stage.Id(label));
+        TestHost.RunUntil(() => Directory.GetFiles(Application.temporaryCachePath, "*.wav").Except(before).Any(file =>
+        {
+            byte[] wav = File.ReadAllBytes(file);
+            return wav.Length > 22050 && BitConverter.ToInt32(wav, 4) == wav.Length - 8;
+        }), 10);
 
         var gyro = Assert.Single(TriggerBroker.Instance.gyroTrigger.gyroEvents);
         Assert.Equal(330, gyro.startVec.y);
