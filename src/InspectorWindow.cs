@@ -186,9 +186,11 @@ public class InspectorWindow : MonoBehaviour
     public void CleanEditor()
     {
         // Destroy takes effect at the end of the frame, so until then the old editors still exist
-        // alongside any that are created in the same call.
+        // alongside any that are created in the same call; they are switched off first, so none of
+        // them updates for a selection that is gone.
         foreach (var item in panel.GetComponentsInChildren<CanFoldEditor>())
         {
+            item.gameObject.SetActive(false);
             Destroy(item.gameObject);
         }
 

@@ -344,6 +344,8 @@ public class EditorTests : ProgramTest
     public void TheInspectorShowsTheSelectionsEditorsAndItsTransformFieldsMoveTheObjectWithUndo()
     {
         SignIn("inspect");
+        TestUser.AddResource("Picture", "image", "png", "image.png");
+        TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
         EditMediator editor = EditorScene.Open(DataHelper.Instance.GetNewProjectData("ar_slam"));
         try
         {
@@ -367,6 +369,21 @@ public class EditorTests : ProgramTest
 
             EngineSelection.Objects = new List<GameObject>();
             TestHost.RunUntil(() => inspector.GetComponentInChildren<TransformEditor3D>() == null);
+
+            // In the 2D view a deleted picture's transform editor closes without an update for
+            // the selection that is gone.
+            Object.FindObjectOfType<RightPanel>().viewModeBtn.onClick.Invoke();
+            TestHost.RunUntil(() => EditorScene.Loaded());
+            TestHost.Await(editor.GetHierarchy().leftPanel.resourceBox.Create2DObj(new ResourceBox.ResourceItemData { res = Resource("Picture") }));
+            TestHost.RunUntil(() => inspector.GetComponentInChildren<TransformEditor2D>() != null);
+            var thrown = new List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) thrown.Add(message); };
+            Application.logMessageReceived += log;
+            editor.GetHierarchy().deleteBtn.onClick.Invoke();
+            FramePump.RunFrame();
+            Application.logMessageReceived -= log;
+            Assert.Empty(thrown);
+            Assert.Null(inspector.GetComponentInChildren<TransformEditor2D>());
         }
         finally
         {
