@@ -386,8 +386,6 @@ public class ProjectTests : ProgramTest
         TestUser.SignIn("tmpl");
         HomeView view = HomePage.Open();
         StateBase before = HomePage.EnterHomeState(view);
-        // The target is trained by the external tools, as in the resource tests' stand-ins.
-        typeof(ResourceTests).GetMethod("WriteTargetTools", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
         try
         {
             CreateNewProjectPopup popup = OpenNewProject(view);
@@ -411,7 +409,6 @@ public class ProjectTests : ProgramTest
         }
         finally
         {
-            System.IO.Directory.Delete(System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
             HomePage.Leave(before);
         }
     }

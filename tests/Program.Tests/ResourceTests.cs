@@ -224,17 +224,18 @@ public class ResourceTests : ProgramTest
         string stl = Path.Combine(dir, "wedge.stl");
         File.WriteAllText(stl, "solid wedge\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 1 0 0\nvertex 0 1 0\nendloop\nendfacet\nendsolid wedge\n");
         string fbx = Path.Combine(dir, "box.fbx");
-        File.WriteAllText(fbx, "; FBX 7.4.0 project file\n");
+        // An ASCII FBX with one triangle.
+        File.WriteAllText(fbx, "; FBX 7.4.0 project file\nDefinitions: {\nObjectType: \"Model\" {\n}\nObjectType: \"Geometry\" {\n}\n}\nObjects: {\n"
+            + "Geometry: 1, \"Geometry::tri\", \"Mesh\" {\nVertices: *9 {\na: 0,0,0,1,0,0,0,1,0\n}\nPolygonVertexIndex: *3 {\na: 0,1,-3\n}\n}\n"
+            + "Model: 2, \"Model::tri\", \"Mesh\" {\nProperties70: {\nP: \"DefaultAttributeIndex\", \"int\", \"Integer\", \"\",0\n}\n}\n}\n"
+            + "Connections: {\nC: \"OO\",1,2\nC: \"OO\",2,0\n}\n");
         string text = Path.Combine(dir, "readme.glb");
         File.WriteAllText(text, "plain words");
 
-        List<string> answers = Upload(MainType.model, 4, glb, stl, fbx, text);
-        GameObject.Destroy(camera);
+        List<string> answers = Upload(MainType.model, 3, glb, stl, text);
 
         Assert.Equal(2, answers.Count(e => e == ""));
         Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/FileFormatNotCorrect"), answers);
-        // No FBX2glTF here: the converter's failure.
-        Assert.Contains("Fail !", answers);
         List<ResourceData> library = Library();
         Assert.Equal(new[] { "robot", "wedge" }, library.Select(r => r.res_name).OrderBy(n => n).ToArray());
         ResourceData robot = library.First(r => r.res_name == "robot");
@@ -242,6 +243,16 @@ public class ResourceTests : ProgramTest
         Assert.Equal(File.ReadAllBytes(glb), Fetch(robot.res_url));
         Assert.Equal(File.ReadAllBytes(glb), Fetch(robot.res_url_fbx));
         Assert.NotEmpty(Fetch(robot.snapshot_url));
+        // FBX2glTF's Linux build (npm's fbx2gltf) is x86-64 only: elsewhere the FBX part is skipped.
+        if (System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture == System.Runtime.InteropServices.Architecture.X64)
+        {
+            Assert.Equal(new[] { "" }, Upload(MainType.model, 1, fbx));
+            ResourceData box = Library().First(r => r.res_name == "box");
+            Assert.Equal("glb", box.sub_type);
+            Assert.Equal("glTF", System.Text.Encoding.ASCII.GetString(Fetch(box.res_url), 0, 4));
+            Assert.Equal(File.ReadAllBytes(fbx), Fetch(box.res_url_fbx));
+        }
+        GameObject.Destroy(camera);
     }
 
     [Fact]
@@ -265,19 +276,6 @@ public class ResourceTests : ProgramTest
         Assert.Equal(File.ReadAllBytes(jpg), Fetch(room.res_url));
     }
 
-    /// <summary>
-    /// A stand-in for the target trainer the job runs (the maker's own tool, not here): it writes
-    /// the .gcss beside the image and answers success.
-    /// </summary>
-    private static void WriteTargetTools()
-    {
-        string tools = Application.streamingAssetsPath;
-        Directory.CreateDirectory(Path.Combine(tools, "TargetTrainer-Mac"));
-        string trainer = Path.Combine(tools, "TargetTrainer-Mac", "TargetTrainer-Mac.sh");
-        File.WriteAllText(trainer, "#!/bin/bash\nprintf gcss > \"${1%.jpg}.gcss\"\necho '{\"result\":\"success\",\"reco_score\":3}'\n");
-        File.SetUnixFileMode(trainer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-    }
-
     [Fact]
     public void UploadingTargetsTrainsThemAndKeepsToThePlansNumberOfTargets()
     {
@@ -289,43 +287,39 @@ public class ResourceTests : ProgramTest
         }
         TestHost.Await(DataHelper.Instance.SetupPaymentData(User.Instance.ID));
         string dir = NewFolder();
+        // Pictures the project's trainer finds features in, and a blank one it fails.
         string poster = Path.Combine(dir, "poster.jpg");
-        File.WriteAllBytes(poster, new Texture2D(600, 300).EncodeToJPG());
+        File.WriteAllBytes(poster, Valvovex.Server.BackendServer.ShippedBytes("files/target.jpg"));
         string card = Path.Combine(dir, "card.jpg");
-        File.WriteAllBytes(card, new Texture2D(100, 100).EncodeToJPG());
+        File.Copy(poster, card);
+        string wall = Path.Combine(dir, "wall.jpg");
+        File.WriteAllBytes(wall, new Texture2D(600, 300).EncodeToJPG());
         string png = WritePng(dir, "logo.jpg", 10, 10);
         string big = Path.Combine(dir, "big.jpg");
         File.WriteAllBytes(big, new Texture2D(2049, 8).EncodeToJPG());
-        WriteTargetTools();
-        try
-        {
-            // The free plan holds 5 targets; with 3 used the client lets the batch through and the
-            // server refuses the one past the fifth.
-            string third = Path.Combine(dir, "third.jpg");
-            File.Copy(card, third);
-            List<string> answers = Upload(MainType.target, 5, poster, png, card, big, third);
+        // The free plan holds 5 targets; with 3 used the client lets the batch through and the
+        // server refuses the one past the fifth.
+        string third = Path.Combine(dir, "third.jpg");
+        File.Copy(card, third);
+        List<string> answers = Upload(MainType.target, 6, poster, png, wall, card, big, third);
 
-            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/FileFormatNotCorrect"), answers);
-            Assert.Contains(answers, e => e.StartsWith("File resolution over limit size. file: (2049, 8)"));
-            Assert.Equal(2, answers.Count(e => e == ""));
-            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/OverMaxTargets"), answers);
-            List<TargetData> targets = DataStorage.Instance.TargetData.GetAllData().Cast<TargetData>().ToList();
-            Assert.Equal(2, targets.Count);
-            TargetData first = targets.First(t => t.target_name == "poster" || t.target_name == "card");
-            Assert.Equal(3, first.reco_score);
-            Assert.Equal("gcss", System.Text.Encoding.ASCII.GetString(Fetch(first.gcss_url)));
-            Texture2D preview = new Texture2D(1, 1);
-            preview.LoadImage(Fetch(first.image_url));
-            Assert.True(preview.width > 0);
+        Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/FileFormatNotCorrect"), answers);
+        Assert.Contains(answers, e => e.StartsWith("File resolution over limit size. file: (2049, 8)"));
+        Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Msg/Target/RecognizeFeatureTooLess"), answers);
+        Assert.Equal(2, answers.Count(e => e == ""));
+        Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("Resource/OverMaxTargets"), answers);
+        List<TargetData> targets = DataStorage.Instance.TargetData.GetAllData().Cast<TargetData>().ToList();
+        Assert.Equal(2, targets.Count);
+        TargetData first = targets.First(t => t.target_name == "poster" || t.target_name == "card");
+        Assert.InRange(first.reco_score, 1, 5);
+        Assert.NotEmpty(Fetch(first.gcss_url));
+        Texture2D preview = new Texture2D(1, 1);
+        preview.LoadImage(Fetch(first.image_url));
+        Assert.True(preview.width > 0);
 
-            // Now full: the client refuses before anything is sent.
-            TestHost.Await(DataHelper.Instance.SetupPaymentData(User.Instance.ID));
-            Assert.Equal(new[] { "Resource/Insufficient" }, Upload(MainType.target, 1, card));
-        }
-        finally
-        {
-            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
-        }
+        // Now full: the client refuses before anything is sent.
+        TestHost.Await(DataHelper.Instance.SetupPaymentData(User.Instance.ID));
+        Assert.Equal(new[] { "Resource/Insufficient" }, Upload(MainType.target, 1, card));
     }
 
     /// <summary>
@@ -551,20 +545,12 @@ public class ResourceTests : ProgramTest
 
         string dir = NewFolder();
         string door = Path.Combine(dir, "door.jpg");
-        File.WriteAllBytes(door, new Texture2D(300, 200).EncodeToJPG());
+        File.WriteAllBytes(door, Valvovex.Server.BackendServer.ShippedBytes("files/target.jpg"));
         string wall = Path.Combine(dir, "wall.jpg");
-        File.WriteAllBytes(wall, new Texture2D(200, 300).EncodeToJPG());
-        WriteTargetTools();
-        try
-        {
-            SFB.StandaloneFileBrowser.AnswerNextPanelWith(door, wall);
-            popup.addTargetBtn.onClick.Invoke();
-            TestHost.RunUntil(() => popup.infinityScrollTarget.GetIdList().Count == 2);
-        }
-        finally
-        {
-            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "TargetTrainer-Mac"), true);
-        }
+        File.Copy(door, wall);
+        SFB.StandaloneFileBrowser.AnswerNextPanelWith(door, wall);
+        popup.addTargetBtn.onClick.Invoke();
+        TestHost.RunUntil(() => popup.infinityScrollTarget.GetIdList().Count == 2);
 
         // A project uses the wall, then the window is opened again: the wall can't be deleted.
         string wallId = DataStorage.Instance.TargetData.GetAllData().Cast<TargetData>().First(t => t.target_name == "wall").target_id;

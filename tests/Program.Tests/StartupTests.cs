@@ -168,19 +168,14 @@ public class StartupTests : ProgramTest
     {
         InitPage.Started();
         var release = TestHost.Await(new InitModel().CheckWhatsNew("3.5.3.0"));
-        string stored = TestHost.Server.StoragePath("sample-bucket", "Installers/Valvovex-3.5.3.0.pkg");
-        Directory.CreateDirectory(Path.GetDirectoryName(stored));
-        File.WriteAllText(stored, "installer 3.5.3.0");
-        // The script the app ships in StreamingAssets; this one notes the file it was given.
-        string marker = Path.Combine(Application.temporaryCachePath, "installed.txt");
-        File.Delete(marker);
-        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "AutoInstall.sh"), "cat \"$1\" > '" + marker + "'\n");
+        // The project's install script puts the installer it is given into Installed.
+        string installed = Path.Combine(Application.temporaryCachePath, "Installed", "Valvovex-3.5.3.0.pkg");
 
         var popup = NewPopup(release, "recommend_update");
         popup.okBtn.onClick.Invoke();
         Assert.False(popup.okBtn.interactable);
-        TestHost.RunUntil(() => File.Exists(marker) && File.ReadAllText(marker) != "");
-        Assert.Equal("installer 3.5.3.0", File.ReadAllText(marker));
+        TestHost.RunUntil(() => File.Exists(installed) && File.ReadAllText(installed) != "");
+        Assert.Equal(File.ReadAllBytes(TestHost.Server.StoragePath("sample-bucket", "Catalogue/Valvovex-3.5.3.0.pkg")), File.ReadAllBytes(installed));
         Assert.Equal(1f, popup.progressBar.value);
         Assert.True(popup.progressLabel.activeSelf);
         InitPage.ClosePopups();
