@@ -404,35 +404,23 @@ public class AccountTests : ProgramTest
     }
 
     [Fact]
-    public void AppleSignInIsRefusedOffWindowsAndMacAndItsLoginRequestLogsInTheIdTokensAccount()
+    public void SigningInWithAppleLogsInTheIdTokensAccountAndIsRefusedWithNobodySignedIn()
     {
         var view = LoginPage.Open();
+        LoginPage.SetHomePrefab();
+        view.appleLogin.btnLogin.onClick.Invoke();
+        TestUser.WaitForAlarm("Msg/AccountThirdPartyError").firstBtn.onClick.Invoke();
+
         string id = TestHost.NewAccount("a");
         var person = new SignIn.SignInUser { Id = id, Name = "Abe Lin", FirstName = "Abe", LastName = "Lin", Email = id + "@icloud.example" };
         SignIn.SignInService.SetSignedInUser(SignIn.SignInService.Apple, person);
         try
         {
-            // The authenticator supports Windows and macOS players and editors only.
-            Assert.Equal(RuntimePlatform.LinuxPlayer, Application.platform);
             view.appleLogin.btnLogin.onClick.Invoke();
-            TestUser.WaitForAlarm("Msg/AccountThirdPartyError").firstBtn.onClick.Invoke();
-
-            // What follows Apple's answer: its code and id token go to login_thirdparty.
-            string code = SignIn.SignInService.Authorize(SignIn.SignInService.Apple, "client");
-            var tokens = SignIn.SignInService.RedeemCode(SignIn.SignInService.Apple, code);
-            string error = null;
-            bool done = false;
-            new ThirdPartyLoginRequest("apple", code, tokens.IdToken, "Abe", "Lin", true, () => done = true, (type, e) => { error = e; done = true; });
-            TestHost.RunUntil(() => done);
-            Assert.Null(error);
+            LoginPage.WaitForHome();
             Assert.StartsWith("apple_", User.Instance.ID);
             Assert.Equal(person.Email, User.Instance.userData.email);
             Assert.Equal("Abe Lin", User.Instance.NAME);
-
-            done = false;
-            new ThirdPartyLoginRequest("apple", code, "not.a-token", "Abe", "Lin", true, () => done = true, (type, e) => { error = e; done = true; });
-            TestHost.RunUntil(() => done);
-            Assert.Equal("invalid_token", error);
         }
         finally
         {

@@ -2,7 +2,6 @@
 // wantsToQuit/quitting, log events, platform and version) and RuntimePlatform.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -121,20 +120,13 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
+        /// <summary>
+        /// The program is a Mac build (its Mac scripts, os "osx", installer_osx), so the stand-in
+        /// plays the Mac player whatever machine it runs on.
+        /// </summary>
         public static RuntimePlatform platform
         {
-            get
-            {
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-                {
-                    return RuntimePlatform.WindowsPlayer;
-                }
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
-                {
-                    return RuntimePlatform.OSXPlayer;
-                }
-                return RuntimePlatform.LinuxPlayer;
-            }
+            get { return RuntimePlatform.OSXPlayer; }
         }
 
         public static string version { get; set; } = "3.5.4.0";
