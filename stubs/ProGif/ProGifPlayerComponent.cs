@@ -123,6 +123,8 @@ public class ProGifPlayerComponent : MonoBehaviour
     readonly List<GifTexture> frames = new List<GifTexture>();
     float frameTime;
     int shownIndex = -1;
+    int nextIndex;
+    bool jumped;
 
     /// <summary>
     /// The path or URL being played.
@@ -137,9 +139,19 @@ public class ProGifPlayerComponent : MonoBehaviour
     public int totalFrame { get; private set; }
 
     /// <summary>
-    /// The index (from 0) of the frame shown; setting it moves the playhead.
+    /// The index (from 0) of the next frame to show. Setting it shows that frame on the next
+    /// update of a playing player; once a frame is shown this reads one past it, which is the
+    /// shown frame's number counted from 1.
     /// </summary>
-    public int spriteIndex { get; set; }
+    public int spriteIndex
+    {
+        get { return nextIndex; }
+        set
+        {
+            nextIndex = value;
+            jumped = true;
+        }
+    }
 
     /// <summary>
     /// Playback loops over the frames StartShift to EndShift (both included, and never past the
@@ -226,7 +238,6 @@ public class ProGifPlayerComponent : MonoBehaviour
         {
             Advance(Time.deltaTime);
         }
-        ShowFrame();
     }
 
     void StartDecoding()
@@ -250,7 +261,6 @@ public class ProGifPlayerComponent : MonoBehaviour
         imageInfo = new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
         StartShift = 0;
         EndShift = totalFrame;
-        spriteIndex = 0;
 
         if (!DecodeFrame(0))
         {
@@ -260,7 +270,7 @@ public class ProGifPlayerComponent : MonoBehaviour
 
         phase = Phase.Decoding;
         State = PlayerState.STATE_PLAYING;
-        ShowFrame();
+        ShowFrame(0);
         onFirstFrame?.Invoke(new FirstGifFrame(frames[0], imageInfo.Width, imageInfo.Height));
     }
 
@@ -356,51 +366,31 @@ public class ProGifPlayerComponent : MonoBehaviour
     }
 
     /// <summary>
-    /// Moves the playhead by elapsed seconds, frame by frame, wrapping from the end of the range
-    /// back to StartShift. A frame not decoded yet holds the playhead.
+    /// Shows the frame spriteIndex names at once when it was set, else the next one each time
+    /// the shown frame's delay has passed, wrapping from the end of the range back to StartShift.
+    /// A frame not decoded yet holds the playhead.
     /// </summary>
     void Advance(float elapsed)
     {
         frameTime += elapsed;
-        while (true)
+        while (jumped || frameTime >= frames[shownIndex].delay)
         {
-            int index = Mathf.Clamp(spriteIndex, 0, frames.Count - 1);
-            if (frameTime < frames[index].delay)
-            {
-                return;
-            }
-            int next = spriteIndex + 1;
             int last = Math.Min(EndShift, totalFrame - 1);
-            if (next > last)
-            {
-                next = Math.Max(0, Math.Min(StartShift, last));
-            }
+            int next = Math.Max(0, nextIndex > last ? Math.Min(StartShift, last) : nextIndex);
             if (next >= frames.Count)
             {
                 return;
             }
-            frameTime -= frames[index].delay;
-            if (next == spriteIndex)
-            {
-                frameTime = 0f;
-                return;
-            }
-            spriteIndex = next;
+            frameTime = jumped ? 0f : frameTime - frames[shownIndex].delay;
+            ShowFrame(next);
         }
     }
 
-    void ShowFrame()
+    void ShowFrame(int index)
     {
-        if (State != PlayerState.STATE_PLAYING || frames.Count == 0)
-        {
-            return;
-        }
-        int index = Mathf.Clamp(spriteIndex, 0, frames.Count - 1);
-        if (index == shownIndex)
-        {
-            return;
-        }
         shownIndex = index;
+        nextIndex = index + 1;
+        jumped = false;
         if (targetImage != null)
         {
             targetImage.sprite = frames[index].GetSprite();

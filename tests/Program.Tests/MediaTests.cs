@@ -239,6 +239,21 @@ public class MediaTests : ProgramTest
         Assert.Equal(3, gif.GetEndFrame());
         Assert.Equal(0, gif.gifClipDatas[0].startTime);
 
+        // Paused on frame 3 (blue), previous shows frame 2 (green) and next frame 3 again.
+        Image shown = gif.proGifPlayerComponent.GetComponent<Image>();
+        editor.playBtn.onClick.Invoke();
+        editor.currentTimeInputField.onEndEdit.Invoke("3");
+        FramePump.RunFrame();
+        Assert.Equal(3, gif.GetCurrentFrame());
+        editor.lastFrameBtn.onClick.Invoke();
+        FramePump.RunFrame();
+        Assert.Equal("2", editor.currentTimeInputField.text);
+        Assert.Equal(Color.green, shown.sprite.texture.GetPixel(0, 0));
+        editor.nextFrameBtn.onClick.Invoke();
+        FramePump.RunFrame();
+        Assert.Equal(3, gif.GetCurrentFrame());
+        Assert.Equal(Color.blue, shown.sprite.texture.GetPixel(0, 0));
+
         TestHost.Await(new ProjectFactoryHelper().SaveScene());
         ObjectData saved = EngineStatus.currentSceneData.ToJson().ToObject<SceneData>().objs.Single();
         Assert.Equal(2, ((JArray)saved.typeAttr["clips"]).Count);
