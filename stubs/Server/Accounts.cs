@@ -596,28 +596,6 @@ namespace Valvovex.Server
             }
         }
 
-        /// <summary>
-        /// POST /Admin/set_plan | add_coupon | add_thirdparty_token, for a server run as its own
-        /// process; the same as the methods above.
-        /// </summary>
-        private void Admin(string name, JObject body)
-        {
-            switch (name)
-            {
-                case "set_plan":
-                    SetPlan((string)body["user_id"], (string)body["user_type"], (string)body["expire_date"]);
-                    break;
-                case "add_coupon":
-                    AddCoupon((string)body["code"], (string)body["coupon_type"], (int)body["points"], (string)body["expire_date"], (int?)body["count"] ?? 1);
-                    break;
-                case "add_thirdparty_token":
-                    AddThirdPartyToken((string)body["thirdparty"], (string)body["token"], (string)body["email"], (string)body["name"]);
-                    break;
-                default:
-                    throw new ArgumentException("unknown admin command " + name);
-            }
-        }
-
         #endregion
     }
 }

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using Garmetor.Data;
 using I2.Loc;
 using UnityEngine;
@@ -213,5 +216,16 @@ public class LicenceTests : ProgramTest
         Redeem(popup, "nothing", "TTM/CouponNotExist");
         TestUser.CloseViews<RedeemCode>();
         TestUser.CloseViews<UserInfoPopup>();
+
+        // A server run on its own takes no coupon (nor plan) over HTTP: only a test's own call.
+        string data = Path.Combine(Path.GetTempPath(), "valvovex-" + code);
+        using (var server = Process.Start(new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "Server.dll"), "--port", "0", "--data", data }) { RedirectStandardInput = true, RedirectStandardOutput = true }))
+        {
+            string site = Regex.Match(server.StandardOutput.ReadLine(), @"http://\S+").Value;
+            var answer = new HttpClient().PostAsync(site + "/Admin/add_coupon", new StringContent("{\"code\":\"" + code + "\",\"coupon_type\":\"point\",\"points\":50}")).Result;
+            Assert.False(answer.IsSuccessStatusCode);
+            server.StandardInput.Close();
+            server.WaitForExit();
+        }
     }
 }
