@@ -1,6 +1,6 @@
 // Stand-in for the Valvovex backend: projects and scenes, the user's library (resources, online
 // resources, image targets, sort table), the catalogue and templates, materials and the
-// text-to-model jobs (the model is a plain stand-in file put in storage).
+// text-to-model jobs (ModelGenerator builds each job's model, put in storage).
 using System;
 using System.IO;
 using System.Linq;
@@ -496,7 +496,7 @@ namespace Valvovex.Server
                     if (!File.Exists(file))
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(file));
-                        File.WriteAllBytes(file, ShippedBytes("files/model.glb"));
+                        File.WriteAllBytes(file, ModelGenerator.Generate((string)job["model_name"], (string)job["prompt"], (string)job["art_style"]));
                     }
                     url = BaseUrl + "/sample-bucket/" + key;
                 }

@@ -220,7 +220,7 @@ public class ResourceTests : ProgramTest
         camera.AddComponent<Engine.ObjectImageSnapshot>();
         string dir = NewFolder();
         string glb = Path.Combine(dir, "robot.glb");
-        File.WriteAllBytes(glb, Valvovex.Server.BackendServer.ShippedBytes("files/model.glb"));
+        File.WriteAllBytes(glb, HomePage.GetFile(TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/model.glb"));
         string stl = Path.Combine(dir, "wedge.stl");
         File.WriteAllText(stl, "solid wedge\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 1 0 0\nvertex 0 1 0\nendloop\nendfacet\nendsolid wedge\n");
         string fbx = Path.Combine(dir, "box.fbx");

@@ -75,8 +75,11 @@ public class TextToModelTests : ProgramTest
         Assert.Equal((points - 15).ToString(), Shown(popup));
         var job = (JObject)Assert.Single(Jobs());
         Assert.Equal("Teapot", (string)job["model_name"]);
+        popup.styleToggleGroups[2].isOn = false;
+        popup.styleToggleGroups[4].isOn = true;
+        Assert.Equal("TTM/GeneratingPleaseWait", Generate(popup, "Apple", "a red apple"));
 
-        // The poll (every 5 s of game time) finds the job done, downloads the model, uploads it
+        // The poll (every 5 s of game time) finds the jobs done, downloads each model, uploads it
         // to the library and deletes the job.
         // The editor's thumbnail camera (EngineGenerate makes it when the editor opens).
         var camera = new GameObject("ObjectImageCamera");
@@ -86,16 +89,22 @@ public class TextToModelTests : ProgramTest
         Time.timeScale = 20;
         try
         {
-            TestHost.RunUntil(() => Resources().Count == 1 && Jobs().Count == 0);
+            TestHost.RunUntil(() => Resources().Count == 2 && Jobs().Count == 0);
         }
         finally
         {
             Time.timeScale = timeScale;
             GameObject.Destroy(camera);
         }
-        var res = (JObject)Resources()[0];
-        Assert.Equal("Teapot", (string)res["res_name"]);
-        Assert.Equal("model", (string)res["main_type"]);
+        // Each model is made from its job: named after it, in its prompt's colour, shaped by its style.
+        var models = Resources().ToDictionary(r => (string)r["res_name"], r => SharpGLTF.Schema2.ModelRoot.ParseGLB(HomePage.GetFile((string)r["res_url"])));
+        Assert.Equal(new[] { "Apple", "Teapot" }, models.Keys.OrderBy(k => k));
+        Assert.Equal("model", (string)Resources()[0]["main_type"]);
+        var blue = models["Teapot"].LogicalMaterials[0].FindChannel("BaseColor").Value.Color;
+        var red = models["Apple"].LogicalMaterials[0].FindChannel("BaseColor").Value.Color;
+        Assert.True(blue.Z > blue.X && red.X > red.Z);
+        Assert.Equal("Teapot", models["Teapot"].LogicalNodes[0].Name);
+        Assert.NotEqual(models["Teapot"].LogicalMeshes[0].Primitives[0].IndexAccessor.Count, models["Apple"].LogicalMeshes[0].Primitives[0].IndexAccessor.Count);
         Assert.Equal(0, TextToModel.Instance.GetCurrentQueueCount());
         PopupView.RemovePopup();
         Object.Destroy(popup.gameObject);
