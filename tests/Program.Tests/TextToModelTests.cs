@@ -77,7 +77,7 @@ public class TextToModelTests : ProgramTest
         Assert.Equal("Teapot", (string)job["model_name"]);
         popup.styleToggleGroups[2].isOn = false;
         popup.styleToggleGroups[4].isOn = true;
-        Assert.Equal("TTM/GeneratingPleaseWait", Generate(popup, "Apple", "a red apple"));
+        Assert.Equal(Text("TTM/GeneratingPleaseWait"), Generate(popup, "Apple", "a red apple"));
 
         // The poll (every 5 s of game time) finds the jobs done, downloads each model, uploads it
         // to the library and deletes the job.
