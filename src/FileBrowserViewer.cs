@@ -133,15 +133,15 @@ public class FileBrowserViewer : MonoBehaviour, IHomeSubView
       if (material_ids.Count > 0)
       {
         // When the material popup is open, it removes the materials itself. Otherwise, the texture
-        // files of the cached materials are deleted from cloud storage and the user material data
-        // is dropped directly.
+        // files of the projects' materials are deleted from cloud storage and the user material
+        // data is dropped directly.
         if (MaterialPopup.popup != null)
         {
           MaterialPopup.popup.RemoveMaterial(material_ids);
         }
         else
         {
-          foreach (var i in MaterialManager.Instance.materialCatches)
+          foreach (var i in MaterialManager.Instance.materialCatches.Where(item => material_ids.Contains(item.materialData.id)))
           {
             foreach (var j in i.materialData.properties)
             {

@@ -239,15 +239,16 @@ public class ProjectItemOption : MonoBehaviour
                 {
                     if (sceneData.material_ids.Count > 0)
                     {
-                        // An open MaterialPopup handles removal itself; otherwise texture files
-                        // are deleted from cloud storage and material data is removed directly.
+                        // An open MaterialPopup handles removal itself; otherwise the texture files
+                        // of the scene's materials are deleted from cloud storage and material data
+                        // is removed directly.
                         if (MaterialPopup.popup != null)
                         {
                             MaterialPopup.popup.RemoveMaterial(sceneData.material_ids);
                         }
                         else
                         {
-                            foreach (MaterialManager.MaterialCatch materialCatch in MaterialManager.Instance.materialCatches)
+                            foreach (MaterialManager.MaterialCatch materialCatch in MaterialManager.Instance.materialCatches.Where(item => sceneData.material_ids.Contains(item.materialData.id)))
                             {
                                 //delete texture url
                                 foreach (Property property in materialCatch.materialData.properties)

@@ -156,31 +156,38 @@ public class ProjectTests : ProgramTest
     }
 
     [Fact]
-    public void BatchDeletingProjectsAlsoDeletesTheMaterialsTheirScenesUse()
+    public void DeletingProjectsDeletesTheMaterialsTheirScenesUseAndOnlyTheirTextures()
     {
         TestUser.SignIn("bdel");
-        JObject material = new JObject
+        // Each project's scene uses a material of its own, with a texture in storage.
+        var textures = new System.Collections.Generic.Dictionary<string, string>();
+        foreach (string name in new[] { "a", "b", "kept" })
         {
-            { "user_id", User.Instance.ID }, { "res_name", "Red" }, { "shader", "Standard" }, { "reference", "" }, { "size", 0 },
-            { "properties", new JArray(new JObject { { "key", "_Color" }, { "type", "Color" }, { "value", "1,0,0,1" } }) }
-        };
-        string materialId = (string)TestUser.Post("Editor/CreateUserMaterial", material)["data"]["id"];
-        string a = HomePage.AddProject("a");
-        string b = HomePage.AddProject("b");
-        JObject scene = JObject.FromObject(DataHelper.Instance.GetNewSceneData("ar"));
-        scene["material_ids"] = new JArray(materialId);
-        TestUser.Post("Editor/UpdateProjects", new JObject { { "user_id", User.Instance.ID }, { "projects", new JArray(new JObject { { "proj_id", a }, { "scenes", new JArray(scene) } }) } });
+            textures[name] = HomePage.PutFile("Users/" + User.Instance.ID + "/Material/" + name + ".png", "preview.png");
+            JObject material = new JObject
+            {
+                { "user_id", User.Instance.ID }, { "res_name", name }, { "shader", "Standard" }, { "reference", "" }, { "size", 0 },
+                { "properties", new JArray(new JObject { { "key", "_MainTex" }, { "type", "Texture" }, { "value", textures[name] }, { "scale", "1,1" } }) }
+            };
+            JObject scene = JObject.FromObject(DataHelper.Instance.GetNewSceneData("ar"));
+            scene["material_ids"] = new JArray((string)TestUser.Post("Editor/CreateUserMaterial", material)["data"]["id"]);
+            TestUser.Post("Editor/UpdateProjects", new JObject { { "user_id", User.Instance.ID }, { "projects", new JArray(new JObject { { "proj_id", HomePage.AddProject(name) }, { "scenes", new JArray(scene) } }) } });
+        }
         HomeView view = HomePage.Open();
         try
         {
-            Assert.Contains(MaterialManager.Instance.materialCatches, m => m.materialData.id == materialId);
-            HomePage.Card(view, "a").OnPointerClick(null);
+            Assert.Equal(3, MaterialManager.Instance.materialCatches.Count(m => m.source == MaterialManager.MaterialSource.User));
+            // One by its card's option, one from the file browser's selection.
+            HomePage.Card(view, "a").projectItemOption.deleteBtn.onClick.Invoke();
+            HomePage.Alarm().firstBtn.onClick.Invoke();
             HomePage.Card(view, "b").OnPointerClick(null);
             view.fileBrowserViewer.deleteBtn.onClick.Invoke();
             HomePage.Alarm().firstBtn.onClick.Invoke();
-            TestHost.RunUntil(() => HomePage.OnServer(a) == null && HomePage.OnServer(b) == null);
-            TestHost.RunUntil(() => !TestUser.Post("Editor/GetUserMaterials", new JObject { { "user_id", User.Instance.ID } })["data"]["materials"].Any());
-            TestHost.RunUntil(() => view.fileBrowserViewer.unpublishItems.Count == 0);
+            TestHost.RunUntil(() => view.fileBrowserViewer.unpublishItems.Count == 1);
+            TestHost.RunUntil(() => TestUser.Post("Editor/GetUserMaterials", new JObject { { "user_id", User.Instance.ID } })["data"]["materials"].Count() == 1);
+            TestHost.RunUntil(() => !System.IO.File.Exists(TestHost.Server.StoragePath("sample-bucket", "Users/" + User.Instance.ID + "/Material/b.png")));
+            Assert.Throws<System.Net.Http.HttpRequestException>(() => HomePage.GetFile(textures["a"]));
+            Assert.NotEmpty(HomePage.GetFile(textures["kept"]));
         }
         finally
         {
