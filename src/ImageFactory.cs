@@ -88,14 +88,14 @@ public static class ImageFactory {
         Texture2D clipTexture = new Texture2D(Mathf.RoundToInt(targetSize.x), Mathf.RoundToInt(targetSize.y));
         if (HorizontalCut) {
             // Pixel i maps to x = i % target width and y = i / target width.
-            for (int i = 0; i < clipTexture.GetPixels().Length; i++) {
+            for (int i = 0; i < clipTexture.width * clipTexture.height; i++) {
                 int addHeight = (int)(inputTexture.height - targetSize.y) / 2;
                 UnityEngine.Color tempPixelColor = inputTexture.GetPixel((i) % Mathf.RoundToInt(targetSize.x), (i) / Mathf.RoundToInt(targetSize.x) + addHeight);
                 clipTexture.SetPixel((i) % Mathf.RoundToInt(targetSize.x), (i) / Mathf.RoundToInt(targetSize.x), tempPixelColor);
             }
         }
         else {
-            for (int i = 0; i < clipTexture.GetPixels().Length; i++) {
+            for (int i = 0; i < clipTexture.width * clipTexture.height; i++) {
                 int addWidth = (int)(inputTexture.width - targetSize.x) / 2;
                 UnityEngine.Color tempPixelColor = inputTexture.GetPixel((i) % Mathf.RoundToInt(targetSize.x) + addWidth, (i) / Mathf.RoundToInt(targetSize.x));
                 clipTexture.SetPixel((i) % Mathf.RoundToInt(targetSize.x), (i) / Mathf.RoundToInt(targetSize.x), tempPixelColor);

@@ -513,7 +513,8 @@ public class HomeTests : ProgramTest
         TestUser user = TestUser.SignIn("head");
         HomeView view = HomePage.Open();
         string picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vv-head-" + Guid.NewGuid().ToString("N") + ".png");
-        System.IO.File.WriteAllBytes(picture, HomePage.GetFile(TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/head.png"));
+        // Not square: scaled to cover the 512 x 512 limit and cut to it.
+        System.IO.File.WriteAllBytes(picture, new Texture2D(40, 30).EncodeToPNG());
         try
         {
             UserInfoPopup popup = OpenUserInfo(view);
@@ -525,7 +526,9 @@ public class HomeTests : ProgramTest
             string headPic = (string)LoginAnswer(user)["head_pic"];
             Assert.Contains("/Users/" + user.Account + "/HeadPic/", headPic);
             Assert.Equal(User.Instance.userData.head_pic, headPic);
-            Assert.True(new Texture2D(2, 2).LoadImage(HomePage.GetFile(headPic)));
+            Texture2D stored = new Texture2D(2, 2);
+            Assert.True(stored.LoadImage(HomePage.GetFile(headPic)));
+            Assert.Equal(new[] { 512, 512 }, new[] { stored.width, stored.height });
         }
         finally
         {

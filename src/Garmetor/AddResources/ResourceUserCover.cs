@@ -110,13 +110,13 @@ namespace Garmetor.AddResources
                 {
                     BMPDecoder bmpDecoder = new BMPDecoder();
                     item.tex2D = bmpDecoder.Decode(textBytes);
-                    item.tex2D = ImageFactory.OverflowSizeTo(item.tex2D, CurrentSettingData.user_head_pic_limit_size_value, Color.white);
+                    item.tex2D = ImageFactory.OverflowSizeTo(item.tex2D, CurrentSettingData.user_head_pic_limit_size_value, Color.white, true);
                 }
                 else
                 {
                     item.tex2D = new Texture2D(1, 1);
                     item.tex2D.LoadImage(textBytes);
-                    item.tex2D = ImageFactory.OverflowSizeTo(item.tex2D, CurrentSettingData.user_head_pic_limit_size_value, Color.white);
+                    item.tex2D = ImageFactory.OverflowSizeTo(item.tex2D, CurrentSettingData.user_head_pic_limit_size_value, Color.white, true);
                 }
 
                 // Runs after OverflowSizeTo, so this status appears only if the scaled texture
