@@ -127,15 +127,17 @@ public class LogFile
         // for gmail only
         client.Credentials = new NetworkCredential("bugtracker@example.com", "YOUR_SMTP_APP_PASSWORD");
         client.EnableSsl = ValvovexServer.Url == null;
-        // onFinish is tied to the client's completion event, so callers such as the loading
-        // overlay wait for that event.
-        client.SendCompleted += (sender, arg) =>
+        //發送郵件
+        // onFinish runs when the send completes, sent or not, so callers such as the loading
+        // overlay end then.
+        try
+        {
+            await client.SendMailAsync(mail);
+        }
+        finally
         {
             onFinish.Invoke();
-        };
-
-        //發送郵件
-        await client.SendMailAsync(mail);
+        }
     }   
     
     /// <summary>

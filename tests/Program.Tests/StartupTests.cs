@@ -217,12 +217,15 @@ public class StartupTests : ProgramTest
             TestHost.RunUntil(() => System.DateTime.UtcNow > end);
             Assert.Equal(before + 1, TestHost.Server.ReceivedMail().Count);
 
-            // In debug mode each error asks first; OK sends it.
+            // In debug mode each error asks first; OK sends it under the loading bar, which goes
+            // once it is sent.
             HyperComment.Instance.debugMode = true;
             Debug.LogError("third failure");
             TestUser.WaitForAlarm("系統發生未預期之錯誤\n請點選確定協助傳送錯誤訊息並關閉，或取消繼續使用").firstBtn.onClick.Invoke();
+            Assert.NotNull(Object.FindObjectOfType<LoadingPopup>());
             TestHost.RunUntil(() => TestHost.Server.ReceivedMail().Count == before + 2);
             Assert.Contains("third failure", AttachedLog(TestHost.Server.ReceivedMail().Last()));
+            TestHost.RunUntil(() => Object.FindObjectOfType<LoadingPopup>() == null);
         }
         finally
         {
