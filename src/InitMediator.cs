@@ -38,6 +38,7 @@ public class InitMediator : BasicMediator
 
     public override void Dispose()
     {
+        ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.LinkActivated -= model.ReceiveDeepLinkParam;
         model.Dispose();
     }
 }

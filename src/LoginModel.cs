@@ -508,6 +508,8 @@ public class LoginModel
         if (DataStorage.Instance.DeepLinkData.GetAllData().Count > 0)
         {
             var data = DataStorage.Instance.DeepLinkData.GetAllData()[0] as Garmetor.Data.DeepLinkData;
+            // A link logs in once.
+            DataStorage.Instance.DeepLinkData.RemoveData(data);
 
             // Any action other than "login_ischool" is ignored.
             if (data.action == "login_ischool")
@@ -518,6 +520,7 @@ public class LoginModel
         else if (DataStorage.Instance.DeepLinkOpenIDData.GetAllData().Count > 0)
         {
             var data = DataStorage.Instance.DeepLinkOpenIDData.GetAllData()[0] as Garmetor.Data.DeepLinkOpenIDData;
+            DataStorage.Instance.DeepLinkOpenIDData.RemoveData(data);
             openIDDeepLinkLogin.Authorize(data);
         }
     }

@@ -479,6 +479,14 @@ public class AccountTests : ProgramTest
             Assert.StartsWith("openid_", User.Instance.ID);
             Assert.Equal("olga@school.example", User.Instance.userData.email);
             Assert.Equal("Olga Park", User.Instance.NAME);
+
+            // The link logs in once: after a logout the login page stays.
+            MainMono.Instance.Logout();
+            TestHost.RunUntil(() => MainMono.Instance.currentState is LoginState && Object.FindObjectOfType<LoginView>()?.loginBtn.interactable == true);
+            var end = System.DateTime.UtcNow.AddSeconds(0.5);
+            TestHost.RunUntil(() => System.DateTime.UtcNow > end);
+            Assert.IsType<LoginState>(MainMono.Instance.currentState);
+            Assert.Equal("", User.Instance.ID);
         }
         finally
         {
