@@ -33,19 +33,7 @@ public class ModuleTests : ProgramTest
         TestUser.SignIn(prefix);
         TestUser.AddResource("Box", "model", "glb", "model.glb");
         TestUser.LoadLibrary();
-        GiveArt();
         return DataStorage.Instance.UserResourceData.GetAllData().Cast<ResourceData>().First(r => r.res_name == "Box");
-    }
-
-    // The built-in art of the modules, served as the asset host would serve it.
-    static void GiveArt()
-    {
-        string[] art = { "ScratchCard_Background", "ScratchCard_Default", "AcratchCard_Default", "PointCard_Background", "PointCard_Point_Before", "PointCard_Point_After" };
-        string[] files = { "image.png", "preview.png", "target.png", "head.png", "image.png", "preview.png" };
-        for (int i = 0; i < art.Length; i++)
-        {
-            ((ResourceData)DataStorage.Instance.UserResourceData.GetDataById(art[i])).res_url = TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/" + files[i];
-        }
     }
 
     // A module of the resource box's list, as its prefab gives it (the name is the module's).
@@ -368,7 +356,6 @@ public class ModuleTests : ProgramTest
             { "image_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/target.png" }
         })["data"]["target_id"];
         TestHost.Await(DataHelper.Instance.SetupAllUserResource(User.Instance.ID));
-        GiveArt();
         ProjectData project = DataHelper.Instance.GetNewProjectData("ar");
         project.scenes[0].target_ids.Add(targetId);
         EditMediator editor = EditorScene.Open(project);
