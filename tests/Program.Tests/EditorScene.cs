@@ -243,6 +243,13 @@ public static class EditorScene
             }
             right.inspectorWindow.prefabEditor.Add(go);
         }
+        // The material panel takes the camera's outline passes from EngineMain when it starts: its
+        // prefab holds none.
+        MaterialEditor materialPanel = right.inspectorWindow.prefabEditor[2].GetComponent<MaterialEditor>();
+        UnityEngine.Object.DestroyImmediate(materialPanel.outlineEffect.gameObject);
+        UnityEngine.Object.DestroyImmediate(materialPanel.outlineEffectMaterial.gameObject);
+        materialPanel.outlineEffect = null;
+        materialPanel.outlineEffectMaterial = null;
         // The camera's panel (VRCam) is the CameraEditor: VRCamEditor, with the same widgets, has
         // only empty methods. Its play button shows an image.
         CameraEditor cameraPanel = right.inspectorWindow.prefabEditor[9].GetComponent<CameraEditor>();

@@ -167,15 +167,6 @@ public class ModuleTests : ProgramTest
             {
                 Object.DestroyImmediate(held.gameObject);
             }
-            // The material editor works with the scene camera's outline effect, not one of its own.
-            if (prefab.GetComponent<MaterialEditor>() is MaterialEditor material)
-            {
-                if (material.outlineEffectMaterial != null && material.outlineEffectMaterial.transform.IsChildOf(prefab.transform))
-                {
-                    Object.DestroyImmediate(material.outlineEffectMaterial.gameObject);
-                }
-                material.outlineEffectMaterial = Engine.OutlineEffectMaterial.Instance;
-            }
             if (prefab.GetComponent<QuizEditor>() is QuizEditor quiz && quiz.openEditorBtn.GetComponent<UIColorHandler>() == null)
             {
                 quiz.openEditorBtn.gameObject.AddComponent<UIColorHandler>();
