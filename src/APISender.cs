@@ -29,10 +29,10 @@ public class APISender : MonoBehaviour
         {
             if (instance == null)
             {
-                // Creating a MonoBehaviour with new leaves it unattached to any GameObject, so the
-                // gameObject used in SetServiceType is not a live object on this path; this getter
-                // only behaves as intended when a scene copy has already run Awake.
-                instance = new APISender();
+                // The component is added to a new GameObject, so its Awake runs at once, sets
+                // instance and sets up the web service on a live gameObject; the SetUp call after
+                // it finds the service already in place.
+                instance = new GameObject("APISender").AddComponent<APISender>();
                 instance.SetUp();
             }
             return instance;
