@@ -440,6 +440,25 @@ public class AddBehavPanel : MonoBehaviour
                 }
             }
 
+            bool existEventMedia = false;
+            foreach (Behaviour.EventBase evTemp in clickEvents)
+            {
+                if (evTemp.GetType() == typeof(Behaviour.EventMedia))
+                {
+                    existEventMedia = true;
+                    break;
+                }
+            }
+
+            if (existEventMedia || IsAbstractObj(target) || target.GetComponent<ObjTag>().mainType == "webview")
+            {
+                playMusicButton.gameObject.SetActive(false);
+            }
+            else if (playMusicButton.gameObject.activeSelf)
+            {
+                framHight += (int)playMusicButton.gameObject.GetComponent<RectTransform>().rect.height;
+            }
+
             bool existLookAt = false;
             foreach (Behaviour.EventBase evTemp in clickEvents)
             {
