@@ -109,7 +109,7 @@ public class AddResource : MonoBehaviour
         if (Max != 0)
         {
             //空間用量百分比
-            temp = ((float)Used / (float)Max * 100).ToString().Split('.');
+            temp = ((float)Used / (float)Max * 100).ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
         }
         else
         {
@@ -314,7 +314,7 @@ public class AddResource : MonoBehaviour
     {
         // Until the user ticks "don't show again", each 360 YouTube add first shows the warning
         // popup.
-        if (!(bool)User.Instance.userData.editor_config["show_youtube"])
+        if (User.Instance.userData.editor_config["show_youtube"] == null || !(bool)User.Instance.userData.editor_config["show_youtube"])
         {
             PopupView.ShowSimpleAlarmPopupWithCheckbox("Resource/YoutubeWarming",
                                                        "Generic/TitleNormal",
