@@ -28,6 +28,8 @@ public class AddYoutubeUrl : MonoBehaviour
 
     bool is360 = false;
 
+    bool isSubmitting = false;
+
     #region UI Setting
     public void Setup(Garmetor.Data.MainType resType, Action<string, string> _callback)
     {
@@ -93,9 +95,10 @@ public class AddYoutubeUrl : MonoBehaviour
 
             if (urlPhraser.TryNormalizeYoutubeUrl(testUrl, out testUrl))
             {
-                DownloadManager.Instance.Download(value, DownloadHandler.DownloadType.File, null, (errorMsg) =>
+                DownloadManager.Instance.Download(testUrl, DownloadHandler.DownloadType.File, null, (errorMsg) =>
                 {
                     Debug.LogError(errorMsg);
+                    isSubmitting = false;
                 }, (obj, cacheFilePath) =>
                 {
                     UnityWebRequest request = obj as UnityWebRequest;
@@ -112,22 +115,34 @@ public class AddYoutubeUrl : MonoBehaviour
                        callback();
                    }, () =>
                    {
+                       isSubmitting = false;
                    });
                 }, false);
+            }
+            else
+            {
+                isSubmitting = false;
             }
         }
     }
 
     private void OnOkBtnClick()
     {
+        if (isSubmitting)
+        {
+            return;
+        }
         if (!string.IsNullOrEmpty(youtubeUrl.text))
         {
             if (string.IsNullOrEmpty(fileName.text))
             {
+                isSubmitting = true;
                 TryGetFileName(youtubeUrl.text, true, () =>
                 {
                     callback(fileName.text, youtubeUrl.text);
+                    Destroy(gameObject.transform.parent.gameObject);
                 });
+                return;
             }
             else
             {
