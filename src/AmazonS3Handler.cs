@@ -35,6 +35,9 @@ public class AmazonS3Handler : AsyncTaskHandler
     private string localFilePath;
     private string serverFilePath;
     private string fileName;
+
+    private Task<PutObjectResponse> uploadTask;
+    private Task<DeleteObjectResponse> deleteTask;
     
     public void SetUploadConfig(int sId, string bucketName, RegionEndpoint region, string localFilePath, string serverFilePath, string fileName, IAmazonS3 client, System.Action<string> callback, System.Action<int> pregressCallback)
     {
@@ -75,7 +78,8 @@ public class AmazonS3Handler : AsyncTaskHandler
 
         // Rebuilds the key prefix from the public link, so the link must follow the path layout
         // that GetS3BucketDictionaryPath expects.
-        serverFilePath = GetS3BucketDictionaryPath(fullFilePath) + "/";
+        string dir = GetS3BucketDictionaryPath(fullFilePath);
+        serverFilePath = string.IsNullOrEmpty(dir) ? "" : dir + "/";
         fileName = fullFilePath.GetFileNameFromURL();
 
         this.client = client;
@@ -91,13 +95,45 @@ public class AmazonS3Handler : AsyncTaskHandler
         {
             case TransferType.Upload:
                 Upload();
+                while (!uploadTask.IsCompleted)
+                {
+                    yield return null;
+                }
+                if (uploadTask.Status == TaskStatus.RanToCompletion)
+                {
+                    UploadResult(uploadTask.Result);
+                }
+                else
+                {
+                    Debug.LogError(uploadTask.Exception);
+                    NoticeOnMainThread("");
+                    EndTask();
+                }
                 break;
             case TransferType.Delete:
                 Delete();
+                while (!deleteTask.IsCompleted)
+                {
+                    yield return null;
+                }
+                if (deleteTask.Status != TaskStatus.RanToCompletion)
+                {
+                    Debug.LogError(deleteTask.Exception);
+                    NoticeOnMainThread("");
+                }
+                else if (deleteTask.Result.HttpStatusCode == System.Net.HttpStatusCode.OK || deleteTask.Result.HttpStatusCode == System.Net.HttpStatusCode.NoContent)
+                {
+                    NoticeOnMainThread("succeed");
+                }
+                else
+                {
+                    NoticeOnMainThread(deleteTask.Result.HttpStatusCode + " " + fullFilePath);
+                }
+                EndTask();
                 break;
         }
 
-        // Upload and Delete block until they finish, so the coroutine needs only one frame.
+        // Upload and Delete start their request; the coroutine waits across frames until it finishes.
         yield return null;
     }
 
@@ -125,8 +161,8 @@ public class AmazonS3Handler : AsyncTaskHandler
         };
         
         StartTask();
-        // Result blocks the calling thread until the whole upload completes.
-        UploadResult(client.PutObjectAsync(request).Result);
+        // DoTask waits for this request across frames and then handles its result.
+        uploadTask = client.PutObjectAsync(request);
     }
 
     public async Task<string> UpdateAsync(string bucketName, RegionEndpoint region, string localFilePath, string serverFilePath, string fileName, IAmazonS3 client)
@@ -193,14 +229,14 @@ public class AmazonS3Handler : AsyncTaskHandler
     private void Delete()
     {
         StartTask();
-        // Not awaited; EndTask runs at once, and the callback is never invoked for this delete.
-        client.DeleteObjectAsync(bucketName, serverFilePath + fileName);
-        EndTask();
+        // DoTask waits for this request, reports its outcome to the callback and ends the task.
+        deleteTask = client.DeleteObjectAsync(bucketName, serverFilePath + fileName);
     }
 
     public async Task<string> DeleteAsync(string bucketName, string fullFilePath, IAmazonS3 client)
     {
-        serverFilePath = GetS3BucketDictionaryPath(fullFilePath) + "/";
+        string dir = GetS3BucketDictionaryPath(fullFilePath);
+        serverFilePath = string.IsNullOrEmpty(dir) ? "" : dir + "/";
         fileName = fullFilePath.GetFileNameFromURL();
 
         transferType = TransferType.Delete;
@@ -247,7 +283,7 @@ public class AmazonS3Handler : AsyncTaskHandler
         var str = url_.LocalPath.Substring(index);
 
         var fileName = url.GetFileNameFromURL();
-        var path = str.Replace("/" + fileName, "");
+        var path = str == fileName ? "" : str.Replace("/" + fileName, "");
         return path;
     }
 }
