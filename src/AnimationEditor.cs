@@ -691,8 +691,8 @@ public class AnimationEditor : CanFoldEditor
             animationName.options.Add(option);
             // The fields are rewritten from current, which is unchanged. Any edits made in the
             // fields without committing are therefore dropped.
-            startTimeInputField.text = ((int)(current.startTime * RelativeFrameRate())).ToString();
-            endTimeInputField.text = ((int)(current.endTime * RelativeFrameRate())).ToString();
+            startTimeInputField.text = current.overrideFrameRate != 1 ? ((int)(current.startTime * RelativeFrameRate())).ToString() : ((float)(current.startTime * RelativeFrameRate())).ToString();
+            endTimeInputField.text = current.overrideFrameRate != 1 ? ((int)(current.endTime * RelativeFrameRate())).ToString() : ((float)(current.endTime * RelativeFrameRate())).ToString();
             newAnimationName.text = "";
             if (AnimationManager.animationList.Count > 1)
             {
