@@ -219,7 +219,7 @@ public class AnimationManager : MonoBehaviour, IAnime
 
     private void Update()
     {
-        if (targetAnimation != null)
+        if (targetAnimation != null && current != null)
         {
             // Jumps back one frame early so the frame added after the jump lands on startTime.
             // Example: startTime 2, endTime 5, time 4.99 and deltaTime 0.02 gives 1.98.
@@ -459,11 +459,16 @@ public class AnimationManager : MonoBehaviour, IAnime
 
     #region Behavior
     private string defaultUID;
+    private bool oneShotPending = false;
     public void Play(string uid, bool loop, bool reset)
     {
         // Stores the entry that was playing before, so Reset and the one-shot callback can go back
-        // to it.
-        defaultUID = current.uid;
+        // to it; while a one-shot is still pending, the earlier stored entry is kept.
+        if (!oneShotPending)
+        {
+            defaultUID = current.uid;
+        }
+        oneShotPending = !loop;
         // Replaces any earlier handler, so only the latest Play decides what happens at the loop
         // point.
         OnReachLoopPoint = null;
@@ -474,6 +479,7 @@ public class AnimationManager : MonoBehaviour, IAnime
             // entry or by stopping.
             OnReachLoopPoint += () =>
             {
+                oneShotPending = false;
                 if (reset == true)
                 {
                     SwitchCurrent(defaultUID, SwitchMode.Immediate);
@@ -493,6 +499,7 @@ public class AnimationManager : MonoBehaviour, IAnime
         if (!string.IsNullOrEmpty(defaultUID))
         {
             OnReachLoopPoint = null;
+            oneShotPending = false;
             SwitchCurrent(defaultUID, SwitchMode.Immediate);
         }
     }
