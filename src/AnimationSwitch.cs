@@ -112,6 +112,11 @@ public class AnimationSwitch : CanFoldEditor
             if (string.IsNullOrEmpty(entryAnimation.objID))
             {
                 asItem.SelectFirst();
+
+                if (!asItems.Contains(asItem))
+                {
+                    continue;
+                }
             }
 
             // The detail row is built after SelectFirst, so it reads the objID and uid already
@@ -340,6 +345,11 @@ public class AnimationSwitch : CanFoldEditor
         asItem.gameObject.SetActive(true);
         asItem.SetUp(this, newObj);
         asItem.SelectFirst();
+
+        if (!asItems.Contains(asItem))
+        {
+            return;
+        }
 
         AnimationSwitchItem asDetailItem = Instantiate(asDetailSample, asDetailRoot);
         asDetailItems.Add(asDetailItem);
