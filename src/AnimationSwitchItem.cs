@@ -53,10 +53,23 @@ public class AnimationSwitchItem : MonoBehaviour
 
         if (!string.IsNullOrEmpty(eventAnimation.objID))
         {
-            // When the stored model is not in the list, FindIndex returns -1 and the sceneObjs
-            // lookup that follows throws.
-            modelDropdown.value = sceneObjs.FindIndex(item => item.GetComponent<ObjTag>().objectData.generalAttr.obj_id == eventAnimation.objID);
-            GenerateAvaliableAnimation(sceneObjs[modelDropdown.value]);
+            // When the stored model is not in the list, FindIndex returns -1 and the first eligible
+            // model is selected instead.
+            int modelIndex = sceneObjs.FindIndex(item => item.GetComponent<ObjTag>().objectData.generalAttr.obj_id == eventAnimation.objID);
+            if (modelIndex < 0)
+            {
+                if (sceneObjs.Count == 0)
+                {
+                    return;
+                }
+
+                SelectFirst();
+            }
+            else
+            {
+                modelDropdown.value = modelIndex;
+                GenerateAvaliableAnimation(sceneObjs[modelDropdown.value]);
+            }
         }
 
         if (!string.IsNullOrEmpty(eventAnimation.uid))
@@ -266,7 +279,7 @@ public class AnimationSwitchItem : MonoBehaviour
     {
         GenerateAvaliableOption();
 
-        modelDropdown.value = sceneObjs.FindIndex(item => item.GetComponent<ObjTag>().objectData.generalAttr.obj_id == eventAnimation.objID);
+        modelDropdown.SetValueWithoutNotify(sceneObjs.FindIndex(item => item.GetComponent<ObjTag>().objectData.generalAttr.obj_id == eventAnimation.objID));
         GenerateAvaliableAnimation(sceneObjs[modelDropdown.value]);
         animationDropdown.value = animationDatas.FindIndex(item => item.uid == eventAnimation.uid);
     }

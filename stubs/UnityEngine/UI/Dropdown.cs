@@ -155,6 +155,17 @@ namespace UnityEngine.UI
             }
         }
 
+        /// <summary>Sets the chosen option like value does, without firing onValueChanged.</summary>
+        public void SetValueWithoutNotify(int input)
+        {
+            if (options.Count == 0)
+            {
+                return;
+            }
+            m_Value = Mathf.Clamp(input, 0, options.Count - 1);
+            RefreshShownValue();
+        }
+
         protected override void Awake()
         {
             base.Awake();
