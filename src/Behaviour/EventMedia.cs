@@ -79,9 +79,14 @@ namespace Behaviour
         /// </summary>
         public void GroupTrigger()
         {
+            if (iMedia == null)
+            {
+                return;
+            }
+
             if (switchType == SwitchType.SwitchStop)
             {
-                // iMedia is not null-checked here, unlike in Trigger.
+                // iMedia is null-checked above, as in Trigger.
                 if (iMedia.status == IMedia.Status.Play || iMedia.status == IMedia.Status.Pause)
                 {
                     iMedia.Stop();
