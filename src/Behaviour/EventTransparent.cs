@@ -177,8 +177,8 @@ namespace Behaviour
         }
 
         /// <summary>
-        /// Must mirror LinkTarget's branches; a youtube sub_type without webview main_type falls to
-        /// the movie branch here.
+        /// Must mirror LinkTarget's branches; a youtube sub_type without webview main_type uses
+        /// the webview branch here.
         /// </summary>
         public void Reset()
         {
@@ -209,7 +209,8 @@ namespace Behaviour
                     }
                 }
             }
-            else if (target.GetComponent<ObjTag>().objectData.resourceData.main_type == "webview")
+            else if (target.GetComponent<ObjTag>().objectData.resourceData.main_type == "webview" ||
+                     target.GetComponent<ObjTag>().objectData.resourceData.sub_type == "youtube")
             {
                 target.GetComponent<WebViewObj>().ResetMat();
             }
