@@ -21,8 +21,8 @@ public class BehaviourFactory
     public static void Create(JArray behavArray, List<ObjectCatch> objectCatchs)
     {
         // Each element must be a JObject or the cast throws. A bad behaviour is skipped and logged
-        // by type name; an unknown behav_type leaves eventBase null, and that null is still passed
-        // to the trigger.
+        // by type name; an unknown behav_type leaves eventBase null, and that behaviour is skipped
+        // before the trigger step.
         foreach (JObject jObject in behavArray)
         {
             EventBase eventBase = null;
@@ -96,6 +96,11 @@ public class BehaviourFactory
                 }
                 // A failure here skips the trigger step, so a broken behaviour is never
                 // registered.
+                continue;
+            }
+
+            if (eventBase == null)
+            {
                 continue;
             }
 
