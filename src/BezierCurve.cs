@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using System.Globalization;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 
@@ -125,18 +126,23 @@ public class BezierCurve : MonoBehaviour
             tmpCurveLength -= cells[i].Length;
         }
 
-        // t=1 (or rounding past the end) runs off the list, so the lookup wraps back to the first
-        // cell.
+        // t=1 (or rounding past the end) runs off the list. A closed curve wraps back to the first
+        // cell; an open curve ends on its last segment.
         if (i == cells.Count)
         {
             i = 0;
+            if (!isCycle && cells.Count > 1)
+            {
+                i = cells.Count - 2;
+                tmpCurveLength = cells[i].Length;
+            }
         }
 
         // This is a linear distance fraction used as a Bezier parameter, so speed along a segment
         // is only approximately uniform.
         var localT = tmpCurveLength / cells[i].Length;
 
-        if (cells[i].Length >= 0)
+        if (cells[i].Length > 0)
         {
             // Cubic Bezier: pos and nextVector of this cell, then preVector and pos of the
             // following cell. The last cell wraps to cells[0].
@@ -184,6 +190,11 @@ public class BezierCurve : MonoBehaviour
         if (i == cells.Count)
         {
             i = 0;
+            if (!isCycle && cells.Count > 1)
+            {
+                i = cells.Count - 2;
+                tmpCurveLength = cells[i].Length;
+            }
         }
 
         // j is the cell that follows i, wrapping to cells[0].
@@ -808,11 +819,16 @@ public class BezierCurve : MonoBehaviour
         return new JObject
         {
             { "is_cycle", isCycle },
-            { "nodes", new JArray(cells.Select(elem => new JArray(elem.preVector.x+"," + elem.preVector.y + "," + elem.preVector.z,
-                                                                                    elem.pos.x + "," + elem.pos.y + "," + elem.pos.z,
-                                                                                    elem.nextVector.x + "," + elem.nextVector.y + "," + elem.nextVector.z,
-                                                                                    elem.upVector.x + "," + elem.upVector.y + "," + elem.upVector.z,
-                                                                                    elem.rotation.x + "," + elem.rotation.y + "," + elem.rotation.z + "," + elem.rotation.w))) }
+            { "nodes", new JArray(cells.Select(elem => new JArray(FormatFloat(elem.preVector.x)+"," + FormatFloat(elem.preVector.y) + "," + FormatFloat(elem.preVector.z),
+                                                                                    FormatFloat(elem.pos.x) + "," + FormatFloat(elem.pos.y) + "," + FormatFloat(elem.pos.z),
+                                                                                    FormatFloat(elem.nextVector.x) + "," + FormatFloat(elem.nextVector.y) + "," + FormatFloat(elem.nextVector.z),
+                                                                                    FormatFloat(elem.upVector.x) + "," + FormatFloat(elem.upVector.y) + "," + FormatFloat(elem.upVector.z),
+                                                                                    FormatFloat(elem.rotation.x) + "," + FormatFloat(elem.rotation.y) + "," + FormatFloat(elem.rotation.z) + "," + FormatFloat(elem.rotation.w)))) }
         };
+    }
+
+    private static string FormatFloat(float value)
+    {
+        return value.ToString(CultureInfo.InvariantCulture);
     }
 }

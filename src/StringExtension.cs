@@ -99,10 +99,10 @@ public static class StringExtension
         // Fewer than four comma-separated parts throws an index exception. Extra parts are
         // ignored. A part that fails to parse becomes 0.
         string[] texts = value.Split (',');
-        float.TryParse(texts[0], out x);
-        float.TryParse(texts[1], out y);
-        float.TryParse(texts[2], out z);
-        float.TryParse(texts[3], out w);
+        float.TryParse(texts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x);
+        float.TryParse(texts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y);
+        float.TryParse(texts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out z);
+        float.TryParse(texts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out w);
         return new Quaternion (x, y, z, w);
     }
 
@@ -112,7 +112,7 @@ public static class StringExtension
     public static string AsString(this Quaternion value)
     {
         // Written in the same x,y,z,w order that AsQuat reads.
-        return value.x + "," + value.y + "," + value.z + "," + value.w ;
+        return System.FormattableString.Invariant($"{value.x},{value.y},{value.z},{value.w}");
     }
     #endregion
 
@@ -127,8 +127,8 @@ public static class StringExtension
         float x = 0, y = 0;
         // Fewer than two parts throws. Parts that fail to parse become 0.
         string[] texts = value.Split (',');
-        float.TryParse(texts[0], out x);
-        float.TryParse(texts[1], out y);
+        float.TryParse(texts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x);
+        float.TryParse(texts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y);
         return new Vector2 (x, y);
     }
 
@@ -137,7 +137,7 @@ public static class StringExtension
     /// </summary>
     public static string AsString(this Vector2 value)
     {
-        return value.x + "," + value.y;
+        return System.FormattableString.Invariant($"{value.x},{value.y}");
     }
     #endregion
 
@@ -152,9 +152,9 @@ public static class StringExtension
         float x = 0, y = 0, z = 0;
         // Fewer than three parts throws. Parts that fail to parse become 0.
         string[] texts = value.Split (',');
-        float.TryParse(texts[0], out x);
-        float.TryParse(texts[1], out y);
-        float.TryParse(texts[2], out z);
+        float.TryParse(texts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x);
+        float.TryParse(texts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y);
+        float.TryParse(texts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out z);
         return new Vector3 (x, y, z);
     }
 
@@ -163,7 +163,7 @@ public static class StringExtension
     /// </summary>
     public static string AsString(this Vector3 value)
     {
-        return value.x + "," + value.y + "," + value.z;
+        return System.FormattableString.Invariant($"{value.x},{value.y},{value.z}");
     }
     #endregion
 
@@ -178,10 +178,10 @@ public static class StringExtension
         float x = 0, y = 0, z = 0, w = 0;
         // Fewer than four parts throws. Parts that fail to parse become 0.
         string[] texts = value.Split (',');
-        float.TryParse(texts[0], out x);
-        float.TryParse(texts[1], out y);
-        float.TryParse(texts[2], out z);
-        float.TryParse(texts[3], out w);
+        float.TryParse(texts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x);
+        float.TryParse(texts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y);
+        float.TryParse(texts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out z);
+        float.TryParse(texts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out w);
         return new Vector4 (x, y, z, w);
     }
 
@@ -190,7 +190,7 @@ public static class StringExtension
     /// </summary>
     public static string AsString(this Vector4 value)
     {
-        return value.x + "," + value.y + "," + value.z + "," + value.w;
+        return System.FormattableString.Invariant($"{value.x},{value.y},{value.z},{value.w}");
     }
     #endregion
 
@@ -206,11 +206,11 @@ public static class StringExtension
         // alpha to 0.
         float r = 0, g = 0, b = 0, a = 1;
         string[] texts = value.Split (',');
-        float.TryParse(texts[0], out r);
-        float.TryParse(texts[1], out g);
-        float.TryParse(texts[2], out b);
+        float.TryParse(texts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out r);
+        float.TryParse(texts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out g);
+        float.TryParse(texts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out b);
         if (texts.Count() > 3 )
-            float.TryParse(texts[3], out a);
+            float.TryParse(texts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out a);
 
         return new Color (r, g, b, a);
     }
@@ -221,7 +221,7 @@ public static class StringExtension
     public static string AsStringRGB(this Color value)
     {
         // Alpha is dropped, so AsColor reads this text back with alpha 1.
-        return value.r + "," + value.g + "," + value.b ;
+        return System.FormattableString.Invariant($"{value.r},{value.g},{value.b}");
     }
 
     /// <summary>
@@ -229,7 +229,7 @@ public static class StringExtension
     /// </summary>
     public static string AsStringRGBA(this Color value)
     {
-        return value.r + "," + value.g + "," + value.b + "," + value.a;
+        return System.FormattableString.Invariant($"{value.r},{value.g},{value.b},{value.a}");
     }
     #endregion
 }
