@@ -45,10 +45,10 @@ public class BezierFollower : MonoBehaviour
         {
             if (root)
             {
-                shiftPos = transform.position - root.TransformPoint(bezierCurve.GetBezierCurvePoint(timer));
+                shiftPos = root.InverseTransformPoint(transform.position) - bezierCurve.GetBezierCurvePoint(timer);
                 // The rotation offset is taken relative to the curve rotation at timer, so curve
                 // rotation times shiftRotate gives back the current rotation.
-                shiftRotate = Quaternion.Inverse(root.rotation) * Quaternion.Inverse(bezierCurve.GetBezierCurveRotation(timer)) * transform.rotation;
+                shiftRotate = Quaternion.Inverse(bezierCurve.GetBezierCurveRotation(timer)) * Quaternion.Inverse(root.rotation) * transform.rotation;
             }
             else
             {
@@ -91,7 +91,14 @@ public class BezierFollower : MonoBehaviour
     public void SetProgress(float p)
     {
         timer = p;
-        transform.SetPositionAndRotation(bezierCurve.GetBezierCurvePoint(timer) + shiftPos, bezierCurve.GetBezierCurveRotation(timer) * shiftRotate);
+        if (root)
+        {
+            transform.SetPositionAndRotation(root.TransformPoint(bezierCurve.GetBezierCurvePoint(timer) + shiftPos), root.rotation * bezierCurve.GetBezierCurveRotation(timer) * shiftRotate);
+        }
+        else
+        {
+            transform.SetPositionAndRotation(bezierCurve.GetBezierCurvePoint(timer) + shiftPos, bezierCurve.GetBezierCurveRotation(timer) * shiftRotate);
+        }
     }
 
     public void UpdatePos()
