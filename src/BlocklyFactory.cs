@@ -68,6 +68,7 @@ public class BlocklyFactory
     /// </summary>
     public static void RemoveResourceToBlockly(MainType mainType, GameObject obj)
     {
+        BlocklyAgent.Instance.Codables.Remove(obj.GetComponent<ICodable>());
         switch (mainType)
         {
             case MainType.audio:
@@ -127,8 +128,7 @@ public class BlocklyFactory
 
     /// <summary>
     /// Registers the codables already on obj again and calls Init on each, so the current state
-    /// becomes the state Reset later restores. Unlike the hide path, lights are not registered
-    /// again here.
+    /// becomes the state Reset later restores. As on the hide path, lights are handled here too.
     /// </summary>
     public static void SetVisibleToBlockly(MainType mainType, GameObject obj)
     {
@@ -169,6 +169,12 @@ public class BlocklyFactory
                 var codableVideo = codable as ValvovexCodableVideo;
                 BlocklyAgent.Instance.Videos.Add(codableVideo);
                 codableVideo.Init();
+            }
+            else if (codable.GetType() == typeof(ValvovexCodableLight))
+            {
+                var codableLight = codable as ValvovexCodableLight;
+                BlocklyAgent.Instance.Lights.Add(codableLight);
+                codableLight.Init();
             }
         });
     }
