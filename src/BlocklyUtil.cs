@@ -13,11 +13,15 @@ public class BlocklyUtil
         return rootScene.TransformPoint(pos);
     }
 
+    private static Transform cachedRootScene;
+
     /// <summary>
-    /// Every call creates a new GameObject at the origin, so each call to ToUnityWorldSpace adds
-    /// one more object to the scene.
+    /// Creates a GameObject at the origin on first use (or after it was destroyed) and reuses it
+    /// on later calls.
     /// </summary>
     public static Transform GetRootScene() {
-        return new GameObject().transform;
+        if (cachedRootScene == null)
+            cachedRootScene = new GameObject().transform;
+        return cachedRootScene;
     }
 }
