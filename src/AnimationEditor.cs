@@ -880,6 +880,7 @@ public class AnimationEditor : CanFoldEditor
     /// </summary>
     private void OnDestroy()
     {
+        base.OnDestroy();
         startTimeInputField.onEndEdit.RemoveListener(SetStartTime);
         endTimeInputField.onEndEdit.RemoveListener(SetEndTime);
         currentTimeInputField.onEndEdit.RemoveListener(SetCurrentTime);

@@ -195,6 +195,7 @@ public class CameraEditor : CanFoldEditor
     }
     private void OnDestroy()
     {
+        base.OnDestroy();
         if (EngineCamera.Instance.mouseOrbit != null)
             EngineCamera.Instance.mouseOrbit.OnFovChange -= OnFovChange;
     }

@@ -39,7 +39,7 @@ public class CanFoldEditor : MonoBehaviour
     }
 
 
-    void OnDestroy()
+    protected void OnDestroy()
     {
         if (foldToggle != null)
         {

@@ -168,6 +168,7 @@ public class ColoringTargetEditor : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         meshDropdown.onValueChanged.RemoveListener(UpdateUItoValue);
         materialDropdown.onValueChanged.RemoveListener(UpdateUItoValue);
         newTexture = null;

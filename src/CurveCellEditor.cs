@@ -148,6 +148,7 @@ public class CurveCellEditor : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         if (engineBezierCellGroup != null)
         {
             // On close the group goes back to Move and click selection is re-enabled, so no edit

@@ -399,6 +399,7 @@ public class CurveEditor : CanFoldEditor
 
     void OnDestroy()
     {
+        base.OnDestroy();
         if (engineBezierCellGroup != null)
         {
             // On close, the mode goes back to Move and clicking is re-enabled, so the scene is not

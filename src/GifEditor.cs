@@ -960,6 +960,7 @@ public class GifEditor : CanFoldEditor
     /// </summary>
     private void OnDestroy()
     {
+        base.OnDestroy();
         if (detailRoot.activeSelf)
         {
             //Gif

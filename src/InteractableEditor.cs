@@ -37,6 +37,7 @@ public class InteractableEditor : CanFoldEditor
     }
     private void OnDestroy()
     {
+        base.OnDestroy();
         interactableEnable.onValueChanged.RemoveListener(SetInteractable);
     }
 }

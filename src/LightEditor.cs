@@ -462,6 +462,7 @@ public class LightEditor : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         lightTypeDropDown.onValueChanged.RemoveListener(LightTypeChange);
         intensitySlider.onValueChanged.RemoveListener(SetColorIntensity);
         intensityInputField.onValueChanged.RemoveListener(SetColorIntensity);

@@ -122,6 +122,7 @@ public class MaterialEditor2D : CanFoldEditor
     }
     private void OnDestroy()
     {
+        base.OnDestroy();
         RenderQueueDropdown.onValueChanged.RemoveListener(ChangeQueueOrder);
         LocalizationManager.OnLanguageChange -= CreateDropdownOption;
     }

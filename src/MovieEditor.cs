@@ -279,6 +279,7 @@ public class MovieEditor : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         if (target != null)
         {
             if (moviePlayerItem != null)

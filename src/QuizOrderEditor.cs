@@ -775,6 +775,7 @@ public class QuizOrderEditor : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         // Removes the handlers added in Setup so this destroyed editor stops receiving events.
         inspectorWindow.editMediator.OnExtentChange -= ExtentClose;
         valvovexTabs.OnToggleChange -= TabsToggleChange;

@@ -259,6 +259,7 @@ public class SwitchScene : CanFoldEditor
 
     void OnDestroy()
     {
+        base.OnDestroy();
         EngineStatus.OnSceneChange -= OnVrSceneUpdate;
     }
 }

@@ -237,6 +237,7 @@ public class TextObjEditor : CanFoldEditor
     // 取消订阅事件，避免内存泄漏
     private void OnDestroy()
     {
+        base.OnDestroy();
         content.onValueChanged.RemoveAllListeners();
     }
     

@@ -1722,6 +1722,7 @@ public class TransformEditor2D : CanFoldEditor
     /// </summary>
     private void OnDestroy()
     {
+        base.OnDestroy();
         RemoveAllDelegate();
     }
 

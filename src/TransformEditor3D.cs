@@ -1496,6 +1496,7 @@ public class TransformEditor3D : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         RemoveAllDelegate();
     }
 

@@ -87,6 +87,7 @@ public class WebEditor : CanFoldEditor
 
     void OnDestroy()
     {
+        base.OnDestroy();
         webViewObj.OnResUpdate -= UpdateRes;
     }
 }
