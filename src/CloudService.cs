@@ -54,6 +54,8 @@ public class CloudService : MonoBehaviour
         if (cloudService != null)
         {
             cloudService.Dispose();
+            var oldComponent = cloudService as Component;
+            if (oldComponent != null) DestroyImmediate(oldComponent);
             cloudService = null;
         }
 
@@ -82,8 +84,8 @@ public class CloudService : MonoBehaviour
             AlibabaOSS.Instance.bucketName = Garmetor.Data.SettingData.OSS_BUCKET_NAME;
         }
 
-        // Fake adds no component, so this may return null or an earlier backend component still
-        // present on the GameObject.
+        // Fake adds no component, so this may return null or a backend component that was already
+        // on the GameObject.
         cloudService = GetComponent<ICloudService>();
     }
 
