@@ -157,6 +157,7 @@ public class ColoringTargetEditor : CanFoldEditor
             // A new mesh means a new material set. The listener is detached while the options are
             // rebuilt so that clearing them does not write a stale material name into the module.
             AddMaterialDropdownOption();
+            materialDropdown.value = 0;
             materialDropdown.onValueChanged.AddListener(UpdateUItoValue);
         }
 
