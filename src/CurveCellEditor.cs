@@ -23,8 +23,8 @@ public class CurveCellEditor : CanFoldEditor
     public Button nextPointBtn;
     public Button deletePointBtn;
     /// <summary>
-    /// Position of the point in its group, taken once when the panel starts and used by the step
-    /// buttons.
+    /// Position of the point in its group, refreshed when the group changes and before each step,
+    /// and used by the step buttons.
     /// </summary>
     int index;
 
@@ -55,9 +55,9 @@ public class CurveCellEditor : CanFoldEditor
 
     private void UpdateUI()
     {
-        cellInputField.text = engineBezierCellGroup.cells.IndexOf(cell).ToString();
-        // Uses the index from start, while the text shows the current index, so the two can differ
-        // after edits.
+        index = engineBezierCellGroup.cells.IndexOf(cell);
+        cellInputField.text = index.ToString();
+        // Uses the current index, so the text and the buttons agree after edits.
         lastPointBtn.enabled = index > 0;
         nextPointBtn.enabled = index < engineBezierCellGroup.cells.Count - 1;
     }
@@ -92,6 +92,9 @@ public class CurveCellEditor : CanFoldEditor
         });
         lastPointBtn.onClick.AddListener(() =>
         {
+            index = engineBezierCellGroup.cells.IndexOf(cell);
+            if (index <= 0)
+                return;
             List<GameObject> gameObjects = new List<GameObject>(Objects);
             // Swaps only this point for its neighbour and keeps the rest of the selection.
             gameObjects.Remove(cell.gameObject);
@@ -104,6 +107,9 @@ public class CurveCellEditor : CanFoldEditor
         });
         nextPointBtn.onClick.AddListener(() =>
         {
+            index = engineBezierCellGroup.cells.IndexOf(cell);
+            if (index < 0 || index >= engineBezierCellGroup.cells.Count - 1)
+                return;
             List<GameObject> gameObjects = new List<GameObject>(Objects);
             gameObjects.Remove(cell.gameObject);
             gameObjects.Add(engineBezierCellGroup.cells[index + 1].gameObject);
