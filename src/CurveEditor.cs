@@ -89,15 +89,18 @@ public class CurveEditor : CanFoldEditor
         cycleToggle.isOn = engineBezierCellGroup.bezierCurve.isCycle;
         cellInputField.text = engineBezierCellGroup.cells.Count.ToString();
 
-        // bezierFollowers is not cleared first, so each UpdateUI call can add the same follower
-        // again while only the UI items are rebuilt.
+        // bezierFollowers is not cleared first; a follower already in the list is not added again
+        // while the UI items are rebuilt.
         foreach (EngineTag engineTag in EngineObject.objects)
         {
             // A follower belongs to this editor only when it points at the same bezierCurve
             // instance as the selected group.
             if (engineTag.GetComponent<BezierFollower>() != null && engineTag.GetComponent<BezierFollower>().bezierCurve == engineBezierCellGroup.bezierCurve)
             {
-                bezierFollowers.Add(engineTag.GetComponent<BezierFollower>());
+                if (!bezierFollowers.Contains(engineTag.GetComponent<BezierFollower>()))
+                {
+                    bezierFollowers.Add(engineTag.GetComponent<BezierFollower>());
+                }
                 GenerateFollowerItem(engineTag.gameObject);
             }
         }
