@@ -93,6 +93,9 @@ public class DataAgent
 
     public JObject GetDataJsonFormat(string dataId) {
         UnitData data = GetDataById(dataId);
+        if (data == null) {
+            return null;
+        }
         return ParseFromValueToJson(data);
     }
 
