@@ -48,6 +48,7 @@ public class DisplayObjItem : MonoBehaviour {
             if(eventDisplay.target == null) {
                 foreach(var item in EngineObject.objects) {
                     if(item.ObjectData.generalAttr.obj_id == eventDisplay.objID) {
+                        eventDisplay.target = item.gameObject;
                         UpdateIcon();
                         targetText.text = item.ObjectData.generalAttr.obj_name.UnicodeToString();
                         break;
@@ -294,6 +295,8 @@ public class DisplayObjItem : MonoBehaviour {
         await ObjFactory.Instance.Create(objData, gameObject);
         if(gameObject == null) {
             LogFile.Instance.WriteLog("Object Create Failed", true);
+            Loading.Instance.Remove();
+            return;
         }
         else {
             EngineObject.AddEngineTag(gameObject, objData, mode == Mode.Mode3D ? ObjectType.Type3D : ObjectType.Type2D);
