@@ -995,11 +995,10 @@ public class DownCompat
 	private static JObject SceneIntegrate(ProjectData projectData, JObject dataJSON)
 	{
 		JObject jObject = new JObject();
-		// The version is compared with its dots removed, e.g. "3.4.2" becomes 342 and "3.5.0"
-		// becomes 3500, so only three-part versions from 3.5.0 upward are left unconverted; a
-		// two-part "3.5" gives 35 and is still converted, and a missing or non-numeric version
-		// throws.
-		if (int.Parse(dataJSON["editor_ver"].ToString().Replace(".", "")) < 3500)
+		// The version is compared part by part against 3.5.0, e.g. "3.4.2" is below it, so only
+		// versions from 3.5.0 upward are left unconverted; a two-part "3.5" sorts below 3.5.0 and
+		// is still converted, and a missing or non-numeric version throws.
+		if (new Version(dataJSON["editor_ver"].ToString()) < new Version(3, 5, 0))
 		{
 			if (IsVRScene(dataJSON))
 			{
@@ -1381,9 +1380,9 @@ public class DownCompat
 	private static bool IsOldVersionARSlamScene(JObject dataJSON)
 	{
 		// In old AR SLAM data the "scenes" array holds the objects themselves, which is recognised
-		// when its first entry has neither "objs" nor "scene_objs"; an empty array throws at the
-		// index.
-		if (dataJSON["proj_type"].ToString() != "ar_slam" || !dataJSON["scenes"].IsArray())
+		// when its first entry has neither "objs" nor "scene_objs"; an empty array is not treated
+		// as old data.
+		if (dataJSON["proj_type"].ToString() != "ar_slam" || !dataJSON["scenes"].IsArray() || ((JArray)dataJSON["scenes"]).Count == 0)
 		{
 			return false;
 		}
