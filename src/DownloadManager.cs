@@ -75,7 +75,7 @@ public class DownloadManager : AsyncTaskManager<DownloadHandler> {
         if (rawFileDit.Length >= subLength * 2)
         {
             fileDirHead = rawFileDit.Substring(0, subLength);
-            fileDirTail = rawFileDit.Substring(rawFileDit.Length - subLength, subLength);
+            fileDirTail = rawFileDit.Substring(rawFileDit.Length - subLength, subLength) + FullDigest(rawFileDit);
         }
         else
         {
@@ -84,13 +84,22 @@ public class DownloadManager : AsyncTaskManager<DownloadHandler> {
         if (rawFileName.Length >= subLength * 2)
         {
             fileNameHead = rawFileName.Substring(0, subLength);
-            fileNameTail = rawFileName.Substring(rawFileName.Length - subLength, subLength);
+            fileNameTail = rawFileName.Substring(rawFileName.Length - subLength, subLength) + FullDigest(rawFileName);
         }
         else
         {
             fileNameHead = rawFileName;
         }
         return fileDirHead + fileDirTail + fileNameHead + fileNameTail;
+    }
+
+    public static string FullDigest(string value)
+    {
+        using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+        {
+            byte[] hash = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(value));
+            return System.BitConverter.ToString(hash).Replace("-", "");
+        }
     }
     public static string GetCacheFilesLocation()
     {

@@ -120,7 +120,7 @@ public class Downloader  {
     /// <summary>
     /// Builds a flat cache file name from the URL: the directory part and the file name are
     /// Base64-encoded separately, path separators are removed, and each part is shortened to its
-    /// first and last 20 characters when it is 40 or more long.
+    /// first and last 20 characters plus a digest of the whole part when it is 40 or more long.
     /// </summary>
     public static string UrlToCacheFileName(string inputUrl)
     {
@@ -135,12 +135,12 @@ public class Downloader  {
         string fileDirTail = "";
         string fileNameHead = "";
         string fileNameTail = "";
-        // Example: a 60-character encoded directory keeps characters 0-19 and 40-59, giving 40; a
-        // 30-character one is kept whole.
+        // Example: a 60-character encoded directory keeps characters 0-19 and 40-59 and adds its
+        // 32-character digest, giving 72; a 30-character one is kept whole.
         if (rawFileDit.Length >= subLength * 2)
         {
             fileDirHead = rawFileDit.Substring(0, subLength);
-            fileDirTail = rawFileDit.Substring(rawFileDit.Length - subLength, subLength);
+            fileDirTail = rawFileDit.Substring(rawFileDit.Length - subLength, subLength) + DownloadManager.FullDigest(rawFileDit);
         }
         else
         {
@@ -149,7 +149,7 @@ public class Downloader  {
         if (rawFileName.Length >= subLength * 2)
         {
             fileNameHead = rawFileName.Substring(0, subLength);
-            fileNameTail = rawFileName.Substring(rawFileName.Length - subLength, subLength);
+            fileNameTail = rawFileName.Substring(rawFileName.Length - subLength, subLength) + DownloadManager.FullDigest(rawFileName);
         }
         else
         {
