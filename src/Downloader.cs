@@ -61,6 +61,12 @@ public class Downloader  {
                 await task;
                 break;
             }
+            catch (Exception Ex) when (Ex is OperationCanceledException
+                || (Ex is WebException && ((WebException)Ex).Status == WebExceptionStatus.RequestCanceled))
+            {
+                // A cancelled download ends here without another attempt.
+                sending = false;
+            }
             catch (Exception Ex)
             {
                 // The first attempt plus three retries: the fourth failure makes retryCount 4,
