@@ -47,10 +47,12 @@ public class DragDropSystem : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 
 
     /// <summary>
-    /// Static, so it is shared by every instance; while it is true, Update on each instance runs
-    /// the edge scrolling.
+    /// Static, so it is shared by every instance; it is true while any item is being dragged.
     /// </summary>
     public static bool BeginBool;
+
+    // True only while this instance is being dragged; Update runs the edge scrolling for it alone.
+    bool isDragging;
 
 
 
@@ -74,6 +76,8 @@ public class DragDropSystem : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
     public void OnBeginDrag(PointerEventData eventData)
     {
         BeginBool = true;
+
+        isDragging = true;
 
 
 
@@ -226,7 +230,7 @@ public class DragDropSystem : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 
     {
 
-        if (BeginBool)
+        if (BeginBool && isDragging)
 
         {
 
@@ -334,6 +338,8 @@ public class DragDropSystem : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 
         // Clearing the flag stops the edge scrolling in Update.
         BeginBool = false;
+
+        isDragging = false;
 
     }
 
