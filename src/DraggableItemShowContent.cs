@@ -41,7 +41,7 @@ public class DraggableItemShowContent : MonoBehaviour
             // screen space.
             if (!RectTransformUtility.RectangleContainsScreenPoint(receiver.gameObject.GetComponent<RectTransform>(), Input.mousePosition))
             {
-                gameObject.SetActive(false);
+                showContent.gameObject.SetActive(false);
             }
         }
     }
