@@ -43,6 +43,12 @@ public class DropDownExtension : Dropdown, IDeselectHandler
         base.OnPointerClick(eventData);
     }
 
+    public override void OnSubmit(BaseEventData eventData)
+    {
+        idx = 0;
+        base.OnSubmit(eventData);
+    }
+
     protected override DropdownItem CreateItem(DropdownItem itemTemplate)
     {
         var toggle = base.CreateItem(itemTemplate);

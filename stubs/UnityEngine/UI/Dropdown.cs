@@ -222,6 +222,11 @@ namespace UnityEngine.UI
             Show();
         }
 
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Show();
+        }
+
         /// <summary>
         /// Makes the item list: a copy of the template beside it, with one item per option copied
         /// from the template's item (the child with a Toggle). Choosing an item sets value and hides it.
