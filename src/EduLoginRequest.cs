@@ -92,7 +92,7 @@ public class EduLoginRequest : WebRequestBase
         } 
 
         // 有回傳 head_pic, update_shared_id 的話則直接使用，否則設定成空字串或為false（成功登入後需自動將原本在尚未登入時提供的數值丟到新伺服器上）
-        if (String.IsNullOrEmpty(ConvertUnicodeStr(data["head_pic"].ToString())) == false)
+        if (data["head_pic"] != null && String.IsNullOrEmpty(ConvertUnicodeStr(data["head_pic"].ToString())) == false)
         {
             newData["head_pic"] = ConvertUnicodeStr(data["head_pic"].ToString());
         } else
