@@ -111,15 +111,15 @@ namespace Engine
         public void CheckOrientationMissing()
         {
             var thisRect = gameObject.transform as RectTransform;
-            // The source resolution for each new entry is the orientation at the list's current
-            // last index. This throws if the list starts empty.
+            // The target resolution for each new entry is the orientation at the index the entry
+            // is added at.
             while (EngineStatus.currentProjectData.orientation.Count > gameObject.GetComponent<ObjTag>().objectData.transformAttr.rect_transform.Count)
             {
                 gameObject.GetComponent<ObjTag>().objectData.transformAttr.rect_transform.Add(new ObjectData.RectTransformAttr
                 {
                     position = GetNewPos(new Vector2(EngineStatus.CurrentOrientation.width, EngineStatus.CurrentOrientation.height),
-                                                          new Vector2(EngineStatus.currentProjectData.orientation[gameObject.GetComponent<ObjTag>().objectData.transformAttr.rect_transform.Count - 1].width,
-                                                                      EngineStatus.currentProjectData.orientation[gameObject.GetComponent<ObjTag>().objectData.transformAttr.rect_transform.Count - 1].height),
+                                                          new Vector2(EngineStatus.currentProjectData.orientation[gameObject.GetComponent<ObjTag>().objectData.transformAttr.rect_transform.Count].width,
+                                                                      EngineStatus.currentProjectData.orientation[gameObject.GetComponent<ObjTag>().objectData.transformAttr.rect_transform.Count].height),
                                                           thisRect.anchoredPosition3D,
                                                           thisRect.sizeDelta,
                                                           thisRect.localScale).AsString(),
@@ -210,9 +210,10 @@ namespace Engine
                             // current orientation. Each list must hold at least one entry.
                             List<ObjectData.RectTransformAttr> qList = questionData.transformAttr.rect_transform;
                             int qIdx = addResIdx;
+                            int qSrc = addResIdx == 0 ? 1 : 0;
                             qList.Insert(qIdx, new ObjectData.RectTransformAttr
                             {
-                                position = GetNewPos(new Vector2(EngineStatus.CurrentOrientation.width, EngineStatus.CurrentOrientation.height),
+                                position = GetNewPos(new Vector2(EngineStatus.currentProjectData.orientation[qSrc].width, EngineStatus.currentProjectData.orientation[qSrc].height),
                                                               new Vector2(EngineStatus.currentProjectData.orientation[addResIdx].width,
                                                                           EngineStatus.currentProjectData.orientation[addResIdx].height),
                                                               StringExtension.AsVec3(questionData.transformAttr.rect_transform[0].position),
@@ -228,10 +229,11 @@ namespace Engine
                         {
                             List<ObjectData.RectTransformAttr> oList = optionData.transformAttr.rect_transform;
                             int oIdx = addResIdx;
+                            int oSrc = addResIdx == 0 ? 1 : 0;
 
                             oList.Insert(oIdx, new ObjectData.RectTransformAttr
                             {
-                                position = GetNewPos(new Vector2(EngineStatus.CurrentOrientation.width, EngineStatus.CurrentOrientation.height),
+                                position = GetNewPos(new Vector2(EngineStatus.currentProjectData.orientation[oSrc].width, EngineStatus.currentProjectData.orientation[oSrc].height),
                                                               new Vector2(EngineStatus.currentProjectData.orientation[addResIdx].width,
                                                                           EngineStatus.currentProjectData.orientation[addResIdx].height),
                                                               StringExtension.AsVec3(optionData.transformAttr.rect_transform[0].position),
