@@ -163,7 +163,7 @@ namespace Engine
 			// purely 2D.
 			Vector3 vector = (startMousePosition + Input.mousePosition) / 2f;
 			vector.z = 0f;
-			Bounds selectionBounds = new Bounds(vector, selectRange.sizeDelta);
+			Bounds selectionBounds = new Bounds(vector, new Vector3(Mathf.Abs(Input.mousePosition.x - startMousePosition.x), Mathf.Abs(Input.mousePosition.y - startMousePosition.y), 0f));
 			Plane[] planes = GeometryUtility.CalculateFrustumPlanes(sceneCamera);
 			foreach (Renderer collider in colliders)
 			{
