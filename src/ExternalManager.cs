@@ -164,14 +164,23 @@ public class ExternalManager : MonoBehaviour
 
 
     /// <summary>
-    /// Base version only refreshes the quota from the server and reports completion. OnProgress and
-    /// OnError are never called here.
+    /// Base version only refreshes the quota from the server and reports completion. OnProgress is
+    /// never called here; OnError is called when the quota refresh fails.
     /// </summary>
     public virtual async void StartDownloadResource(ExternalResourceData item, Action<float> OnProgress, Action OnComplete, Action OnError)
     {
         //更新用量
-        JObject res = await APISender.Instance.GetUserPayment(User.Instance.ID);
-        User.Instance.UpdatePayment(JsonConvert.DeserializeObject<PaymentData>(res["data"].ToString()));
+        try
+        {
+            JObject res = await APISender.Instance.GetUserPayment(User.Instance.ID);
+            User.Instance.UpdatePayment(JsonConvert.DeserializeObject<PaymentData>(res["data"].ToString()));
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            OnError();
+            return;
+        }
         popup.UpdateUsageInfo();
         OnComplete();
     }
