@@ -52,6 +52,7 @@ public class ExternalResourceItem : MonoBehaviour, IPointerEnterHandler, IPointe
             // Oversized items get the warning tag instead of the download icon.
             if (!popup.currentResourceSource.IsItemOverSize(itemData))
             {
+                overSizeWarming.SetActive(false);
                 SetDownloadIcon();
             }
             else
