@@ -19,16 +19,17 @@ public class FakeWebService:MonoBehaviour,IWebService
     }
 
     /// <summary>
-    /// Clears the stored value before replying, so a value set through SetReturnValue is discarded
-    /// and every call yields an empty JObject.
+    /// Replies with the stored value and then clears it, so a value set through SetReturnValue
+    /// is returned once and later calls yield an empty JObject.
     /// </summary>
     public async Task<JObject> SendCommand(string cmd, JObject data)
     {
+        JObject result=returnValue;
         ResetValue();
 
         return await Task<JObject>.Factory.StartNew(() =>
         {
-            return returnValue;
+            return result;
         });
     }
     
