@@ -40,8 +40,9 @@ public class FbxToGltf
             p.StartInfo.CreateNoWindow = true;
             p.Start();
             // Output is read and discarded, and only the exit code decides success.
+            var errorRead = p.StandardError.ReadToEndAsync();
             p.StandardOutput.ReadToEnd();
-            p.StandardError.ReadToEnd();
+            errorRead.Wait();
             p.WaitForExit();
             int exitCode = p.ExitCode;
             p.Close();
