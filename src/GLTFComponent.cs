@@ -192,7 +192,7 @@ public class GLTFComponent : MonoBehaviour
         }
         finally
         {
-            if (importOptions.ExternalDataLoader != null)
+            if (sceneImporter == null && importOptions.ExternalDataLoader != null)
             {
                 sceneImporter?.Dispose();
                 sceneImporter = null;
