@@ -64,8 +64,36 @@ namespace Garmetor.AddResources
 
         public void PrepareAdditionalFile(AddResourceItem item, Action callback)
         {
-            // With no preview URL nothing is uploaded and the callback is never invoked, so the
-            // caller is left waiting.
+            // The model file is uploaded after the snapshot, so both URLs are known when the
+            // record is filled in.
+            Action<string> uploadModel = (string snapshot_url) =>
+            {
+                // resourceUrl is read as a local path here; its directory and name set the
+                // upload source.
+                FileInfo resourceFile = new FileInfo(resource.resourceUrl);
+                CloudService.Instance.UploadFile(resourceFile.Directory.ToString(), cloudPath, resourceFile.Name,
+                (string glt_url) =>
+                {
+                    item.res.main_type = MainType.model.ToString();
+                    item.res.sub_type = "gltf_sketchfab";
+                    item.res.res_name = resource.title;
+                    item.res.res_url = glt_url;
+                    // Both URL fields carry the same glTF URL, so readers of either field
+                    // get a working file.
+                    item.res.res_url_fbx = glt_url;
+                    item.res.snapshot_url = snapshot_url;
+                    // Size is the local file length in bytes, written as a string.
+                    item.res.size = resourceFile.Length.ToString();
+
+                    callback.Invoke();
+                },
+                (int persent) =>
+                {
+
+                });
+            };
+
+            // With no preview URL no snapshot is made and only the model file is uploaded.
             if (!string.IsNullOrEmpty(resource.previewUrl))
             {
                 DownloadManager.Instance.Download(resource.previewUrl, DownloadHandler.DownloadType.Texture, (float progress) =>
@@ -89,35 +117,8 @@ namespace Garmetor.AddResources
                     FileInfo snapShotFile = new FileInfo(System.IO.Path.Combine(FileTools.GetGeneralModelDirectory(), resource.resID + "_snapshot.png"));
                     FileTools.WriteFile(bytes, snapShotFile.FullName);
 
-                    // Uploads run in a fixed order, snapshot first and then the model file, so
-                    // both URLs are known when the record is filled in.
-                    CloudService.Instance.UploadFile(snapShotFile.Directory.ToString(), cloudPath, snapShotFile.Name, (string snapshot_url) =>
-                    {
-                        // resourceUrl is read as a local path here; its directory and name set the
-                        // upload source.
-                        FileInfo resourceFile = new FileInfo(resource.resourceUrl);
-                        CloudService.Instance.UploadFile(resourceFile.Directory.ToString(), cloudPath, resourceFile.Name,
-                        (string glt_url) =>
-                        {
-                            item.res.main_type = MainType.model.ToString();
-                            item.res.sub_type = "gltf_sketchfab";
-                            item.res.res_name = resource.title;
-                            item.res.res_url = glt_url;
-                            // Both URL fields carry the same glTF URL, so readers of either field
-                            // get a working file.
-                            item.res.res_url_fbx = glt_url;
-                            item.res.snapshot_url = snapshot_url;
-                            // Size is the local file length in bytes, written as a string.
-                            item.res.size = resourceFile.Length.ToString();
-
-                            callback.Invoke();
-                        },
-                        (int persent) =>
-                        {
-
-                        });
-
-                    }, (int persent) =>
+                    // Uploads run in a fixed order, snapshot first and then the model file.
+                    CloudService.Instance.UploadFile(snapShotFile.Directory.ToString(), cloudPath, snapShotFile.Name, uploadModel, (int persent) =>
                     {
 
                     });
@@ -126,6 +127,10 @@ namespace Garmetor.AddResources
                 }, true, UnityEngine.AudioType.MPEG, null);
 
 
+            }
+            else
+            {
+                uploadModel("");
             }
         }
 
