@@ -112,7 +112,8 @@ namespace Garmetor.AddResources
                 FileInfo selectedFile = new FileInfo(item.res.res_url);
                 item.res.res_name = System.IO.Path.GetFileNameWithoutExtension(selectedFile.Name);
                 // Stored as "widthxheight", for example "1920x1080".
-                item.res.width_height = (item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString()).ToString();
+                if (item.tex2D != null)
+                    item.res.width_height = (item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString()).ToString();
 
                 callback.Invoke();
             });

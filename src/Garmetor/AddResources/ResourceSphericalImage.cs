@@ -86,7 +86,8 @@ namespace Garmetor.AddResources
                 // Name and dimensions are filled even when the resolution check set a status,
                 // because the callback always runs.
                 item.res.res_name = Path.GetFileNameWithoutExtension(fileinfo.Name);
-                item.res.width_height = item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString();
+                if (item.tex2D != null)
+                    item.res.width_height = item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString();
 
                 callback.Invoke();
             });

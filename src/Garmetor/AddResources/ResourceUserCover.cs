@@ -92,7 +92,8 @@ namespace Garmetor.AddResources
             {
                 FileInfo fi = new FileInfo(item.res.res_url);
                 item.res.res_name = Path.GetFileNameWithoutExtension(fi.Name);
-                item.res.width_height = item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString();
+                if (item.tex2D != null)
+                    item.res.width_height = item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString();
 
                 callback();
             });           
