@@ -90,7 +90,7 @@ namespace Garmetor.AddResources
             {
                 FileInfo selectedFile = new FileInfo(item.res.res_url);
                 item.res.res_name = System.IO.Path.GetFileNameWithoutExtension(selectedFile.Name);
-                item.res.width_height = (item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString()).ToString();
+                if (item.tex2D != null) item.res.width_height = (item.tex2D.width.ToString() + "x" + item.tex2D.height.ToString()).ToString();
 
                 callback.Invoke();
             });
