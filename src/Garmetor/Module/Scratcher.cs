@@ -167,13 +167,13 @@ namespace Garmetor.Module{
                     if (containerRatio > imageRatio) {
                         //container更像横向長方形
                         targetSize = new Vector2(
-                            scratcherTran.sizeDelta.y / awardImage.texture.width * awardImage.texture.height,
+                            scratcherTran.sizeDelta.y / awardImage.texture.height * awardImage.texture.width,
                             scratcherTran.sizeDelta.y);
                     } else if (containerRatio < imageRatio) {
                         //container更像縱向長方形
                         targetSize = new Vector2(
                             scratcherTran.sizeDelta.x,
-                            scratcherTran.sizeDelta.x / awardImage.texture.height * awardImage.texture.width);
+                            scratcherTran.sizeDelta.x / awardImage.texture.width * awardImage.texture.height);
                     }else {
                         //一樣是正方形container or texture，不需要任何調整
                         targetSize = new Vector2(
@@ -190,7 +190,7 @@ namespace Garmetor.Module{
                             awardImage.texture.height * scratcherTran.sizeDelta.x / awardImage.texture.width);
                     } else if(containerRatio < imageRatio) {
                         targetSize = new Vector2(
-                            scratcherTran.sizeDelta.x * awardImage.texture.width / awardImage.texture.height,
+                            scratcherTran.sizeDelta.y * awardImage.texture.width / awardImage.texture.height,
                             scratcherTran.sizeDelta.y);
                     } else {
                         //container 跟 texture一樣是正方形畫布，不需要任何調整
