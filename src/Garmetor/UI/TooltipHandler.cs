@@ -116,9 +116,9 @@ namespace Garmetor.UI
         /// </summary>
         private void ChangeState(TooltipHandler.State inputState)
         {
-            // Repeated requests for the same state are ignored. This keeps the timer from
-            // restarting and the tip from being repositioned every frame.
-            if (this.nowState == inputState) {
+            // Repeated requests for the same state are ignored, except hovered for a new object.
+            // This keeps the timer from restarting and the tip from being repositioned every frame.
+            if (this.nowState == inputState && inputState != TooltipHandler.State.hovered) {
                 return;
             }
             this.nowState = inputState;
@@ -345,7 +345,7 @@ namespace Garmetor.UI
             TextGenerationSettings generatorSettings = this.tipText.GetGenerationSettings(Vector2.zero);
             float textWidth = textGen.GetPreferredWidth(inputText.text, generatorSettings);
 
-            generatorSettings = this.tipText.GetGenerationSettings(new Vector2(this.tipText.rectTransform.rect.x, 0));
+            generatorSettings = this.tipText.GetGenerationSettings(new Vector2(this.tipText.rectTransform.rect.width, 0));
             float textHeight = textGen.GetPreferredHeight(inputText.text, generatorSettings);
 
             textWidth = textWidth >= imgWidth ? textWidth : imgWidth;
