@@ -287,6 +287,9 @@ public class GifEditor : CanFoldEditor
             _go.GetComponent<GifItem>().onDelete += ((dat) =>
             {
                 gifManager.DeleteData(dat);
+                nameDropDownExtension.onValueChanged.RemoveListener(NameDropdownChange);
+                GenerateNameOption();
+                nameDropDownExtension.onValueChanged.AddListener(NameDropdownChange);
             });
         }
     }
@@ -423,10 +426,10 @@ public class GifEditor : CanFoldEditor
                 rect.anchoredPosition = new Vector2(value, rect.anchoredPosition.y);
             }
 
-            // The frame is total plus the truncated negative offset, plus one. The cast truncates
-            // toward zero. Example: width 400, 100 frames, x -40 gives 100 + (-10) + 1 = 91.
+            // The frame is total plus the truncated negative offset. The cast truncates
+            // toward zero. Example: width 400, 100 frames, x -40 gives 100 + (-10) = 90.
             var endframe = gifManager.GetTotalFrame() + (int)(value / 
-                progressBarContenter.rectTransform.rect.width * gifManager.GetTotalFrame()) + 1;
+                progressBarContenter.rectTransform.rect.width * gifManager.GetTotalFrame());
             rect.anchoredPosition = new Vector2((float)(endframe - gifManager.GetTotalFrame()) / 
                     gifManager.GetTotalFrame() * progressBarContenter.rectTransform.rect.width,
                 rect.anchoredPosition.y);
@@ -824,9 +827,12 @@ public class GifEditor : CanFoldEditor
                 (float)(gifManager.GetCurrentFrame() - gifManager.GetStartFrame()) /
                 (gifManager.GetEndFrame() - gifManager.GetStartFrame());
 
-            // The field is rewritten every frame, so while decoding is done any half-typed current
-            // frame is replaced before it is committed.
-            UpdateCurrentTime(gifManager.GetCurrentFrame());
+            // The field is rewritten every frame while decoding is done, except while the user
+            // is editing it.
+            if (!currentTimeInputField.isFocused)
+            {
+                UpdateCurrentTime(gifManager.GetCurrentFrame());
+            }
 
         }
         
@@ -931,6 +937,9 @@ public class GifEditor : CanFoldEditor
             _go.GetComponent<GifItem>().onDelete += ((dat) =>
             {
                 gifManager.DeleteData(dat);
+                nameDropDownExtension.onValueChanged.RemoveListener(NameDropdownChange);
+                GenerateNameOption();
+                nameDropDownExtension.onValueChanged.AddListener(NameDropdownChange);
             });
             
             // The listener is detached while the names are rebuilt so that setting the value does
