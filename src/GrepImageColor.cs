@@ -122,19 +122,19 @@ public class GrepImageColor : MonoBehaviour , IPointerClickHandler {
     }
 
     IEnumerator GetScreenColor(Vector3 mousePosition) {
-        // The texture size comes from the mouse coordinates, and only a single pixel is copied to
-        // (0,0). GetPixel at the mouse coordinates therefore reads a different texel.
-        screenshot = new Texture2D((int)mousePosition.x, (int)mousePosition.y, TextureFormat.RGB24, true);
         // ReadPixels can only read the back buffer after rendering has finished, so the read waits
         // for the end of the frame.
         yield return new WaitForEndOfFrame();
+        // The single pixel under the mouse is copied to (0,0) of a 1x1 texture and read back from there.
+        screenshot = new Texture2D(1, 1, TextureFormat.RGB24, true);
 
         screenshot.ReadPixels(new Rect((int)mousePosition.x, (int)mousePosition.y, 1, 1), 0, 0);
         screenshot.Apply();
 
-        grepColor = screenshot.GetPixel((int)mousePosition.x, (int)mousePosition.y);
-        ColorChangeCallback();
+        grepColor = screenshot.GetPixel(0, 0);
+        Destroy(screenshot);
         screenshot = null;
+        ColorChangeCallback();
     }
 
     void OnSliderValueChanged(float v) {
