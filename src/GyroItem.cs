@@ -58,8 +58,8 @@ public class GyroItem : MonoBehaviour
         endR = _endR;
         oldStartR = _startR;
         oldEndR = _endR;
-        // The label shows the float values unrounded, while GenereteItem matches stored events
-        // against the truncated (int) values.
+        // The label shows the float values unrounded, and GenereteItem matches stored events
+        // against the same float values.
         setGyroText.text = startR.ToString() + "° ~ " + endR.ToString() + "°";
 
         editorList = new List<GameObject>();
@@ -110,9 +110,9 @@ public class GyroItem : MonoBehaviour
 
         foreach (Behaviour.TriggerGyro.GyroEvent e in TriggerBroker.Instance.gyroTrigger.gyroEvents)
         {
-            // The startVec and endVec y values are compared with the truncated ranges, so 30.7
-            // matches a stored 30 but never a stored 30.7.
-            if (e.startVec.y == (int)startR && e.endVec.y == (int)endR)
+            // The startVec and endVec y values are compared with the float ranges, so 30.7
+            // matches a stored 30.7.
+            if (e.startVec.y == startR && e.endVec.y == endR)
             {
                 // The event is recorded as owned before the sky check, so a skybox event in a
                 // non-VR scene is still moved by range edits even though it gets no editor.
