@@ -82,8 +82,9 @@ public class GyroRangeSetter : MonoBehaviour
         // 视图变化更新输入框
         angleSSubject.Where(value => !Equals(m_inputSAngle.text, value)).Subscribe(value => {
             m_inputSAngle.text = value.ToString();
-            // Both fields are parsed here, so a non-numeric opposite field throws at this point.
-            gyroUpdate?.Invoke(new Vector2(int.Parse(m_inputSAngle.text), int.Parse(m_inputEAngle.text)));
+            // Both fields are parsed here; the update is skipped while either field is non-numeric.
+            if (int.TryParse(m_inputSAngle.text, out var sAngle) && int.TryParse(m_inputEAngle.text, out var eAngle))
+                gyroUpdate?.Invoke(new Vector2(sAngle, eAngle));
         }).AddTo(this);
 
         // 通知更新角度
@@ -101,7 +102,8 @@ public class GyroRangeSetter : MonoBehaviour
         // 视图变化更新输入框
         angleESubject.Where(value => !Equals(m_inputEAngle.text, value)).Subscribe(value => {
             m_inputEAngle.text = value.ToString();
-            gyroUpdate?.Invoke(new Vector2(int.Parse(m_inputSAngle.text), int.Parse(m_inputEAngle.text)));
+            if (int.TryParse(m_inputSAngle.text, out var sAngle) && int.TryParse(m_inputEAngle.text, out var eAngle))
+                gyroUpdate?.Invoke(new Vector2(sAngle, eAngle));
         }).AddTo(this);
 
         // 通知更新角度
