@@ -308,6 +308,8 @@ public class HeadPanel : BasicUI
                 },
                 async (ProjectData projectData) =>
                 {
+                    try
+                    {
                     Debug.Log(projectData.ToJson());
                     Loading.Instance.Modify(80f, "正在烤土司", 0f);
                     // An imported file keeps its own project data, but ownership is moved to the
@@ -317,6 +319,24 @@ public class HeadPanel : BasicUI
                     await mediator.OpenProject(projectData);
                     projectNameInputFieldPlus.text = projectData.proj_name.UnicodeToString();
                     Loading.Instance.Remove();
+                    }
+                    catch (Exception openEx)
+                    {
+                        Loading.Instance.Remove();
+                        LogFile.Instance.WriteLog(openEx.Message, true);
+                        AlarmPopup openAlarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
+                        JObject openParam = new JObject();
+                        openParam.Add("title", "Generic/TitleError");
+                        openParam.Add("content", openEx.Message);
+                        openParam.Add("firstBtn", "");
+                        openParam.Add("secondBtn", "Generic/ButtonOk");
+
+                        openAlarmPopup.Setup(openParam, () =>
+                        {
+                        }, () =>
+                        {
+                        });
+                    }
                 }, (string errorMsg) =>
                 {
                     Loading.Instance.Remove();
