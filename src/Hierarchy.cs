@@ -346,7 +346,10 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
             preJson.Add("AftObjs", addObjsJson);
             aftJSON = HierarchyItemToJSON();
             aftJSON.Add("PreObjs", removeObjsJson);
-            EngineUndoHelper.RecordExist(new EngineUndoHelper.ModifyCatch { obj = null, preJSON = preJson, aftJSON = aftJSON });
+            if (record)
+            {
+                EngineUndoHelper.RecordExist(new EngineUndoHelper.ModifyCatch { obj = null, preJSON = preJson, aftJSON = aftJSON });
+            }
             EngineObject.CleanObject(tag);
             removeItem.parent?.childeren.Remove(removeItem);
             UpdateinfinityScroll(Mode.Mode2D);
@@ -848,10 +851,14 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
             int layerOffset = neighbor.layer - item.layer;
             item.layer = neighbor.layer;
             item.parent = neighbor.parent;
+            if (item.parent != null)
+            {
+                item.parent.childeren.Add(item);
+            }
             for (var i = 0; i < children.Count; i++)
             {
                 temp.Insert(index + indexOffset + offset + i + 1, children[i]);
-                children[i].layer += layerOffset;
+                children[i].layer = children[i].parent.layer + 1;
             }
 
             item.data.generalAttr.obj_parent_id = neighbor.data.generalAttr.obj_parent_id;
@@ -867,15 +874,15 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
 
 
     /// <summary>
-    /// Returns all descendants: the direct children first, then the descendants of each child in
-    /// turn. An item without children gives an empty list.
+    /// Returns all descendants in depth-first order: each child is followed by its own
+    /// descendants. An item without children gives an empty list.
     /// </summary>
     List<HierarchyItemData> GetChildren(List<HierarchyItemData> datas, HierarchyItemData parent)
     {
         List<HierarchyItemData> children = new List<HierarchyItemData>();
-        children.AddRange(parent.childeren);
         foreach (var item in parent.childeren)
         {
+            children.Add(item);
             children.AddRange(GetChildren(datas, item));
         }
         return children;
@@ -940,7 +947,10 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
     /// </summary>
     void UpdatDataChildPos(List<HierarchyItemData> hierarchyItemDatas, HierarchyItemData targetData)
     {
-        for (int i = 0; i < targetData.childeren.Count; i++)
+        // The children are taken in their current row order, which a drop into a parent does not
+        // keep in the child list (it adds to the list's end but puts the row first).
+        targetData.childeren = targetData.childeren.OrderBy(item => hierarchyItemDatas.IndexOf(item)).ToList();
+        for (int i = targetData.childeren.Count - 1; i >= 0; i--)
         {
             if (!EngineSelection.Objects.Contains(targetData.childeren[i].obj))
             {
@@ -1176,9 +1186,19 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
         movingData.data.generalAttr.obj_parent_id = "";
         movingData.parent = null;
         movingData.layer = 0;
+        var children = GetChildren(temp, movingData);
         temp.Remove(movingData);
+        foreach (var child in children)
+        {
+            temp.Remove(child);
+        }
 
         temp.Add(movingData);
+        foreach (var child in children)
+        {
+            temp.Add(child);
+            child.layer = child.parent.layer + 1;
+        }
         engineTag.transform.SetParent(null);
     }
     /// <summary>
@@ -1458,7 +1478,19 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
             var objJSON = itemsJSON["Value"]["AddObjs"];
             var tempResourceData = DataStorage.Instance.UserResourceData.GetAllData().Where(item => ((ResourceData)item).res_id == objJSON["res_id"].ToString()).ToList().Select(item => (ResourceData)item).FirstOrDefault();
             var objData = JsonConvert.DeserializeObject<ObjectData>(objJSON.ToString());
-            objData.resourceData = tempResourceData;
+            if (tempResourceData != null)
+            {
+                objData.resourceData = tempResourceData;
+            }
+            else
+            {
+                objData.resourceData = new ResourceData(){
+                    res_id = objJSON["res_id"].ToString().ToLower(),
+                    main_type = "module",
+                    sub_type = objJSON["res_id"].ToString().ToLower(),
+                    res_name = objJSON["res_id"].ToString()
+                };
+            }
             leftPanel.AddObjectToHierarchy(mode, objData, null);
             var obj = new GameObject();
 
