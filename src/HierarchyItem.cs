@@ -355,6 +355,10 @@ public class HierarchyItem : MonoBehaviour, IPointerClickHandler, IPointerEnterH
 
     void SelectUpdate(List<GameObject> preObject, List<GameObject> newObject)
     {
+        if (data == null)
+        {
+            return;
+        }
         if (!newObject.Contains(data.obj))
         {
             selectImage.color = normalColor;
@@ -367,6 +371,10 @@ public class HierarchyItem : MonoBehaviour, IPointerClickHandler, IPointerEnterH
 
     void OnChangeSelectObjectName(EngineTag objName)
     {
+        if (data == null)
+        {
+            return;
+        }
         if (objName.ObjectData == data.data)
         {
             // Text is only set when it differs. Setting the same text would fire onValueChanged
