@@ -16,8 +16,8 @@ public class Hint : BasicUI {
     public Button closeBtn;
 
     private void Start() {
-        // The term is set to the translated text of the key, not to the key itself.
-        localize.Term = LocalizationManager.GetTranslation(localizeKey);
+        // The term is set to the key itself, not to its translated text.
+        localize.Term = localizeKey;
         closeBtn.onClick.AddListener(OnCloseBtnClick);
     }
 
