@@ -146,6 +146,10 @@ public class IOTEditor : CanFoldEditor
         brandDropDown.onValueChanged.AddListener((value) =>
         {
             module.brandType = value;
+            AddsensorDropdownOption();
+            if (module.sensorType >= sensorDropDown.options.Count)
+                module.sensorType = 0;
+            UpdateUIValue();
             module.SwitchModule();
         });
 
