@@ -102,6 +102,8 @@ public static class ImageFactory {
             }
         }
 
+        clipTexture.Apply();
+
         // The input texture is destroyed here, so callers must use only the returned one.
         UnityEngine.Object.Destroy(inputTexture);
         return clipTexture;
