@@ -28,12 +28,20 @@ public class InitMediator : BasicMediator
     /// </summary>
     public async void CheckUpdate()
     {
-        JObject checkJSON = await model.CheckUpdate();
-        JObject whatsNewJSON = await model.CheckWhatsNew(checkJSON["recommend_version"].ToString());
-        view.SwitchLoadingIcon(false);
+        try
+        {
+            JObject checkJSON = await model.CheckUpdate();
+            JObject whatsNewJSON = await model.CheckWhatsNew(checkJSON["recommend_version"].ToString());
+            view.SwitchLoadingIcon(false);
 
-        // need_update is passed on as a string, not parsed to bool.
-        model.CreateCheckVersionPopup(checkJSON["need_update"].ToString(), whatsNewJSON);
+            // need_update is passed on as a string, not parsed to bool.
+            model.CreateCheckVersionPopup(checkJSON["need_update"].ToString(), whatsNewJSON);
+        }
+        catch (System.Exception e)
+        {
+            view.SwitchLoadingIcon(false);
+            Debug.LogException(e);
+        }
     }
 
     public override void Dispose()
