@@ -1031,9 +1031,9 @@ public class InspectorWindow : MonoBehaviour
     /// </summary>
     private void OnChangeSelectObjectName(EngineTag objName)
     {
-        // The match is by res_id, so a rename on any object sharing the selection's res_id updates
-        // this field.
-        if ((nowSelectObj != null && objName.ObjectData.res_id == nowSelectObj.GetComponent<EngineTag>().ObjectData.res_id))
+        // The match is by the selected object's own EngineTag, so only a rename of that object
+        // updates this field.
+        if ((nowSelectObj != null && objName == nowSelectObj.GetComponent<EngineTag>()))
         {
             selectObjName.text = objName.ObjectData.generalAttr.obj_name;
         }
