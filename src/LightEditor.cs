@@ -173,8 +173,8 @@ public class LightEditor : CanFoldEditor
            // matches the light.
            if (!ColorUtility.TryParseHtmlString("#" + colorCode, out newColor))
            {
-               lightObj.lightColor = newColor;
                newColor = lightObj.lightCom.color;
+               lightObj.lightColor = newColor;
                pickColorInputField.text = ColorUtility.ToHtmlStringRGB(newColor);
            }
            // Compares against the button tint, which is kept equal to the light colour by every
@@ -397,15 +397,16 @@ public class LightEditor : CanFoldEditor
                 RecordLightSetting(() =>
                 {
                     lightObj.lightCom.type = LightType.Spot;
-                    // Setting the slider here, inside the recorded action, starts the range
-                    // handler and records a nested entry before the outer one finishes.
-                    rangeSlider.value = 10f;
-                    spotAngleSlider.value = 30;
                     lightObj.lightCom.range = 10;
                     lightObj.lightCom.spotAngle = 30;
                     lightObj.lightCom.renderMode = LightRenderMode.ForcePixel;
                     EngineSelection.Objects[0].GetComponentInChildren<EngineLightGizmo>().ChangeLightType(true);
                 });
+                // The sliders are set after the recorded action, once the light already holds
+                // these values, so their handlers record nothing.
+                rangeSlider.value = 10f;
+                rangeInputField.text = lightObj.lightCom.range.ToString();
+                spotAngleSlider.value = 30;
             }
             AdvanceSettingRoot.SetActive(true);
             spotAngleRoot.SetActive(true);
@@ -423,13 +424,16 @@ public class LightEditor : CanFoldEditor
                 RecordLightSetting(() =>
                 {
                     lightObj.lightCom.type = LightType.Directional;
-                    rangeSlider.value = 10;
+                    lightObj.lightCom.range = 10;
                     lightObj.lightCom.renderMode = LightRenderMode.ForceVertex;
-                    // Turning the toggle off inside the action starts the shadow handler, which
-                    // records its own nested entry.
-                    shadowEnable.isOn = false;
+                    lightObj.lightCom.shadows = LightShadows.None;
                     EngineSelection.Objects[0].GetComponentInChildren<EngineLightGizmo>().ChangeLightType(true);
                 });
+                // The controls are set after the recorded action, once the light already holds
+                // these values, so their handlers record nothing.
+                rangeSlider.value = 10;
+                rangeInputField.text = lightObj.lightCom.range.ToString();
+                shadowEnable.isOn = false;
             }
             AdvanceSettingRoot.SetActive(false);
             spotAngleRoot.SetActive(false);
@@ -445,11 +449,12 @@ public class LightEditor : CanFoldEditor
                 RecordLightSetting(() =>
                 {
                     lightObj.lightCom.type = LightType.Point;
-                    rangeSlider.value = 10f;
                     lightObj.lightCom.range = 10;
                     lightObj.lightCom.renderMode = LightRenderMode.ForcePixel;
                     EngineSelection.Objects[0].GetComponentInChildren<EngineLightGizmo>().ChangeLightType(true);
                 });
+                rangeSlider.value = 10f;
+                rangeInputField.text = lightObj.lightCom.range.ToString();
             }
             AdvanceSettingRoot.SetActive(true);
             spotAngleRoot.SetActive(false);
