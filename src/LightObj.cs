@@ -1,3 +1,4 @@
+using System.Globalization;
 using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -12,7 +13,7 @@ public class LightObj : MonoBehaviour
     public float lightRange;
     /// <summary>
     /// Applies saved light settings. Without "light_type" only the culling mask is set. Intensity
-    /// and a color of the form "r,g,b" (floats, parsed with the current culture) are required
+    /// and a color of the form "r,g,b" (floats, parsed with the invariant culture) are required
     /// whenever a type is present.
     /// </summary>
     public void Review(JObject json)
@@ -25,7 +26,7 @@ public class LightObj : MonoBehaviour
             lightCom.intensity = (float)json["intensity"];
             lightIntensity = lightCom.intensity;
             string[] strColor = json["color"].ToString().Split(',');
-            lightCom.color = new Color(float.Parse(strColor[0]), float.Parse(strColor[1]), float.Parse(strColor[2]));
+            lightCom.color = new Color(float.Parse(strColor[0], CultureInfo.InvariantCulture), float.Parse(strColor[1], CultureInfo.InvariantCulture), float.Parse(strColor[2], CultureInfo.InvariantCulture));
             lightColor = lightCom.color;
             if (temp == "point")
             {
@@ -81,7 +82,7 @@ public class LightObj : MonoBehaviour
         lightCom = GetComponent<Light>();
 
         JObject super = new JObject();
-        super.Add("color", lightCom.color.r.ToString() + "," + lightCom.color.g.ToString() + "," + lightCom.color.b.ToString());
+        super.Add("color", lightCom.color.r.ToString(CultureInfo.InvariantCulture) + "," + lightCom.color.g.ToString(CultureInfo.InvariantCulture) + "," + lightCom.color.b.ToString(CultureInfo.InvariantCulture));
         super.Add("intensity", lightCom.intensity);
         super.Add("light_type", lightCom.type.ToString().ToLower());
         super.Add("shadow", lightCom.shadows.ToString());
