@@ -24,6 +24,7 @@ public class ListViewDropMarker : MonoBehaviour {
     public void SetTraget(RectTransform item) {
         if (item == null) {
             dropAction = DropAction.None;
+            Item = null;
             return;
         }
         Item = item;
