@@ -147,9 +147,9 @@ public class LogFile
     /// <returns>解析之後的字串</returns>
     public string ErrorCodePharser(string msg)
     {
-        // The greedy group takes everything between "Error(" and the last ")", so that text must
+        // The lazy group takes everything between "Error(" and the first ")", so that text must
         // be a plain integer or int.Parse throws.
-        string pattern = @"Error\((.*)\)";
+        string pattern = @"Error\((.*?)\)";
 
         Match match = Regex.Match(msg, pattern);
 
