@@ -86,7 +86,7 @@ public class MP3Helper : MonoBehaviour
                         {
                             if (!result) //解碼失敗
                             {
-                                decodeDic[path] = "error"; //常數字串 error 表示解碼失敗
+                                decodeDic[path.Replace("file://", "")] = "error"; //常數字串 error 表示解碼失敗
                                 callback(null);
                             }
                             else //成功完成
