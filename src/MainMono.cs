@@ -191,12 +191,11 @@ public class MainMono : MonoBehaviour
     /// <returns>回傳TRUE關閉程式，RETURN FALSE取消關閉執行</returns>
     private bool Quit()
     {
-        UniversalDragDrop.DragDrop.DisableDragDrop();
-
         //不在編輯畫面或是沒有確認框時
         if ((this.currentState.GetType() == typeof(LoginState) ||
            this.currentState.GetType() == typeof(InitState)))
         {
+            UniversalDragDrop.DragDrop.DisableDragDrop();
             return true;
         }
 
@@ -255,6 +254,7 @@ public class MainMono : MonoBehaviour
         //  1. UNITY_EDITOR or Control + F4 ( 強制關閉用 )
         //  2. 沒有視窗所以誰實做都一樣了
         //  3. 視窗按X 沒有提示訊息
+        UniversalDragDrop.DragDrop.DisableDragDrop();
         LoginData logout_loginData = DataStorage.Instance.LoginData.GetAllData()[0] as LoginData;
         APISender.Instance.Logout(User.Instance.ID, logout_loginData.session_key);
         ClearLocalSession();
