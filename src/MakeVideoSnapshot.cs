@@ -53,6 +53,9 @@ public class MakeVideoSnapshot : MonoBehaviour
         Texture2D texture2D = ImageFactory.OverflowSizeTo(GetRTPixels(rt), CurrentSettingData.resource_snapshot_video_size_value, Color.white, false);
         FileTools.WriteFile(texture2D.EncodeToJPG(), outputPath);
         DestroyImmediate(texture2D);
+        videoPlayer.targetTexture = null;
+        rt.Release();
+        Destroy(rt);
 
         callback( outputPath);
         Destroy(gameObject);

@@ -49,6 +49,12 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
+        /// <summary>Drops the pixels the texture holds; it can be drawn into again.</summary>
+        public void Release()
+        {
+            Pixels = null;
+        }
+
         public override int width { get { return m_Width; } }
         public override int height { get { return m_Height; } }
         public int depth { get; set; }
