@@ -161,7 +161,7 @@ public class MaterialManager
     {
         foreach (MaterialCatch mCatch in materialCatches)
         {
-            if (mCatch.source == MaterialSource.Model && mCatch.source == MaterialSource.Project)
+            if (mCatch.source == MaterialSource.Model)
             {
                 UnityEngine.Object.Destroy(mCatch.materialData.previewTex);
             }
