@@ -588,6 +588,10 @@ public class MaterialModifyPanel : MonoBehaviour
         RuntimePreviewGenerator.PreviewDirection = new Vector3(-0.57735f, -1.42f, -0.57735f);
         if (mat != null)
         {
+            if (rawImage.texture != null)
+            {
+                Destroy(rawImage.texture);
+            }
             rawImage.texture = RuntimePreviewGenerator.GenerateMaterialPreview(mat, PrimitiveType.Sphere, 256, 256);
         }
         materialItem.materialData.name = mat.name;
