@@ -51,11 +51,12 @@ public class MaterialSerializer
         }
         // Turns off every keyword the material currently has enabled. Each keyword below is then
         // switched on only when the stored data calls for it.
-        for (int j = 0; j < mat.shaderKeywords.Length; j++)
+        string[] keywords = mat.shaderKeywords;
+        for (int j = 0; j < keywords.Length; j++)
         {
-            if (mat.IsKeywordEnabled(mat.shaderKeywords[j]))
+            if (mat.IsKeywordEnabled(keywords[j]))
             {
-                mat.DisableKeyword(mat.shaderKeywords[j]);
+                mat.DisableKeyword(keywords[j]);
             }
         }
         // Emission is only ever switched on here. When emissionEnable is false, _EMISSION stays
@@ -374,7 +375,7 @@ public class MaterialSerializer
                     }
                     else
                     {
-                        property.texture = mat.GetTexture(mat.shader.GetPropertyName(i)) as Texture2D;
+                        property.texture = mat.GetTexture(mat.shader.GetPropertyName(i));
                         // Each upload gets a new GUID file name, so repeated saves never overwrite
                         // an earlier file; each one adds a new object. DeCompress makes a readable
                         // copy first, because EncodeToJPG needs pixel access.
@@ -397,10 +398,9 @@ public class MaterialSerializer
             property.description = mat.shader.GetPropertyDescription(i);
             if (property.type != null)
                 materialData.properties.Add(property);
-
-            materialData.size = size;
-            UpdateMaterial(materialData.material, materialData);
         }
+        materialData.size = size;
+        UpdateMaterial(materialData.material, materialData);
     }
 
     /// <summary>
@@ -504,8 +504,7 @@ public class MaterialSerializer
                     }
                     else if (mat.GetTexture(mat.shader.GetPropertyName(i)).GetType() == typeof(Texture2D))
                     {
-                        Texture2D texture2D = new Texture2D(mat.GetTexture(mat.shader.GetPropertyName(i)).width, mat.GetTexture(mat.shader.GetPropertyName(i)).height);
-                        texture2D.SetPixels32(((Texture2D)mat.GetTexture(mat.shader.GetPropertyName(i))).GetPixels32());
+                        Texture2D texture2D = DeCompress(mat.GetTexture(mat.shader.GetPropertyName(i)));
                         texture2D.Apply();
                         property.texture = texture2D;
                     }
