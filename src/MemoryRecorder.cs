@@ -134,7 +134,7 @@ public class MemoryRecorder : MonoBehaviour
         {
             foreach (var mat in item.sharedMaterials)
             {
-                if (!matList.Contains(mat))
+                if (mat != null && !matList.Contains(mat))
                 {
                     matList.Add(mat);
                     memory += 8600;
@@ -181,10 +181,10 @@ public class MemoryRecorder : MonoBehaviour
         MeshFilter[] meshFilterArr = obj.GetComponentsInChildren<MeshFilter>();
         foreach (var item in meshFilterArr)
         {
-            // Reading item.mesh gives this filter its own mesh instance, so filters that shared a
-            // mesh are each counted separately.
-            if (!meshList.Contains(item.mesh))
-                meshList.Add(item.mesh);
+            // Reading item.sharedMesh avoids creating a mesh instance, so filters that share a
+            // mesh are counted once.
+            if (item.sharedMesh != null && !meshList.Contains(item.sharedMesh))
+                meshList.Add(item.sharedMesh);
         }
 
 
