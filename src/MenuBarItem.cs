@@ -54,7 +54,7 @@ public class MenuBarItem : MonoBehaviour, IPointerDownHandler, IPointerEnterHand
     {
         isActive = active;
         gameObject.GetComponent<Image>().color = defalutColor;
-        SetCloseUI();
+        content.SetActive(false);
     }
 
     public void OnPointerEnter(PointerEventData eventData)
