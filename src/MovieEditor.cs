@@ -76,10 +76,9 @@ public class MovieEditor : CanFoldEditor
                 baseWebViewPrefab = target.GetComponentInChildren<Vuplex.WebView.BaseWebViewPrefab>();
                 if (baseWebViewPrefab != null)
                 {
-                    // The web-view case also checks "volume", which this branch never writes, so
-                    // typeAttr gets overwritten with show_controller=true whenever it has no
-                    // volume key.
-                    if (target.GetComponent<ObjTag>().objectData.typeAttr["volume"] == null)
+                    // The web-view case checks "show_controller", so typeAttr is replaced with
+                    // show_controller=true only when that key is missing.
+                    if (target.GetComponent<ObjTag>().objectData.typeAttr["show_controller"] == null)
                     {
                         target.GetComponent<ObjTag>().objectData.typeAttr = new JObject()
                         {
