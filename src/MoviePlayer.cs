@@ -285,6 +285,12 @@ public class MoviePlayer : MonoBehaviour, Behaviour.IMedia
 
         if (videoPlayer.isPrepared)
         {
+            if (renderTexture != null)
+            {
+                videoPlayer.targetTexture = null;
+                renderTexture.Release();
+                Destroy(renderTexture);
+            }
             // Sized to the decoded video, e.g. 1920x1080 with a 24-bit depth buffer.
             renderTexture = new RenderTexture((int)videoPlayer.texture.width, (int)videoPlayer.texture.height, 24);
             rawImage.texture = renderTexture;
