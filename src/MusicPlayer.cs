@@ -132,10 +132,10 @@ public class MusicPlayer : MonoBehaviour, IMedia
     {
         if (pause)
         {
-            // Playback starts again delayTime seconds after the pause; the countdown runs in
+            // Playback that was running starts again delayTime seconds after the pause; the countdown runs in
             // Update.
             time = 0;
-            focusPause = true;
+            focusPause = focusPause || status == IMedia.Status.Play;
             Pause();
         }
     }
