@@ -30,13 +30,13 @@ public class NetworkAgentJson : MonoBehaviour
 
     public int SendCommand(string cmd, JObject data, Action<JObject, int, string> callback)
     {
-        // The request starts with the current cid. The value returned is cid + 1, not the key
-        // stored in taskList, so CancelTask with that value targets the next request.
+        // The request starts with the current cid. The value returned is that same key stored in
+        // taskList, so CancelTask with that value targets this request.
         Coroutine sCoroutine = StartCoroutine(DoRequest(cid, cmd, data, callback));
         taskList.Add(cid, sCoroutine);
         cid++;
 
-        return cid;
+        return cid - 1;
     }
     // 產生網路連線以執行傳送與接收工作
     private IEnumerator DoRequest(int cid, string cmd, JObject data, Action<JObject, int, string> callback)
@@ -142,9 +142,12 @@ public class NetworkAgentJson : MonoBehaviour
     }
     private void OnDestroy()
     {
-        // Clears the singleton even when it is a rejected duplicate being destroyed, which also
-        // drops the reference to the live instance.
-        Instance = null;
+        // Clears the singleton only when this is the registered instance, so a rejected duplicate
+        // leaves the live instance in place.
+        if (Instance == this)
+        {
+            Instance = null;
+        }
     }
 
     public bool IsReleaseServer()

@@ -31,9 +31,6 @@ public abstract class WebRequestBase {
     protected virtual void DoRequest()
     {
         sid = NetworkAgentJson.Instance.SendCommand(RequestAPIName(), RequestJsonObject(), CallbackFromServer);
-        // The id returned by SendCommand is incremented here, so sid is one above the id the agent
-        // handed back.
-        sid++; //++表示額外加入處理完成
     }
 
     protected abstract void HandleResponseData(JObject data,int cid, string error); 
