@@ -202,14 +202,13 @@ public class PointItem : MonoBehaviour
                 // Indexing [0] throws if the scene's target list is empty.
                 if(Engine.EngineStatus.currentSceneData.target_ids[0] == point.targetID)    //如果点与该项目的第一个target需要绑定
                     isFirst=true;
-                // Replace works on substrings, not whole entries. Any ID that contains the old ID
-                // as part of it is changed too. For example, replacing "ab" with "xy" turns "abc"
-                // into "xyc".
+                // Only entries equal to the old ID are changed. Other IDs, including ones that
+                // contain the old ID as part of them, are kept as they are.
                 Engine.EngineStatus.currentProjectData.target_ids = Engine.EngineStatus.currentProjectData.target_ids
-                    .Select(s => s.Replace(point.targetID, target.target_id))		//更新项目列表中的所有target，在项目关闭前可能不会被刷新
+                    .Select(s => s == point.targetID ? target.target_id : s)		//更新项目列表中的所有target，在项目关闭前可能不会被刷新
                     .ToList();
                 Engine.EngineStatus.currentSceneData.target_ids = Engine.EngineStatus.currentSceneData.target_ids		//同上
-                    .Select(s => s.Replace(point.targetID, target.target_id))
+                    .Select(s => s == point.targetID ? target.target_id : s)
                     .ToList();
                 var origintarget = DataStorage.Instance.TargetData.GetDataById(point.targetID) as TargetData;
                 origintarget.isUse=false;
