@@ -36,7 +36,11 @@ public class PolyModelPreview
             {
                 // Each original material gets exactly one copy, and renderers sharing it later
                 // reuse that copy.
-                if (!materialMap.ContainsKey(renderers[i].sharedMaterials[j]))
+                if (materialMap.ContainsValue(renderers[i].sharedMaterials[j]))
+                {
+                    mats.Add(renderers[i].sharedMaterials[j]);
+                }
+                else if (!materialMap.ContainsKey(renderers[i].sharedMaterials[j]))
                 {
                     Material mat = renderers[i].sharedMaterials[j];
                     // Alpha is chosen by material name: Blocks/Basic 0.3, Blocks/BlocksGlass 0.1,
@@ -97,7 +101,7 @@ public class PolyModelPreview
             for (int j = 0; j < renderers[i].sharedMaterials.Length; j++)
             {
                 // Looks up the original by value with a linear scan of the map. A material with no
-                // entry is left out of the restored array and logged.
+                // entry is kept as it is and logged.
                 if (materialMap.ContainsValue(renderers[i].sharedMaterials[j]))
                 {
                     foreach (var _material in materialMap)
@@ -111,6 +115,7 @@ public class PolyModelPreview
                 }
                 else
                 {
+                    mats.Add(renderers[i].sharedMaterials[j]);
                     Debug.LogError(renderers[i].gameObject.name + " 找不到對應材質");
                 }
             }
