@@ -107,8 +107,14 @@ public class PreferenceMediator
         Loading.Instance.ShowSimple();
         model.SetLanguage(value, async () =>
         {
-            await model.GetOnlineResource();
-            Loading.Instance.Remove();
+            try
+            {
+                await model.GetOnlineResource();
+            }
+            finally
+            {
+                Loading.Instance.Remove();
+            }
             var uiRoot = UICreator.Instance.uiRoot.Find("Popup/ExternalResourcePopup");
             if (uiRoot != null)
             {
