@@ -109,7 +109,7 @@ public class PrizeEditor : MonoBehaviour
             }
             else
             {
-                probabilityInputField.text = probability.ToString();
+                probabilityInputField.text = award.probability.ToString();
             }
         });
 
