@@ -367,7 +367,7 @@ public class DownloadTemplateResourceData
             {
                 for (int i = 0; i < projData.xml_urls.Count; i++)
                 {
-                    projData.xml_urls[i] = projData.xml_urls[i].Replace(xml_url.preStr, xml_url.aftStr);
+                    projData.xml_urls[i] = projData.xml_urls[i]?.Replace(xml_url.preStr, xml_url.aftStr);
                 }
             }
             CheckMissingResource();

@@ -100,7 +100,7 @@ public class ProjectCopyPaste
         foreach (var urlDic in urlsDic)
         {
             // Uses substring Replace, so any entry containing an old URL is rewritten too.
-            source.xml_urls = source.xml_urls.Select(s => s.Replace(urlDic.Key, urlDic.Value)).ToList();
+            source.xml_urls = source.xml_urls.Select(s => s == null ? s : s.Replace(urlDic.Key, urlDic.Value)).ToList();
 
             foreach (var scene in source.scenes)
             {
@@ -170,8 +170,8 @@ public class ProjectCopyPaste
     //有問答卡的封面
     private async Task ReplaceQuizCoverURL(ProjectData source)
     {
-        // Every question cover is uploaded separately with no dedupe; a missing cover_url throws
-        // on ToString.
+        // Every question cover is uploaded separately with no dedupe; questions without a
+        // cover_url are skipped.
         foreach (SceneData scene in source.scenes)
         {
             foreach (ObjectData obj in scene.objs)
@@ -182,6 +182,8 @@ public class ProjectCopyPaste
                     {
                         foreach (var oQ in obj.typeAttr["module"]["question_list"])
                         {
+                            if (oQ["cover_url"] == null || string.IsNullOrEmpty(oQ["cover_url"].ToString()))
+                                continue;
                             oQ["cover_url"] = await GetReplaceURL(
                             Guid.NewGuid().ToString("N") + ".jpg",
                             SettingData.S3UserFolderType.Resource,
@@ -237,6 +239,14 @@ public class ProjectCopyPaste
                         var mat = MaterialSerializer.GenerateMaterial(User.Instance.userData.materialDatas[idx]);
                         var copyData = MaterialSerializer.RecordMaterial(mat);
                         copyData.reference = User.Instance.userData.materialDatas[idx].id;
+                        JObject result =  await APISender.Instance.CreateMaterial(copyData);
+                        if (!string.IsNullOrEmpty(result["error"].ToString()))
+                        {
+                            // A copy the server did not create is not recorded or mapped.
+                            idx++;
+                            continue;
+                        }
+                        copyData.id =   result["data"]["id"].ToString();
                         // Adding to the list being searched is possible because the copy's id
                         // starts as a different value from the one being matched.
                         User.Instance.userData.materialDatas.Add(copyData);
@@ -249,13 +259,6 @@ public class ProjectCopyPaste
                             materialData = copyData
                         });
 
-                        JObject result =  await APISender.Instance.CreateMaterial(copyData);
-                        if (string.IsNullOrEmpty(result["error"].ToString())) 
-                        {
-                            // On an API error the copy keeps its local id, and that id is still
-                            // used in the mapping.
-                            copyData.id =   result["data"]["id"].ToString();
-                        }
                         // Add throws if the same material id shows up twice in a scene's list.
                         matsDic.Add(material_id, copyData.id);
                     }

@@ -390,17 +390,15 @@ public class ScenePanel : BasicUI
                     Material temp = MaterialSerializer.GenerateMaterial(User.Instance.userData.materialDatas[j]);
                     MaterialData copyData = MaterialSerializer.RecordMaterial(temp);
                     copyData.reference = User.Instance.userData.materialDatas[j].id;
+                    var getData = await APISender.Instance.CreateMaterial(copyData);
+                    // A copy the server did not create is not recorded or mapped.
+                    if (!string.IsNullOrEmpty(getData["error"].ToString()))
+                        continue;
+                    copyData.id = getData["data"]["id"].ToString();
                     User.Instance.userData.materialDatas.Add(copyData);
                     ColorUtility.TryParseHtmlString(ColorMap.GetColorCode(ColorMap.ThemeColor.Black5), out Color color);
                     RuntimePreviewGenerator.BackgroundColor = color;
                     MaterialManager.Instance.materialCatches.Add(new MaterialManager.MaterialCatch { source = MaterialManager.MaterialSource.Project, materialData = copyData });
-                    var getData = await APISender.Instance.CreateMaterial(copyData);
-                    // When the create call reports an error, copyData keeps the id that
-                    // RecordMaterial gave it and that id is used in the mapping.
-                    if (string.IsNullOrEmpty(getData["error"].ToString()))
-                    {
-                        copyData.id = getData["data"]["id"].ToString();
-                    }
                     // Dictionary.Add throws if the scene lists the same material id twice.
                     matsDic.Add((material_id), copyData.id);
                 }
