@@ -93,8 +93,10 @@ public class ProjectFactoryHelper
 
         if (EngineObject.targetObj != null)
         {
-            // The sprite was built at runtime from a downloaded texture, so it is destroyed
-            // explicitly along with its GameObject.
+            // The sprite and its texture were built at runtime from a downloaded image, so they
+            // are destroyed explicitly along with its GameObject.
+            Sprite oldSprite = EngineObject.targetObj.GetComponent<SpriteRenderer>().sprite;
+            if (oldSprite != null) UnityEngine.Object.Destroy(oldSprite.texture);
             UnityEngine.Object.Destroy(EngineObject.targetObj.GetComponent<SpriteRenderer>().sprite);
             UnityEngine.Object.Destroy(EngineObject.targetObj);
         }
@@ -159,6 +161,8 @@ public class ProjectFactoryHelper
     {
         if (EngineObject.targetObj != null)
         {
+            Sprite oldSprite = EngineObject.targetObj.GetComponent<SpriteRenderer>().sprite;
+            if (oldSprite != null) UnityEngine.Object.Destroy(oldSprite.texture);
             UnityEngine.Object.Destroy(EngineObject.targetObj.GetComponent<SpriteRenderer>().sprite);
             UnityEngine.Object.Destroy(EngineObject.targetObj);
         }
@@ -193,13 +197,14 @@ public class ProjectFactoryHelper
                 {
                     // Checks whether the renderer was destroyed while the download and read were
                     // awaited, for example by a scene switch.
-                    if (spriteRenderer == null) return;
+                    if (spriteRenderer == null) { UnityEngine.Object.Destroy(texture2D); return; }
                     Sprite sprite = Sprite.Create(texture2D, new Rect(0.0f, 0.0f, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
                     spriteRenderer.sprite = sprite;
                 }
                 else
                 {
                     LogFile.Instance.WriteLog("Error(2) : Texture Download Error", true);
+                    UnityEngine.Object.Destroy(texture2D);
                 }
             }
         }
@@ -222,8 +227,9 @@ public class ProjectFactoryHelper
                 EngineStatus.currentSceneData.blocklyXML = UBlockly.Xml.TextToDom(xml);
             }
         }
-        catch
+        catch (Exception e)
         {
+            LogFile.Instance.WriteLog("Error : Logic XML Load Error " + e.Message, true);
             EngineStatus.currentSceneData.blocklyXML = null;
             EngineStatus.currentSceneData.xml_url = "";
         }
@@ -350,6 +356,7 @@ public class ProjectFactoryHelper
 
                 UnityEngine.Object.Destroy(gameObject);
                 gameObject = new GameObject();
+                objectCatch.objectData.resourceData = JObject.FromObject(objectCatch.objectData.resourceData).ToObject<ResourceData>();
                 objectCatch.objectData.resourceData.res_id = "";
                 await ObjFactory.Instance.Create(objectCatch.objectData, gameObject);
             }
