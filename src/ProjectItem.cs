@@ -204,6 +204,7 @@ public class ProjectItem : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
 
                 // The 2x2 size is only a placeholder, because LoadImage resizes the texture to the
                 // decoded image.
+                var oldTex = coverTex;
                 coverTex = new Texture2D(2, 2);
                 if (coverTex.LoadImage(imageFile))
                 {
@@ -222,6 +223,12 @@ public class ProjectItem : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
                         projectCoverImage.rectTransform.localScale = new Vector3(1, scale, 1);
                     }
                     projectCoverImage.texture = coverTex;
+                    if (oldTex != null) Destroy(oldTex);
+                }
+                else
+                {
+                    Destroy(coverTex);
+                    coverTex = oldTex;
                 }
             }
 
