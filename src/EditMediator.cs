@@ -335,7 +335,7 @@ public class EditMediator : BasicMediator
 
         await projectFactoryHelper.SaveScene();
         await TakeSnapshot(projectData);
-        projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
 
         JObject response;
         if (isNew)

@@ -234,7 +234,7 @@ public class FileBrowserViewer : MonoBehaviour, IHomeSubView
       i.isPublish = true;
       // The time is written as UTC ISO-8601 with milliseconds, for example
       // "2024-01-02T03:04:05.678Z".
-      i.last_update_date = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+      i.last_update_date = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
       JObject jObject = i.ToJson();
       // Scenes are stripped from the payload, so this request only updates project-level fields
       // such as the publish flag and the update date.
@@ -265,7 +265,7 @@ public class FileBrowserViewer : MonoBehaviour, IHomeSubView
       // This mirrors the publish path. The flag is flipped first so that ToJson sends false, and
       // it is restored to true if the server returns an error.
       i.isPublish = false;
-      i.last_update_date = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+      i.last_update_date = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
       JObject jObject = i.ToJson();
       jObject.Remove("scenes");
       results.Add(jObject);

@@ -219,7 +219,7 @@ public class HomeMediator : BasicMediator
                 card.projectData.isPublish = true;
                 // ISO 8601 UTC with milliseconds, e.g. 2020-01-02T03:04:05.678Z. Recent-list
                 // sorting parses this value back with Convert.ToDateTime.
-                card.projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+                card.projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
                 JObject obj = card.projectData.ToJson();
                 // Scene data is left out, so the update carries only the project metadata.
                 obj.Remove("scenes");
@@ -247,7 +247,7 @@ public class HomeMediator : BasicMediator
             if (card.projectData.isPublish)
             {
                 card.projectData.isPublish = false;
-                card.projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+                card.projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
                 JObject obj = card.projectData.ToJson();
                 obj.Remove("scenes");
                 JArray array = new JArray();

@@ -180,7 +180,7 @@ public class ProjectItemOption : MonoBehaviour
             return;
         }
         projectData.isPublish = true;
-        projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
         // Scenes are stripped so the update sends only project-level fields.
         var json = projectData.ToJson();
         json.Remove("scenes");
@@ -199,7 +199,7 @@ public class ProjectItemOption : MonoBehaviour
     {
         Loading.Instance.ShowSimple();
         projectData.isPublish = false;
-        projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        projectData.last_update_date = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
         var json = projectData.ToJson();
         json.Remove("scenes");
 

@@ -131,7 +131,7 @@ public class ProjectSettingView : BasicUI
         // website(apps) add device platform
         projectData.proj_platform = new List<string>() { "app", "web" };
         // Millisecond UTC timestamp with a literal Z, for example 2000-01-02T03:04:05.006Z.
-        projectData.last_update_date = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        projectData.last_update_date = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
         projectData.editor_license_key = User.Instance.GetLicenseKey();
         JObject jObject = projectData.ToJson();
         // Scenes are removed so this update sends project metadata only.
