@@ -209,11 +209,12 @@ public class QuestionConfigEditor : MonoBehaviour
                         preTargetData.isUse = false;
 
                         // The old target id is replaced in place in target_ids, so the list keeps
-                        // the same number of entries. First() throws if the old id isn't in the
-                        // list.
-                        string addData = EngineStatus.currentSceneData.target_ids.Where(i => i == preTargetData.target_id).First();
-                        int currentTargetIdIndex = EngineStatus.currentSceneData.target_ids.IndexOf(addData);
+                        // the same number of entries. If the old id isn't in the list, the new id
+                        // is added.
+                        string addData = EngineStatus.currentSceneData.target_ids.Where(i => i == preTargetData.target_id).FirstOrDefault();
+                        int currentTargetIdIndex = addData == null ? -1 : EngineStatus.currentSceneData.target_ids.IndexOf(addData);
                         if (currentTargetIdIndex != -1) EngineStatus.currentSceneData.target_ids[currentTargetIdIndex] = curData.target_id;
+                        else EngineStatus.currentSceneData.target_ids.Add(curData.target_id);
                     }
                     else
                     {
@@ -281,13 +282,14 @@ public class QuestionConfigEditor : MonoBehaviour
             else if (current.triggerType == TriggerType.Target)
             {
                 // A cached texture means a target was chosen before. It is reused without opening
-                // the picker. The id is not put back into target_ids here.
+                // the picker. The id is put back into target_ids here.
                 if (catchTexture != null)
                 {
                     if (!string.IsNullOrEmpty(current.targetID))
                     {
                         TargetData curData = DataStorage.Instance.TargetData.GetDataById(current.targetID) as TargetData;
                         curData.isUse = true;
+                        Engine.EngineStatus.currentSceneData.target_ids.Add(curData.target_id);
                     }
                     targetImage.texture = catchTexture;
                     return;
@@ -302,9 +304,10 @@ public class QuestionConfigEditor : MonoBehaviour
                             TargetData preTargetData = DataStorage.Instance.TargetData.GetDataById(current.targetID) as TargetData;
                             preTargetData.isUse = false;
 
-                            string addData = EngineStatus.currentSceneData.target_ids.Where(i => i == preTargetData.target_id).First();
-                            int currentTargetIdIndex = EngineStatus.currentSceneData.target_ids.IndexOf(addData);
+                            string addData = EngineStatus.currentSceneData.target_ids.Where(i => i == preTargetData.target_id).FirstOrDefault();
+                            int currentTargetIdIndex = addData == null ? -1 : EngineStatus.currentSceneData.target_ids.IndexOf(addData);
                             if (currentTargetIdIndex != -1) EngineStatus.currentSceneData.target_ids[currentTargetIdIndex] = curData.target_id;
+                            else EngineStatus.currentSceneData.target_ids.Add(curData.target_id);
                         }
                         else
                         {
