@@ -420,7 +420,18 @@ public class QuestionObjEditor : MonoBehaviour
     {
         Loading.Instance.ShowSimple();
         GameObject obj = new GameObject();
-        await ObjFactory.Instance.Create(objectData, obj);
+        try
+        {
+            await ObjFactory.Instance.Create(objectData, obj);
+        }
+        catch (Exception e)
+        {
+            Loading.Instance.Remove();
+            current.questionDatas.Remove(objectData);
+            Destroy(obj);
+            Debug.LogException(e);
+            return;
+        }
 
         Loading.Instance.Remove();
         if (quizItem.questions == null)
