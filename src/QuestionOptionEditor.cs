@@ -239,18 +239,18 @@ public class QuestionOptionEditor : MonoBehaviour
         // The index is taken from optionItemList before the item is removed. It is the option's
         // position at deletion time.
         int index = optionItemList.FindIndex(0, optionItemList.Count, value => value == item);
-        // Only when the deleted option was an answer are later answer indices shifted down by one.
-        // For example, with answers {1, 3}, deleting index 1 leaves {2}.
-        if (current.answerList.Contains(index))
+        int answerIndex = (current.optionType == OptionType.MutiOption_Image || current.optionType == OptionType.MutiOption_Text) ? index : index + 1;
+        // Later answer indices are shifted down by one whether or not the deleted option was an answer.
+        // For example, in a multi-choice question with answers {1, 3}, deleting index 1 leaves {2}.
+        if (current.answerList.Contains(answerIndex))
         {
-            current.answerList.Remove(index);
-
-            for (int i = 0; i < current.answerList.Count; i++)
+            current.answerList.Remove(answerIndex);
+        }
+        for (int i = 0; i < current.answerList.Count; i++)
+        {
+            if (current.answerList[i] > answerIndex)
             {
-                if (current.answerList[i] > index)
-                {
-                    current.answerList[i] -= 1;
-                }
+                current.answerList[i] -= 1;
             }
         }
         // The panel row is removed from the list here. The scene object, its quiz entry and its
@@ -406,6 +406,7 @@ public class QuestionOptionEditor : MonoBehaviour
                 emptyobjectData = DataHelper.Instance.GetEmptyObjectData2D(rd_json.ToObject<ResourceData>(), Vector2.zero, Quaternion.Euler(Vector3.zero), Vector3.one, Vector2.one * -1, Vector3.zero);
             }
             emptyobjectData.generalAttr.obj_parent_id = quizItem.gameObject.GetComponent<ObjTag>().objectData.generalAttr.obj_id;
+            emptyobjectData.typeAttr = typeAttr;
             current.optionDatas.Add(emptyobjectData);
             // This mirrors the image branch: the first single-choice text option defaults to
             // answer 1.
