@@ -206,12 +206,12 @@ public class QuestionOptionItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the rename listener is removed here. The selection listener is removed only by the
-    /// delete button.
+    /// Both the rename listener and the selection listener are removed here.
     /// </summary>
     private void OnDestroy()
     {
         // 移除事件監聽
         EngineObject.OnNameChanged -= OnChangeSelectObjectName;
+        EngineSelection.OnSelectChange -= OnSelectionChanged;
     }
 }
