@@ -71,7 +71,7 @@ public class QuestionScoreEditor : MonoBehaviour
     /// </summary>
     void scoreInputFieldAction(string value)
     {
-        if (!string.IsNullOrEmpty(value))
+        if (!string.IsNullOrEmpty(value) && item.module.scoreType == ScoreType.Custom)
             item.currentQuestion.score = int.Parse(value);
     }
 
