@@ -46,6 +46,8 @@ public class QuestionTimerEditor : MonoBehaviour
     /// </summary>
     void timerInputFieldAction(string value)
     {
+        if (item.module.timerType != TimerType.Custom)
+            return;
         if (!string.IsNullOrEmpty(value))
         {
             int time = item.currentQuestion.timeLimit;
