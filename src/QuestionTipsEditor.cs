@@ -39,8 +39,9 @@ public class QuestionTipsEditor : MonoBehaviour
             if (!string.IsNullOrEmpty(item.currentQuestion.tipsImageID))
             {
                 // The as-cast yields null if the stored id does not resolve to a ResourceData, and
-                // reading snapshot_url would then throw.
+                // the download is then skipped.
                 ResourceData resourceData = DataStorage.Instance.UserResourceData.GetDataById(item.currentQuestion.tipsImageID) as ResourceData;
+                if (resourceData != null)
                 DownloadManager.Instance.Download(resourceData.snapshot_url, DownloadHandler.DownloadType.Texture,
                        (float progress) =>
                        {
