@@ -98,6 +98,10 @@ public class Quiz : ModuleBase
     /// </summary>
     private int correctNumber;
     /// <summary>
+    /// 複選題目前已選答案
+    /// </summary>
+    private List<int> selectedAnswerList = new List<int>();
+    /// <summary>
     /// 目前總分
     /// </summary>
     public int score;
@@ -438,28 +442,27 @@ public class Quiz : ModuleBase
         }
         else if (questionList[displayOrderList[currentQuestionIndex]].optionType == OptionType.MutiOption_Image || questionList[displayOrderList[currentQuestionIndex]].optionType == OptionType.MutiOption_Text)
         {
-            // In multi-choice mode, 0 means submit; any other index toggles it in answerList. A
-            // correct answer is one where the toggles empty the list, i.e. exactly the answers
-            // were picked.
+            // In multi-choice mode, 0 means submit; any other index toggles it in the current
+            // selection. A correct answer is one where the selection matches the answers exactly.
             if (index != 0)
             {
-                if (questionList[displayOrderList[currentQuestionIndex]].answerList.Contains(index))
+                if (selectedAnswerList.Contains(index))
                 {
-                    // This edits the question's own answerList, so the stored answers change
-                    // during play and Bake writes back the edited list.
-                    questionList[displayOrderList[currentQuestionIndex]].answerList.Remove(index);
+                    // The selection is kept apart from the question's answerList, so the stored
+                    // answers stay as set up.
+                    selectedAnswerList.Remove(index);
                 }
                 else
                 {
-                    questionList[displayOrderList[currentQuestionIndex]].answerList.Add(index);
+                    selectedAnswerList.Add(index);
                 }
             }
             else
             {
-                //當按鈕為0，檢查答案清單是否為空
-                if (questionList[displayOrderList[currentQuestionIndex]].answerList.Count == 0)
+                //當按鈕為0，檢查已選答案是否與答案清單相同
+                if (new HashSet<int>(questionList[displayOrderList[currentQuestionIndex]].answerList).SetEquals(selectedAnswerList))
                 {
-                    //答案清單已空，代表全對，加分後進入下一題
+                    //已選答案與答案清單相同，代表全對，加分後進入下一題
                     CorrectAnswer(() =>
                     {
                         this.timerActive = true;
@@ -617,6 +620,7 @@ public class Quiz : ModuleBase
     private async void UpdateQuestionContent()
     {
         var displayIndex = displayOrderList[currentQuestionIndex];
+        selectedAnswerList.Clear();
 
         if (LogMode)
         {
