@@ -79,6 +79,7 @@ public class QuizItem : MonoBehaviour
 
     public async Task QuestionItemChange()
     {
+        questionObjDatas.RemoveAll(data => questions != null && questions.Contains(data.qObj));
         await GenerateQuestionObject();
 
 
@@ -86,6 +87,7 @@ public class QuizItem : MonoBehaviour
 
     public void OptionItemChange()
     {
+        questionObjDatas.RemoveAll(data => options != null && options.Contains(data.qObj));
         DelectPreviousOptions();
         GenerateOptionObject();
     }
@@ -327,9 +329,10 @@ public class QuizItem : MonoBehaviour
         {
             questionGenerated = false;
             optionGenerated = false;
-            OnGenerateFinished?.Invoke();
+            var finished = OnGenerateFinished;
             OnGenerateFinished = null;
             ReorderItem();
+            finished?.Invoke();
         }
     }
 
