@@ -139,11 +139,11 @@ public class QuizMultiOptionScaleChangeHandler : MonoBehaviour {
 
         // Check the parent scale is zero - prevent division by zero
         if (this.transform.localScale.x != 0 && this.transform.localScale.y != 0 && this.transform.localScale.z != 0) {
-            // Runs on top of the per-axis division above, so in flat mode the x and y axes are
-            // divided by this transform's scale twice.
+            // In flat mode the x and y axes were already divided above, so only z is divided
+            // here for them.
             target.transform.localScale = new Vector3(
-                allScale.x / this.transform.localScale.x, 
-                allScale.y / this.transform.localScale.y, 
+                is3D ? allScale.x / this.transform.localScale.x : allScale.x, 
+                is3D ? allScale.y / this.transform.localScale.y : allScale.y, 
                 allScale.z / this.transform.localScale.z
             );
         }
