@@ -317,12 +317,11 @@ public class QuizOrderEditor : CanFoldEditor
             {
                 foreach (var question in module.questionList)
                 {
-                    if (question.allowRandom)
+                    if (question.allowRandom && question != template.item)
                         n--;
                 }
-                // Deleting must leave at least as many allowRandom questions as Random slots. For
-                // example, with 2 Random slots and 2 allowRandom questions, n is 0 and the delete
-                // goes ahead. The template being deleted is still in the list at this point.
+                // Deleting must leave at least as many allowRandom questions as Random slots. The
+                // template being deleted is still in the list at this point, so it is not counted.
                 if(n > 0)
                 {
                     PopupView.ShowSimpleAlarmPopup("EditPage/Module/Quiz/RandomQuestionLimit");
