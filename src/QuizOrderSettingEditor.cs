@@ -191,9 +191,8 @@ public class QuizOrderSettingEditor : CanFoldEditor
             if(value == 0)
             {
                 module.displayList[questionIndex].sortType = SortType.Fixed;
-                // Switching to Fixed takes the first fixed question, not the one from
-                // displayQuestionList.
-                module.displayList[questionIndex].index = fixedQuestionList[value];
+                // Switching to Fixed takes the question currently shown in selectIndexDropdown.
+                module.displayList[questionIndex].index = displayQuestionList[selectIndexDropdown.value];
                 randomInfo.SetActive(false);
                 selectIndexDropdown.gameObject.transform.parent.gameObject.SetActive(true);
                 // Leaving Random frees one random-allowed question; entering Random below uses
