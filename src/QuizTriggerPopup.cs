@@ -163,8 +163,8 @@ public class QuizTriggerPopup : BasicUI
             }
         }
         // When the object is not found in vacantList, objList.value keeps its previous index; this
-        // also throws if vacantList is empty.
-        if(quiz!=null && !string.IsNullOrEmpty(quiz.trigger))
+        // step is skipped if vacantList is empty.
+        if(quiz!=null && !string.IsNullOrEmpty(quiz.trigger) && vacantList.Count > 0)
         {
             result = vacantList[objList.value].ObjectData.generalAttr.obj_id;
         }
