@@ -33,9 +33,12 @@ public static class RGBToHSV {
             compute.y = ((hsv.z - color_control.y) + 3 * color_gap) / (6 * color_gap);
             compute.z = ((hsv.z - color_control.z) + 3 * color_gap) / (6 * color_gap);
 
-            // Red wins ties. Hue is not wrapped, so (1, 0, 0.5) gives -1/12.
+            // Red wins ties. Hue is wrapped into 0..1, so (1, 0, 0.5) gives 11/12.
             if (color_control.x == hsv.z) {
                 hsv.x = compute.z - compute.y;
+                if (hsv.x < 0f) {
+                    hsv.x += 1f;
+                }
             } else if (color_control.y == hsv.z) {
                 hsv.x = (1.0f / 3.0f) + compute.x - compute.z;
             } else if (color_control.z == hsv.z) {
