@@ -111,9 +111,8 @@ public class RenderingSkybox {
                     }
                     RenderSettings.skybox = customSkybox;
                 } else { // Standard or 360
-                    // This download's ID is not stored, so a later update or Dispose cannot cancel
-                    // it.
-                    DownloadManager.Instance.Download(skyboxData.res_url, DownloadHandler.DownloadType.File, (progress) => {}, (errorMsg) => {
+                    // This download's ID is stored so a later update or Dispose can cancel it.
+                    currentDownloadingID = DownloadManager.Instance.Download(skyboxData.res_url, DownloadHandler.DownloadType.File, (progress) => {}, (errorMsg) => {
                         LogFile.Instance.WriteLog("Error(2) : " + errorMsg, true);
                     }, (www, catchFile)  => {
                         if (videoSkyboxObj == null) {
@@ -134,6 +133,7 @@ public class RenderingSkybox {
                             videoSkyboxObj.GetComponent<VideoSkybox>().PlayUrl(catchFile, EngineStatus.currentSceneData.environment.shader); 
                         }
                         RenderSettings.skybox = customSkybox;
+                        currentDownloadingID = -1;
                     }, true);
                 }
             }
