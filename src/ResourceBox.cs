@@ -1224,7 +1224,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(-1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(-1f, 0.0f, -0.5f)).AsString(),
               (position + new Vector3(-1f, 0.2f, 0.0f)).AsString(),
-              (string) "0,1,0,-0.0004371139f"
+              (string) "0,1,0,-0.0004371139"
             })
                 }));
         }
