@@ -69,7 +69,7 @@ public class ResourceItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             allowUsed = true;
         }
         else {
-            if (data.res.main_type == "model" || data.res.main_type == "audio" || data.res.main_type == "spherical_image" || data.res.main_type == "spherical_image") {
+            if (data.res.main_type == "model" || data.res.main_type == "audio" || data.res.main_type == "spherical_image" || data.res.main_type == "spherical_video") {
                 allowUsed = false;
             }
             else {
