@@ -866,7 +866,8 @@ public class ResourceBox : MonoBehaviour
                 // GetRange covers i1 up to but not including i2. Both ends are already selected,
                 // so only the rows between them need setting. Example: anchor at 2 and click at 5
                 // gives GetRange(2, 3), which is rows 2, 3 and 4.
-                resourceItemDatas.GetRange(i1, i2 - i1).ForEach(item => item.sort.isSelect = true);
+                var shownIds = infinityScrollResource.GetIdList();
+                resourceItemDatas.GetRange(i1, i2 - i1).ForEach(item => { if (shownIds.Contains(resourceItemDatas.IndexOf(item))) item.sort.isSelect = true; });
             }
         }
 
@@ -1424,7 +1425,7 @@ public class ResourceBox : MonoBehaviour
                 {
                     if (!item.sort.isFolder)
                     {
-                        if (item.res.resource_type == "UserUpload")
+                        if (item.res != null && item.res.resource_type == "UserUpload")
                         {
                             if (item.res.sub_type != "youtube")
                             {
@@ -1525,7 +1526,7 @@ public class ResourceBox : MonoBehaviour
                 var tags = new List<EngineTag>();
                 foreach (var item in delResourceItems)
                 {
-                    if (!item.sort.isFolder)
+                    if (!item.sort.isFolder && item.res != null)
                     {
                         foreach (var objTag in EngineObject.objects)
                         {
@@ -1558,7 +1559,7 @@ public class ResourceBox : MonoBehaviour
                 var resUnits = new List<UnitData>();
                 foreach (var item in delResourceItems)
                 {
-                    if (!item.sort.isFolder)
+                    if (!item.sort.isFolder && item.res != null)
                         resUnits.Add(item.res);
                 }
                 // The server deletion is skipped when only folders were selected.
@@ -1635,7 +1636,7 @@ public class ResourceBox : MonoBehaviour
                     if (item.res.resource_type != ResourceType.InBuilt.ToString())
                         selectedItems.Add(item);
                 }
-                else
+                else if (!GetChildren(item).Contains(parent))
                     selectedItems.Add(item);
             }
         }
@@ -1950,7 +1951,7 @@ public class ResourceBox : MonoBehaviour
         {
             if (currentParent != rootSortData)
             {
-                children = GetChildren(resourceItemDatas.Find(item => item.sort == currentParent));
+                children = GetChildren(resourceItemDatas.Find(item => item.sort.id == currentParent.id));
             }
             else
             {

@@ -595,9 +595,13 @@ public class ResourcePopup : BasicUI
             // GetRange counts eIndex - bIndex items, so it stops before eIndex. That end is
             // already selected, either as the clicked item or as the earlier selection.
             var datas = resourceItemDatas.GetRange(bIndex, eIndex - bIndex);
+            var shownIds = infinityScrollResource.GetIdList();
             foreach (var item in datas)
             {
-                item.sort.isSelect = true;
+                if (shownIds.Contains(resourceItemDatas.IndexOf(item)))
+                {
+                    item.sort.isSelect = true;
+                }
             }
         }
 
@@ -630,7 +634,7 @@ public class ResourcePopup : BasicUI
                     {
                         // Only user uploads other than YouTube links can be downloaded. Everything
                         // else triggers the alert once per item.
-                        if (item.res.resource_type == "UserUpload" && item.res.sub_type != "youtube" && !item.sort.isFolder)
+                        if (item.res != null && item.res.resource_type == "UserUpload" && item.res.sub_type != "youtube" && !item.sort.isFolder)
                         {
                             string type = item.res.sub_type;
                             // A glb entry whose fbx url is set and is not a .glb file is saved as
@@ -733,7 +737,7 @@ public class ResourcePopup : BasicUI
                 var tags = new List<EngineTag>();
                 foreach (var item in delResourceItems)
                 {
-                    if (!item.sort.isFolder)
+                    if (!item.sort.isFolder && item.res != null)
                     {
                         // Scene objects using a deleted resource are collected first and removed
                         // after the loop, so EngineObject.objects is not changed while it is being
@@ -774,7 +778,7 @@ public class ResourcePopup : BasicUI
             List<UnitData> resDatas = new List<UnitData>();
             delResourceItems.Where((item) =>
             {
-                return !item.sort.isFolder;
+                return !item.sort.isFolder && item.res != null;
             }).ToList().ForEach(
                 (item) =>
                 {
@@ -870,7 +874,7 @@ public class ResourcePopup : BasicUI
                         selectDatas.Add(item);
                     }
                 }
-                else
+                else if (!GetChildren(item).Contains(parent))
                 {
                     selectDatas.Add(item);
                 }
@@ -1295,9 +1299,9 @@ public class ResourcePopup : BasicUI
             // children.
             if (currentParent != rootSortData)
             {
-                // The Find compares references. If currentParent is not one of the list's own sort
-                // objects, it returns null and GetChildren throws.
-                list = GetChildren(resourceItemDatas.Find((item) => { return item.sort == currentParent; }));
+                // The Find compares ids, so it also matches after the list has been rebuilt with
+                // fresh copies.
+                list = GetChildren(resourceItemDatas.Find((item) => { return item.sort.id == currentParent.id; }));
             }
             else
             {
