@@ -53,8 +53,10 @@ public class ResourcePopupItem : MonoBehaviour, IPointerDownHandler, IDragHandle
         // the name as typed and are not retranslated on a language change.
         if (data.sort.id == "default_resource_folder" || data.sort.id == "default_resource_3D_folder" || data.sort.id == "default_resource_2D_folder")
         {
-            resourceNameInputField.text = LocalizationManager.GetTranslation(data.sort.name);
-            tooltipChild.tipStr = LocalizationManager.GetTranslation(data.sort.name);
+            string nameKey = data.sort.name;
+            resourceNameInputField.text = LocalizationManager.GetTranslation(nameKey);
+            data.sort.name = nameKey;
+            tooltipChild.tipStr = LocalizationManager.GetTranslation(nameKey);
         }
     }
 
