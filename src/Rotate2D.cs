@@ -93,7 +93,7 @@ public class Rotate2D : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoint
         // Unsigned angle from acos of the normalised dot product, signed by the cross product's z;
         // e.g. a pointer a quarter turn counter-clockwise from the handle adds +90 degrees. If the
         // pointer sits on the centre the magnitude is zero and the angle is NaN.
-        root.rotation = orgRot * Quaternion.Euler(Vector3.forward * Mathf.Acos(Vector2.Dot(dirNew, dirOrg) / (dirNew.magnitude * dirOrg.magnitude)) * Mathf.Rad2Deg * (Vector3.Cross(dirNew, dirOrg).z > 0 ? -1 : 1));
+        root.rotation = orgRot * Quaternion.Euler(Vector3.forward * Mathf.Acos(Mathf.Clamp(Vector2.Dot(dirNew, dirOrg) / (dirNew.magnitude * dirOrg.magnitude), -1f, 1f)) * Mathf.Rad2Deg * (Vector3.Cross(dirNew, dirOrg).z > 0 ? -1 : 1));
     }
 
     private void ChangeMouseCursorUI(bool cursorBool)
