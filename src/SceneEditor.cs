@@ -406,6 +406,8 @@ public class SceneEditor : CanFoldEditor
 		skyboxTypeDropdown.onValueChanged.AddListener(async (value) =>
 		{
 			// 0 资产 1 相机
+			if ((value == 1) == (EngineStatus.currentSceneData.environment.scene_skybox_res_id == "camera"))
+				return;
 			if (value == 0)
 			{
 				SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
@@ -517,6 +519,7 @@ public class SceneEditor : CanFoldEditor
 
 	private void OnDestroy()
 	{
+		base.OnDestroy();
 		EngineStatus.OnSceneTypeChange -= UpdateUIFromValue;
 	}
 }
