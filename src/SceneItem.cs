@@ -116,6 +116,14 @@ public class SceneItem : MonoBehaviour, IPointerClickHandler
         }
         else
         {
+            if (currentDownloadingID != -1)
+            {
+                DownloadManager.Instance.CancelTask(currentDownloadingID);
+                currentDownloadingID = -1;
+            }
+            if (skyboxImg.texture != null)
+                Destroy(skyboxImg.texture);
+            skyboxImg.texture = null;
             skyboxImg.color = new Color(19f / 255f, 23f / 255f, 30f / 255f);
         }
     }
