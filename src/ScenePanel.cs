@@ -540,6 +540,10 @@ public class ScenePanel : BasicUI
                     }
                 }
             }
+            foreach (var targetId in data.target_ids)
+            {
+                EngineStatus.currentProjectData.target_ids.Remove(targetId);
+            }
             mediator.RefreshResourceBox(ResourceBox.ResType.Target);
 
             EngineStatus.currentProjectData.scenes.Remove(data);
