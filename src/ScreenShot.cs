@@ -19,8 +19,8 @@ public class ScreenShot : MonoBehaviour
     {
         StartCoroutine(Shot(center, width, height, () =>
         {
-            // The callback receives the shared field, so a second snapshot started before the
-            // first finishes replaces the texture the first hands out.
+            // The callback receives the shared field, which Shot sets to this request's own
+            // texture just before invoking it.
             callback?.Invoke(screenshot);
         }));
     }
@@ -39,6 +39,7 @@ public class ScreenShot : MonoBehaviour
         float finalSize = minWH > maxWH ? maxWH : minWH;
 
         screenshot = new Texture2D((int)finalSize, (int)finalSize, TextureFormat.ARGB32, true);
+        var ownShot = screenshot;
 
         var rtTemp = Engine.OutlineEffectMaterial.Instance.distRenderTexture;
         if (rtTemp != null)
@@ -62,6 +63,7 @@ public class ScreenShot : MonoBehaviour
             // Without a render texture, pixels are read from the screen, which is only complete
             // after the frame has rendered.
             yield return new WaitForEndOfFrame();
+            screenshot = ownShot;
 
             float oneUnit = (float)Screen.height * 0.01f;
             screenshot.ReadPixels(new Rect(Screen.width / 2 - finalSize / 2 + center.x, Screen.height / 2 - finalSize / 2 - (oneUnit) + center.y, finalSize, finalSize), 0, 0);
