@@ -469,6 +469,8 @@ public class SelectPopup : BasicUI
             if(value && source == Source.Scene)
             {
                 source = Source.Resource;
+                selectedIdx = -1;
+                okBtn.interactable = false;
                 RenewSortData();
                 UpdatePathActive();
             }
@@ -478,6 +480,8 @@ public class SelectPopup : BasicUI
             if (value && source == Source.Resource)
             {
                 source = Source.Scene;
+                selectedIdx = -1;
+                okBtn.interactable = false;
                 RenewSortData();
                 UpdatePathActive();
             }
