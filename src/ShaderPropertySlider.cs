@@ -109,7 +109,7 @@ public class ShaderPropertySlider : MonoBehaviour, IShaderProperty
 				else
 				{
 					material.SetFloat(key, value);
-					valueSlider.value = value;
+					valueSlider.SetValueWithoutNotify(value);
 
 					OnUpdate?.Invoke();
 				}

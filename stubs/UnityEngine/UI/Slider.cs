@@ -55,6 +55,12 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
+        /// <summary>Clamps input to the bounds without firing onValueChanged.</summary>
+        public void SetValueWithoutNotify(float input)
+        {
+            m_Value = Mathf.Clamp(input, minValue, maxValue);
+        }
+
         public SliderEvent onValueChanged
         {
             get { return m_OnValueChanged; }
