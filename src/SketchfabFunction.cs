@@ -46,12 +46,19 @@ public class SketchfabFunction : MonoBehaviour
         SketchfabRequest request = new SketchfabRequest(Urls.oauth, formData);
         request.setCallback((response) => { handleGetToken(response, callback); });
         // The failure body is expected to be JSON with an error_description field; errorCallback
-        // receives that text.
+        // receives that text, or the raw body when the field is absent.
         request.setFailedCallback((res) =>
         {
-            JObject json = Utils.JSONParse(res);
-            Debug.Log("Authentication failed: " + json["error_description"]);
-            errorCallback(json["error_description"].ToString());
+            string message = res;
+            try
+            {
+                JObject json = Utils.JSONParse(res);
+                if (json != null && json["error_description"] != null)
+                    message = json["error_description"].ToString();
+            }
+            catch (Exception) { }
+            Debug.Log("Authentication failed: " + message);
+            errorCallback(message);
         });
         GetAPI().registerRequest(request);
     }
