@@ -37,7 +37,7 @@ public class SketchfabMetalicTextureRemap : MonoBehaviour
 
     IEnumerator ColorFix(Texture2D tex, Action<Texture2D, Texture2D> callback)
     {
-        metallicTex = new Texture2D(tex.width, tex.height, TextureFormat.ARGB32, false);
+        var metallicTex = new Texture2D(tex.width, tex.height, TextureFormat.ARGB32, false);
         for (var i = 0; i < tex.width; i++)
         {
             for (var j = 0; j < tex.height; j++)
