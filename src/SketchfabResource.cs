@@ -347,6 +347,8 @@ public class SketchfabResource : ExternalManager
                         PopupView.ShowSimpleAlarmPopup(errorMsg);
                         LogFile.Instance.WriteLog(errorMsg, true);
                         OnError?.Invoke();
+                        downloadingList.Remove(copyItem.resID);
+                        return;
                     }
                     downloadingList.Remove(copyItem.resID);
                     //retrive new download resourcedata 
@@ -359,8 +361,7 @@ public class SketchfabResource : ExternalManager
                         }
                     }
 
-                    // Runs even after an upload error, so OnError may be followed by the base
-                    // download.
+                    // Runs only after a successful upload.
                     base.StartDownloadResource(copyItem, OnProgress, OnComplete, OnError);
                 });
             });
