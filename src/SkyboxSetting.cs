@@ -60,9 +60,9 @@ public class SkyboxSetting : MonoBehaviour
                 skyItem.transform.localScale = Vector3.one;
                 skyItem.SetData(data, toggleGroup, OnSelectedTargetChange);
 
-                // Each time a spherical resource is added, the first such resource (items[1]) is
-                // selected. This replaces the saved skybox choice whenever any resource exists.
-                if (items.Count > 1)
+                // When no skybox is saved, the first spherical resource (items[1]) is selected.
+                // A saved skybox choice is kept as it is.
+                if (items.Count > 1 && string.IsNullOrEmpty(projectData.scenes[0].environment.scene_skybox_res_id))
                 {
                     items[1].selectToggle.isOn = true;
                     projectData.scenes[0].environment.scene_skybox_res_id = items[1].resData.res_id;
