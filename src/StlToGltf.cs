@@ -151,6 +151,7 @@ public class StlToGltf
         string jsonChunkData = CreateJsonChunk(vertices, indices);
 
         byte[] jsonBytes = Encoding.UTF8.GetBytes(jsonChunkData);
+        jsonBytes = Encoding.UTF8.GetBytes(jsonChunkData + new string(' ', (4 - jsonBytes.Length % 4) % 4));
         int jsonChunkLength = jsonBytes.Length;
         int totalLength = vertexBytes + indiceBytes;
         int glbFileLength = 12 + jsonChunkLength + 8 + totalLength + 8;
@@ -214,7 +215,7 @@ public class StlToGltf
                                 POSITION = 0
                             },
                             indices = 1,  // 主要頂點屬性的 Index 值
-                            mode = 0
+                            mode = 4
                         }
                     }
                 }
