@@ -174,7 +174,7 @@ public class TTSItem : MonoBehaviour
                     eventTTS.speed = a;
                     if (speedSlider.value != a)
                     {
-                        speedSlider.value = a;
+                        speedSlider.SetValueWithoutNotify(a);
                     }
                 }
             });
@@ -302,10 +302,12 @@ public class TTSItem : MonoBehaviour
 
         var obj = new UnityEngine.GameObject();
         await ObjFactory.Instance.Create(objectData, obj);
-        // Only a failed AddEngineTag is skipped; hierarchy, project and binding steps still run.
+        // A failed creation is logged, the loading screen is removed and the remaining steps are skipped.
         if (obj == null)
         {
             LogFile.Instance.WriteLog("Object Create Failed", true);
+            Loading.Instance.Remove();
+            return;
         }
         else
         {
