@@ -295,6 +295,10 @@ public class TagSetting : MonoBehaviour
             int index = CheckValidableRow(item.length + 40f);
             item.transform.SetParent(roots[index]);
             lengths[index] -= item.length + 40f;
+            if (index > currentRaw)
+            {
+                this.currentRaw = index;
+            }
             if (this.lengths[this.currentRaw] <= 50)
             {
                 this.currentRaw += 1;
