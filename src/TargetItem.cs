@@ -44,8 +44,7 @@ public class TargetItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
         ColorUtility.TryParseHtmlString(ColorMap.White, out normalColor);
         ColorUtility.TryParseHtmlString(ColorMap.Grey3, out disableColor);
         
-        // Only the mode handler is removed in OnDestroy; this subscription stays on resourceBox
-        // after the item is destroyed.
+        // Both handlers are removed in OnDestroy.
         resourceBox.UpdateTargetUI += SelectUpdate;
         
         EngineStatus.OnModeChange += UpdateUsed;
@@ -263,5 +262,6 @@ public class TargetItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
     private void OnDestroy()
     {
         EngineStatus.OnModeChange -= UpdateUsed;
+        resourceBox.UpdateTargetUI -= SelectUpdate;
     }
 }
