@@ -63,12 +63,25 @@ public class TargetTrainer
         // empty argument.
         psi.Arguments = "\"" + (targetImagePath ?? "").Replace("\"", "\\\"") + "\"";
 
+        string outputMsg = "";
+        string outputErrorMsg = "";
         process = new Process();
-        process.StartInfo = psi;
-        process.Start();
-        string outputMsg = process.StandardOutput.ReadToEnd();
-        string outputErrorMsg = process.StandardError.ReadToEnd();
-        process.Close();
+        try
+        {
+            process.StartInfo = psi;
+            process.Start();
+            var errorReadTask = process.StandardError.ReadToEndAsync();
+            outputMsg = process.StandardOutput.ReadToEnd();
+            outputErrorMsg = errorReadTask.Result;
+        }
+        catch (Exception e)
+        {
+            outputErrorMsg = e.Message;
+        }
+        finally
+        {
+            process.Close();
+        }
 
         // OnCommandCallback is read when the queued action runs, so if BuildTarget was called
         // again in the meantime, the newer callback gets this result.
