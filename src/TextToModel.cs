@@ -46,6 +46,7 @@ public class TextToModel : MonoBehaviour
 
 	private float timer;
 	private List<TTMData> tTMProcessQueue;
+	private HashSet<string> handledIds = new HashSet<string>();
 
 	private void Awake()
 	{
@@ -96,10 +97,15 @@ public class TextToModel : MonoBehaviour
 	{
 		JObject ret = await APISender.Instance.GetGenerateModelStatus();
 		JArray models = (JArray)ret["data"]["model_status"];
-		// Every job the server returns is either matched by id and updated, or added to the queue.
+		// Every job the server returns, except those already handled, is either matched by id and
+		// updated, or added to the queue.
 		// This picks up jobs that were never registered through AddProcess.
 		foreach (JObject obj in models)
 		{
+			if (handledIds.Contains(obj["id"].ToString()))
+			{
+				continue;
+			}
 			bool isFound = false;
 			for (int i = 0; i < tTMProcessQueue.Count; i++)
 			{
@@ -170,23 +176,32 @@ public class TextToModel : MonoBehaviour
 
 		// Iterates backwards so that removing an entry does not shift the indices that are still
 		// to be visited.
+		List<string> failedIds = new List<string>();
 		for (int i = tTMProcessQueue.Count - 1; i >= 0; i--)
 		{
 			if (tTMProcessQueue[i].status == ModelStatus.SUCCEEDED)
 			{
 				TTMData data = tTMProcessQueue[i];
 				tTMProcessQueue.Remove(data);
+				handledIds.Add(data.id);
 				// The job leaves the queue before the download starts, so the next poll does not
-				// start a second download. If the server still lists it, though, it would be
-				// re-added as not found.
+				// start a second download. Its id is remembered, so a later poll that still
+				// lists it does not re-add it.
 				StartCoroutine(DownloadGLB(data));
 			}
 			else if (tTMProcessQueue[i].status == ModelStatus.FAILED || tTMProcessQueue[i].status == ModelStatus.EXPIRED)
 			{
-				// The server-side delete is awaited before the local entry is removed.
-				await APISender.Instance.DeleteGenerateModel(tTMProcessQueue[i].id);
-				tTMProcessQueue.Remove(tTMProcessQueue[i]);
+				// The local entry is removed first; the server-side delete is awaited after the loop.
+				TTMData data = tTMProcessQueue[i];
+				tTMProcessQueue.Remove(data);
+				handledIds.Add(data.id);
+				DownloadManagerController.Instance.RemoveDownLoadItem(data.uid);
+				failedIds.Add(data.id);
 			}
+		}
+		foreach (string failedId in failedIds)
+		{
+			await APISender.Instance.DeleteGenerateModel(failedId);
 		}
 	}
 
