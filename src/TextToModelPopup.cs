@@ -148,9 +148,8 @@ public class TextToModelPopup : BasicUI
         {
             JObject jsonObject = await APISender.Instance.GenerateModelFromText(modelName.text, prompt.text, art_style, negativePrompt.text);
 
-            // A success response must still carry an "error" key, set to empty; without it, the
-            // indexer returns null and the exception is swallowed by the catch below.
-            if (string.IsNullOrEmpty(jsonObject["error"].ToString()))
+            // A success response carries an empty "error" key or none at all.
+            if (string.IsNullOrEmpty(jsonObject["error"]?.ToString()))
             {
                 TextToModel.Instance.AddProcess(jsonObject["data"]["id"].ToString(), modelName.text);
                 // Points are only taken off locally after the server accepts the job, matching the
@@ -174,9 +173,10 @@ public class TextToModelPopup : BasicUI
                 }
             }
         }
-        catch
+        catch (System.Exception e)
         {
-
+            Debug.LogException(e);
+            PopupView.ShowSimpleAlarmPopup("Msg/Networking/ErrorRequestResultFalse");
         }
     }
 
