@@ -37,8 +37,12 @@ public class ThirdPartyLogin : WebRequestBase
 
     protected override void HandleResponseData(JObject data, int cid, string error)
     {
-        // The user is set up before callers are notified, even when an error is passed along.
-        OnPreCallback(data);
+        // When the response carries user fields, the user is set up before callers are notified,
+        // even when an error is passed along.
+        if (data != null && data["user_id"] != null)
+        {
+            OnPreCallback(data);
+        }
         CallbackToOther(data, error);
     }
 
