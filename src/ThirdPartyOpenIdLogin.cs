@@ -36,11 +36,15 @@ public class ThirdPartyOpenIdLogin : WebRequestBase
     }
 
     /// <summary>
-    /// The profile is built before callers are notified, even when an error is passed along.
+    /// When the response carries user fields, the profile is built before callers are notified,
+    /// even when an error is passed along.
     /// </summary>
     protected override void HandleResponseData(JObject data, int cid, string error)
     {
-        OnPreCallback(data);
+        if (data != null && data["user_id"] != null)
+        {
+            OnPreCallback(data);
+        }
         CallbackToOther(data, error);
     }
 
