@@ -479,7 +479,7 @@ public class TransformEditor3D : CanFoldEditor
 
         // Refreshes only when the 3D root's transform flag is set and no field is focused.
         // Refreshing while the user types would overwrite the text mid-edit.
-        if (EngineObject.root3D.transform.hasChanged && isEditing == false)
+        if (EngineObject.root3D != null && EngineObject.root3D.transform.hasChanged && isEditing == false)
         {
             SetupInputFieldValue();
         }
@@ -1277,7 +1277,7 @@ public class TransformEditor3D : CanFoldEditor
             {
                 TransformRecorder rec = obj.GetComponent<TransformRecorder>();
                 // The rotation step starts from the recorder's stored angles, so repeated drags
-                // accumulate past 360 before normalization.
+                // accumulate past 360.
                 Vector3 newRot = new Vector3(rec.GetReplaceRotation().x + shift, rec.GetReplaceRotation().y, rec.GetReplaceRotation().z);
                 obj.GetComponent<EngineTag>().ObjectData.transformAttr = DataHelper.Instance.GetCustomTransformAttr3D(
                     obj.transform.localPosition,
@@ -1285,10 +1285,9 @@ public class TransformEditor3D : CanFoldEditor
                     obj.transform.localScale,
                     newRot);
                 obj.transform.localRotation = Quaternion.Euler(newRot);
-                // The recorder keeps the normalized angles from the quaternion round trip, while
-                // the data keeps newRot. Example: 350 + 20 gives newRot.x = 370, but the recorder
-                // holds 10.
-                rec.SetReplaceRotation(Quaternion.Euler(newRot).eulerAngles);
+                // The recorder and the data both keep newRot as given. Example: 350 + 20 gives
+                // 370 in both.
+                rec.SetReplaceRotation(newRot);
             }
         }
         else if (index == 5)
@@ -1304,7 +1303,7 @@ public class TransformEditor3D : CanFoldEditor
                    obj.transform.localScale,
                    newRot);
                 obj.transform.localRotation = Quaternion.Euler(newRot);
-                rec.SetReplaceRotation(Quaternion.Euler(newRot).eulerAngles);
+                rec.SetReplaceRotation(newRot);
             }
         }
         else if (index == 6)
@@ -1320,7 +1319,7 @@ public class TransformEditor3D : CanFoldEditor
                   obj.transform.localScale,
                   newRot);
                 obj.transform.localRotation = Quaternion.Euler(newRot);
-                rec.SetReplaceRotation(Quaternion.Euler(newRot).eulerAngles);
+                rec.SetReplaceRotation(newRot);
             }
         }
         else if (index == 7)
