@@ -65,8 +65,8 @@ public class TransformManager
 
     public void ResolutionUpdate(Vector2 resolution)
     {
-        // This call has no null check, so it throws when nothing is subscribed.
-        OnResolutionUpdate(resolution);
+        // Does nothing when no recorder is subscribed.
+        OnResolutionUpdate?.Invoke(resolution);
     }
     
     public void Call(string id, Vector3 v)
