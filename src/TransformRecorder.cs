@@ -8,13 +8,14 @@ using UnityEngine;
 public class TransformRecorder : MonoBehaviour
 {
     TransformData objTransform;
+    static bool propagatingScale;
 
     public void Setup()
     {
         gameObject.name = gameObject.name;
         TransformManager.Instance.OnRotate += AdjustRotation;
-        // Both handlers listen on OnRotate, so any Call applies its delta to both rotation and
-        // scale of the direct children.
+        // Both handlers listen on OnRotate; propagatingScale selects whether a Call applies its
+        // delta to the rotation or the scale of the direct children.
         TransformManager.Instance.OnRotate += AdjustScale;
         TransformManager.Instance.OnResolutionUpdate += ResolutionUpdate;
         gameObject.GetComponent<ObjTag>().OnDispose += (obj) => { Dispose(); };
@@ -83,7 +84,15 @@ public class TransformRecorder : MonoBehaviour
         }
         Vector3 childShift = (v + shift) - objTransform.GetScale();
         objTransform.SetScale(v + shift);
-        TransformManager.Instance.Call(gameObject.GetComponent<ObjTag>().obj_id, childShift);
+        propagatingScale = true;
+        try
+        {
+            TransformManager.Instance.Call(gameObject.GetComponent<ObjTag>().obj_id, childShift);
+        }
+        finally
+        {
+            propagatingScale = false;
+        }
     }
 
     public void AdjustRotation(string id, Vector3 v)
@@ -91,7 +100,7 @@ public class TransformRecorder : MonoBehaviour
         //root 
         var tag = gameObject.GetComponentsInParent<ObjTag>();
         //is child && child.id == caller
-        if (tag.Length > 1 && tag[1].obj_id == id)
+        if (!propagatingScale && tag.Length > 1 && tag[1].obj_id == id)
         {
             SetChildrenRotationShift(v);
         }
@@ -108,7 +117,7 @@ public class TransformRecorder : MonoBehaviour
         //root 
         var tag = gameObject.GetComponentsInParent<ObjTag>();
         //is child && child.id == caller
-        if (tag.Length > 1 && tag[1].obj_id == id)
+        if (propagatingScale && tag.Length > 1 && tag[1].obj_id == id)
         {
             SetChildrenScaleShift(v);
         }
