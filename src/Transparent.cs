@@ -126,10 +126,10 @@ public class Transparent : CanFoldEditor
                 UpdateMaterial();
             }
 
-            // A valid typed colour is stored here but the material is not refreshed; the next
-            // slider or picker change applies it.
+            // The resulting colour is stored here and the material is refreshed with it.
             pickColorButton.targetGraphic.color = targetColor;
             eventTransparent.color = targetColor;
+            UpdateMaterial();
         });
 
         //切换编辑颜色的编辑器
