@@ -1205,25 +1205,39 @@ public class TypeAttribute : IObjAttribute
         }
         else
         {
-            // Every non-MPEG type, including ogg and wav, is read here as raw samples.
-            var bytes = await FileTools.ReadFile(path);
-
-            // 將音訊數據轉換為 float 陣列
-            float[] samples = new float[bytes.Length / 2];
-            // For example, bytes 0x34 then 0x12 give 0x1234 = 4660, and 4660 / 32768 ≈ 0.142.
-            for (int i = 0; i < samples.Length; i++)
+            AudioClip audioClip;
+            // ogg and wav are decoded by Unity. Every other non-MPEG type is read here as raw samples.
+            if (audioType == AudioType.OGGVORBIS || audioType == AudioType.WAV)
             {
-                // 將兩個 byte 轉換為一個 short
-                short sample = (short)(bytes[i * 2 + 1] << 8 | bytes[i * 2]);
-                // 正規化到 -1 到 1 的範圍
-                samples[i] = sample / 32768f;
+                using (UnityEngine.Networking.UnityWebRequest request = UnityEngine.Networking.UnityWebRequestMultimedia.GetAudioClip("file://" + path, audioType))
+                {
+                    TaskCompletionSource<bool> loading = new TaskCompletionSource<bool>();
+                    request.SendWebRequest().completed += (AsyncOperation _) => loading.TrySetResult(true);
+                    await loading.Task;
+                    audioClip = UnityEngine.Networking.DownloadHandlerAudioClip.GetContent(request);
+                }
+            }
+            else
+            {
+                var bytes = await FileTools.ReadFile(path);
+
+                // 將音訊數據轉換為 float 陣列
+                float[] samples = new float[bytes.Length / 2];
+                // For example, bytes 0x34 then 0x12 give 0x1234 = 4660, and 4660 / 32768 ≈ 0.142.
+                for (int i = 0; i < samples.Length; i++)
+                {
+                    // 將兩個 byte 轉換為一個 short
+                    short sample = (short)(bytes[i * 2 + 1] << 8 | bytes[i * 2]);
+                    // 正規化到 -1 到 1 的範圍
+                    samples[i] = sample / 32768f;
+                }
+
+                // 創建 AudioClip
+                audioClip = AudioClip.Create("AudioClip", samples.Length, 1, 44100, false);
+                audioClip.SetData(samples, 0);
             }
 
-            // 創建 AudioClip
-            AudioClip audioClip = AudioClip.Create("AudioClip", samples.Length, 1, 44100, false);
-            audioClip.SetData(samples, 0);
-
-            // AudioClip.Create returned an object above, so this branch always runs.
+            // A clip was created or loaded above, so this branch always runs.
             if (audioClip != null)
             {
                 MusicPlayer musicPlayer = gameObject.AddComponent<MusicPlayer>();
