@@ -201,7 +201,7 @@ public class TypeCheck
         {
             return false;
         }
-        FileStream filestream = new FileStream(fileName, FileMode.Open);
+        FileStream filestream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         BinaryReader br = new BinaryReader(filestream);
         byte[] r;
         try
@@ -236,7 +236,7 @@ public class TypeCheck
         {
             return false;
         }
-        FileStream filestream = new FileStream(fileName, FileMode.Open);
+        FileStream filestream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         BinaryReader br = new BinaryReader(filestream);
 
         StringBuilder SB = new StringBuilder();
@@ -256,6 +256,8 @@ public class TypeCheck
         }
         catch
         {
+            br.Close();
+            filestream.Close();
             return false;
         }
 
