@@ -161,7 +161,7 @@ public class ValvovexCodableGameObject : CodableGameObject
         // The orbit centre sits radius units in front of the object, in its parent's space, so
         // this needs a parent transform.
         var localCenter = GetPosition(Space.Self) +
-           GameObject.transform.parent.InverseTransformDirection(GameObject.transform.forward * radius);
+           GameObject.transform.parent.InverseTransformVector(GameObject.transform.forward * radius);
         var axis = dir == ClockDirection.Clockwise ? GameObject.transform.up : GameObject.transform.up * -1;
         float t = 0f;
         float lastAngle = 0f;
@@ -184,7 +184,7 @@ public class ValvovexCodableGameObject : CodableGameObject
     public override System.Collections.IEnumerator DoRotateWithRadiusInSecondForever(ClockDirection dir, float radius, float seconds)
     {
         var localCenter = GetPosition(Space.Self) +
-           GameObject.transform.parent.InverseTransformDirection(GameObject.transform.forward * radius);
+           GameObject.transform.parent.InverseTransformVector(GameObject.transform.forward * radius);
         var axis = dir == ClockDirection.Clockwise ? GameObject.transform.up : GameObject.transform.up * -1;
         float t = 0f;
         float lastAngle = 0f;

@@ -200,7 +200,7 @@ namespace UBlockly.Codable
         /// </summary>
         public virtual IEnumerator DoRotateWithRadiusInSecond(ClockDirection dir, float degree, float radius, float seconds)
         {
-            Vector3 localCenter = GetPosition(Space.Self) + GameObject.transform.parent.InverseTransformDirection(GameObject.transform.forward * radius);
+            Vector3 localCenter = GetPosition(Space.Self) + GameObject.transform.parent.InverseTransformVector(GameObject.transform.forward * radius);
             Vector3 axis = dir == ClockDirection.Clockwise ? GameObject.transform.up : GameObject.transform.up * -1;
             
             float t = 0;
@@ -224,7 +224,7 @@ namespace UBlockly.Codable
         /// </summary>
         public virtual IEnumerator DoRotateWithRadiusInSecondForever(ClockDirection dir, float radius, float seconds)
         {
-            Vector3 localCenter = GetPosition(Space.Self) + GameObject.transform.parent.InverseTransformDirection(GameObject.transform.forward * radius);
+            Vector3 localCenter = GetPosition(Space.Self) + GameObject.transform.parent.InverseTransformVector(GameObject.transform.forward * radius);
             Vector3 axis = dir == ClockDirection.Clockwise ? GameObject.transform.up : GameObject.transform.up * -1;
             
             float t = 0;
