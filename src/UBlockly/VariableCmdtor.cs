@@ -36,7 +36,7 @@ namespace UBlockly
     {
         protected override IEnumerator Execute(Block block)
         {
-            string varName = block.GetFieldValue("VAR");
+            string varName = CSharp.VariableNames.GetName(block.GetFieldValue("VAR"), "VARIABLE");
             // DELTA defaults to 0, so an empty socket adds 0.
             var cmd = CSharp.Interpreter.ValueReturn(block, "DELTA", new DataStruct(0));
             yield return cmd;
