@@ -186,7 +186,7 @@ public class UpdateVersionPopup : BasicUI
 
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardInput = false;
-            p.StartInfo.RedirectStandardOutput = true;
+            p.StartInfo.RedirectStandardOutput = false;
             p.StartInfo.RedirectStandardError = false;
             p.StartInfo.CreateNoWindow = true;
             try
