@@ -79,11 +79,11 @@ public class ValvovexCodableModel : CodableModel
         // Init is called.
         foreach(var modelMaterialCookie in modelMaterialCookies)
         {
-            // Returns rather than skipping, so one cookie whose index is out of range leaves every
-            // later cookie without an origin colour.
+            // A cookie whose index is out of range is skipped and gets no origin colour; later
+            // cookies are still read.
             if(modelMaterialCookie.Value.renderer.materials.Count() <= modelMaterialCookie.Value.primitiveIndex)
             {
-                return;
+                continue;
             }
             if(modelMaterialCookie.Value.renderer.materials[modelMaterialCookie.Value.primitiveIndex].HasProperty("_Color"))
             {
@@ -163,6 +163,10 @@ public class ValvovexCodableModel : CodableModel
         {
             if (modelMaterialCookie.Key.ID == uid)
             {
+                if (modelMaterialCookie.Value.renderer.materials.Count() <= modelMaterialCookie.Value.primitiveIndex)
+                {
+                    return;
+                }
                 var a = percent / 100f;
                 var color = Color.white;
                 // The current RGB is kept and only alpha is replaced; without _Color, white is
