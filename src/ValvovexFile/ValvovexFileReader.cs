@@ -55,6 +55,7 @@ namespace ValvovexFile
                         OnProgress?.Invoke("準備完成", 0.99f);
                         bmpFile.Close();
                         fileReader.Close();
+                        OnProgress -= progressAction;
                         failedAction.Invoke(errorMsg);
                         return;
                     }
@@ -62,6 +63,7 @@ namespace ValvovexFile
                     OnProgress?.Invoke("準備完成", 0.99f);
                     bmpFile.Close();
                     fileReader.Close();
+                    OnProgress -= progressAction;
                     finishAction.Invoke(projectData);
                 });
             }
@@ -69,12 +71,18 @@ namespace ValvovexFile
             {
                 ResourceSortManager.Instance.enableSort = true;
                 ResourceSortManager.Instance.UpdateSortTable();
+                bmpFile.Close();
+                fileReader.Close();
+                OnProgress -= progressAction;
                 throw e;
             }
             catch (Exception)
             {
                 ResourceSortManager.Instance.enableSort = true;
                 ResourceSortManager.Instance.UpdateSortTable();
+                bmpFile.Close();
+                fileReader.Close();
+                OnProgress -= progressAction;
                 throw new ValvovexFileException("載入異常");
             }
         }
@@ -452,6 +460,12 @@ namespace ValvovexFile
         private static void UploadFile(string folderID, int total, ProjectData projectData, List<ResData> resDatas,
             Action<string> callback)
         {
+            if (total < 0)
+            {
+                callback.Invoke("");
+                return;
+            }
+
             if (resDatas[total].resource_type == ResourceType.UserUpload.ToString())
             {
                 switch (resDatas[total].name)
