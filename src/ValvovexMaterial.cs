@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 using Newtonsoft.Json.Linq;
 
@@ -163,13 +164,13 @@ public class ValvovexMaterial : MonoBehaviour
                     var color = json["color"].ToString().Split(',');
                     if (unit.HasProperty("_Color"))
                     {
-                        // float.Parse uses the current culture, while Bake writes with ToString; a
-                        // locale with comma decimals breaks the split.
-                        unit.SetColor("_Color", new Color(float.Parse(color[0]), float.Parse(color[1]), float.Parse(color[2]), float.Parse(color[3])));
+                        // float.Parse uses the invariant culture, the same culture Bake writes
+                        // with.
+                        unit.SetColor("_Color", new Color(float.Parse(color[0], CultureInfo.InvariantCulture), float.Parse(color[1], CultureInfo.InvariantCulture), float.Parse(color[2], CultureInfo.InvariantCulture), float.Parse(color[3], CultureInfo.InvariantCulture)));
                     }
                     else
                     {
-                        unit.SetColor(null, new Color(float.Parse(color[0]), float.Parse(color[1]), float.Parse(color[2]), float.Parse(color[3])));
+                        unit.SetColor(null, new Color(float.Parse(color[0], CultureInfo.InvariantCulture), float.Parse(color[1], CultureInfo.InvariantCulture), float.Parse(color[2], CultureInfo.InvariantCulture), float.Parse(color[3], CultureInfo.InvariantCulture)));
                     }
 
                     // Applied before the Standard mode, so a stored mode then overrides this
@@ -363,9 +364,9 @@ public class ValvovexMaterial : MonoBehaviour
             };
             if (unit.HasProperty("_Color"))
             {
-                // ToString uses the current culture, which must match the culture Review parses
+                // ToString uses the invariant culture, which must match the culture Review parses
                 // with.
-                json.Add("color", string.Format("{0},{1},{2},{3}", unit.GetColor("_Color").r.ToString(), unit.GetColor("_Color").g.ToString(), unit.GetColor("_Color").b.ToString(), unit.GetColor("_Color").a.ToString()));
+                json.Add("color", string.Format("{0},{1},{2},{3}", unit.GetColor("_Color").r.ToString(CultureInfo.InvariantCulture), unit.GetColor("_Color").g.ToString(CultureInfo.InvariantCulture), unit.GetColor("_Color").b.ToString(CultureInfo.InvariantCulture), unit.GetColor("_Color").a.ToString(CultureInfo.InvariantCulture)));
             }
             else
             {
