@@ -234,9 +234,17 @@ public class VideoDownloader
     {
         var dur = "&dur=";
         var startIndex = url.IndexOf(dur);
+        if (startIndex < 0)
+        {
+            return 0.0f;
+        }
         startIndex = startIndex + 5;
 
         var stopIndex = url.Substring(startIndex).IndexOf("&");
+        if (stopIndex < 0)
+        {
+            stopIndex = url.Length - startIndex;
+        }
         return float.Parse(url.Substring(startIndex, stopIndex), CultureInfo.InvariantCulture);
     }
 

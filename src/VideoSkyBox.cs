@@ -257,8 +257,8 @@ public class VideoSkybox : MonoBehaviour
         if (videoPlayer.isPrepared)
         {
             // Local files take their length from the player; for online links the length came from
-            // the stream url.
-            if (!originUrl.Contains("http"))
+            // the stream url, or from the player when the url carries none.
+            if (!originUrl.Contains("http") || videoDuration == 0)
             {
                 videoDuration = (float)videoPlayer.length;
             }
