@@ -222,7 +222,9 @@ public class VideoSkybox : MonoBehaviour
     {
         mVideoPlayer.source = VideoSource.Url;
         mVideoPlayer.skipOnDrop = true;
+        mVideoPlayer.errorReceived -= VideoErrorReceived;
         mVideoPlayer.errorReceived += VideoErrorReceived;
+        mVideoPlayer.prepareCompleted -= VideoPrepared;
         mVideoPlayer.prepareCompleted += VideoPrepared;
     }
 
