@@ -32,7 +32,8 @@ public class WebEditor : CanFoldEditor
             webViewObj = target.GetComponentInChildren<WebViewObj>();
             // Subscribed here and removed in OnDestroy, so the slider follows resolution changes
             // made elsewhere.
-            webViewObj.OnResUpdate += UpdateRes;
+            if (webViewObj != null)
+                webViewObj.OnResUpdate += UpdateRes;
         }
     }
 
@@ -88,6 +89,7 @@ public class WebEditor : CanFoldEditor
     void OnDestroy()
     {
         base.OnDestroy();
-        webViewObj.OnResUpdate -= UpdateRes;
+        if (webViewObj != null)
+            webViewObj.OnResUpdate -= UpdateRes;
     }
 }
