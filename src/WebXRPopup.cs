@@ -206,7 +206,7 @@ public class WebXRPopup : BasicUI
         {
 
             // This displayed text allows camera for the webxr origin; the copied text in
-            // OnOkBtnClicked does not, so the two are not identical.
+            // OnOkBtnClicked does too, so the two are identical.
             codeInputField.text = $"<iframe width=\"{width}\" height=\"{height}\" src=\"{settingData.webar_url}/embed/{User.Instance.ID}/{projectData.proj_id}?autoplay=1\" title=\"VALVOVEX player\" frameborder=\"0\" allow=\"camera https://webxr.arstudio.example; accelerometer; autoplay; clipboard-write; encrypted-media; gyroscope; picture-in-picture; web-share\" allowfullscreen></iframe>";
         }
         else
@@ -271,11 +271,11 @@ public class WebXRPopup : BasicUI
         var settingData = DataStorage.Instance.SettingData.GetAllData()[0] as Garmetor.Data.SettingData;
         if (autoplay)
         {
-            GUIUtility.systemCopyBuffer = $"<iframe width=\"{width}\" height=\"{height}\" src=\"{settingData.webar_url}/embed/{User.Instance.ID}/{projectData.proj_id}?autoplay=1\" title=\"VALVOVEX player\" frameborder=\"0\" allow=\"accelerometer; autoplay; clipboard-write; encrypted-media; gyroscope; picture-in-picture; web-share\" allowfullscreen></iframe>";
+            GUIUtility.systemCopyBuffer = $"<iframe width=\"{width}\" height=\"{height}\" src=\"{settingData.webar_url}/embed/{User.Instance.ID}/{projectData.proj_id}?autoplay=1\" title=\"VALVOVEX player\" frameborder=\"0\" allow=\"camera https://webxr.arstudio.example; accelerometer; autoplay; clipboard-write; encrypted-media; gyroscope; picture-in-picture; web-share\" allowfullscreen></iframe>";
         }
         else
         {
-            GUIUtility.systemCopyBuffer = $"<iframe width=\"{width}\" height=\"{height}\" src=\"{settingData.webar_url}/embed/{User.Instance.ID}/{projectData.proj_id}\" title=\"VALVOVEX player\" frameborder=\"0\" allow=\"accelerometer; autoplay; clipboard-write; encrypted-media; gyroscope; picture-in-picture; web-share\" allowfullscreen></iframe>";
+            GUIUtility.systemCopyBuffer = $"<iframe width=\"{width}\" height=\"{height}\" src=\"{settingData.webar_url}/embed/{User.Instance.ID}/{projectData.proj_id}\" title=\"VALVOVEX player\" frameborder=\"0\" allow=\"camera https://webxr.arstudio.example; accelerometer; autoplay; clipboard-write; encrypted-media; gyroscope; picture-in-picture; web-share\" allowfullscreen></iframe>";
         }
         
         Dispose();
