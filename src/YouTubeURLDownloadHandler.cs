@@ -61,10 +61,10 @@ public class YoutubeURLDownloadHandler
 
         var r = service.Get(ValvovexServer.Url == null ? url : ValvovexServer.Url + new Uri(url).PathAndQuery, new JObject());
         // The direct GET gets 200 ms. If it is slower or the result is not playable, the player
-        // API posts are used instead, and a late GET result is ignored.
+        // API posts are used instead, and the GET's page only gives their API key.
         var start  = await Task.WhenAny(r, Task.Delay(TimeSpan.FromMilliseconds(200)));
 
-        if (start == r)
+        if (start == r && r.Status == TaskStatus.RanToCompletion)
         {
             string data = await r;
             // This is a plain substring check on the raw response text.
@@ -80,7 +80,7 @@ public class YoutubeURLDownloadHandler
         {
             var dataList = GetPostData(AndroidConfig.Config, GetVideoID(url));
             
-            var apikey = GetAPIKey(url);
+            var apikey = GetAPIKey(await r);
             // Sends one POST per config entry in parallel and uses whichever finishes first. If
             // that one failed, awaiting it throws into the catch below.
             var arry = await Task.WhenAny(dataList.Select(post => 
@@ -143,8 +143,8 @@ public class YoutubeURLDownloadHandler
 
     private string GetVideoID(string url)
     {
-        // Takes everything after the first "v=", including any later query parameters.
-        var regex = new Regex(@"(?<=v=)(.*)");
+        // Takes everything after the first "v=", up to the next query parameter.
+        var regex = new Regex(@"(?<=v=)([^&]*)");
         return regex.Match(url).Value;
     }
 
