@@ -14,6 +14,7 @@ using UnityGLTF;
 public class gltfTest : MonoBehaviour
 {
     private bool transparent = false;
+    private GameObject previewObj;
     public List<GameObject> objs;
     public GameObject obj;
     [SerializeField]
@@ -146,9 +147,11 @@ public class gltfTest : MonoBehaviour
     {
         if(obj!= null)
         {
-            if (preview == null)
+            if (preview == null || previewObj != obj)
             {
                 preview = new PolyModelPreview(obj);
+                previewObj = obj;
+                transparent = false;
             }
 
             if (!transparent)
