@@ -248,4 +248,13 @@ public class ProjectFileTests : ProgramTest
             HomePage.Close(view);
         }
     }
+
+    [Fact]
+    public void AVrSceneSavedByVersion350IsLoadedAsItIs()
+    {
+        JObject scene = new JObject { { "info", new JObject { { "type", "vr" } } }, { "objs", new JArray() }, { "behav", new JArray() } };
+        JObject saved = new JObject { { "proj_type", "vr" }, { "editor_ver", "3.5.0" }, { "scenes", new JArray(scene) } };
+
+        Assert.Same(saved, DownCompat.SceneJSON(new ProjectData(), saved));
+    }
 }
