@@ -415,4 +415,17 @@ public class BehaviourTests : ProgramTest
         Assert.Equal("https://example.com/a", Application.LastOpenedUrl);
         Assert.Equal(1, picture.transform.forward.x, 3);
     }
+
+    [Fact]
+    public void ABehaviourOfAnUnknownTypeIsSkippedAndTheSceneStillSaves()
+    {
+        using var stage = new Stage();
+        BehaviourFactory.Create(new JArray(new JObject
+        {
+            { "trigger_type", "Time" }, { "trigger_obj_id", "" }, { "trigger_start_time", 0 }, { "trigger_end_time", 5 }, { "behav_type", "Hologram" }
+        }), stage.Objects);
+
+        BehaviourFactory.Save(EngineStatus.currentSceneData);
+        Assert.Empty(EngineStatus.currentSceneData.behav);
+    }
 }
