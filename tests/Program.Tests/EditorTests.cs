@@ -235,6 +235,40 @@ public class EditorTests : ProgramTest
     }
 
     [Fact]
+    public void AGroupMovedIntoAnotherObjectKeepsItsChildrenInTheirOrder()
+    {
+        SignIn("group");
+        ProjectData project = DataHelper.Instance.GetNewProjectData("ar_slam");
+        EditMediator editor = EditorScene.Open(project);
+        try
+        {
+            Hierarchy tree = editor.GetHierarchy();
+            string[] ids = new[] { "Box", "Crate", "Crate", "Box" }.Select(name => Place(editor, Resource(name)).GetComponent<ObjTag>().obj_id).ToArray();
+            string[] Rows() => tree.hierarchyItemDatas3D.Select(row => row.data.generalAttr.obj_id).ToArray();
+            Hierarchy.HierarchyItemData Row(string id) => tree.hierarchyItemDatas3D.Single(row => row.data.generalAttr.obj_id == id);
+            // The two crates dropped on the first box, which lists them last first.
+            EngineSelection.Objects = new List<GameObject> { Row(ids[1]).obj, Row(ids[2]).obj };
+            tree.PutObjectInChild(Row(ids[0]));
+            Assert.Equal(new[] { ids[0], ids[2], ids[1], ids[3] }, Rows());
+
+            // The scene built again from its saved objects, then the group dropped on the other box.
+            ScenePanel scenes = Object.FindObjectOfType<ScenePanel>();
+            scenes.AddScene();
+            Switch(scenes, project.scenes[1]);
+            Switch(scenes, project.scenes[0]);
+            Assert.Equal(new[] { ids[0], ids[2], ids[1], ids[3] }, Rows());
+            EngineSelection.Objects = new List<GameObject> { Row(ids[0]).obj };
+            tree.PutObjectInChild(Row(ids[3]));
+            Assert.Equal(new[] { ids[3], ids[0], ids[2], ids[1] }, Rows());
+            Assert.Equal(new[] { ids[3], ids[0], ids[2], ids[1] }, EngineStatus.currentSceneData.objs.Select(o => o.generalAttr.obj_id).ToArray());
+        }
+        finally
+        {
+            EditorScene.Close();
+        }
+    }
+
+    [Fact]
     public void TheMenuExportsTheProjectStartsANewOneAndOpensTheExportedFile()
     {
         SignIn("menu");
