@@ -453,4 +453,18 @@ public class MediaTests : ProgramTest
         Assert.Equal("https://example.org/menu", (string)saved.typeAttr["url"]);
         Assert.Equal(30 * 21.6f, (float)saved.typeAttr["resolution"], 2);
     }
+
+    [Fact]
+    public void AnMp3ThatCannotBeConvertedIsAnsweredEachTimeItIsAsked()
+    {
+        // Not an MP3: the conversion fails, and the same file asked again is answered too.
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mp3");
+        System.IO.File.WriteAllBytes(path, new byte[64]);
+        var clips = new List<AudioClip>();
+        MP3Helper.Instance.EncodeTOWAV(path, clips.Add);
+        TestHost.RunUntil(() => clips.Count == 1, 10);
+        MP3Helper.Instance.EncodeTOWAV(path, clips.Add);
+        TestHost.RunUntil(() => clips.Count == 2, 10);
+        Assert.All(clips, Assert.Null);
+    }
 }
