@@ -496,4 +496,23 @@ public class SceneTests : ProgramTest
             Close();
         }
     }
+
+    [Fact]
+    public void ALightsColourComesBackWhereDecimalsAreWrittenWithAComma()
+    {
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            GameObject saved = new GameObject("Light", typeof(Light));
+            saved.GetComponent<Light>().color = new Color(1f, 0.5f, 0.25f);
+            GameObject loaded = new GameObject("Light", typeof(Light));
+            loaded.AddComponent<LightObj>().Review(saved.AddComponent<LightObj>().Back());
+            Assert.Equal(new Color(1f, 0.5f, 0.25f), loaded.GetComponent<Light>().color);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
 }
