@@ -483,4 +483,63 @@ public class ModuleTests : ProgramTest
             Close();
         }
     }
+
+    [Fact]
+    public void PlayingAMultipleChoiceQuestionMarksTheRightPicksAndKeepsItsAnswers()
+    {
+        Quiz quiz = new GameObject("Quiz").AddComponent<Quiz>();
+        try
+        {
+            QuestionItem question = new QuestionItem { optionType = OptionType.MutiOption_Text, activeScore = true };
+            question.answerList.AddRange(new[] { 1, 2 });
+            quiz.questionList.Add(question);
+            quiz.displayOrderList = new System.Collections.Generic.List<int> { 0 };
+            bool? right = null;
+            quiz.OnOptionClick = (type, index) => { };
+            quiz.OnClickCorrect = next => right = true;
+            quiz.OnClickWrong = next => right = false;
+
+            // Options 1 and 2 picked, then the submit button (0).
+            quiz.OptionClick(1);
+            quiz.OptionClick(2);
+            quiz.OptionClick(0);
+            Assert.True(right);
+            Assert.Equal(new[] { 1, 2 }, question.answerList);
+        }
+        finally
+        {
+            Object.Destroy(quiz.gameObject);
+        }
+    }
+
+    [Fact]
+    public void AQuestionKeepsItsOwnScoreAndTimeWhileTheQuizScoresAndTimesAsAWhole()
+    {
+        GameObject root = new GameObject("QuestionEditor");
+        try
+        {
+            QuizItem item = root.AddComponent<QuizItem>();
+            item.module = root.AddComponent<Quiz>();
+            item.module.scoreType = ScoreType.Custom;
+            item.module.timerType = TimerType.Custom;
+            item.currentQuestion = new QuestionItem { score = 7, timeLimit = 20 };
+            QuestionScoreEditor score = root.AddComponent<QuestionScoreEditor>();
+            MainScene.FillWidgets(score);
+            QuestionTimerEditor timer = root.AddComponent<QuestionTimerEditor>();
+            MainScene.FillWidgets(timer);
+            score.Setup(item);
+            timer.Setup(item);
+
+            item.module.scoreType = ScoreType.Total;
+            item.module.timerType = TimerType.Total;
+            score.UpdateUI();
+            timer.UpdateUI();
+            Assert.Equal(new[] { "0", "60" }, new[] { score.scoreInputField.text, timer.timerInputField.text });
+            Assert.Equal(new[] { 7, 20 }, new[] { item.currentQuestion.score, item.currentQuestion.timeLimit });
+        }
+        finally
+        {
+            Object.Destroy(root);
+        }
+    }
 }
