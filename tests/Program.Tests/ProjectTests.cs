@@ -419,4 +419,21 @@ public class ProjectTests : ProgramTest
             HomePage.Leave(before);
         }
     }
+
+    [Fact]
+    public void CopyingAProjectWhoseLogicListHasAnEmptyEntryCopiesItsLogic()
+    {
+        TestUser.SignIn("copyxml");
+        ProjectData project = DataHelper.Instance.GetNewProjectData("ar");
+        project.snapshot_url = HomePage.PutFile("Users/" + User.Instance.ID + "/ProjectSnapshot/" + System.Guid.NewGuid().ToString("N") + ".png", "preview.png");
+        // The scene's logic file (its bytes are copied as they are).
+        string xml = HomePage.PutFile("Users/" + User.Instance.ID + "/XML/" + System.Guid.NewGuid().ToString("N"), "image.png");
+        project.scenes[0].xml_url = xml;
+        project.xml_urls = new System.Collections.Generic.List<string> { xml, null };
+
+        ProjectData copy = TestHost.Await(new ProjectCopyPaste().CopyProject(project, new System.Collections.Generic.List<string>()));
+        Assert.NotEqual(xml, copy.scenes[0].xml_url);
+        Assert.Contains("/Users/" + User.Instance.ID + "/XML/", copy.scenes[0].xml_url);
+        Assert.Equal(new[] { copy.scenes[0].xml_url, null }, copy.xml_urls);
+    }
 }
