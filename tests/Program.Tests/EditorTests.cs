@@ -548,4 +548,21 @@ public class EditorTests : ProgramTest
             EditorScene.Close();
         }
     }
+
+    [Fact]
+    public void RotatingAGroupTurnsTheObjectsNestedInItOnce()
+    {
+        using var stage = new Stage("ar");
+        GameObject group = stage.Add("text", "", "DefaultResource/Text.glb", "Group");
+        GameObject inner = stage.Add("text", "", "DefaultResource/Text.glb", "Inner");
+        GameObject label = stage.Add("text", "", "DefaultResource/Text.glb", "Label");
+        inner.transform.SetParent(group.transform);
+        label.transform.SetParent(inner.transform);
+
+        group.GetComponent<TransformRecorder>().SetReplaceRotation(new Vector3(0, 30, 0));
+
+        // The nested objects turn with the group: their own rotation, which is saved, stays 0.
+        Assert.Equal(Vector3.zero, inner.GetComponent<TransformRecorder>().GetReplaceRotation());
+        Assert.Equal(Vector3.zero, label.GetComponent<TransformRecorder>().GetReplaceRotation());
+    }
 }
