@@ -153,6 +153,17 @@ public class ResourceTests : ProgramTest
         Assert.NotEmpty(Fetch(first.snapshot_url));
     }
 
+    [Fact]
+    public void ADamagedBitmapIsAnsweredWithTheDecodersError()
+    {
+        SignIn();
+        string bmp = Path.Combine(NewFolder(), "broken.bmp");
+        File.WriteAllText(bmp, "BM and no bitmap after it");
+
+        Assert.Equal(new[] { "Not a bitmap file" }, Upload(MainType.image, 1, bmp));
+        Assert.DoesNotContain(Library(), r => r.res_name == "broken");
+    }
+
     /// <summary>
     /// An MP4 (MPEG-4 part 2, not yet the converter's H.264) of 30 frames at 10 a second: red, then
     /// the middle two frames in the given colour, then green.
@@ -288,6 +299,19 @@ public class ResourceTests : ProgramTest
             Assert.Equal(File.ReadAllBytes(fbx), Fetch(box.res_url_fbx));
         }
         GameObject.Destroy(camera);
+    }
+
+    [Fact]
+    public void AnStlModelIsConvertedToTriangles()
+    {
+        string dir = NewFolder();
+        string stl = Path.Combine(dir, "wedge.stl");
+        File.WriteAllText(stl, "solid wedge\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 1 0 0\nvertex 0 1 0\nendloop\nendfacet\nendsolid wedge\n");
+        string glb = null;
+        StlToGltf.StlToGltfSetUp(stl, Path.Combine(dir, "wedge.glb"), (path, error) => glb = path);
+
+        var model = SharpGLTF.Schema2.ModelRoot.ParseGLB(File.ReadAllBytes(glb));
+        Assert.Equal(SharpGLTF.Schema2.PrimitiveType.TRIANGLES, model.LogicalMeshes[0].Primitives[0].DrawPrimitiveType);
     }
 
     [Fact]
