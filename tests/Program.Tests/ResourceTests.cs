@@ -315,6 +315,21 @@ public class ResourceTests : ProgramTest
     }
 
     [Fact]
+    public void AnOutsideModelWithoutAPreviewIsStillAddedToTheLibrary()
+    {
+        SignIn();
+        string glb = Path.Combine(NewFolder(), "robot.glb");
+        File.WriteAllBytes(glb, HomePage.GetFile(TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/model.glb"));
+        string answer = null;
+        new UserReosurce().Upload(new ExternalResourceData { title = "robot", resID = "robot1", resourceUrl = glb, previewUrl = "" }, e => answer = e);
+        TestHost.RunUntil(() => answer != null);
+
+        Assert.Equal("", answer);
+        ResourceData robot = Library().Single(r => r.res_name == "robot");
+        Assert.Equal(File.ReadAllBytes(glb), Fetch(robot.res_url));
+    }
+
+    [Fact]
     public void UploadingSphericalImagesChecksFormatAndResolution()
     {
         SignIn();
