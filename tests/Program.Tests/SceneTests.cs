@@ -216,6 +216,32 @@ public class SceneTests : ProgramTest
     }
 
     [Fact]
+    public void DeletingAnImageTargetSceneFreesItsTargetForTheProject()
+    {
+        SignIn("scenedelete", 1);
+        ProjectData project = DataHelper.Instance.GetNewProjectData("mix");
+        EditMediator editor = EditorScene.Open(project);
+        try
+        {
+            ScenePanel scenes = Object.FindObjectOfType<ScenePanel>();
+            scenes.AddScene();
+            SceneData scene = project.scenes[1];
+            TargetData poster = DataStorage.Instance.TargetData.GetAllData().Cast<TargetData>().Single();
+            scene.info.type = "ar";
+            scene.target_ids.Add(poster.target_id);
+            project.target_ids.Add(poster.target_id);
+
+            scenes.DeleteScene(scene);
+            Assert.DoesNotContain(scene, project.scenes);
+            Assert.DoesNotContain(poster.target_id, project.target_ids);
+        }
+        finally
+        {
+            EditorScene.Close();
+        }
+    }
+
+    [Fact]
     public void AVRScenesCameraTakesItsFieldOfViewFromTheCameraPanel()
     {
         SignIn("camera");
