@@ -157,6 +157,7 @@ public class ColoringTargetEditor : CanFoldEditor
             // A new mesh means a new material set. The listener is detached while the options are
             // rebuilt so that clearing them does not write a stale material name into the module.
             AddMaterialDropdownOption();
+            materialDropdown.value = 0;
             materialDropdown.onValueChanged.AddListener(UpdateUItoValue);
         }
 
@@ -168,6 +169,7 @@ public class ColoringTargetEditor : CanFoldEditor
 
     private void OnDestroy()
     {
+        base.OnDestroy();
         meshDropdown.onValueChanged.RemoveListener(UpdateUItoValue);
         materialDropdown.onValueChanged.RemoveListener(UpdateUItoValue);
         newTexture = null;

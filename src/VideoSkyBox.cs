@@ -222,7 +222,9 @@ public class VideoSkybox : MonoBehaviour
     {
         mVideoPlayer.source = VideoSource.Url;
         mVideoPlayer.skipOnDrop = true;
+        mVideoPlayer.errorReceived -= VideoErrorReceived;
         mVideoPlayer.errorReceived += VideoErrorReceived;
+        mVideoPlayer.prepareCompleted -= VideoPrepared;
         mVideoPlayer.prepareCompleted += VideoPrepared;
     }
 
@@ -257,8 +259,8 @@ public class VideoSkybox : MonoBehaviour
         if (videoPlayer.isPrepared)
         {
             // Local files take their length from the player; for online links the length came from
-            // the stream url.
-            if (!originUrl.Contains("http"))
+            // the stream url, or from the player when the url carries none.
+            if (!originUrl.Contains("http") || videoDuration == 0)
             {
                 videoDuration = (float)videoPlayer.length;
             }

@@ -32,7 +32,8 @@ public class WebEditor : CanFoldEditor
             webViewObj = target.GetComponentInChildren<WebViewObj>();
             // Subscribed here and removed in OnDestroy, so the slider follows resolution changes
             // made elsewhere.
-            webViewObj.OnResUpdate += UpdateRes;
+            if (webViewObj != null)
+                webViewObj.OnResUpdate += UpdateRes;
         }
     }
 
@@ -87,6 +88,8 @@ public class WebEditor : CanFoldEditor
 
     void OnDestroy()
     {
-        webViewObj.OnResUpdate -= UpdateRes;
+        base.OnDestroy();
+        if (webViewObj != null)
+            webViewObj.OnResUpdate -= UpdateRes;
     }
 }

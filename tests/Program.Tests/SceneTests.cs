@@ -216,6 +216,32 @@ public class SceneTests : ProgramTest
     }
 
     [Fact]
+    public void DeletingAnImageTargetSceneFreesItsTargetForTheProject()
+    {
+        SignIn("scenedelete", 1);
+        ProjectData project = DataHelper.Instance.GetNewProjectData("mix");
+        EditMediator editor = EditorScene.Open(project);
+        try
+        {
+            ScenePanel scenes = Object.FindObjectOfType<ScenePanel>();
+            scenes.AddScene();
+            SceneData scene = project.scenes[1];
+            TargetData poster = DataStorage.Instance.TargetData.GetAllData().Cast<TargetData>().Single();
+            scene.info.type = "ar";
+            scene.target_ids.Add(poster.target_id);
+            project.target_ids.Add(poster.target_id);
+
+            scenes.DeleteScene(scene);
+            Assert.DoesNotContain(scene, project.scenes);
+            Assert.DoesNotContain(poster.target_id, project.target_ids);
+        }
+        finally
+        {
+            EditorScene.Close();
+        }
+    }
+
+    [Fact]
     public void AVRScenesCameraTakesItsFieldOfViewFromTheCameraPanel()
     {
         SignIn("camera");
@@ -494,6 +520,25 @@ public class SceneTests : ProgramTest
         finally
         {
             Close();
+        }
+    }
+
+    [Fact]
+    public void ALightsColourComesBackWhereDecimalsAreWrittenWithAComma()
+    {
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            GameObject saved = new GameObject("Light", typeof(Light));
+            saved.GetComponent<Light>().color = new Color(1f, 0.5f, 0.25f);
+            GameObject loaded = new GameObject("Light", typeof(Light));
+            loaded.AddComponent<LightObj>().Review(saved.AddComponent<LightObj>().Back());
+            Assert.Equal(new Color(1f, 0.5f, 0.25f), loaded.GetComponent<Light>().color);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
         }
     }
 }
