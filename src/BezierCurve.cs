@@ -74,11 +74,11 @@ public class BezierCurve : MonoBehaviour
             // uses the up point as its up direction.
             var cell = new BezierCell()
             {
-                preVector = ((JToken)node[0]).ToString().AsVec3(),
-                pos = ((JToken)node[1]).ToString().AsVec3(),
-                nextVector = ((JToken)node[2]).ToString().AsVec3(),
-                upVector = ((JToken)node[3]).ToString().AsVec3(),
-                rotation = node.Count() > 4 ? ((JToken)node[4]).ToString().AsQuat() : Quaternion.LookRotation(((JToken)node[2]).ToString().AsVec3() - ((JToken)node[1]).ToString().AsVec3(), ((JToken)node[3]).ToString().AsVec3() - ((JToken)node[1]).ToString().AsVec3())
+                preVector = node[0].ToString().AsVec3(),
+                pos = node[1].ToString().AsVec3(),
+                nextVector = node[2].ToString().AsVec3(),
+                upVector = node[3].ToString().AsVec3(),
+                rotation = node.Count() > 4 ? node[4].ToString().AsQuat() : Quaternion.LookRotation(node[2].ToString().AsVec3() - node[1].ToString().AsVec3(), node[3].ToString().AsVec3() - node[1].ToString().AsVec3())
             };
 
             // Cells loaded here rebuild the whole curve on update, not only their neighbours.

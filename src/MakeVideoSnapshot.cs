@@ -40,7 +40,7 @@ public class MakeVideoSnapshot : MonoBehaviour
     {
         videoPlayer.Play();
         // The render texture matches the video's own frame size.
-        RenderTexture rt = new RenderTexture((int)videoPlayer.texture.width, (int)videoPlayer.texture.height, 0);
+        RenderTexture rt = new RenderTexture(videoPlayer.texture.width, videoPlayer.texture.height, 0);
         videoPlayer.targetTexture = rt;
         videoPlayer.frame = (long)(videoPlayer.frameCount / 2);
 

@@ -292,7 +292,7 @@ public class MoviePlayer : MonoBehaviour, Behaviour.IMedia
                 Destroy(renderTexture);
             }
             // Sized to the decoded video, e.g. 1920x1080 with a 24-bit depth buffer.
-            renderTexture = new RenderTexture((int)videoPlayer.texture.width, (int)videoPlayer.texture.height, 24);
+            renderTexture = new RenderTexture(videoPlayer.texture.width, videoPlayer.texture.height, 24);
             rawImage.texture = renderTexture;
             videoPlayer.targetTexture = renderTexture;
 

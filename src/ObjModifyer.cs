@@ -28,7 +28,7 @@ public class ObjModifyer
                 // The parent id is stored as its string form.
                 if (objJSON["generalAttr"]["obj_parent_id"] != null)
                 {
-                    obj.GetComponent<ObjTag>().objectData.generalAttr.obj_parent_id = (string)objJSON["generalAttr"]["obj_parent_id"].ToString();
+                    obj.GetComponent<ObjTag>().objectData.generalAttr.obj_parent_id = objJSON["generalAttr"]["obj_parent_id"].ToString();
                 }
 
                 //logic

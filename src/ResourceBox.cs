@@ -494,11 +494,11 @@ public class ResourceBox : MonoBehaviour
             // to the end.
             foreach (SortData data in dataSource)
             {
-                if (!string.IsNullOrEmpty((data as SortData).parent))
+                if (!string.IsNullOrEmpty(data.parent))
                 {
                     foreach (UnitData unit in DataStorage.Instance.SortData.GetAllData())
                     {
-                        if ((unit as SortData).id == (data as SortData).parent)
+                        if ((unit as SortData).id == data.parent)
                         {
                             DataStorage.Instance.SortData.InsertData(GetParentOffset((unit as SortData)) + 1, data, false);
                             break;
@@ -1169,7 +1169,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(-1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(-0.999f, 0.0f, -1f)).AsString(),
               (position + new Vector3(-1f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             }),
             new JArray(new object[5]
             {
@@ -1177,7 +1177,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(0.0f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.5f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.0f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             }),
             new JArray(new object[5]
             {
@@ -1185,7 +1185,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(1.001f, 0.0f, -1f)).AsString(),
               (position + new Vector3(1f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             }),
             new JArray(new object[5]
             {
@@ -1193,7 +1193,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(1f, 0.0f, 0.5f)).AsString(),
               (position + new Vector3(1f, 0.2f, 0.0f)).AsString(),
-              (string) "0,0,0,1"
+              "0,0,0,1"
             }),
             new JArray(new object[5]
             {
@@ -1201,7 +1201,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(1f, 0.0f, 1f)).AsString(),
               (position + new Vector3(1f, 0.0f, 1.001f)).AsString(),
               (position + new Vector3(1f, 0.2f, 1f)).AsString(),
-              (string) "0,0,0,1"
+              "0,0,0,1"
             }),
             new JArray(new object[5]
             {
@@ -1209,7 +1209,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(0.0f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-0.8660254f, 0.0f, 0.9999999f)).AsString(),
               (position + new Vector3(0.0f, 0.2f, 1f)).AsString(),
-              (string) "0,-0.7071068,0,0.7071068"
+              "0,-0.7071068,0,0.7071068"
             }),
             new JArray(new object[5]
             {
@@ -1217,7 +1217,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(-1f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-1.001f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-1f, 0.2f, 1f)).AsString(),
-              (string) "0,-0.7071068,0,0.7071068"
+              "0,-0.7071068,0,0.7071068"
             }),
             new JArray(new object[5]
             {
@@ -1225,7 +1225,7 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(-1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(-1f, 0.0f, -0.5f)).AsString(),
               (position + new Vector3(-1f, 0.2f, 0.0f)).AsString(),
-              (string) "0,1,0,-0.0004371139"
+              "0,1,0,-0.0004371139"
             })
                 }));
         }
@@ -1245,28 +1245,28 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(0.0f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.55f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.0f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             ),
             new JArray(
               (position + new Vector3(1f, 0.0f, -0.55f)).AsString(),
               (position + new Vector3(1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(1f, 0.0f, 0.55f)).AsString(),
               (position + new Vector3(1f, 0.2f, 0.0f)).AsString(),
-              (string) "0,0,0,1"
+              "0,0,0,1"
             ),
             new JArray(
               (position + new Vector3(0.55f, 0.0f, 1f)).AsString(),
               (position + new Vector3(0.0f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-0.55f, 0.0f, 1f)).AsString(),
               (position + new Vector3(0.0f, 0.2f, 1f)).AsString(),
-              (string) "0,0.7071068,0,-0.7071068"
+              "0,0.7071068,0,-0.7071068"
             ),
             new JArray(
               (position + new Vector3(-1f, 0.0f, 0.55f)).AsString(),
               (position + new Vector3(-1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(-1f, 0.0f, -0.55f)).AsString(),
               (position + new Vector3(-1f, 0.2f, 0.0f)).AsString(),
-              (string) "0,1,0,0"
+              "0,1,0,0"
             )
                 }));
         }
@@ -1284,49 +1284,49 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(-1f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-1f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-1f, 0.2f, 1f)).AsString(),
-              (string) "0,0.7071068,0,-0.7071068"
+              "0,0.7071068,0,-0.7071068"
             ),
             new JArray(
               (position + new Vector3(-2f, 0.0f, 1f)).AsString(),
               (position + new Vector3(-2f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(-2f, 0.0f, -1f)).AsString(),
               (position + new Vector3(-2f, 0.2f, 0.0f)).AsString(),
-              (string) "0,1,0,0"
+              "0,1,0,0"
             ),
             new JArray(
               (position + new Vector3(-1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(-1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(-1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(-1f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             ),
             new JArray(
               (position + new Vector3(-0.5f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.0f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.5f, 0.0f, -1f)).AsString(),
               (position + new Vector3(0.0f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             ),
             new JArray(
               (position + new Vector3(1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(1f, 0.0f, -1f)).AsString(),
               (position + new Vector3(1f, 0.2f, -1f)).AsString(),
-              (string) "0,0.7071068,0,0.7071068"
+              "0,0.7071068,0,0.7071068"
             ),
             new JArray(
               (position + new Vector3(2f, 0.0f, -1f)).AsString(),
               (position + new Vector3(2f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(2f, 0.0f, 1f)).AsString(),
               (position + new Vector3(2f, 0.2f, 0.0f)).AsString(),
-              (string) "0,0,0,1"
+              "0,0,0,1"
             ),
             new JArray(
               (position + new Vector3(-1.001f, 0.0f, 1f)).AsString(),
               (position + new Vector3(1f, 0.0f, 1f)).AsString(),
               (position + new Vector3(1f, 0.0f, 1f)).AsString(),
               (position + new Vector3(1f, 0.2f, 1f)).AsString(),
-              (string) "0,-0.7071068,0,0.7071068"
+              "0,-0.7071068,0,0.7071068"
             )
                 }));
         }
@@ -1344,14 +1344,14 @@ public class ResourceBox : MonoBehaviour
               (position + new Vector3(-1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(-0.5f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(-1f, 1f, 0.0f)).AsString(),
-              (string) "0,0.70711,0,0.70711"
+              "0,0.70711,0,0.70711"
             ),
             new JArray(
               (position + new Vector3(0.5f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(1f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(1.5f, 0.0f, 0.0f)).AsString(),
               (position + new Vector3(1f, 1f, 0.0f)).AsString(),
-              (string) "0,0.70711,0,0.70711"
+              "0,0.70711,0,0.70711"
             )
                 }));
         }

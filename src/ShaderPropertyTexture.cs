@@ -115,11 +115,11 @@ public class ShaderPropertyTexture : MonoBehaviour, IShaderProperty
 			},
 			(string errorMsg) =>
 			{
-				Debug.Log((object)"errorMsg");
+				Debug.Log("errorMsg");
 			},
 			() =>
 			{
-				Debug.Log((object)"cancel");
+				Debug.Log("cancel");
 			});
 		});
 

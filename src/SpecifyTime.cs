@@ -119,7 +119,7 @@ public class SpecifyTime : CanFoldEditor
 
         foldToggle.onValueChanged.AddListener((bool value) =>
         {
-            (verticalLayoutGroup as VerticalLayoutGroup).padding = new RectOffset(8, 14, 0, value ? 16 : 0);
+            verticalLayoutGroup.padding = new RectOffset(8, 14, 0, value ? 16 : 0);
         });
     }
 

@@ -687,12 +687,12 @@ public class TypeAttribute : IObjAttribute
         string obj_type = objectData.generalAttr.obj_type;
         // Defaults when keys are absent: content "Text", white text ("1,1,1,1"), transparent white
         // background ("1,1,1,0"), no margin or radius, and anchor type 3.
-        string content = objectData.typeAttr["content"] == null ? "Text" : ((JObject)objectData.typeAttr)["content"].ToString().UnicodeToString();
-        string colorStr = objectData.typeAttr["color"] == null ? "1,1,1,1" : ((JObject)objectData.typeAttr)["color"].ToString();
-        string backColorStr = objectData.typeAttr["back_color"] == null ? "1,1,1,0" : ((JObject)objectData.typeAttr)["back_color"].ToString();
-        float margin = objectData.typeAttr["margin"] == null ? 0 : (float)((JObject)objectData.typeAttr)["margin"];
-        float radious = objectData.typeAttr["radious"] == null ? 0 : (float)((JObject)objectData.typeAttr)["radious"];
-        int anchorType = objectData.typeAttr["anchor_type"] == null ? 3 : (int)((JObject)objectData.typeAttr)["anchor_type"];
+        string content = objectData.typeAttr["content"] == null ? "Text" : objectData.typeAttr["content"].ToString().UnicodeToString();
+        string colorStr = objectData.typeAttr["color"] == null ? "1,1,1,1" : objectData.typeAttr["color"].ToString();
+        string backColorStr = objectData.typeAttr["back_color"] == null ? "1,1,1,0" : objectData.typeAttr["back_color"].ToString();
+        float margin = objectData.typeAttr["margin"] == null ? 0 : (float)objectData.typeAttr["margin"];
+        float radious = objectData.typeAttr["radious"] == null ? 0 : (float)objectData.typeAttr["radious"];
+        int anchorType = objectData.typeAttr["anchor_type"] == null ? 3 : (int)objectData.typeAttr["anchor_type"];
 
 
         if (obj_type == "2d")
@@ -783,12 +783,12 @@ public class TypeAttribute : IObjAttribute
         string objName = objectData.resourceData.res_name;
         // The same defaults as text objects. The "button" case below swaps the "Text" default for
         // "OK".
-        string content = objectData.typeAttr["content"] != null ? ((JObject)objectData.typeAttr)["content"].ToString().UnicodeToString() : "Text";
-        string colorStr = objectData.typeAttr["color"] != null ? ((JObject)objectData.typeAttr)["color"].ToString() : "1,1,1,1";
-        string backColorStr = objectData.typeAttr["back_color"] != null ? ((JObject)objectData.typeAttr)["back_color"].ToString() : "1,1,1,0";
-        float margin = objectData.typeAttr["margin"] != null ? (float)((JObject)objectData.typeAttr)["margin"] : 0;
-        float radious = objectData.typeAttr["radious"] != null ? (float)((JObject)objectData.typeAttr)["radious"] : 0;
-        int anchorType = objectData.typeAttr["anchor_type"] != null ? (int)((JObject)objectData.typeAttr)["anchor_type"] : 3;
+        string content = objectData.typeAttr["content"] != null ? objectData.typeAttr["content"].ToString().UnicodeToString() : "Text";
+        string colorStr = objectData.typeAttr["color"] != null ? objectData.typeAttr["color"].ToString() : "1,1,1,1";
+        string backColorStr = objectData.typeAttr["back_color"] != null ? objectData.typeAttr["back_color"].ToString() : "1,1,1,0";
+        float margin = objectData.typeAttr["margin"] != null ? (float)objectData.typeAttr["margin"] : 0;
+        float radious = objectData.typeAttr["radious"] != null ? (float)objectData.typeAttr["radious"] : 0;
+        int anchorType = objectData.typeAttr["anchor_type"] != null ? (int)objectData.typeAttr["anchor_type"] : 3;
         switch (subType)
         {
             case "txt":
@@ -1260,7 +1260,7 @@ public class TypeAttribute : IObjAttribute
     private void Pharse_WebView(GameObject gameObject, ObjectData objectData)
     {
         string obj_type = objectData.generalAttr.obj_type;
-        string url = objectData.typeAttr["url"] != null ? ((JObject)objectData.typeAttr)["url"].ToString() : "https://www.start-page.example";
+        string url = objectData.typeAttr["url"] != null ? objectData.typeAttr["url"].ToString() : "https://www.start-page.example";
         float resolution = objectData.typeAttr["resolution"] != null ? (float)objectData.typeAttr["resolution"] : -1;
 
         if (obj_type == "2d")

@@ -147,7 +147,7 @@ public class ValvovexMaterial : MonoBehaviour
                 // are missing, the cast of null throws.
                 var rendererIndex = json["ren_idx"] != null ? (int)json["ren_idx"] : (int)json["rendererIndex"];
                 var materialIndex = json["mat_idx"] != null ? (int)json["mat_idx"] : (int)json["materialIndex"];
-                if (json["name"] != null && (string)json["name"].ToString() == unit.name && rendererIndex == unit.rendererIndex && materialIndex == unit.materialIndex)
+                if (json["name"] != null && json["name"].ToString() == unit.name && rendererIndex == unit.rendererIndex && materialIndex == unit.materialIndex)
                 {
                     // An unknown shader name gives a null shader from Shader.Find.
                     unit.SetShader(json["shader"].ToString());

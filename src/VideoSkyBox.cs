@@ -157,7 +157,7 @@ public class VideoSkybox : MonoBehaviour
             this.skyboxMat.shader = Shader.Find("Skybox/Panoramic");
             if (skyboxMat.HasProperty("_MainTex"))
             {
-                skyboxMat.SetTexture("_MainTex", (Texture)loadingTex);
+                skyboxMat.SetTexture("_MainTex", loadingTex);
             }
             skyboxType = SkyboxType.Loading;
         }
@@ -171,7 +171,7 @@ public class VideoSkybox : MonoBehaviour
             skyboxMat.shader = Shader.Find("Skybox/Panoramic");
             if (skyboxMat.HasProperty("_MainTex"))
             {
-                skyboxMat.SetTexture("_MainTex", (Texture)errorTex);
+                skyboxMat.SetTexture("_MainTex", errorTex);
             }
             skyboxType = SkyboxType.Error;
         }
@@ -187,11 +187,11 @@ public class VideoSkybox : MonoBehaviour
                 this.skyboxMat.shader = Shader.Find(shaderName);
                 if (skyboxMat.HasProperty("_MainTex"))
                 {
-                    skyboxMat.SetTexture("_MainTex", (Texture)renderTexture);
+                    skyboxMat.SetTexture("_MainTex", renderTexture);
                 }
                 else if (skyboxMat.HasProperty("_Tex"))
                 {
-                    skyboxMat.SetTexture("_Tex", (Texture)renderTexture);
+                    skyboxMat.SetTexture("_Tex", renderTexture);
                 }
 
                 skyboxType = SkyboxType.Panoramic;
@@ -210,8 +210,8 @@ public class VideoSkybox : MonoBehaviour
         {
             // The texture is sized from the first decoded frame, so this is only valid after
             // prepare. It is created once and reused for later urls whatever their size.
-            renderTexture = new RenderTexture((int)videoPlayer.texture.width,
-                (int)videoPlayer.texture.height, 16, RenderTextureFormat.ARGB32);
+            renderTexture = new RenderTexture(videoPlayer.texture.width,
+                videoPlayer.texture.height, 16, RenderTextureFormat.ARGB32);
         }
 
         videoPlayer.targetTexture = renderTexture;
@@ -388,11 +388,11 @@ public class VideoSkybox : MonoBehaviour
         {
             case "Panoramic":
                 skyboxMat.shader = Shader.Find("Skybox/Panoramic");
-                skyboxMat.SetTexture("_MainTex", (Texture)renderTexture);
+                skyboxMat.SetTexture("_MainTex", renderTexture);
                 break;
             case "Fourpiece":
                 skyboxMat.shader = Shader.Find("Skybox/Equi-Angular Cubemap Panorama");
-                skyboxMat.SetTexture("_Tex", (Texture)renderTexture);
+                skyboxMat.SetTexture("_Tex", renderTexture);
                 break;
         }
     }

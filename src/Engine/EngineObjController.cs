@@ -98,17 +98,17 @@ namespace Engine
             objController = new GameObject("ObjController");
             // The range selector and all three handles share one ObjController object, so a single
             // SetActive shows or hides every gizmo together.
-            rangeSelect = (RangeSelect)objController.AddComponent<RangeSelect>();
+            rangeSelect = objController.AddComponent<RangeSelect>();
             rangeSelect.transform.SetParent(main.transform);
             rangeSelect.SetUp(Camera.main, canvas, selectRange, canvas.GetComponent<RectTransform>(), BoxSelectionMethod.looseFitting);
 
-            positionHandle = (EnginePositionHandle)objController.AddComponent<EnginePositionHandle>();
+            positionHandle = objController.AddComponent<EnginePositionHandle>();
             positionHandle.sceneCamera = Camera.main;
 
-            scaleHandle = (EngineScaleHandle)objController.AddComponent<EngineScaleHandle>();
+            scaleHandle = objController.AddComponent<EngineScaleHandle>();
             scaleHandle.sceneCamera = Camera.main;
 
-            rotationHandle = (EngineRotationHandle)objController.AddComponent<EngineRotationHandle>();
+            rotationHandle = objController.AddComponent<EngineRotationHandle>();
             rotationHandle.sceneCamera = Camera.main;
 
             // The gizmos start hidden until something is selected. The move handle is the one
