@@ -125,13 +125,13 @@ public class GPSSetting : MonoBehaviour
     ///雙擊定位事件
     private void GpsDoubleClick(BaseEventData eventData)
     {
-        PointerEventData temp = eventData as PointerEventData;
+        PointerEventData pointerData = eventData as PointerEventData;
         // Only a double click places the marker; single clicks are ignored.
-        if (temp.clickCount == 2)
+        if (pointerData.clickCount == 2)
         {
             Vector2 location;
             RectTransform rect = onlineMap.GetComponent<RectTransform>();
-            Vector2 screenPoint = ((PointerEventData)temp).position;
+            Vector2 screenPoint = pointerData.position;
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out location))
             {
                 return;
