@@ -239,7 +239,7 @@ public class AddResource : MonoBehaviour
 
     private void OnAddTextToModelClick()
     {
-        var textToModelPopup = UICreator.Instance.CreateView("Popup/TextToModelPopup", 5, true) as TextToModelPopup;
+        var textToModelPopup = UICreator.Instance.CreateView("Popup/TextToModelPopup", ViewLayer.PopupLayer, true) as TextToModelPopup;
         textToModelPopup.Setup();
         CloseAddPanel();
     }
@@ -411,7 +411,7 @@ public class AddResource : MonoBehaviour
             var popupTransform = UICreator.Instance.uiRoot.Find("Popup/ExternalResourcePopup");
             if (popupTransform == null)
             {
-                externalResourcePopup = UICreator.Instance.CreateView("Popup/ExternalResourcePopup", 6, true) as ExternalResourcePopup;
+                externalResourcePopup = UICreator.Instance.CreateView("Popup/ExternalResourcePopup", ViewLayer.TopLayer, true) as ExternalResourcePopup;
                 // Moved to last sibling so it draws above the other views under the same parent.
                 externalResourcePopup.transform.SetAsLastSibling();
                 // Setup runs only for a newly created popup; a found one is just re-shown.

@@ -235,7 +235,7 @@ public class DisplayObjItem : MonoBehaviour {
             item.ObjectData.resourceData.main_type != "camera" &&
             item.ObjectData.resourceData.main_type != "module";
                 }).Select(item =>item.gameObject).ToList();
-        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         // Click-outside closing is paused while the popup is open and restored in both callbacks,
         // so a click in the popup does not close this panel.
         closeWhenClickOutside.enabled = false;

@@ -26,7 +26,7 @@ public class EditView : BasicUI
         base.Setup(OnSetup, OnDispose);
         leftPanel = UICreator.Instance.CreateView("Page/EditPage/LeftPanel", 2, true) as LeftPanel;
         rightPanel = UICreator.Instance.CreateView("Page/EditPage/RightPanel", 1, true) as RightPanel;
-        root2D = UICreator.Instance.CreateView("Page/EditPage/Root2D", 0, true) as Root2D;
+        root2D = UICreator.Instance.CreateView("Page/EditPage/Root2D", ViewLayer.PageLayer, true) as Root2D;
         scenePanel = UICreator.Instance.CreateView("Page/EditPage/ScenePanel", 2, true) as ScenePanel;
         headPanel = UICreator.Instance.CreateView("Page/EditPage/HeadPanel", 3, true) as HeadPanel;
         engineMain = new GameObject("Engine").AddComponent<Engine.EngineMain>();

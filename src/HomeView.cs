@@ -220,7 +220,7 @@ public class HomeView : BasicUI
                     {
                         Loading.Instance.Remove();
 
-                        var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                        var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                         popup.Setup(new JObject()
                         {
                             {"title", "Generic/TitleError"},
@@ -240,7 +240,7 @@ public class HomeView : BasicUI
                 {
                     Loading.Instance.Remove();
 
-                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                     popup.Setup(new JObject()
                     {
                         {"title", "Generic/TitleError"},
@@ -259,7 +259,7 @@ public class HomeView : BasicUI
                 {
                     Loading.Instance.Remove();
 
-                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                     popup.Setup(new JObject()
                     {
                         {"title", "Generic/TitleError"},
@@ -278,7 +278,7 @@ public class HomeView : BasicUI
                 {
                     Loading.Instance.Remove();
 
-                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                     popup.Setup(new JObject()
                     {
                         {"title", "Generic/TitleError"},
@@ -297,7 +297,7 @@ public class HomeView : BasicUI
                 {
                     Loading.Instance.Remove();
 
-                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                     popup.Setup(new JObject()
                     {
                         {"title", "Generic/TitleError"},
@@ -317,7 +317,7 @@ public class HomeView : BasicUI
                     Loading.Instance.Remove();
                     LogFile.Instance.WriteLog(e.Message, true);
 
-                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                    var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                     popup.Setup(new JObject()
                     {
                         {"title", "Generic/TitleError"},
@@ -337,7 +337,7 @@ public class HomeView : BasicUI
             {
                 Loading.Instance.Remove();
 
-                var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 popup.Setup(new JObject()
                 {
                     { "title", "Generic/TitleError"},

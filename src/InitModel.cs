@@ -91,7 +91,7 @@ public class InitModel
             { "installer_x64",newsJSON["installer_x64"].ToString()},
             { "installer_x86",newsJSON["installer_x86"].ToString()}
         };
-        (UICreator.Instance.CreateView("Popup/UpdateVersionPopup", 5, true) as UpdateVersionPopup).Setup(data);
+        (UICreator.Instance.CreateView("Popup/UpdateVersionPopup", ViewLayer.PopupLayer, true) as UpdateVersionPopup).Setup(data);
     }
 
     public void Dispose()

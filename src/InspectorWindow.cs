@@ -1003,7 +1003,7 @@ public class InspectorWindow : MonoBehaviour
 
         // In 2D view the replacement choices are limited to video, image and text. An empty filter
         // list is passed in 3D.
-        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        SelectPopup popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         List<string> filterTypes = new List<string>();
         if (EngineStatus.CurrentViewMode == Mode.Mode2D)
         {

@@ -83,7 +83,7 @@ public class MaterialEditor : CanFoldEditor
                     }
                     else
                     {
-                        MaterialPopup materialPopup = UICreator.Instance.CreateView("Popup/MaterialPopup/MaterialPopup", 5, true) as MaterialPopup;
+                        MaterialPopup materialPopup = UICreator.Instance.CreateView("Popup/MaterialPopup/MaterialPopup", ViewLayer.PopupLayer, true) as MaterialPopup;
                         // SelectMat runs only after Setup has finished, and it reaches the new
                         // popup through the static MaterialPopup.popup rather than the local
                         // variable.
@@ -140,7 +140,7 @@ public class MaterialEditor : CanFoldEditor
         {
             if (MaterialPopup.popup == null)
             {
-                MaterialPopup materialPopup = UICreator.Instance.CreateView("Popup/MaterialPopup/MaterialPopup", 5, true) as MaterialPopup;
+                MaterialPopup materialPopup = UICreator.Instance.CreateView("Popup/MaterialPopup/MaterialPopup", ViewLayer.PopupLayer, true) as MaterialPopup;
                 await materialPopup.Setup();
             }
             else

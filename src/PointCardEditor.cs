@@ -393,7 +393,7 @@ public class PointCardEditor : CanFoldEditor
     private  void AddPoint()
     {
         //选择资源
-        var selectPanel = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        var selectPanel = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 
         //对资源根据特征值进行分类
         List<string> Type = new List<string>();
@@ -529,7 +529,7 @@ public class PointCardEditor : CanFoldEditor
     private void AddBackground()
     {
         //选择资源
-        var selectPanel = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        var selectPanel = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 
         //对资源根据特征值进行分类
         List<string> Type = new List<string>();
@@ -639,7 +639,7 @@ public class PointCardEditor : CanFoldEditor
     private void ChangeBackground()
     {
         //选择资源
-        var selectPanel = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        var selectPanel = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 
         //对资源根据特征值进行分类
         List<string> Type = new List<string>();

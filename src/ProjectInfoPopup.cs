@@ -316,7 +316,7 @@ public class ProjectInfoPopup : BasicUI
 
     private void SwitchTarget()
     {
-        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 6, true) as SelectPopup;
+        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.TopLayer, true) as SelectPopup;
 
         List<string> filterList = new List<string> { "target" };
 

@@ -159,7 +159,7 @@ public class ProjectItem : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
             {
                 Loading.Instance.Remove();
 
-                var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", 5, true) as AlarmPopup;
+                var popup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
                 popup.Setup(new Newtonsoft.Json.Linq.JObject()
                 {
                     {"title", "Generic/TitleError"},

@@ -135,7 +135,7 @@ public class QuestionConfigEditor : MonoBehaviour
     /// </summary>
     private void SelectResource(MainType type, Action<UnitData> callback)
     {
-        var popup = UICreator.Instance.CreateView("Popup/SelectPopup", 5) as SelectPopup;
+        var popup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer) as SelectPopup;
         popup.SetUp(new List<string>() { type.ToString() }, null, new List<GameObject>(),
             (unitData) =>
             {

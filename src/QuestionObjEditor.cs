@@ -499,7 +499,7 @@ public class QuestionObjEditor : MonoBehaviour
     {
         // The popup is limited to the chosen MainType name; the second callback does nothing on
         // purpose.
-        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
         selectPopup.cancelBtn.gameObject.SetActive(true);
         selectPopup.CloseBtn.gameObject.SetActive(false);
 

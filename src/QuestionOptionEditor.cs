@@ -479,7 +479,7 @@ public class QuestionOptionEditor : MonoBehaviour
     }
     void SelectResource(MainType type, Action<UnitData> callback)
     {
-        var selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+        var selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 
         List<string> mainTypes = new List<string>();
         mainTypes.Add(type.ToString());

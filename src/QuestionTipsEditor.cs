@@ -142,7 +142,7 @@ public class QuestionTipsEditor : MonoBehaviour
     /// </summary>
     void SelectResource(MainType type, Action<UnitData> callback)
     {
-        SelectPopup view = UICreator.Instance.CreateView("Popup/" + "SelectPopup", 5, true) as SelectPopup;
+        SelectPopup view = UICreator.Instance.CreateView("Popup/" + "SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 
         view.cancelBtn.gameObject.SetActive(true);
         view.CloseBtn.gameObject.SetActive(false);

@@ -271,7 +271,7 @@ public class QuizEditor : CanFoldEditor
 
         triggerBtn.onClick.AddListener(() =>
         {
-            var panel = UICreator.Instance.CreateView("Popup/QuizTriggerPopup", 6, true) as QuizTriggerPopup;
+            var panel = UICreator.Instance.CreateView("Popup/QuizTriggerPopup", ViewLayer.TopLayer, true) as QuizTriggerPopup;
             // module.trigger changes only when the popup invokes this callback.
             panel.Setup(module, trigger =>
             {

@@ -172,7 +172,7 @@ public class SceneEditor : CanFoldEditor
 						}
 						return;
 					}
-					SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5,
+					SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer,
 						true) as SelectPopup;
 					var selectTypes = new List<string>(){MainType.target.ToString()};
 					selectPopup.SetUp(selectTypes, null, new List<GameObject>(),
@@ -269,7 +269,7 @@ public class SceneEditor : CanFoldEditor
 						skyboxResObj.SetActive(EngineStatus.currentSceneData.environment.scene_skybox_res_id != "camera");
 					}
 					else {
-						SelectPopup selectPopup1 = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+						SelectPopup selectPopup1 = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 						var selectTypes1 = new List<string>(){MainType.spherical_image.ToString(), MainType.spherical_video.ToString()};
 						selectPopup1.SetUp(selectTypes1,null,new List<GameObject>(),
 							async (unitData) =>
@@ -410,7 +410,7 @@ public class SceneEditor : CanFoldEditor
 				return;
 			if (value == 0)
 			{
-				SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+				SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 				var selectTypes = new List<string>(){MainType.spherical_image.ToString(), MainType.spherical_video.ToString()};
 				selectPopup.SetUp(selectTypes,null,new List<GameObject>(),
 					async (unitData) =>
@@ -450,7 +450,7 @@ public class SceneEditor : CanFoldEditor
 	{
 		if (EngineStatus.currentSceneData.info.type == "ar")
 		{
-			SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+			SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 			var selectTypes = new List<string>(){MainType.target.ToString()};
 			selectPopup.SetUp(selectTypes, null, new List<GameObject>(),
 				async (unitData) =>
@@ -500,7 +500,7 @@ public class SceneEditor : CanFoldEditor
 		}
 		else if (EngineStatus.currentSceneData.info.type == "vr")
 		{
-			SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5, true) as SelectPopup;
+			SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer, true) as SelectPopup;
 			var selectTypes = new List<string>(){MainType.spherical_image.ToString(), MainType.spherical_video.ToString()};
 			selectPopup.SetUp(selectTypes,null,new List<GameObject>(),async (unitData) =>
 				{

@@ -247,7 +247,7 @@ public class TTSItem : MonoBehaviour
         // Only objects whose main type is "text" and which are not already bound are listed.
         List<GameObject> gameObjects = Engine.EngineObject.objects.Where(item => !objIDs.Contains(item.ObjectData.generalAttr.obj_id) && item.ObjectData.resourceData.main_type == "text").Select(item => item.gameObject).ToList();
 
-        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", 5) as SelectPopup;
+        SelectPopup selectPopup = UICreator.Instance.CreateView("Popup/SelectPopup", ViewLayer.PopupLayer) as SelectPopup;
 
         // Outside-click closing stays off while the popup is open, so picking in the popup does
         // not close this panel; both callbacks turn it back on.

@@ -134,7 +134,7 @@ public class StartupTests : ProgramTest
     {
         InitPage.Started();
         var data = new JObject(release) { ["need_update"] = needUpdate };
-        var popup = UICreator.Instance.CreateView("Popup/UpdateVersionPopup", 5, true) as UpdateVersionPopup;
+        var popup = UICreator.Instance.CreateView("Popup/UpdateVersionPopup", ViewLayer.PopupLayer, true) as UpdateVersionPopup;
         popup.Setup(data);
         return popup;
     }
