@@ -273,10 +273,10 @@ public class TextObjEditor : CanFoldEditor
         int r = (int)(color.r*255);
         int g = (int)(color.g*255);
         int b = (int)(color.b*255);
-        var hstr = r.ToString("X2");
+        var rstr = r.ToString("X2");
         var gstr = g.ToString("X2");
         var bstr = b.ToString("X2");
-        return hstr + gstr + bstr;
+        return rstr + gstr + bstr;
     }
 
     /// <summary>
