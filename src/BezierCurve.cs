@@ -237,56 +237,56 @@ public class BezierCurve : MonoBehaviour
             pos3 = pos1 + new Vector3(1f, 0f, 0f);
 
         var pointIndex = index;
-        var tmp1Normal = Vector3.one;
-        var tmp2Normal = Vector3.one;
-        var tmp1Pos = Vector3.one;
-        var tmp2Pos = Vector3.one;
+        var forward1 = Vector3.one;
+        var forward2 = Vector3.one;
+        var up1 = Vector3.one;
+        var up2 = Vector3.one;
 
         // Two consecutive frames are needed. Each frame is a forward direction between samples and
         // an up direction taken from the stored up points.
         if (pointIndex < cells[i].pointsToNext.Count - 2)
         {
-            tmp1Normal = cells[i].pointsToNext[pointIndex + 1] - cells[i].pointsToNext[pointIndex];
-            tmp2Normal = cells[i].pointsToNext[pointIndex + 2] - cells[i].pointsToNext[pointIndex + 1];
-            tmp1Pos = cells[i].normalVector[pointIndex] - cells[i].pointsToNext[pointIndex];
-            tmp2Pos = cells[i].normalVector[pointIndex + 1] - cells[i].pointsToNext[pointIndex + 1];
+            forward1 = cells[i].pointsToNext[pointIndex + 1] - cells[i].pointsToNext[pointIndex];
+            forward2 = cells[i].pointsToNext[pointIndex + 2] - cells[i].pointsToNext[pointIndex + 1];
+            up1 = cells[i].normalVector[pointIndex] - cells[i].pointsToNext[pointIndex];
+            up2 = cells[i].normalVector[pointIndex + 1] - cells[i].pointsToNext[pointIndex + 1];
         }
         else if (pointIndex == cells[i].pointsToNext.Count - 2)
         {
-            tmp1Normal = cells[i].pointsToNext[pointIndex + 1] - cells[i].pointsToNext[pointIndex];
-            tmp1Pos = cells[i].normalVector[pointIndex] - cells[i].pointsToNext[pointIndex];
+            forward1 = cells[i].pointsToNext[pointIndex + 1] - cells[i].pointsToNext[pointIndex];
+            up1 = cells[i].normalVector[pointIndex] - cells[i].pointsToNext[pointIndex];
 
             if (cells[j].pointsToNext.Count > 1)
             {
-                tmp2Normal = cells[j].pointsToNext[1] - cells[i].pointsToNext[pointIndex + 1];
-                tmp2Pos = cells[i].normalVector[pointIndex + 1] - cells[i].pointsToNext[pointIndex + 1];
+                forward2 = cells[j].pointsToNext[1] - cells[i].pointsToNext[pointIndex + 1];
+                up2 = cells[i].normalVector[pointIndex + 1] - cells[i].pointsToNext[pointIndex + 1];
             }
             else
             {
-                tmp2Normal = tmp1Normal;
-                tmp2Pos = tmp1Pos;
+                forward2 = forward1;
+                up2 = up1;
             }
         }
         else if (pointIndex == cells[i].pointsToNext.Count - 1)
         {
             if (cells[j].pointsToNext.Count > 1)
             {
-                tmp1Normal = cells[j].pointsToNext[1] - cells[j].pointsToNext[0];
-                tmp2Normal = cells[j].pointsToNext[2] - cells[j].pointsToNext[1];
-                tmp1Pos = cells[j].normalVector[0] - cells[j].pointsToNext[0];
-                tmp2Pos = cells[j].normalVector[1] - cells[j].pointsToNext[1];
+                forward1 = cells[j].pointsToNext[1] - cells[j].pointsToNext[0];
+                forward2 = cells[j].pointsToNext[2] - cells[j].pointsToNext[1];
+                up1 = cells[j].normalVector[0] - cells[j].pointsToNext[0];
+                up2 = cells[j].normalVector[1] - cells[j].pointsToNext[1];
             }
             else
             {
-                tmp1Normal = cells[i].pointsToNext[pointIndex] - cells[i].pointsToNext[pointIndex - 1];
-                tmp2Normal = tmp1Normal;
-                tmp1Pos = cells[i].normalVector[pointIndex - 1] - cells[i].pointsToNext[pointIndex - 1];
-                tmp2Pos = tmp1Pos;
+                forward1 = cells[i].pointsToNext[pointIndex] - cells[i].pointsToNext[pointIndex - 1];
+                forward2 = forward1;
+                up1 = cells[i].normalVector[pointIndex - 1] - cells[i].pointsToNext[pointIndex - 1];
+                up2 = up1;
             }
         }
 
-        var q = Quaternion.LookRotation(tmp1Normal, tmp1Pos);
-        var q2 = Quaternion.LookRotation(tmp2Normal, tmp2Pos);
+        var q = Quaternion.LookRotation(forward1, up1);
+        var q2 = Quaternion.LookRotation(forward2, up2);
         // Blend weight: how far the exact position lies from pos1 relative to the distance to the
         // next sample. About 0 at pos1 and about 1 at pos3.
         var angle = Vector3.Distance(pos2, pos1) / Vector3.Distance(pos3, pos1);
