@@ -118,8 +118,8 @@ public class AnimationEditor : CanFoldEditor
                 }
                 else
                 {
-                    startTimeInputField.text = ((float)(RelativeFrameRate() * AnimationManager.animationList[i].startTime)).ToString();
-                    endTimeInputField.text = ((float)(RelativeFrameRate() * AnimationManager.animationList[i].endTime)).ToString();
+                    startTimeInputField.text = (RelativeFrameRate() * AnimationManager.animationList[i].startTime).ToString();
+                    endTimeInputField.text = (RelativeFrameRate() * AnimationManager.animationList[i].endTime).ToString();
                 }
             }
         }
@@ -257,8 +257,8 @@ public class AnimationEditor : CanFoldEditor
         }
         else
         {
-            startTimeInputField.text = ((float)(RelativeFrameRate() * current.startTime)).ToString();
-            endTimeInputField.text = ((float)(RelativeFrameRate() * current.endTime)).ToString();
+            startTimeInputField.text = (RelativeFrameRate() * current.startTime).ToString();
+            endTimeInputField.text = (RelativeFrameRate() * current.endTime).ToString();
         }
 
         startTimeInputField.onEndEdit.AddListener(SetStartTime);
@@ -325,11 +325,11 @@ public class AnimationEditor : CanFoldEditor
         }
         else
         {
-            startTimeInputField.text = ((float)(RelativeFrameRate() * current.startTime)).ToString();
-            endTimeInputField.text = ((float)(RelativeFrameRate() * current.endTime)).ToString();
+            startTimeInputField.text = (RelativeFrameRate() * current.startTime).ToString();
+            endTimeInputField.text = (RelativeFrameRate() * current.endTime).ToString();
             foreach (AnimationData data in AnimationManager.animationList)
             {
-                UpdateAnimationItem(data.uid, data.clipName, (float)(data.startTime * RelativeFrameRate()), (float)(data.endTime * RelativeFrameRate()));
+                UpdateAnimationItem(data.uid, data.clipName, data.startTime * RelativeFrameRate(), data.endTime * RelativeFrameRate());
                 data.SetFrameRate(current.overrideFrameRate);
             }
         }
@@ -505,9 +505,9 @@ public class AnimationEditor : CanFoldEditor
         }
         else
         {
-            endTimeInputField.text = ((float)(RelativeFrameRate() * targetAnimation[current.animationName].length)).ToString();
+            endTimeInputField.text = (RelativeFrameRate() * targetAnimation[current.animationName].length).ToString();
             SetStartTime("0.0");
-            SetEndTime(((float)(RelativeFrameRate() * targetAnimation[current.animationName].length)).ToString());
+            SetEndTime((RelativeFrameRate() * targetAnimation[current.animationName].length).ToString());
         }
         startTimeInputField.onEndEdit.AddListener(SetStartTime);
         endTimeInputField.onEndEdit.AddListener(SetEndTime);
@@ -691,8 +691,8 @@ public class AnimationEditor : CanFoldEditor
             animationName.options.Add(option);
             // The fields are rewritten from current, which is unchanged. Any edits made in the
             // fields without committing are therefore dropped.
-            startTimeInputField.text = current.overrideFrameRate != 1 ? ((int)(current.startTime * RelativeFrameRate())).ToString() : ((float)(current.startTime * RelativeFrameRate())).ToString();
-            endTimeInputField.text = current.overrideFrameRate != 1 ? ((int)(current.endTime * RelativeFrameRate())).ToString() : ((float)(current.endTime * RelativeFrameRate())).ToString();
+            startTimeInputField.text = current.overrideFrameRate != 1 ? ((int)(current.startTime * RelativeFrameRate())).ToString() : (current.startTime * RelativeFrameRate()).ToString();
+            endTimeInputField.text = current.overrideFrameRate != 1 ? ((int)(current.endTime * RelativeFrameRate())).ToString() : (current.endTime * RelativeFrameRate()).ToString();
             newAnimationName.text = "";
             if (AnimationManager.animationList.Count > 1)
             {
@@ -734,8 +734,8 @@ public class AnimationEditor : CanFoldEditor
         }
         else
         {
-            startTimeInputField.text = ((float)(current.startTime * RelativeFrameRate())).ToString();
-            endTimeInputField.text = ((float)(current.endTime * RelativeFrameRate())).ToString();
+            startTimeInputField.text = (current.startTime * RelativeFrameRate()).ToString();
+            endTimeInputField.text = (current.endTime * RelativeFrameRate()).ToString();
         }
         startTimeInputField.onEndEdit.AddListener(SetStartTime);
         endTimeInputField.onEndEdit.AddListener(SetEndTime);

@@ -187,13 +187,13 @@ public class ExternalResourceInfoPage : MonoBehaviour
                 if (tex.width >= tex.height)
                 {
                     var ratio = ((float)tex.width) / ((float)tex.height);
-                    var rat = ((float)realSize.y) / ((float)realSize.x);
+                    var rat = realSize.y / realSize.x;
                     realSize.x = realSize.x * ratio * rat;
                 }
                 else
                 {
                     var ratio = ((float)tex.height) / ((float)tex.width);
-                    var rat = ((float)realSize.x) / ((float)realSize.y);
+                    var rat = realSize.x / realSize.y;
                     realSize.y = realSize.y * ratio * rat;
                 }
 

@@ -88,7 +88,7 @@ public class MemoryRecorder : MonoBehaviour
         memory += GLTFComponent.Instance.gLTFAnimationMemoryCatcher.TryGetMemoryRecord(res_id);
 
         // Stored in MB: 3,145,728 bytes becomes 3.0.
-        objMemoryDic[obj] = (float)(memory / 1024f / 1024);
+        objMemoryDic[obj] = memory / 1024f / 1024;
         OnTotleMemoryChange?.Invoke(objMemoryDic.Sum(item => item.Value));
     }
 
@@ -490,6 +490,6 @@ public class MemoryRecorder : MonoBehaviour
             memory += Profiler.GetRuntimeMemorySizeLong(item.sprite.texture);
         }
 
-        Debug.LogWarning(((float)(memory / 1024f / 1024)).ToString() + " MB");
+        Debug.LogWarning((memory / 1024f / 1024).ToString() + " MB");
     }
 }

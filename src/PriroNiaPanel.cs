@@ -187,19 +187,19 @@ public class PriroNiaPanel : MonoBehaviour
                 }
                 else if (value < 51)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (1 + ((float)((value) - 6f) / 45f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (1 + (((value) - 6f) / 45f)));
                 }
                 else if (value < 101)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (2 + ((float)((value) - 51f) / 50f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (2 + (((value) - 51f) / 50f)));
                 }
                 else if (value < 401)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (3 + ((float)((value) - 101f) / 300f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (3 + (((value) - 101f) / 300f)));
                 }
                 else if (value < 701)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (4 + ((float)((value) - 401f) / 300f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (4 + (((value) - 401f) / 300f)));
                 }
                 else
                 {
@@ -214,19 +214,19 @@ public class PriroNiaPanel : MonoBehaviour
                 }
                 else if (value < 51)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (1 + ((float)((value) - 6f) / 45f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (1 + (((value) - 6f) / 45f)));
                 }
                 else if (value < 101)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (2 + ((float)((value) - 51f) / 50f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (2 + (((value) - 51f) / 50f)));
                 }
                 else if (value < 401)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (3 + ((float)((value) - 101f) / 300f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (3 + (((value) - 101f) / 300f)));
                 }
                 else if (value < 701)
                 {
-                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (4 + ((float)((value) - 401f) / 300f)));
+                    illuminationImg.rectTransform.sizeDelta = new Vector2(illuminationImg.rectTransform.sizeDelta.x, 30.8f * (4 + (((value) - 401f) / 300f)));
                 }
                 else
                 {
@@ -312,15 +312,15 @@ public class PriroNiaPanel : MonoBehaviour
         }
         else if (value < 121)
         {
-            waterLevleImg.rectTransform.sizeDelta = new Vector2(waterLevleImg.rectTransform.sizeDelta.x, 32f * (1 + ((float)((value) - 61f) / 60f)));
+            waterLevleImg.rectTransform.sizeDelta = new Vector2(waterLevleImg.rectTransform.sizeDelta.x, 32f * (1 + (((value) - 61f) / 60f)));
         }
         else if (value < 181)
         {
-            waterLevleImg.rectTransform.sizeDelta = new Vector2(waterLevleImg.rectTransform.sizeDelta.x, 32f * (2 + ((float)((value) - 121f) / 60f)));
+            waterLevleImg.rectTransform.sizeDelta = new Vector2(waterLevleImg.rectTransform.sizeDelta.x, 32f * (2 + (((value) - 121f) / 60f)));
         }
         else if (value < 241)
         {
-            waterLevleImg.rectTransform.sizeDelta = new Vector2(waterLevleImg.rectTransform.sizeDelta.x, 32f * (3 + ((float)((value) - 181f) / 60f)));
+            waterLevleImg.rectTransform.sizeDelta = new Vector2(waterLevleImg.rectTransform.sizeDelta.x, 32f * (3 + (((value) - 181f) / 60f)));
         }
         else
         {

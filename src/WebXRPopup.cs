@@ -222,10 +222,10 @@ public class WebXRPopup : BasicUI
         // 672x672.
         if(layoutElement.minWidth / layoutElement.minHeight > (float)coverTex.width/(float)coverTex.height)
         {
-            projectCoverImage.rectTransform.sizeDelta = new Vector2(layoutElement.minWidth, layoutElement.minWidth * (float)((float)coverTex.height/(float)coverTex.width));
+            projectCoverImage.rectTransform.sizeDelta = new Vector2(layoutElement.minWidth, layoutElement.minWidth * ((float)coverTex.height/(float)coverTex.width));
         }else if(layoutElement.minWidth / layoutElement.minHeight < (float)coverTex.width / (float)coverTex.height)
         {
-            projectCoverImage.rectTransform.sizeDelta = new Vector2(layoutElement.minHeight * (float)((float)coverTex.width / (float)coverTex.height), layoutElement.minHeight);
+            projectCoverImage.rectTransform.sizeDelta = new Vector2(layoutElement.minHeight * ((float)coverTex.width / (float)coverTex.height), layoutElement.minHeight);
         }
         else
         {

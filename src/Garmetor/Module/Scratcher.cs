@@ -65,8 +65,8 @@ namespace Garmetor.Module{
             // Brush is 40 texels on the longer axis and scaled down on the other by the aspect
             // ratio, divided by lossy scale so it stays the same size on screen.
             brushSize = new Vector2(
-                            (float)40 * (ratioHeight ? 1 : (float)tex.height / tex.width) * (1/scratcherTran.lossyScale.x), 
-                            (float)40 * (ratioHeight ? (float)tex.height / tex.width : 1) * (1/scratcherTran.lossyScale.y)) * brushScale;
+                            40 * (ratioHeight ? 1 : (float)tex.height / tex.width) * (1/scratcherTran.lossyScale.x), 
+                            40 * (ratioHeight ? (float)tex.height / tex.width : 1) * (1/scratcherTran.lossyScale.y)) * brushScale;
 
             // Nearly transparent rather than zero alpha, yet still below the 0.5 cut-off, so
             // cleared pixels never count again.
@@ -142,8 +142,8 @@ namespace Garmetor.Module{
                                 scratcherTran.sizeDelta.x * scratcherTran.lossyScale.x / 2.0f, 
                                 scratcherTran.sizeDelta.y * scratcherTran.lossyScale.y / 2.0f);
                 brushSize = new Vector2(
-                                (float)40 * (ratioHeight ? 1 : (float)tex.height / tex.width) * (1f/scratcherTran.lossyScale.x), 
-                                (float)40 * (ratioHeight ? (float)tex.height / tex.width : 1) * (1f/scratcherTran.lossyScale.y)) * brushScale;
+                                40 * (ratioHeight ? 1 : (float)tex.height / tex.width) * (1f/scratcherTran.lossyScale.x), 
+                                40 * (ratioHeight ? (float)tex.height / tex.width : 1) * (1f/scratcherTran.lossyScale.y)) * brushScale;
                 ResizeAward();
             }
         }
@@ -252,7 +252,7 @@ namespace Garmetor.Module{
                 for (int x = startX - (int)point.x; x < endX - point.x; ++x) {
                     // The ellipse test uses brushSize/2 as its radii, inside the clamped box, and
                     // only opaque pixels lower the rate, so each one is counted once.
-                    if (((float)(x * x) / (float)(brushSize.x * brushSize.x / 4) + (float)(y * y) / (float)(brushSize.y * brushSize.y / 4) <= 1.0f) && tex.GetPixel(x + (int)point.x,y + (int)point.y).a > 0.5f) {
+                    if (((float)(x * x) / (brushSize.x * brushSize.x / 4) + (float)(y * y) / (brushSize.y * brushSize.y / 4) <= 1.0f) && tex.GetPixel(x + (int)point.x,y + (int)point.y).a > 0.5f) {
                         scratcherRate -= (1.0d / (tex.width * tex.height)) * scratcherScale * 100.0d;
                         tex.SetPixel(x + (int)point.x, y + (int)point.y, removeColor);
                         
