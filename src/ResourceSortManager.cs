@@ -108,8 +108,8 @@ public class ResourceSortManager
                     // This debug switch also writes the array to a text file on the desktop.
                     if (HyperComment.Instance.print_sort_table)
                     {
-                        string axx = buff.ToString();
-                        System.IO.File.WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "JArrayOutput.txt"), axx);
+                        string sortTableText = buff.ToString();
+                        System.IO.File.WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "JArrayOutput.txt"), sortTableText);
                     }
 
                     // The callback waits for the upload to finish, so the caller resumes only
@@ -155,8 +155,8 @@ public class ResourceSortManager
         {
             if (HyperComment.Instance.print_sort_table)
             {
-                string axx = newList.ToString();
-                System.IO.File.WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "JArrayOutput.txt"), axx);
+                string sortTableText = newList.ToString();
+                System.IO.File.WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "JArrayOutput.txt"), sortTableText);
             }
 
             await APISender.Instance.UploadSort(User.Instance.ID, newList);

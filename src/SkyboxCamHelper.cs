@@ -67,8 +67,8 @@ public class SkyboxCamHelper
     {
         // Half the screen: 1920x1080 gives 960x540, with a 24-bit depth buffer.
         renderTexture = new RenderTexture(Screen.width / 2, Screen.height / 2, 24);
-        GameObject tmp = new GameObject("SkyboxCam");
-        skyboxCam = tmp.AddComponent<Camera>();
+        GameObject skyboxCamObject = new GameObject("SkyboxCam");
+        skyboxCam = skyboxCamObject.AddComponent<Camera>();
         // A culling mask of 0 draws no objects, only the skybox clear.
         skyboxCam.cullingMask = 0;
         skyboxCam.clearFlags = CameraClearFlags.Skybox;
@@ -81,10 +81,10 @@ public class SkyboxCamHelper
         Debug.Log(skyboxCam.fieldOfView);
         Debug.Log(maincam.fieldOfView);
         // With a zero local position and rotation it shares the main camera's view direction.
-        tmp.transform.SetParent(maincam.transform);
-        tmp.transform.localPosition = Vector3.zero;
-        tmp.transform.localScale = Vector3.zero;
-        tmp.transform.localEulerAngles = Vector3.zero;
+        skyboxCamObject.transform.SetParent(maincam.transform);
+        skyboxCamObject.transform.localPosition = Vector3.zero;
+        skyboxCamObject.transform.localScale = Vector3.zero;
+        skyboxCamObject.transform.localEulerAngles = Vector3.zero;
     }
 
     /// <summary>

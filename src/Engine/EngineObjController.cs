@@ -153,9 +153,9 @@ namespace Engine
             // Scaling a camera is not allowed. If a camera is selected in resize mode, the mode
             // drops back to select and the handle update is skipped.
             if (EngineSelection.GetTargetsIncludeCam().Length != 0)
-                foreach (var tet in EngineSelection.GetTargetsIncludeCam())
+                foreach (var target in EngineSelection.GetTargetsIncludeCam())
                 {
-                    if (tet.gameObject.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "camera" && EngineStatus.MouseMode == MouseMode.resizeMode)
+                    if (target.gameObject.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "camera" && EngineStatus.MouseMode == MouseMode.resizeMode)
                     {
                         SelectObject();
                         return;
@@ -252,9 +252,9 @@ namespace Engine
                 return;
 
             if (EngineSelection.GetTargetsIncludeCam().Length != 0)
-                foreach (var tet in EngineSelection.GetTargetsIncludeCam())
+                foreach (var target in EngineSelection.GetTargetsIncludeCam())
                 {
-                    if (tet.gameObject.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "camera" && EngineStatus.MouseMode == MouseMode.resizeMode)
+                    if (target.gameObject.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "camera" && EngineStatus.MouseMode == MouseMode.resizeMode)
                     {
                         SelectObject();
                         return;
@@ -425,11 +425,11 @@ namespace Engine
             {
                 if (EngineSelection.GetTargetsIncludeCam().Length != 0)
                 {
-                    foreach (var tet in EngineSelection.GetTargetsIncludeCam())
+                    foreach (var target in EngineSelection.GetTargetsIncludeCam())
                     {
                         // Any selected camera cancels resize mode by switching back to select
                         // mode. That re-enters this handler, which disables all handles.
-                        if (tet.gameObject.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "camera")
+                        if (target.gameObject.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "camera")
                         {
                             SelectObject();
                             return;
