@@ -981,14 +981,12 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
         if (mode == Mode.Mode3D)
         {
             if (id >= hierarchyItemDatas3D.Count) return null;
-            var hierarchyItemData = hierarchyItemDatas3D[id];
-            return hierarchyItemData;
+            return hierarchyItemDatas3D[id];
         }
         else if (mode == Mode.Mode2D)
         {
             if (id >= hierarchyItemDatas2D.Count) return null;
-            var hierarchyItemData = hierarchyItemDatas2D[id];
-            return hierarchyItemData;
+            return hierarchyItemDatas2D[id];
         }
         return null;
     }

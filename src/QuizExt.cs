@@ -123,7 +123,6 @@ public class QuizExt
 
     private void UpdateLocalFileTagFromProjectData(ref bool isLocalFile)
     {
-        var projectData = EngineStatus.currentProjectData;
     }
     private void SetUpChangeHandler(GameObject obj, GameObject target, bool is3D, Transform parentTransform, QuizItem.OptionToggleAlignment alignment)
     {

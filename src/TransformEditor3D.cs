@@ -334,11 +334,6 @@ public class TransformEditor3D : CanFoldEditor
         y = targetTransform.localPosition.y;
         z = targetTransform.localPosition.z;
 
-        float rotationX, roatationY, rotationZ;
-        rotationX = targetTransform.localRotation.x;
-        roatationY = targetTransform.localRotation.y;
-        rotationZ = targetTransform.localRotation.z;
-
         float scalex, scaley, scalez;
         scalex = 0; scaley = 0; scalez = 0;
         scalex = targetTransform.localScale.x;
