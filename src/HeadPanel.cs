@@ -310,15 +310,15 @@ public class HeadPanel : BasicUI
                 {
                     try
                     {
-                    Debug.Log(projectData.ToJson());
-                    Loading.Instance.Modify(80f, "正在烤土司", 0f);
-                    // An imported file keeps its own project data, but ownership is moved to the
-                    // current user before it is opened.
-                    projectData.user_id = User.Instance.ID;
-                    Loading.Instance.Modify(100f, "正在擦餐桌", 0f);
-                    await mediator.OpenProject(projectData);
-                    projectNameInputFieldPlus.text = projectData.proj_name.UnicodeToString();
-                    Loading.Instance.Remove();
+                        Debug.Log(projectData.ToJson());
+                        Loading.Instance.Modify(80f, "正在烤土司", 0f);
+                        // An imported file keeps its own project data, but ownership is moved to the
+                        // current user before it is opened.
+                        projectData.user_id = User.Instance.ID;
+                        Loading.Instance.Modify(100f, "正在擦餐桌", 0f);
+                        await mediator.OpenProject(projectData);
+                        projectNameInputFieldPlus.text = projectData.proj_name.UnicodeToString();
+                        Loading.Instance.Remove();
                     }
                     catch (Exception openEx)
                     {
