@@ -2,6 +2,7 @@ using Garmetor.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -747,15 +748,15 @@ public class MaterialSerializer
                 case "Color":
                     // Colors and vectors are stored as comma-joined components, for example
                     // "1,0.5,0,1", and are read back with AsColor and AsVec4.
-                    propertyJson.Add("value", property._color.r.ToString() + "," + property._color.g.ToString() + "," + property._color.b.ToString() + "," + property._color.a.ToString());
+                    propertyJson.Add("value", property._color.r.ToString(CultureInfo.InvariantCulture) + "," + property._color.g.ToString(CultureInfo.InvariantCulture) + "," + property._color.b.ToString(CultureInfo.InvariantCulture) + "," + property._color.a.ToString(CultureInfo.InvariantCulture));
                     break;
                 case "Vector":
-                    propertyJson.Add("value", property._vector4.x.ToString() + "," + property._vector4.y.ToString() + "," + property._vector4.z.ToString() + "," + property._vector4.w.ToString());
+                    propertyJson.Add("value", property._vector4.x.ToString(CultureInfo.InvariantCulture) + "," + property._vector4.y.ToString(CultureInfo.InvariantCulture) + "," + property._vector4.z.ToString(CultureInfo.InvariantCulture) + "," + property._vector4.w.ToString(CultureInfo.InvariantCulture));
                     break;
                 case "Range":
                     propertyJson.Add("value", property._float);
                     // The range limits are stored as "min,max", for example "0,1".
-                    propertyJson.Add("rangeLimited", property._range_limited.x.ToString() + "," + property._range_limited.y.ToString());
+                    propertyJson.Add("rangeLimited", property._range_limited.x.ToString(CultureInfo.InvariantCulture) + "," + property._range_limited.y.ToString(CultureInfo.InvariantCulture));
                     break;
                 case "Float":
                     propertyJson.Add("value", property._float);
@@ -774,7 +775,7 @@ public class MaterialSerializer
                     property.texture_url = url;
 
                     propertyJson.Add("value", property.texture_url);
-                    propertyJson.Add("scale", property.texture_scale.x.ToString() + "," + property.texture_scale.y.ToString());
+                    propertyJson.Add("scale", property.texture_scale.x.ToString(CultureInfo.InvariantCulture) + "," + property.texture_scale.y.ToString(CultureInfo.InvariantCulture));
                     size += Tex2DBytes.Length;
                     break;
                 case "Int":
