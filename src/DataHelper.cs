@@ -2,6 +2,7 @@ using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -115,16 +116,16 @@ public class DataHelper {
     }
 
     /// <summary>
-    /// Entries are position, rotation quaternion xyzw, and scale, in that order. float.ToString
-    /// follows the current culture, so a comma decimal separator would also mix with the comma
+    /// Entries are position, rotation quaternion xyzw, and scale, in that order. Numbers are
+    /// written with the invariant culture, so a decimal separator never mixes with the comma
     /// delimiters.
     /// </summary>
     public ObjectData.TransformAttr GetCustomTransformAttr3D(Vector3 position, Quaternion rotation, Vector3 scale, Vector3 simulatedRotation) {
         ObjectData.TransformAttr transformAttr = new ObjectData.TransformAttr();
-        transformAttr.transform.Add(position.x.ToString() + "," + position.y.ToString() + "," + position.z.ToString());
-        transformAttr.transform.Add(rotation.x.ToString() + "," + rotation.y.ToString() + "," + rotation.z.ToString() + "," + rotation.w.ToString());
-        transformAttr.transform.Add(scale.x.ToString() + "," + scale.y.ToString() + "," + scale.z.ToString());
-        transformAttr.simulated_rotation = simulatedRotation.x.ToString() + "," + simulatedRotation.y.ToString() + "," + simulatedRotation.z.ToString();
+        transformAttr.transform.Add(position.x.ToString(CultureInfo.InvariantCulture) + "," + position.y.ToString(CultureInfo.InvariantCulture) + "," + position.z.ToString(CultureInfo.InvariantCulture));
+        transformAttr.transform.Add(rotation.x.ToString(CultureInfo.InvariantCulture) + "," + rotation.y.ToString(CultureInfo.InvariantCulture) + "," + rotation.z.ToString(CultureInfo.InvariantCulture) + "," + rotation.w.ToString(CultureInfo.InvariantCulture));
+        transformAttr.transform.Add(scale.x.ToString(CultureInfo.InvariantCulture) + "," + scale.y.ToString(CultureInfo.InvariantCulture) + "," + scale.z.ToString(CultureInfo.InvariantCulture));
+        transformAttr.simulated_rotation = simulatedRotation.x.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.y.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.z.ToString(CultureInfo.InvariantCulture);
         return transformAttr;
     }
 
@@ -149,10 +150,10 @@ public class DataHelper {
                                           anchorPosition,
                                           sizeDelta,
                                           scale).AsString();
-        newTransform.rotation = rotation.x.ToString() + "," + rotation.y.ToString() + "," + rotation.z.ToString() + "," + rotation.w.ToString();
-        newTransform.scale = scale.x.ToString() + "," + scale.y.ToString() + "," + scale.z.ToString();
-        newTransform.size_delta = sizeDelta.x.ToString() + "," + sizeDelta.y.ToString();
-        newTransform.simulated_rotation = simulatedRotation.x.ToString() + "," + simulatedRotation.y.ToString() + "," + simulatedRotation.z.ToString();
+        newTransform.rotation = rotation.x.ToString(CultureInfo.InvariantCulture) + "," + rotation.y.ToString(CultureInfo.InvariantCulture) + "," + rotation.z.ToString(CultureInfo.InvariantCulture) + "," + rotation.w.ToString(CultureInfo.InvariantCulture);
+        newTransform.scale = scale.x.ToString(CultureInfo.InvariantCulture) + "," + scale.y.ToString(CultureInfo.InvariantCulture) + "," + scale.z.ToString(CultureInfo.InvariantCulture);
+        newTransform.size_delta = sizeDelta.x.ToString(CultureInfo.InvariantCulture) + "," + sizeDelta.y.ToString(CultureInfo.InvariantCulture);
+        newTransform.simulated_rotation = simulatedRotation.x.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.y.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.z.ToString(CultureInfo.InvariantCulture);
         return newTransform;
     }
 
