@@ -1347,6 +1347,26 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
     }
 
     /// <summary>
+    /// The user's resource with the object's res_id. When the resource is no longer in the user's
+    /// data, a placeholder of type "module" is built from the res_id so the object can still be
+    /// recreated.
+    /// </summary>
+    ResourceData ResourceDataOf(JToken objJSON)
+    {
+        var tempResourceData = DataStorage.Instance.UserResourceData.GetAllData().Where(item => ((ResourceData)item).res_id == objJSON["res_id"].ToString()).ToList().Select(item => (ResourceData)item).FirstOrDefault();
+        if (tempResourceData != null)
+        {
+            return tempResourceData;
+        }
+        return new ResourceData(){
+            res_id = objJSON["res_id"].ToString().ToLower(),
+            main_type = "module",
+            sub_type = objJSON["res_id"].ToString().ToLower(),
+            res_name = objJSON["res_id"].ToString()
+        };
+    }
+
+    /// <summary>
     /// Reverses an add or delete. When "AftObjs" is present the objects are recreated; otherwise
     /// the rows listed in "PreObjs" are destroyed with their subtrees. In both cases the order is
     /// then restored from "Sort".
@@ -1359,23 +1379,8 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
         {
             foreach (var objJSON in itemsJSON["Value"]["AftObjs"])
             {
-                var tempResourceData = DataStorage.Instance.UserResourceData.GetAllData().Where(item => ((ResourceData)item).res_id == objJSON["res_id"].ToString()).ToList().Select(item => (ResourceData)item).FirstOrDefault();
                 var objData = JsonConvert.DeserializeObject<ObjectData>(objJSON.ToString());
-                if (tempResourceData != null)
-                {
-                    objData.resourceData = tempResourceData;
-                }
-                else
-                {
-                    // When the resource is no longer in the user's data, a placeholder of type
-                    // "module" is built from the res_id so the object can still be recreated.
-                    objData.resourceData = new ResourceData(){
-                        res_id = objJSON["res_id"].ToString().ToLower(),
-                        main_type = "module",
-                        sub_type = objJSON["res_id"].ToString().ToLower(),
-                        res_name = objJSON["res_id"].ToString()
-                    };
-                }
+                objData.resourceData = ResourceDataOf(objJSON);
                 // The row is added with a null obj before the awaited creation and linked to the
                 // GameObject afterwards. The list already holds the row while the object is being
                 // built.
@@ -1474,21 +1479,8 @@ public class Hierarchy : MonoBehaviour, IPointerDownHandler
         if (itemsJSON["Value"]["AddObjs"] != null)
         {
             var objJSON = itemsJSON["Value"]["AddObjs"];
-            var tempResourceData = DataStorage.Instance.UserResourceData.GetAllData().Where(item => ((ResourceData)item).res_id == objJSON["res_id"].ToString()).ToList().Select(item => (ResourceData)item).FirstOrDefault();
             var objData = JsonConvert.DeserializeObject<ObjectData>(objJSON.ToString());
-            if (tempResourceData != null)
-            {
-                objData.resourceData = tempResourceData;
-            }
-            else
-            {
-                objData.resourceData = new ResourceData(){
-                    res_id = objJSON["res_id"].ToString().ToLower(),
-                    main_type = "module",
-                    sub_type = objJSON["res_id"].ToString().ToLower(),
-                    res_name = objJSON["res_id"].ToString()
-                };
-            }
+            objData.resourceData = ResourceDataOf(objJSON);
             leftPanel.AddObjectToHierarchy(mode, objData, null);
             var obj = new GameObject();
 
