@@ -324,18 +324,7 @@ public class HeadPanel : BasicUI
                     {
                         Loading.Instance.Remove();
                         LogFile.Instance.WriteLog(openEx.Message, true);
-                        AlarmPopup openAlarmPopup = UICreator.Instance.CreateView("Popup/AlarmPopup", ViewLayer.PopupLayer, true) as AlarmPopup;
-                        JObject openParam = new JObject();
-                        openParam.Add("title", "Generic/TitleError");
-                        openParam.Add("content", openEx.Message);
-                        openParam.Add("firstBtn", "");
-                        openParam.Add("secondBtn", "Generic/ButtonOk");
-
-                        openAlarmPopup.Setup(openParam, () =>
-                        {
-                        }, () =>
-                        {
-                        });
+                        PopupView.ShowSimpleAlarmPopup(openEx.Message);
                     }
                 }, (string errorMsg) =>
                 {
