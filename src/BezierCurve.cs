@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using System.Globalization;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 
@@ -819,16 +818,11 @@ public class BezierCurve : MonoBehaviour
         return new JObject
         {
             { "is_cycle", isCycle },
-            { "nodes", new JArray(cells.Select(elem => new JArray(FormatFloat(elem.preVector.x)+"," + FormatFloat(elem.preVector.y) + "," + FormatFloat(elem.preVector.z),
-                                                                                    FormatFloat(elem.pos.x) + "," + FormatFloat(elem.pos.y) + "," + FormatFloat(elem.pos.z),
-                                                                                    FormatFloat(elem.nextVector.x) + "," + FormatFloat(elem.nextVector.y) + "," + FormatFloat(elem.nextVector.z),
-                                                                                    FormatFloat(elem.upVector.x) + "," + FormatFloat(elem.upVector.y) + "," + FormatFloat(elem.upVector.z),
-                                                                                    FormatFloat(elem.rotation.x) + "," + FormatFloat(elem.rotation.y) + "," + FormatFloat(elem.rotation.z) + "," + FormatFloat(elem.rotation.w)))) }
+            { "nodes", new JArray(cells.Select(elem => new JArray(elem.preVector.AsString(),
+                                                                                    elem.pos.AsString(),
+                                                                                    elem.nextVector.AsString(),
+                                                                                    elem.upVector.AsString(),
+                                                                                    elem.rotation.AsString()))) }
         };
-    }
-
-    private static string FormatFloat(float value)
-    {
-        return value.ToString(CultureInfo.InvariantCulture);
     }
 }

@@ -92,8 +92,8 @@ public class BezierFactory
                     bezierData = new JObject();
                     bezierData.Add("bezier_id", bizerFollower.bezierCurve.gameObject.GetComponent<ObjTag>().objectData.generalAttr.obj_id);
                     bezierData.Add("obj_id", tag.GetComponent<ObjTag>().objectData.generalAttr.obj_id);
-                    bezierData.Add("shift_position", System.FormattableString.Invariant($"{bizerFollower.shiftPos.x},{bizerFollower.shiftPos.y},{bizerFollower.shiftPos.z}"));
-                    bezierData.Add("shift_rotation", System.FormattableString.Invariant($"{bizerFollower.shiftRotate.x},{bizerFollower.shiftRotate.y},{bizerFollower.shiftRotate.z},{bizerFollower.shiftRotate.w}"));
+                    bezierData.Add("shift_position", bizerFollower.shiftPos.AsString());
+                    bezierData.Add("shift_rotation", bizerFollower.shiftRotate.AsString());
                     bezierData.Add("period", bizerFollower.period);
                     bezierData.Add("trigger_type", bizerFollower.triggerType.ToString());
                     bezierData.Add("loop", bizerFollower.loop);

@@ -2,7 +2,6 @@ using Garmetor.Data;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -122,10 +121,10 @@ public class DataHelper {
     /// </summary>
     public ObjectData.TransformAttr GetCustomTransformAttr3D(Vector3 position, Quaternion rotation, Vector3 scale, Vector3 simulatedRotation) {
         ObjectData.TransformAttr transformAttr = new ObjectData.TransformAttr();
-        transformAttr.transform.Add(position.x.ToString(CultureInfo.InvariantCulture) + "," + position.y.ToString(CultureInfo.InvariantCulture) + "," + position.z.ToString(CultureInfo.InvariantCulture));
-        transformAttr.transform.Add(rotation.x.ToString(CultureInfo.InvariantCulture) + "," + rotation.y.ToString(CultureInfo.InvariantCulture) + "," + rotation.z.ToString(CultureInfo.InvariantCulture) + "," + rotation.w.ToString(CultureInfo.InvariantCulture));
-        transformAttr.transform.Add(scale.x.ToString(CultureInfo.InvariantCulture) + "," + scale.y.ToString(CultureInfo.InvariantCulture) + "," + scale.z.ToString(CultureInfo.InvariantCulture));
-        transformAttr.simulated_rotation = simulatedRotation.x.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.y.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.z.ToString(CultureInfo.InvariantCulture);
+        transformAttr.transform.Add(position.AsString());
+        transformAttr.transform.Add(rotation.AsString());
+        transformAttr.transform.Add(scale.AsString());
+        transformAttr.simulated_rotation = simulatedRotation.AsString();
         return transformAttr;
     }
 
@@ -150,10 +149,10 @@ public class DataHelper {
                                           anchorPosition,
                                           sizeDelta,
                                           scale).AsString();
-        newTransform.rotation = rotation.x.ToString(CultureInfo.InvariantCulture) + "," + rotation.y.ToString(CultureInfo.InvariantCulture) + "," + rotation.z.ToString(CultureInfo.InvariantCulture) + "," + rotation.w.ToString(CultureInfo.InvariantCulture);
-        newTransform.scale = scale.x.ToString(CultureInfo.InvariantCulture) + "," + scale.y.ToString(CultureInfo.InvariantCulture) + "," + scale.z.ToString(CultureInfo.InvariantCulture);
-        newTransform.size_delta = sizeDelta.x.ToString(CultureInfo.InvariantCulture) + "," + sizeDelta.y.ToString(CultureInfo.InvariantCulture);
-        newTransform.simulated_rotation = simulatedRotation.x.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.y.ToString(CultureInfo.InvariantCulture) + "," + simulatedRotation.z.ToString(CultureInfo.InvariantCulture);
+        newTransform.rotation = rotation.AsString();
+        newTransform.scale = scale.AsString();
+        newTransform.size_delta = sizeDelta.AsString();
+        newTransform.simulated_rotation = simulatedRotation.AsString();
         return newTransform;
     }
 

@@ -82,7 +82,7 @@ public class LightObj : MonoBehaviour
         lightCom = GetComponent<Light>();
 
         JObject super = new JObject();
-        super.Add("color", lightCom.color.r.ToString(CultureInfo.InvariantCulture) + "," + lightCom.color.g.ToString(CultureInfo.InvariantCulture) + "," + lightCom.color.b.ToString(CultureInfo.InvariantCulture));
+        super.Add("color", lightCom.color.AsStringRGB());
         super.Add("intensity", lightCom.intensity);
         super.Add("light_type", lightCom.type.ToString().ToLower());
         super.Add("shadow", lightCom.shadows.ToString());

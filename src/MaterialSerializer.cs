@@ -2,7 +2,6 @@ using Garmetor.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -748,15 +747,15 @@ public class MaterialSerializer
                 case "Color":
                     // Colors and vectors are stored as comma-joined components, for example
                     // "1,0.5,0,1", and are read back with AsColor and AsVec4.
-                    propertyJson.Add("value", property._color.r.ToString(CultureInfo.InvariantCulture) + "," + property._color.g.ToString(CultureInfo.InvariantCulture) + "," + property._color.b.ToString(CultureInfo.InvariantCulture) + "," + property._color.a.ToString(CultureInfo.InvariantCulture));
+                    propertyJson.Add("value", property._color.AsStringRGBA());
                     break;
                 case "Vector":
-                    propertyJson.Add("value", property._vector4.x.ToString(CultureInfo.InvariantCulture) + "," + property._vector4.y.ToString(CultureInfo.InvariantCulture) + "," + property._vector4.z.ToString(CultureInfo.InvariantCulture) + "," + property._vector4.w.ToString(CultureInfo.InvariantCulture));
+                    propertyJson.Add("value", property._vector4.AsString());
                     break;
                 case "Range":
                     propertyJson.Add("value", property._float);
                     // The range limits are stored as "min,max", for example "0,1".
-                    propertyJson.Add("rangeLimited", property._range_limited.x.ToString(CultureInfo.InvariantCulture) + "," + property._range_limited.y.ToString(CultureInfo.InvariantCulture));
+                    propertyJson.Add("rangeLimited", property._range_limited.AsString());
                     break;
                 case "Float":
                     propertyJson.Add("value", property._float);
@@ -775,7 +774,7 @@ public class MaterialSerializer
                     property.texture_url = url;
 
                     propertyJson.Add("value", property.texture_url);
-                    propertyJson.Add("scale", property.texture_scale.x.ToString(CultureInfo.InvariantCulture) + "," + property.texture_scale.y.ToString(CultureInfo.InvariantCulture));
+                    propertyJson.Add("scale", property.texture_scale.AsString());
                     size += Tex2DBytes.Length;
                     break;
                 case "Int":

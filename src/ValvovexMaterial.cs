@@ -364,9 +364,9 @@ public class ValvovexMaterial : MonoBehaviour
             };
             if (unit.HasProperty("_Color"))
             {
-                // ToString uses the invariant culture, which must match the culture Review parses
-                // with.
-                json.Add("color", string.Format("{0},{1},{2},{3}", unit.GetColor("_Color").r.ToString(CultureInfo.InvariantCulture), unit.GetColor("_Color").g.ToString(CultureInfo.InvariantCulture), unit.GetColor("_Color").b.ToString(CultureInfo.InvariantCulture), unit.GetColor("_Color").a.ToString(CultureInfo.InvariantCulture)));
+                // AsStringRGBA writes with the invariant culture, which must match the culture Review
+                // parses with.
+                json.Add("color", unit.GetColor("_Color").AsStringRGBA());
             }
             else
             {
