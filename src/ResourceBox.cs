@@ -863,11 +863,10 @@ public class ResourceBox : MonoBehaviour
             {
                 var i1 = startIndex < endIndex ? startIndex : endIndex;
                 var i2 = endIndex < startIndex ? startIndex : endIndex;
-                // GetRange covers i1 up to but not including i2. Both ends are already selected,
-                // so only the rows between them need setting. Example: anchor at 2 and click at 5
-                // gives GetRange(2, 3), which is rows 2, 3 and 4.
-                var shownIds = infinityScrollResource.GetIdList();
-                resourceItemDatas.GetRange(i1, i2 - i1).ForEach(item => { if (shownIds.Contains(resourceItemDatas.IndexOf(item))) item.sort.isSelect = true; });
+                // The shown rows from i1 up to but not including i2 are set. Both ends are already
+                // selected, so only the rows between them need setting. Example: anchor at 2 and
+                // click at 5 sets the shown ones of rows 2, 3 and 4.
+                infinityScrollResource.GetIdList().Where(id => id >= i1 && id < i2).ToList().ForEach(id => resourceItemDatas[id].sort.isSelect = true);
             }
         }
 

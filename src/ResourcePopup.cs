@@ -592,16 +592,11 @@ public class ResourcePopup : BasicUI
         {
             var bIndex = startIndex < endIndex ? startIndex : endIndex;
             var eIndex = endIndex < startIndex ? startIndex : endIndex;
-            // GetRange counts eIndex - bIndex items, so it stops before eIndex. That end is
-            // already selected, either as the clicked item or as the earlier selection.
-            var datas = resourceItemDatas.GetRange(bIndex, eIndex - bIndex);
-            var shownIds = infinityScrollResource.GetIdList();
-            foreach (var item in datas)
+            // The shown rows from bIndex up to eIndex are selected; the range stops before eIndex.
+            // That end is already selected, either as the clicked item or as the earlier selection.
+            foreach (var id in infinityScrollResource.GetIdList().Where(id => id >= bIndex && id < eIndex))
             {
-                if (shownIds.Contains(resourceItemDatas.IndexOf(item)))
-                {
-                    item.sort.isSelect = true;
-                }
+                resourceItemDatas[id].sort.isSelect = true;
             }
         }
 
