@@ -100,7 +100,7 @@ public class ProjectCopyPaste
         foreach (var urlDic in urlsDic)
         {
             // Uses substring Replace, so any entry containing an old URL is rewritten too.
-            source.xml_urls = source.xml_urls.Select(s => s == null ? s : s.Replace(urlDic.Key, urlDic.Value)).ToList();
+            source.xml_urls = source.xml_urls.Select(s => s?.Replace(urlDic.Key, urlDic.Value)).ToList();
 
             foreach (var scene in source.scenes)
             {
