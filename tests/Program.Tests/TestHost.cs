@@ -86,8 +86,11 @@ public static class TestHost
     {
         RunUntil(() => MainMono.Instance != null);
         // Answers to requests the last test left in flight land first, on the pages it left open.
-        DateTime settled = DateTime.UtcNow.AddSeconds(0.2);
-        RunUntil(() => DateTime.UtcNow > settled);
+        DateTime settled = DateTime.UtcNow.AddSeconds(0.2), latest = settled.AddSeconds(5);
+        RunUntil(() => DateTime.UtcNow > latest || (DateTime.UtcNow > settled && (NetworkAgentJson.Instance?.taskList.Count ?? 0) == 0));
+        // A login page left opening gets its licence answer before it goes.
+        LoginView login = UnityEngine.Object.FindObjectOfType<LoginView>();
+        RunUntil(() => DateTime.UtcNow > latest || login == null || login.loginBtn.interactable);
         try
         {
             (Machine.GetValue(MainMono.Instance) as StateMachine).nowState?.StateDispose();
