@@ -21,18 +21,25 @@ public class ColorMapper : MonoBehaviour
     void Start()
     {
         ApplyColor();
-        // Subscribes without ever unsubscribing, so a destroyed mapper stays registered on the
-        // static event.
+        // Unsubscribed in OnDestroy, so a destroyed mapper leaves the static event.
         Theme.Oninit += ApplyColor;
+    }
+
+    void OnDestroy()
+    {
+        Theme.Oninit -= ApplyColor;
     }
 
     public void ApplyColor()
     {
         colorCode = ColorMap.GetColorCode(ColotType);
 
-        // TryParseHtmlString sets targetColor even when parsing fails, so an empty code gives a
-        // cleared colour with alpha then restored from the target.
-        ColorUtility.TryParseHtmlString(colorCode, out targetColor);
+        // TryParseHtmlString overwrites targetColor when parsing fails, so an empty code (None) takes
+        // the target's own colour back and the target keeps it.
+        if (!ColorUtility.TryParseHtmlString(colorCode, out targetColor))
+        {
+            targetColor = targetImage != null ? targetImage.color : targetText != null ? targetText.color : targetRawImage != null ? targetRawImage.color : targetColor;
+        }
 
         if(targetImage != null)
         {

@@ -104,13 +104,12 @@ public class DataAgent
     }
 
     /// <summary>
-    /// Adding a JObject as content of another JObject requires properties, so this throws as soon
-    /// as the list holds one record.
+    /// Each record is keyed by its id, read as GetDataById reads it (the first public field).
     /// </summary>
     public JObject GetAllDataJsonFormat() {
         JObject retJson = new JObject();
         foreach (UnitData d in dataList) {
-            retJson.Add(ParseFromValueToJson(d));
+            retJson[Convert.ToString(d.GetType().GetFields()[0].GetValue(d))] = ParseFromValueToJson(d);
         }
         return retJson;
     }

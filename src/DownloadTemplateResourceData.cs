@@ -215,8 +215,8 @@ public class DownloadTemplateResourceData
         {
             JObject res = await APISender.Instance.GetTemplateResource(skybox.preStr);
 
-            // Only resources of type "user_resource" are downloaded here. Any other type adds
-            // nothing to the count.
+            // Only resources of type "user_resource" are downloaded here. Any other type, or a main
+            // type not handled below, keeps its id and is counted as done.
             if (res["data"]["type"].ToString() == "user_resource")
             {
                 string url = res["data"]["resource"]["res_url"].ToString();
@@ -266,8 +266,15 @@ public class DownloadTemplateResourceData
                         }
                         break;
                     default:
+                        skybox.aftStr = skybox.preStr;
+                        AddSkyboxComplete();
                         break;
                 }
+            }
+            else
+            {
+                skybox.aftStr = skybox.preStr;
+                AddSkyboxComplete();
             }
         }
     }
@@ -420,7 +427,7 @@ public class DownloadTemplateResourceData
         {
             JObject userResourceJObject = await APISender.Instance.GetTemplateResource(item.preStr);
 
-            // On an API error aftStr stays empty and no completion is counted for this item.
+            // On an API error aftStr stays empty, so the item's objects keep the template id.
             if (string.IsNullOrEmpty(userResourceJObject["error"].ToString()))
             {
                 string type = userResourceJObject["data"]["type"].ToString();
@@ -520,6 +527,7 @@ public class DownloadTemplateResourceData
                                 });
                             break;
                         default:
+                            AddResourceComplete();
                             break;
                     }
                 }
@@ -530,7 +538,8 @@ public class DownloadTemplateResourceData
                     item.aftStr = userResourceJObject["data"]["resource"]["res_id"].ToString();
                     JObject res = await APISender.Instance.AddOnlineResourceToUser(User.Instance.ID,
                         userResourceJObject["data"]["resource"]["res_id"].ToString());
-                    // Completion is counted only when the server answers "ok".
+                    // The resource is filed for the user only when the server answers "ok"; either
+                    // way it is counted as done.
                     if (res["data"]["result"].ToString() == "ok")
                     {
                         ResourceData resourceData = DataStorage.Instance.OnlineResource.GetDataById(userResourceJObject["data"]["resource"]["res_id"].ToString()) as ResourceData;
@@ -539,13 +548,18 @@ public class DownloadTemplateResourceData
                         resourceData.resource_type = ResourceType.OnlineResource.ToString();
                         resourceData.path = this.folderPath;
                         DataStorage.Instance.UserResourceData.AddData(resourceData);
-                        AddResourceComplete();
                     }
+                    AddResourceComplete();
+                }
+                else
+                {
+                    AddResourceComplete();
                 }
             }
             else
             {
                 item.aftStr = "";
+                AddResourceComplete();
             }
         }
     }

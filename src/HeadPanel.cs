@@ -46,7 +46,7 @@ public class HeadPanel : BasicUI
         // Save goes straight to the mediator's export, so this panel does not unsubscribe it on
         // Dispose.
         menuBar.OnSaveFileBtn += mediator.OutputProject;
-        menuBar.OnPublishFileBtn += GetProjectData;
+        menuBar.OnPublishFileBtn += mediator.PublishProject;
 
         // Every keystroke renames the project and raises the name-change event. That event is also
         // bound to UpdateProjectName below, which writes the stored name back into this field.
@@ -651,7 +651,7 @@ public class HeadPanel : BasicUI
         EngineStatus.OnPtojectNameChange -= UpdateProjectName;
         menuBar.OnNewFileBtn -= NewProject;
         menuBar.OnOpenFileBtn -= OpenProject;
-        menuBar.OnPublishFileBtn -= GetProjectData;
+        menuBar.OnPublishFileBtn -= mediator.PublishProject;
         base.Dispose();
     }
 }

@@ -26,36 +26,37 @@ public class IOTItem : MonoBehaviour
     {
         if (moduleView != null)
             moduleView.DisposeView();
+        moduleView = null;
 
-        // Only brand 0 creates a view. With any other brand on first setup, moduleView stays null
-        // and the calls below throw.
+        // Only brand 0 creates a view. With any other brand there is no view, and the calls on it
+        // are skipped.
         if (module.brandType == 0)
         {
             moduleView = new PriroNiaView(iOTExt, module.sensorType, transform);
         }
 
-        moduleView.SetupModule();
-        moduleView.CreateView();
+        moduleView?.SetupModule();
+        moduleView?.CreateView();
     }
 
     void CreateView()
     {
-        moduleView.CreateView();
+        moduleView?.CreateView();
     }
 
     public void SwitchView()
     {
-        moduleView.SwitchView(module.sensorType);
+        moduleView?.SwitchView(module.sensorType);
     }
 
     public void UpdateView(JObject jObject)
     {
-        moduleView.UpdateView(jObject);
+        moduleView?.UpdateView(jObject);
     }
 
     public void DisposeView()
     {
-        moduleView.DisposeView();
+        moduleView?.DisposeView();
     }
 
     public virtual void OnDestroy()

@@ -127,14 +127,6 @@ public class ProfileSetting : MonoBehaviour
         });
         uploadImageBtn.onClick.AddListener(() =>
         {
-            // Old covers are deleted before the picker opens, so cancelling still loses them.
-            foreach (string url in projectData.proj_cover_urls)
-            {
-                CloudService.Instance.DeleteFile(url, (msg) =>
-                {
-
-                });
-            }
             //選取封面
             Loading.Instance.ShowSimple();
 
@@ -154,8 +146,15 @@ public class ProfileSetting : MonoBehaviour
                 }
                 else
                 {
-                    // Keeps a single cover url; the payment data refresh runs after the loading
-                    // indicator is removed.
+                    // Old covers are deleted only once the new one is uploaded. Keeps a single cover
+                    // url; the payment data refresh runs after the loading indicator is removed.
+                    foreach (string url in projectData.proj_cover_urls)
+                    {
+                        CloudService.Instance.DeleteFile(url, (msg) =>
+                        {
+
+                        });
+                    }
                     projectData.proj_cover_urls = new List<string> { result };
                     DownloadProjectCover();
                     Loading.Instance.Remove();

@@ -94,11 +94,23 @@ public class ResourceSortManager
                 // not called.
                 if (User.Instance.ID != "guest" && User.Instance.SESSION != "ghost")
                 {
-                    JArray buff = JArray.Parse(json);
+                    JArray buff;
                     List<UnitData> sortUnitDatas = new List<UnitData>();
-                    foreach (var item in buff)
+                    // A file that is not an array of sort entries replaces nothing; the error is
+                    // logged and the caller resumes as on cancel.
+                    try
                     {
-                        sortUnitDatas.Add(JsonConvert.DeserializeObject<SortData>(item.ToString()));
+                        buff = JArray.Parse(json);
+                        foreach (var item in buff)
+                        {
+                            sortUnitDatas.Add(JsonConvert.DeserializeObject<SortData>(item.ToString()));
+                        }
+                    }
+                    catch (JsonException e)
+                    {
+                        UnityEngine.Debug.LogException(e);
+                        callback();
+                        return;
                     }
 
                     // The table is replaced without the selection reset that

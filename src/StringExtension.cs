@@ -55,8 +55,9 @@ public static class StringExtension
             char[] chars = strText.ToCharArray();
             for (int i = 0; i < chars.Length; i++)
             {
-                byte[] bts = System.Text.Encoding.Unicode.GetBytes(chars[i].ToString());
-                string unicode = @"\u" + bts[1].ToString("X2") + bts[0].ToString("X2");
+                // Each UTF-16 unit on its own, so a surrogate pair becomes two escapes that
+                // UnicodeToString joins back.
+                string unicode = @"\u" + ((int)chars[i]).ToString("X4");
                 temp += unicode;
             }
             return temp;

@@ -477,6 +477,12 @@ public class TransformEditor2D : CanFoldEditor
             rect.gameObject.GetComponent<RawImage>()?.SetNativeSize();
             // hasChanged is forced on so Update refreshes the fields on the next frame.
             rect.hasChanged = true;
+            // Webview objects are given a fixed size before transformAttr is rebuilt, so the
+            // stored data and aftJSON hold it.
+            if (sel.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "webview")
+            {
+                sel.GetComponent<EngineTag>().GetComponent<RectTransform>().sizeDelta = new Vector2(720,405);
+            }
             EngineTag engineTag = sel.GetComponent<EngineTag>();
             sel.GetComponent<EngineTag>().ObjectData.transformAttr = DataHelper.Instance.GetCustomTransformAttr2D(
                 engineTag.ObjectData.transformAttr,
@@ -486,12 +492,6 @@ public class TransformEditor2D : CanFoldEditor
                 rect.sizeDelta,
                 sel.GetComponent<TransformRecorder>().GetReplaceRotation()
             );
-            // Webview objects are given a fixed size after transformAttr has been rebuilt, but
-            // before aftJSON is taken.
-            if (sel.GetComponent<EngineTag>().ObjectData.resourceData.main_type == "webview")
-            {
-                sel.GetComponent<EngineTag>().GetComponent<RectTransform>().sizeDelta = new Vector2(720,405);
-            }
             JObject aftJson = sel.GetComponent<EngineTag>().ObjectData.ToJson();
             modifyCatches.Add(new ModifyCatch
             {

@@ -192,9 +192,9 @@ namespace Engine
             }
 
             Vector3 _target = new Vector3(0, 0, 0);
-            // Center pivot uses the mean of all child collider bounds centres. Otherwise the
-            // transform position is used.
-            if (EngineTools.PivotMode == EnginePivotMode.center)
+            // Center pivot uses the mean of all child collider bounds centres. Otherwise, or when
+            // there is no collider, the transform position is used.
+            if (EngineTools.PivotMode == EnginePivotMode.center && targetObject.GetComponentsInChildren<Collider>().Length > 0)
             {
                 foreach (var _box in targetObject.GetComponentsInChildren<Collider>())
                 {

@@ -261,11 +261,11 @@ namespace Engine
             }
             // Holding Shift keeps proportions: the x and y movement are summed into one width
             // change and the height follows by the start ratio. Example: size 200 by 100, sum 40,
-            // gives 240 by 120. A start width of zero makes the ratio divide by zero.
+            // gives 240 by 120. A start width of zero has no ratio, so only the width changes.
             if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
             {
 
-                float xu = originalSizeDelta.y / originalSizeDelta.x;
+                float xu = originalSizeDelta.x == 0 ? 0 : originalSizeDelta.y / originalSizeDelta.x;
                 float sum = offsetToOriginal.x * scaleFactor.x + offsetToOriginal.y * scaleFactor.y;
                 Vector2 sizeDelta = originalSizeDelta + new Vector2(sum, sum * xu);
                 // Each side is clamped on its own, so a clamp on one side can break the kept

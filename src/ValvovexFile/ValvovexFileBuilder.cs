@@ -823,6 +823,11 @@ namespace ValvovexFile
             int resFileLength = 0;
             foreach (var resData in resDatas)
             {
+                // An entry left out of the resources list has no body either.
+                if (IsFailedFile(resData))
+                {
+                    continue;
+                }
                 if(resData.f_file != null)
                 {
                     // Each body with its padding, so this value is the size of all bodies.
@@ -874,10 +879,14 @@ namespace ValvovexFile
             br.Write(BitConverter.GetBytes(7562610)); // magic_bytes:0x736572
 
             // Bodies follow resDatas order, main file before preview. Entries that are dropped
-            // from the resources list but have empty arrays add no bytes, so offsets computed from
-            // the listed entries still line up.
+            // from the resources list add no bytes, even a downloaded preview, so offsets computed
+            // from the listed entries still line up.
             foreach (var resData in resDatas)
             {
+                if (IsFailedFile(resData))
+                {
+                    continue;
+                }
                 if(resData.f_file != null)
                 {
                     br.Write(resData.f_file); // file

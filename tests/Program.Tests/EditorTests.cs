@@ -304,35 +304,22 @@ public class EditorTests : ProgramTest
     }
 
     [Fact]
-    public void ThePublishMenuItemLoadsTheFixedSampleProjectAndOffersRetryWhileItIsMissing()
+    public void ThePublishMenuItemPublishesTheOpenProjectAndKeepsTheUser()
     {
-        SignIn("sample");
-        EditMediator editor = EditorScene.Open(DataHelper.Instance.GetNewProjectData("ar_slam"));
+        SignIn("menupublish");
+        ProjectData project = DataHelper.Instance.GetNewProjectData("ar_slam");
+        project.category.Add("education");
+        EditMediator editor = EditorScene.Open(project);
         try
         {
-            MenuBar menu = Object.FindObjectOfType<HeadPanel>().menuBar;
-            // The sample account exists, but its project is not in the list the home page loaded.
-            const string id = "78165c582675bccf2feae190c620bd08";
-            TestUser.Post("regi_usr_by_email", new JObject { { "user_id", "sampleaccount" }, { "password", "sample" }, { "email", "sample@example.com" }, { "name", "sample" } });
-            menu.publishFileBtn.onClick.Invoke();
-            AlarmPopup alarm = null;
-            TestHost.RunUntil(() => (alarm = Object.FindObjectOfType<AlarmPopup>()) != null);
-            Assert.Equal("ProjectScenePharseError", alarm.contentText.text);
-            Assert.NotEqual(id, EngineStatus.currentProjectData.proj_id);
-
-            // Once the server holds it and the list names it, Retry opens it in the editor.
-            ProjectData sample = DataHelper.Instance.GetNewProjectData("ar_slam");
-            sample.proj_id = id;
-            sample.user_id = "sampleaccount";
-            sample.proj_name = "Sample";
-            TestHost.Server.Store.Projects[id] = sample.ToJson();
-            sample.scenes.Clear();
-            DataStorage.Instance.ProjectData.AddData(sample);
-            alarm.secondBtn.onClick.Invoke();
-            TestHost.RunUntil(() => EngineStatus.currentProjectData.proj_id == id && EditorScene.Loaded());
-            Assert.Equal("sampleaccount", User.Instance.ID);
-            Assert.Single(EngineStatus.currentProjectData.scenes);
-            Assert.Equal("Sample", Object.FindObjectOfType<HeadPanel>().projectNameInputFieldPlus.text);
+            string user = User.Instance.ID;
+            Object.FindObjectOfType<HeadPanel>().menuBar.publishFileBtn.onClick.Invoke();
+            Object.FindObjectOfType<PublishProjectPopup>().okbutton.onClick.Invoke();
+            TestHost.RunUntil(() => Object.FindObjectOfType<SuccessUploadPopup>() != null);
+            Assert.Equal(user, User.Instance.ID);
+            Assert.Same(project, EngineStatus.currentProjectData);
+            JObject reply = TestUser.Post("Editor/GetProjects", new JObject { { "user_id", user } });
+            Assert.True((bool)Assert.Single((JArray)reply["data"]["projects"])["isPublish"]);
         }
         finally
         {
