@@ -439,6 +439,38 @@ public class EditorTests : ProgramTest
     }
 
     [Fact]
+    public void ResettingAWebViewIn2DStoresItsFixedSize()
+    {
+        SignIn("webreset");
+        TestHost.Server.SetPlan(User.Instance.ID, "ProA", System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd"));
+        TestHost.Await(DataHelper.Instance.SetupPaymentData(User.Instance.ID));
+        // The 2D web view's prefab.
+        TestHost.Prefab<Vuplex.WebView.CanvasWebViewPrefab>("CanvasWebViewPrefab");
+        EditMediator editor = EditorScene.Open(DataHelper.Instance.GetNewProjectData("ar_slam"));
+        try
+        {
+            Object.FindObjectOfType<RightPanel>().viewModeBtn.onClick.Invoke();
+            TestHost.RunUntil(() => EditorScene.Loaded());
+            editor.GetHierarchy().leftPanel.resourceBox.CreateAbsObj(AbstractResItem.AbstractResType.WebView);
+            TestHost.RunUntil(() => EngineObject.objects.Any(t => t.ObjectData.res_id == "WebView") && EditorScene.Loaded());
+            GameObject web = EngineObject.objects.Single(t => t.ObjectData.res_id == "WebView").gameObject;
+            EngineSelection.Objects = new List<GameObject> { web };
+            TransformEditor2D transform = null;
+            TestHost.RunUntil(() => (transform = Object.FindObjectOfType<RightPanel>().inspectorWindow.GetComponentInChildren<TransformEditor2D>()) != null);
+            web.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 200);
+            FramePump.RunFrame();
+
+            transform.restButton.onClick.Invoke();
+            Assert.Equal(new Vector2(720, 405), web.GetComponent<RectTransform>().sizeDelta);
+            Assert.Equal(new Vector2(720, 405).AsString(), web.GetComponent<EngineTag>().ObjectData.transformAttr.rect_transform[0].size_delta);
+        }
+        finally
+        {
+            EditorScene.Close();
+        }
+    }
+
+    [Fact]
     public void PublishingNeedsACategoryThenSavesThePublishedProjectAndItsPrivacy()
     {
         SignIn("publish");
