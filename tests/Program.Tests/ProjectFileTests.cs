@@ -12,9 +12,9 @@ public class ProjectFileTests : ProgramTest
 {
     /// <summary>
     /// A project of the signed-in user whose scene shows an image the user uploaded and an in-built
-    /// cube; the uploaded image's URL comes back in imageUrl.
+    /// cube, after images of the resources in shownFirst; the uploaded image's URL comes back in imageUrl.
     /// </summary>
-    private static string ProjectWithAnImage(string name, out string imageUrl)
+    private static string ProjectWithAnImage(string name, out string imageUrl, params string[] shownFirst)
     {
         imageUrl = HomePage.PutFile("Users/" + User.Instance.ID + "/Resource/" + Guid.NewGuid().ToString("N") + ".png", "image.png");
         JObject resource = new JObject
@@ -25,6 +25,10 @@ public class ProjectFileTests : ProgramTest
         string resId = (string)TestUser.Post("add_res", resource)["data"]["res_id"];
         string projId = HomePage.AddProject(name, "ar_slam");
         SceneData scene = DataHelper.Instance.GetNewSceneData("ar_slam");
+        foreach (string first in shownFirst)
+        {
+            scene.objs.Add(new ObjectData { res_id = first, generalAttr = { obj_id = "obj-" + first, obj_name = first, obj_type = "image" } });
+        }
         scene.objs.Add(new ObjectData { res_id = resId, generalAttr = { obj_id = "obj-image", obj_name = "Orange", obj_type = "image" } });
         scene.objs.Add(new ObjectData { res_id = "Cube", generalAttr = { obj_id = "obj-cube", obj_name = "Cube", obj_type = "3d" } });
         JObject update = new JObject { { "proj_id", projId }, { "scenes", new JArray(JObject.FromObject(scene)) } };
@@ -119,6 +123,72 @@ public class ProjectFileTests : ProgramTest
         HomePage.Card(view, name).projectItemOption.outputBtn.onClick.Invoke();
         ReadWhenWritten(path);
         return path;
+    }
+
+    /// <summary>
+    /// The project JSON of a package file.
+    /// </summary>
+    private static JObject PackageJson(byte[] file)
+    {
+        return JObject.Parse(Encoding.UTF8.GetString(file, 24, BitConverter.ToInt32(file, 16)));
+    }
+
+    [Fact]
+    public void ExportingAProjectKeepsAnEmojiInTheNameOfItsMaterial()
+    {
+        TestUser.SignIn("emoji");
+        JObject material = new JObject
+        {
+            { "user_id", User.Instance.ID }, { "res_name", "Peach \U0001F351" }, { "shader", "Standard" }, { "reference", "" }, { "size", 0 },
+            { "properties", new JArray(new JObject { { "key", "_Color" }, { "type", "Color" }, { "description", "Albedo" }, { "value", "1,0.8,0.7,1" } }) }
+        };
+        string matId = (string)TestUser.Post("Editor/CreateUserMaterial", material)["data"]["id"];
+        string projId = HomePage.AddProject("peach", "ar_slam");
+        SceneData scene = DataHelper.Instance.GetNewSceneData("ar_slam");
+        scene.material_ids.Add(matId);
+        JObject update = new JObject { { "proj_id", projId }, { "scenes", new JArray(JObject.FromObject(scene)) } };
+        TestUser.Post("Editor/UpdateProjects", new JObject { { "user_id", User.Instance.ID }, { "projects", new JArray(update) } });
+        HomeView view = HomePage.Open();
+        string path = Export(view, "peach");
+        try
+        {
+            // Read back as the import reads a material's name.
+            JToken packed = PackageJson(File.ReadAllBytes(path))["materials"].Single();
+            Assert.Equal(matId, (string)packed["id"]);
+            Assert.Equal("Peach \U0001F351", ((string)packed["res_name"]).UnicodeToString());
+        }
+        finally
+        {
+            HomePage.Close(view);
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void ExportingLeavesOutAResourceWhoseFileIsGoneWithItsPreviewSoTheNextFileReadsIntact()
+    {
+        TestUser.SignIn("lost");
+        // Its file was never stored; its snapshot is the server's sample preview.
+        TestUser.AddResource("Lost", "image", "png", "lost.png");
+        string lostId = (string)TestUser.Post("get_res", new JObject { { "user_id", User.Instance.ID } })["data"]["list"][0]["res_id"];
+        string imageUrl;
+        ProjectWithAnImage("lost", out imageUrl, lostId);
+        HomeView view = HomePage.Open();
+        string path = Export(view, "lost");
+        try
+        {
+            byte[] file = File.ReadAllBytes(path);
+            int jsonSize = BitConverter.ToInt32(file, 16);
+            JArray resources = (JArray)PackageJson(file)["resources"];
+            Assert.Equal(new[] { "snapshot_url", "Orange" }, resources.Select(r => (string)r["name"]));
+            int at = 32 + jsonSize + (int)resources[0]["f_length"] + (int)resources[0]["f_offset"];
+            Assert.Equal(HomePage.GetFile(imageUrl), file.Skip(at).Take((int)resources[1]["f_length"]).ToArray());
+        }
+        finally
+        {
+            HomePage.Close(view);
+            File.Delete(path);
+        }
     }
 
     [Fact]
