@@ -293,6 +293,42 @@ public class ProjectTests : ProgramTest
     }
 
     [Fact]
+    public void CancellingTheCoverPickerKeepsTheProjectsCustomCoverAndANewCoverReplacesIt()
+    {
+        TestUser.SignIn("cover");
+        string id = HomePage.AddProject("covered");
+        string key = "Users/" + User.Instance.ID + "/ProjectSnapshot/" + System.Guid.NewGuid().ToString("N") + ".png";
+        string cover = HomePage.PutFile(key, "preview.png");
+        string picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vv-cover-" + System.Guid.NewGuid().ToString("N") + ".png");
+        System.IO.File.WriteAllBytes(picture, new UnityEngine.Texture2D(8, 8).EncodeToPNG());
+        TestUser.Post("Editor/UpdateProjects", new JObject { { "user_id", User.Instance.ID }, { "projects", new JArray(new JObject { { "proj_id", id }, { "proj_cover_urls", new JArray(cover) } }) } });
+        HomeView view = HomePage.Open();
+        try
+        {
+            ProjectSettingView settings = OpenSettings(view, "covered");
+            Assert.True(settings.profileSetting.uploadImageBtn.interactable);
+            // No file is picked: the picker answers as cancelled.
+            settings.profileSetting.uploadImageBtn.onClick.Invoke();
+            settings.okBtn.onClick.Invoke();
+            TestHost.RunUntil(() => settings == null);
+            Assert.Equal(new[] { cover }, HomePage.OnServer(id)["proj_cover_urls"].ToObject<string[]>());
+            Assert.NotEmpty(HomePage.GetFile(cover));
+
+            settings = OpenSettings(view, "covered");
+            SFB.StandaloneFileBrowser.AnswerNextPanelWith(picture);
+            settings.profileSetting.uploadImageBtn.onClick.Invoke();
+            TestHost.RunUntil(() => settings.profileSetting.projectData.proj_cover_urls[0] != cover);
+            TestHost.RunUntil(() => !System.IO.File.Exists(TestHost.Server.StoragePath("sample-bucket", key)));
+            Assert.NotEmpty(HomePage.GetFile(settings.profileSetting.projectData.proj_cover_urls.Single()));
+        }
+        finally
+        {
+            HomePage.Close(view);
+            System.IO.File.Delete(picture);
+        }
+    }
+
+    [Fact]
     public void InvitingPeopleToAPrivateProjectSavesThoseWhoExist()
     {
         TestUser friend = TestUser.Register("friend");
@@ -416,6 +452,34 @@ public class ProjectTests : ProgramTest
         }
         finally
         {
+            HomePage.Leave(before);
+        }
+    }
+
+    [Fact]
+    public void ATemplateWhoseResourceTheServerNoLongerHoldsStillOpensAndItsObjectKeepsTheTemplateId()
+    {
+        TestUser.SignIn("tmplgone");
+        JObject resources = TestHost.Server.Store.Resources;
+        JToken orange = resources["template-res-orange"];
+        resources.Remove("template-res-orange");
+        HomeView view = HomePage.Open();
+        StateBase before = HomePage.EnterHomeState(view);
+        try
+        {
+            CreateNewProjectPopup popup = OpenNewProject(view);
+            popup.templateProjects.Single().selectToggle.isOn = true;
+            popup.okBtn.onClick.Invoke();
+            TestHost.RunUntil(() => MainMono.Instance.currentState is EditState);
+
+            ProjectData project = EngineStatus.currentProjectData;
+            Assert.Same(project.scenes[0], EngineStatus.currentSceneData);
+            Assert.Equal("template-res-orange", project.scenes[0].objs[0].res_id);
+            Assert.Equal("online-model-triangle", project.scenes[0].objs[1].res_id);
+        }
+        finally
+        {
+            resources["template-res-orange"] = orange;
             HomePage.Leave(before);
         }
     }
