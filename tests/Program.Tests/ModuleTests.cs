@@ -465,6 +465,18 @@ public class ModuleTests : ProgramTest
             Assert.Equal("coloring_target", (string)coloring.Bake()["name"]);
             Assert.Equal(2, ModuleRegister.Instance.GetModuleBaseCount());
 
+            // The second brand has no panel: switched to it as the IoT editor does, the sensor
+            // runs and stops with nothing shown.
+            iot.brandType = 1;
+            iot.SwitchModule();
+            iot.Init();
+            iot.Go();
+            FramePump.RunFrame();
+            Assert.Null(iot.GetComponentInChildren<PriroNiaPanel>());
+            iot.Dispose();
+            iot.brandType = 0;
+            iot.SwitchModule();
+
             // Run, the sensor polls the IoT service and its panel shows the device's readings.
             iot.Init();
             iot.Go();

@@ -173,6 +173,46 @@ public class PreferenceTests : ProgramTest
         }
     }
 
+    static Image Mapped(ColorMap.ThemeColor slot, Color own)
+    {
+        var image = new GameObject(slot.ToString(), typeof(RectTransform)).AddComponent<Image>();
+        image.color = own;
+        var mapper = image.gameObject.AddComponent<ColorMapper>();
+        mapper.targetImage = image;
+        mapper.ColotType = slot;
+        return image;
+    }
+
+    [Fact]
+    public void AThemeChangeRecoloursTheMappedWidgetsButNotOneWhoseMapperIsGoneOrOneWithoutASlot()
+    {
+        Color own = new Color(0.2f, 0.4f, 0.6f);
+        Image mapped = Mapped(ColorMap.ThemeColor.Black2, own), unmapped = Mapped(ColorMap.ThemeColor.Black2, own), plain = Mapped(ColorMap.ThemeColor.None, own);
+        FramePump.RunFrame();
+        Object.Destroy(unmapped.GetComponent<ColorMapper>());
+        FramePump.RunFrame();
+        Color standard = unmapped.color;
+        try
+        {
+            var popup = OpenPreferences();
+            popup.themeDropDown.value = 3;
+            ColorUtility.TryParseHtmlString(ColorMap.Black2, out Color dark);
+            Assert.Equal(new[] { dark, standard, own }, new[] { mapped.color, unmapped.color, plain.color });
+            Assert.NotEqual(standard, dark);
+            popup.cancelBtn.onClick.Invoke();
+            TestHost.RunUntil(() => popup == null);
+        }
+        finally
+        {
+            File.Delete(SettingData.PREFERENCE_DATA_PATH);
+            Theme.Init(Theme.Mode.Standard);
+            foreach (Image image in new[] { mapped, unmapped, plain })
+            {
+                Object.Destroy(image.gameObject);
+            }
+        }
+    }
+
     // The server's record of the user's editor config, as a login on another device reads it.
     static JToken ServerConfig(TestUser user)
     {

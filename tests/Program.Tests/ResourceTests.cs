@@ -853,6 +853,18 @@ public class ResourceTests : ProgramTest
         FaqButton(menu, f => f.ImportSortBtn, null);
         TestHost.RunUntil(() => ServerSort().Select(e => (string)e["id"]).SequenceEqual(exported.Reverse().Select(e => (string)e["id"])));
         Assert.Equal(exported.Reverse().Select(e => (string)e["id"]), DataStorage.Instance.SortData.GetAllData().Select(e => ((SortData)e).id));
+        const string imported = "排序表更新完畢，請手動更新介面，程式不會自動更新UI";
+        TestUser.WaitForAlarm(imported).firstBtn.onClick.Invoke();
+
+        // A file that is no table replaces nothing, and the import still ends with its notice.
+        File.WriteAllText(edited, "{\"not\":\"a table\"}");
+        SFB.StandaloneFileBrowser.AnswerNextPanelWith(edited);
+        FaqButton(menu, f => f.ImportSortBtn, null);
+        TestUser.WaitForAlarm(imported);
+        TestHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<LoadingPopup>() == null);
+        Assert.Equal(exported.Reverse().Select(e => (string)e["id"]), DataStorage.Instance.SortData.GetAllData().Select(e => ((SortData)e).id));
+        // In debug mode the logged error has its own popup.
+        PopupView.RemoveSpectialPopup();
 
         // Clear the download caches; set high quality.
         string[] caches = { Path.Combine(Application.persistentDataPath, "downloadsV3"), Path.Combine(Application.temporaryCachePath, "downloadsV3") };
