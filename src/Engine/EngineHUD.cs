@@ -194,13 +194,14 @@ namespace Engine
             Vector3 _target = new Vector3(0, 0, 0);
             // Center pivot uses the mean of all child collider bounds centres. Otherwise, or when
             // there is no collider, the transform position is used.
-            if (EngineTools.PivotMode == EnginePivotMode.center && targetObject.GetComponentsInChildren<Collider>().Length > 0)
+            Collider[] colliders = EngineTools.PivotMode == EnginePivotMode.center ? targetObject.GetComponentsInChildren<Collider>() : System.Array.Empty<Collider>();
+            if (colliders.Length > 0)
             {
-                foreach (var _box in targetObject.GetComponentsInChildren<Collider>())
+                foreach (var _box in colliders)
                 {
                     _target += _box.bounds.center;
                 }
-                _target /= targetObject.GetComponentsInChildren<Collider>().Length;
+                _target /= colliders.Length;
             }
             else
             {

@@ -820,14 +820,11 @@ namespace ValvovexFile
             // multiple of 4, two more ints, then each file body followed by its padding.
             var byteData = UTF8Encoding.UTF8.GetBytes(projectJson.ToString());
             int aligned_length = AlignedLength(byteData.Length);//计算补齐的长度
+            // An entry left out of the resources list has no body either.
+            resDatas = resDatas.Where(resData => !IsFailedFile(resData)).ToList();
             int resFileLength = 0;
             foreach (var resData in resDatas)
             {
-                // An entry left out of the resources list has no body either.
-                if (IsFailedFile(resData))
-                {
-                    continue;
-                }
                 if(resData.f_file != null)
                 {
                     // Each body with its padding, so this value is the size of all bodies.
@@ -883,10 +880,6 @@ namespace ValvovexFile
             // from the listed entries still line up.
             foreach (var resData in resDatas)
             {
-                if (IsFailedFile(resData))
-                {
-                    continue;
-                }
                 if(resData.f_file != null)
                 {
                     br.Write(resData.f_file); // file
