@@ -155,9 +155,9 @@ public class DownloadTemplateResourceData
             UserReosurce userReosurce = new UserReosurce();
             userReosurce.UploadFile(new string[] { path }, folderPath, MainType.target, (string errorMsg) =>
             {
-                // aftStr is read after the upload callback fires. It holds whatever res_id the
-                // upload left, even when errorMsg is set.
-                target.aftStr = userReosurce.res_id;
+                // aftStr is read after the upload callback fires. A failed upload keeps the
+                // template id.
+                target.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurce.res_id : target.preStr;
                 AddTargetComplete();
             });
         }
@@ -232,7 +232,7 @@ public class DownloadTemplateResourceData
                         userReosurceSI.UploadFile(new string[] { path }, folderPath, MainType.spherical_image,
                             (string errorMsg) =>
                             {
-                                skybox.aftStr = userReosurceSI.res_id;
+                                skybox.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurceSI.res_id : skybox.preStr;
                                 AddSkyboxComplete();
                             });
                         break;
@@ -246,7 +246,7 @@ public class DownloadTemplateResourceData
                                 MainType.spherical_video,
                                 res["data"]["resource"]["res_url"].ToString(), (string errorMsg) =>
                                 {
-                                    skybox.aftStr = userReosurceYT.res_id;
+                                    skybox.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurceYT.res_id : skybox.preStr;
                                     AddSkyboxComplete();
                                 });
                         }
@@ -260,7 +260,7 @@ public class DownloadTemplateResourceData
                             userReosurceSV.UploadFile(new string[] { path }, folderPath, MainType.spherical_video,
                                 (string errorMsg) =>
                                 {
-                                    skybox.aftStr = userReosurceSV.res_id;
+                                    skybox.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurceSV.res_id : skybox.preStr;
                                     AddSkyboxComplete();
                                 });
                         }
@@ -358,7 +358,8 @@ public class DownloadTemplateResourceData
             catch (Exception re)
             {
                 Debug.Log(re.Message);
-                xml_url.aftStr = "";
+                // The template's URL stays, rather than an empty one in its place.
+                xml_url.aftStr = xml_url.preStr;
                 AddXmlComplete();
             }
         }
@@ -513,7 +514,7 @@ public class DownloadTemplateResourceData
                             // upload gets a file with a .glb extension.
                             if (string.IsNullOrEmpty(Path.GetExtension(path)))
                             {
-                                File.Copy(path, path + ".glb");
+                                File.Copy(path, path + ".glb", true);
                                 path = path + ".glb";
                             }
                             userReosurce.UploadFile(new string[] { path },
@@ -588,8 +589,7 @@ public class DownloadTemplateResourceData
                     {
                         case "quiz":
                             // Quiz option and question media are resources too. They are collected
-                            // here, but the rewrite in AddResourceComplete touches only
-                            // obj.res_id.
+                            // here, and AddResourceComplete rewrites them inside the quiz.
                             foreach (JToken question in obj.typeAttr["module"]["question_list"])
                             {
                                 foreach (JToken option in question["options_json"])
@@ -639,6 +639,12 @@ public class DownloadTemplateResourceData
                     for (int j = 0; j < projData.scenes[i].objs.Count; j++)
                     {
                         projData.scenes[i].objs[j].res_id = projData.scenes[i].objs[j].res_id.Replace(item.preStr, item.aftStr);
+                        // Quiz question and option media are linked to their copies too.
+                        if (projData.scenes[i].objs[j].typeAttr.JsonDataContainsKey("module") &&
+                            projData.scenes[i].objs[j].typeAttr["module"]["name"].ToString() == "quiz")
+                        {
+                            projData.scenes[i].objs[j].typeAttr = JObject.Parse(projData.scenes[i].objs[j].typeAttr.ToString().Replace(item.preStr, item.aftStr));
+                        }
                     }
                 }
             }

@@ -621,10 +621,12 @@ public class ResourceSortManager
         json.Add(sortData35.ToJson());
 
         // Entries whose id is an in-built resource are dropped here. Those not listed in the fixed
-        // block are left out of the table until a later mapping pass adds them as new.
+        // block are left out of the table until a later mapping pass adds them as new. The block's
+        // own rows, wherever the table held them, are dropped too, so they appear only once.
+        List<string> blockIds = sortunitDatas.Select(item => (item as SortData).id).ToList();
         foreach (var item in sortUnitDatas)
         {
-            if (!newResourceDatas.Contains(item.id))
+            if (!newResourceDatas.Contains(item.id) && !blockIds.Contains(item.id))
             {
                 sortunitDatas.Add(item);
                 json.Add(item.ToJson());

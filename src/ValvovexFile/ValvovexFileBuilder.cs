@@ -691,8 +691,11 @@ namespace ValvovexFile
                         }
                         // Plain text replacement across the whole JSON, so every occurrence of
                         // this URL is replaced, including inside a longer string that contains it.
-                        // This runs even when the download failed.
-                        projectStr = projectStr.Replace(resData.res_url, resData.res_id);
+                        // After a failed download the JSON keeps the URL, as no entry has that id.
+                        if (bytes.Length > 0)
+                        {
+                            projectStr = projectStr.Replace(resData.res_url, resData.res_id);
+                        }
                         // An empty res_url tells SerializedResData to write f_length and f_offset
                         // instead of a link.
                         resData.res_url = "";
@@ -715,7 +718,10 @@ namespace ValvovexFile
                         {
                             bytes = new byte[0];
                         }
-                        projectStr = projectStr.Replace(resData.preview_url, resData.res_id);
+                        if (bytes.Length > 0)
+                        {
+                            projectStr = projectStr.Replace(resData.preview_url, resData.res_id);
+                        }
                         resData.preview_url = "";
                         resData.p_file = bytes;
                         resData.p_length = bytes.Length;

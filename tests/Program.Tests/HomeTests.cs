@@ -134,6 +134,8 @@ public static class HomePage
         target = Child<TargetSetting>(root);
         target.items = new List<ProjectTargetItem>();
         target.sample = Prefab<ProjectTargetItem>();
+        // A target's recognition score shows as up to five stars.
+        target.sample.scoreList = Enumerable.Range(0, 5).Select(i => new GameObject("star")).ToList();
     }
 
     /// <summary>

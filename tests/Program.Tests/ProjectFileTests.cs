@@ -172,13 +172,18 @@ public class ProjectFileTests : ProgramTest
         TestUser.AddResource("Lost", "image", "png", "lost.png");
         string lostId = (string)TestUser.Post("get_res", new JObject { { "user_id", User.Instance.ID } })["data"]["list"][0]["res_id"];
         string imageUrl;
-        ProjectWithAnImage("lost", out imageUrl, lostId);
+        string projId = ProjectWithAnImage("lost", out imageUrl, lostId);
+        // A cover whose file is gone too: the package keeps its URL, as no entry holds its bytes.
+        string lostCover = TestHost.Server.BaseUrl + "/sample-bucket/Users/" + User.Instance.ID + "/ProjectCover/gone.png";
+        JObject covers = new JObject { { "proj_id", projId }, { "proj_cover_urls", new JArray(lostCover) } };
+        TestUser.Post("Editor/UpdateProjects", new JObject { { "user_id", User.Instance.ID }, { "projects", new JArray(covers) } });
         HomeView view = HomePage.Open();
         string path = Export(view, "lost");
         try
         {
             byte[] file = File.ReadAllBytes(path);
             int jsonSize = BitConverter.ToInt32(file, 16);
+            Assert.Equal(new[] { lostCover }, PackageJson(file)["proj_cover_urls"].Select(u => (string)u));
             JArray resources = (JArray)PackageJson(file)["resources"];
             Assert.Equal(new[] { "snapshot_url", "Orange" }, resources.Select(r => (string)r["name"]));
             int at = 32 + jsonSize + (int)resources[0]["f_length"] + (int)resources[0]["f_offset"];

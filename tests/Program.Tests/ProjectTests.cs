@@ -456,29 +456,117 @@ public class ProjectTests : ProgramTest
         }
     }
 
+    /// <summary>
+    /// Creates a project from the only template, as job 27 does, and waits for the editor.
+    /// </summary>
+    private static void CopyTemplate(HomeView view)
+    {
+        CreateNewProjectPopup popup = OpenNewProject(view);
+        popup.templateProjects.Single().selectToggle.isOn = true;
+        popup.okBtn.onClick.Invoke();
+        TestHost.RunUntil(() => MainMono.Instance.currentState is EditState);
+    }
+
+    /// <summary>
+    /// A template scene object showing the template resource resId, as its JSON.
+    /// </summary>
+    private static JObject TemplateObject(string resId, string type, JObject typeAttr)
+    {
+        return JObject.FromObject(new ObjectData { res_id = resId, typeAttr = typeAttr, generalAttr = { obj_id = "obj-" + resId, obj_name = resId, obj_type = type } });
+    }
+
     [Fact]
-    public void ATemplateWhoseResourceTheServerNoLongerHoldsStillOpensAndItsObjectKeepsTheTemplateId()
+    public void CopyingATemplateTwiceCopiesItsModelEachTimeAndLinksItsQuizMediaToTheCopies()
+    {
+        TestUser.SignIn("tmplquiz");
+        // The template also shows a model of its own and a quiz whose question and option show the
+        // template's image.
+        JObject box = new JObject
+        {
+            { "user_id", "template" }, { "res_id", "template-res-box" }, { "res_name", "Box" }, { "main_type", "model" }, { "sub_type", "glb" },
+            { "res_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/model.glb" }, { "snapshot_url", TestHost.Server.BaseUrl + "/sample-bucket/Catalogue/preview.png" }, { "size", "1 KB" }
+        };
+        TestHost.Server.Store.Resources["template-res-box"] = box;
+        JObject question = new JObject
+        {
+            { "trigger_type", "Directly" }, { "target_id", "" }, { "allowRandom", false }, { "option_type", "Option_Image" }, { "cover_url", "" },
+            { "questions_json", new JArray(TemplateObject("template-res-orange", "image", new JObject())) },
+            { "options_json", new JArray(TemplateObject("template-res-orange", "image", new JObject())) }, { "answer_list", new JArray(0) }
+        };
+        JObject quiz = new JObject { { "module", new JObject { { "name", "quiz" }, { "trigger", "" }, { "question_list", new JArray(question) }, { "display_order_list", new JArray() } } } };
+        JArray objs = (JArray)TestHost.Server.Store.Projects["template-ar-card"]["scenes"][0]["objs"];
+        objs.Add(TemplateObject("template-res-box", "model", new JObject()));
+        objs.Add(TemplateObject("quiz", "module", quiz));
+        // The editor's thumbnail camera, which photographs the model's copy.
+        UnityEngine.GameObject camera = new UnityEngine.GameObject("ObjectImageCamera");
+        camera.AddComponent<UnityEngine.Camera>().enabled = false;
+        camera.AddComponent<ObjectImageSnapshot>();
+        try
+        {
+            for (int copy = 1; copy <= 2; copy++)
+            {
+                HomeView view = HomePage.Open();
+                StateBase before = HomePage.EnterHomeState(view);
+                try
+                {
+                    CopyTemplate(view);
+
+                    ProjectData project = EngineStatus.currentProjectData;
+                    JArray resources = (JArray)TestUser.Post("get_res", new JObject { { "user_id", User.Instance.ID } })["data"]["list"];
+                    Assert.Equal(copy * 2, resources.Count);
+                    Assert.Equal((string)resources[resources.Count - 1]["res_id"], project.scenes[0].objs[2].res_id);
+                    string orangeId = project.scenes[0].objs[0].res_id;
+                    Assert.Equal((string)resources[resources.Count - 2]["res_id"], orangeId);
+                    JToken copied = project.scenes[0].objs[3].typeAttr["module"]["question_list"][0];
+                    Assert.Equal(new[] { orangeId, orangeId }, new[] { (string)copied["questions_json"][0]["res_id"], (string)copied["options_json"][0]["res_id"] });
+                }
+                finally
+                {
+                    HomePage.Leave(before);
+                }
+            }
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(camera);
+            objs.RemoveAt(3);
+            objs.RemoveAt(2);
+            TestHost.Server.Store.Resources.Remove("template-res-box");
+        }
+    }
+
+    [Fact]
+    public void ATemplateWhoseResourceTargetOrLogicCannotBeCopiedStillOpensAndKeepsTheTemplatesIds()
     {
         TestUser.SignIn("tmplgone");
         JObject resources = TestHost.Server.Store.Resources;
         JToken orange = resources["template-res-orange"];
         resources.Remove("template-res-orange");
+        // The user's plan holds no more targets, and the template's logic file is gone.
+        for (int i = 0; i < 5; i++)
+        {
+            TestHost.Server.Store.Targets["full-" + User.Instance.ID + i] = new JObject { { "user_id", User.Instance.ID }, { "target_id", "full-" + User.Instance.ID + i } };
+        }
+        JObject template = (JObject)TestHost.Server.Store.Projects["template-ar-card"];
+        string lostXml = TestHost.Server.BaseUrl + "/sample-bucket/Users/template/XML/gone";
+        template["xml_urls"] = new JArray(lostXml);
         HomeView view = HomePage.Open();
         StateBase before = HomePage.EnterHomeState(view);
         try
         {
-            CreateNewProjectPopup popup = OpenNewProject(view);
-            popup.templateProjects.Single().selectToggle.isOn = true;
-            popup.okBtn.onClick.Invoke();
-            TestHost.RunUntil(() => MainMono.Instance.currentState is EditState);
+            CopyTemplate(view);
 
             ProjectData project = EngineStatus.currentProjectData;
             Assert.Same(project.scenes[0], EngineStatus.currentSceneData);
             Assert.Equal("template-res-orange", project.scenes[0].objs[0].res_id);
             Assert.Equal("online-model-triangle", project.scenes[0].objs[1].res_id);
+            Assert.Equal(new[] { "template-target-green" }, project.target_ids);
+            Assert.Equal(new[] { "template-target-green" }, project.scenes[0].target_ids);
+            Assert.Equal(new[] { lostXml }, project.xml_urls);
         }
         finally
         {
+            template["xml_urls"] = new JArray();
             resources["template-res-orange"] = orange;
             HomePage.Leave(before);
         }

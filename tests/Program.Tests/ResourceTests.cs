@@ -865,6 +865,12 @@ public class ResourceTests : ProgramTest
         Assert.Equal(exported.Reverse().Select(e => (string)e["id"]), DataStorage.Instance.SortData.GetAllData().Select(e => ((SortData)e).id));
         // In debug mode the logged error has its own popup.
         PopupView.RemoveSpectialPopup();
+        // The turned table no longer starts with the default block: the next load puts the block
+        // first, once.
+        TestHost.Await(DataHelper.Instance.SetupSortData(User.Instance.ID));
+        List<string> ids = DataStorage.Instance.SortData.GetAllData().Select(e => ((SortData)e).id).ToList();
+        Assert.Equal("default_resource_folder", ids[0]);
+        Assert.Equal(ids.Distinct(), ids);
 
         // Clear the download caches; set high quality.
         string[] caches = { Path.Combine(Application.persistentDataPath, "downloadsV3"), Path.Combine(Application.temporaryCachePath, "downloadsV3") };
