@@ -155,9 +155,9 @@ public class DownloadTemplateResourceData
             UserReosurce userReosurce = new UserReosurce();
             userReosurce.UploadFile(new string[] { path }, folderPath, MainType.target, (string errorMsg) =>
             {
-                // aftStr is read after the upload callback fires. A failed upload keeps the
-                // template id.
-                target.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurce.res_id : target.preStr;
+                // aftStr is read after the upload callback fires. A failed upload leaves res_id
+                // empty.
+                target.aftStr = userReosurce.res_id;
                 AddTargetComplete();
             });
         }
@@ -172,7 +172,8 @@ public class DownloadTemplateResourceData
         // the ids are replaced.
         if (completeAddedTempleteTargetCount == replaceTargetsDict.Count)
         {
-            foreach (ReplaceItem target in replaceTargetsDict)
+            // A failed item keeps the template id.
+            foreach (ReplaceItem target in replaceTargetsDict.Where(item => item.aftStr != ""))
             {
                 for (int i = 0; i < projData.target_ids.Count; i++)
                 {
@@ -189,17 +190,23 @@ public class DownloadTemplateResourceData
 
                     for (int j = 0; j < projData.scenes[i].objs.Count; j++)
                     {
-                        if (projData.scenes[i].objs[j].typeAttr.JsonDataContainsKey("module") &&
-                            projData.scenes[i].objs[j].typeAttr["module"]["name"].ToString() == "quiz")
-                        {
-                            // Quiz settings may hold target ids anywhere in their JSON. The whole
-                            // object is turned into text, replaced and parsed back.
-                            projData.scenes[i].objs[j].typeAttr = JObject.Parse(projData.scenes[i].objs[j].typeAttr.ToString().Replace(target.preStr, target.aftStr));
-                        }
+                        ReplaceInQuiz(projData.scenes[i].objs[j], target);
                     }
                 }
             }
             OnTargetCompleteCallback();
+        }
+    }
+
+    /// <summary>
+    /// Quiz settings may hold target and resource ids anywhere in their JSON. The whole object is
+    /// turned into text, replaced and parsed back.
+    /// </summary>
+    void ReplaceInQuiz(ObjectData obj, ReplaceItem item)
+    {
+        if (obj.typeAttr.JsonDataContainsKey("module") && obj.typeAttr["module"]["name"].ToString() == "quiz")
+        {
+            obj.typeAttr = JObject.Parse(obj.typeAttr.ToString().Replace(item.preStr, item.aftStr));
         }
     }
     #endregion TargetMethods
@@ -232,7 +239,7 @@ public class DownloadTemplateResourceData
                         userReosurceSI.UploadFile(new string[] { path }, folderPath, MainType.spherical_image,
                             (string errorMsg) =>
                             {
-                                skybox.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurceSI.res_id : skybox.preStr;
+                                skybox.aftStr = userReosurceSI.res_id;
                                 AddSkyboxComplete();
                             });
                         break;
@@ -246,7 +253,7 @@ public class DownloadTemplateResourceData
                                 MainType.spherical_video,
                                 res["data"]["resource"]["res_url"].ToString(), (string errorMsg) =>
                                 {
-                                    skybox.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurceYT.res_id : skybox.preStr;
+                                    skybox.aftStr = userReosurceYT.res_id;
                                     AddSkyboxComplete();
                                 });
                         }
@@ -260,7 +267,7 @@ public class DownloadTemplateResourceData
                             userReosurceSV.UploadFile(new string[] { path }, folderPath, MainType.spherical_video,
                                 (string errorMsg) =>
                                 {
-                                    skybox.aftStr = string.IsNullOrEmpty(errorMsg) ? userReosurceSV.res_id : skybox.preStr;
+                                    skybox.aftStr = userReosurceSV.res_id;
                                     AddSkyboxComplete();
                                 });
                         }
@@ -285,7 +292,8 @@ public class DownloadTemplateResourceData
         OnDownloadProgressEvent?.Invoke(LocalizationManager.GetTranslation("Msg/DownloadTemplateSkybox") + " (" + completeAddedTempleteSkyboxCount.ToString() + "/" + replaceSkyboxDict.Count.ToString() + ")", 0.25f + 0.25f * completeAddedTempleteSkyboxCount / replaceSkyboxDict.Count);
         if (completeAddedTempleteSkyboxCount == replaceSkyboxDict.Count)
         {
-            foreach (ReplaceItem skybox in replaceSkyboxDict)
+            // A failed item keeps the template id.
+            foreach (ReplaceItem skybox in replaceSkyboxDict.Where(item => item.aftStr != ""))
             {
                 for (int i = 0; i < projData.scenes.Count; i++)
                 {
@@ -358,8 +366,7 @@ public class DownloadTemplateResourceData
             catch (Exception re)
             {
                 Debug.Log(re.Message);
-                // The template's URL stays, rather than an empty one in its place.
-                xml_url.aftStr = xml_url.preStr;
+                xml_url.aftStr = "";
                 AddXmlComplete();
             }
         }
@@ -371,7 +378,8 @@ public class DownloadTemplateResourceData
         OnDownloadProgressEvent?.Invoke(LocalizationManager.GetTranslation("Msg/DownloadTemplateLogic") + " (" +  completeAddedTempleteXmlCount.ToString() + "/" + replaceXmlDict.Count.ToString() + ")", 0.5f + 0.25f * completeAddedTempleteXmlCount / replaceXmlDict.Count);
         if (completeAddedTempleteXmlCount == replaceXmlDict.Count)
         {
-            foreach (ReplaceItem xml_url in replaceXmlDict)
+            // A failed file keeps the template's URL.
+            foreach (ReplaceItem xml_url in replaceXmlDict.Where(item => item.aftStr != ""))
             {
                 for (int i = 0; i < projData.xml_urls.Count; i++)
                 {
@@ -640,11 +648,7 @@ public class DownloadTemplateResourceData
                     {
                         projData.scenes[i].objs[j].res_id = projData.scenes[i].objs[j].res_id.Replace(item.preStr, item.aftStr);
                         // Quiz question and option media are linked to their copies too.
-                        if (projData.scenes[i].objs[j].typeAttr.JsonDataContainsKey("module") &&
-                            projData.scenes[i].objs[j].typeAttr["module"]["name"].ToString() == "quiz")
-                        {
-                            projData.scenes[i].objs[j].typeAttr = JObject.Parse(projData.scenes[i].objs[j].typeAttr.ToString().Replace(item.preStr, item.aftStr));
-                        }
+                        ReplaceInQuiz(projData.scenes[i].objs[j], item);
                     }
                 }
             }

@@ -183,8 +183,9 @@ public class ProjectFileTests : ProgramTest
         {
             byte[] file = File.ReadAllBytes(path);
             int jsonSize = BitConverter.ToInt32(file, 16);
-            Assert.Equal(new[] { lostCover }, PackageJson(file)["proj_cover_urls"].Select(u => (string)u));
-            JArray resources = (JArray)PackageJson(file)["resources"];
+            JObject json = PackageJson(file);
+            Assert.Equal(new[] { lostCover }, json["proj_cover_urls"].Select(u => (string)u));
+            JArray resources = (JArray)json["resources"];
             Assert.Equal(new[] { "snapshot_url", "Orange" }, resources.Select(r => (string)r["name"]));
             int at = 32 + jsonSize + (int)resources[0]["f_length"] + (int)resources[0]["f_offset"];
             Assert.Equal(HomePage.GetFile(imageUrl), file.Skip(at).Take((int)resources[1]["f_length"]).ToArray());
